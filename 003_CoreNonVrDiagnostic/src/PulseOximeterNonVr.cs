@@ -1,0 +1,22 @@
+using Core.Diagnostic.InteractableAssets;
+using UnityEngine;
+
+namespace CoreNonVr.Diagnostic
+{
+    /// <summary>
+    /// Pulse oximeter turned to face the user and rolled 90 degrees onto its side.
+    /// </summary>
+    public class PulseOximeterNonVr : PulseOximeter
+    {
+        protected override Vector3 GetLocalAttachPosition()
+        {
+            // Same offset as the glucometer and thermometer.
+            return new Vector3(0, -0.125f, 0.5f);
+        }
+
+        protected override Vector3 GetLocalAttachEulerAngles()
+        {
+            return new Vector3(0, 180, 90);
+        }
+    }
+}

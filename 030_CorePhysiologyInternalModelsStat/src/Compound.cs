@@ -1,0 +1,12 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace Core.Physiology.Internal.Models.State {
+  public class Compound {
+    /// <summary>
+    /// The fixed "Name" key lets the field be renamed without breaking saved JSON.
+    /// </summary>
+    [JsonProperty("Name")]
+    public string Name;
+  }
+}

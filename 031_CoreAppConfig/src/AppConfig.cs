@@ -1,0 +1,64 @@
+using System;
+using UnityEngine;
+
+namespace Core.AppConfig
+{
+    public class AppConfig
+    {
+        public enum Type
+        {
+            LiteMode,
+            DownloadAllowed,
+            LoadingLog,
+            BetaTest
+        }
+
+        public event Action<bool> OnDownloadAllowedChanged;
+        public event Action<bool> OnBetaTestChanged;
+
+        public bool Get(Type type)
+        {
+            // A missing key reads as 0, so every setting defaults to false until set.
+            return PlayerPrefs.GetInt(TypeToString(type), 0) == 1;
+        }
+
+        public void Set(Type type, bool val)
+        {
+            PlayerPrefs.SetInt(TypeToString(type), val ? 1 : 0);
+            PlayerPrefs.Save();
+
+            switch (type)
+            {
+                case Type.DownloadAllowed:
+                    // Fires on every Set, even when the value did not change; listeners get the
+                    // new value after it is saved.
+                    OnDownloadAllowedChanged?.Invoke(val);
+                    break;
+
+                case Type.BetaTest:
+                    OnBetaTestChanged?.Invoke(val);
+                    break;
+            }
+        }
+
+        private static string TypeToString(Type type)
+        {
+            switch (type)
+            {
+                case Type.LiteMode:
+                    return "IsLiteGraphics";
+                case Type.DownloadAllowed:
+                    // Literal PlayerPrefs keys; renaming one orphans values already stored on
+                    // devices, which then read as false.
+                    return "DOWNLOAD_CONFIRMATION_ALWAYS";
+                case Type.LoadingLog:
+                    return "SETTINGS_SHOW_LOADING_LOG";
+                case Type.BetaTest:
+                    return "IsBetaTest";
+            }
+
+            // Reached only for a value outside the four enum members, such as a cast integer.
+            throw new ArgumentOutOfRangeException(nameof(type), type, null);
+        }
+    }
+}

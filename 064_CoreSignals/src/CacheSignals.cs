@@ -1,0 +1,22 @@
+using Supyrb;
+
+namespace Core.Signals
+{
+    /// <summary>
+    /// Carries the new PlayFab id as a string.
+    /// </summary>
+    public class PlayfabIdChangedSignal : Signal<string> { }
+
+    public class CacheResetRequestSignal : Signal { }
+    
+    /// <summary>
+    /// Validation progress is reported through the Began and Finish signals that follow.
+    /// </summary>
+    public class CacheValidationRequestSignal : Signal { }
+
+    public class CacheValidationBeganSignal : Signal { }
+    
+    public class CacheValidationFinishSignal : Signal { }
+
+    public class NewCaseCachedSignal : Signal<bool> { }
+}

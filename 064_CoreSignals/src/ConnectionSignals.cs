@@ -1,0 +1,12 @@
+using System;
+using Supyrb;
+
+namespace Core.Signals
+{
+    public class ConnectionSignal : Signal<bool> { }
+    
+    /// <summary>
+    /// The string names the source of the exception, which travels alongside it.
+    /// </summary>
+    public class ExceptionInNetworkModulesSignal : Signal<string, Exception> { }
+}

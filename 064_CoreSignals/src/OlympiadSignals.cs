@@ -1,0 +1,28 @@
+using Supyrb;
+
+namespace Core.Signals
+{
+    public class NotAutonomousSignal : Signal { }
+    
+    /// <summary>
+    /// The enum order sets the underlying ints; Syncing is 0 and therefore the default.
+    /// </summary>
+    public class OlympiadStateChangedSignal : Signal<OlympiadStateChangedSignal.Status>
+    {
+        public enum Status
+        {
+            Syncing,
+            Disabled,
+            NotStarted,
+            Started,
+            Ended
+        }
+    }
+    
+    public class OlympiadOpenRegistrationSignal : Signal { }
+    
+    /// <summary>
+    /// Carries two strings and an int whose meaning is set only by sender and listener.
+    /// </summary>
+    public class OlympiadReportGenerateSignal : Signal<string, int, string> { }
+}

@@ -1,0 +1,63 @@
+using Supyrb;
+using UnityEngine;
+
+namespace Core.Signals
+{
+    public class InitializePlayerManagerSignal : Signal { }
+    
+    public class PlayerManagerChangedCameraSignal : Signal<Camera> { }
+    
+    public class ChangePlayerManagerCameraType : Signal<ChangePlayerManagerCameraType.Type>
+    {
+        public enum Type
+        {
+            Free,
+            Orbit
+        }
+    }
+
+    public class SetOrbitCameraRotationToLayDownPointSignal : Signal<Vector3> { }
+
+    /// <summary>
+    /// The float? is nullable, so listeners must handle its absence.
+    /// </summary>
+    public class SetOrbitCameraLimitSignal : Signal<SetOrbitCameraLimitSignal.Limit, Transform, float?>
+    {
+        /// <summary>
+        /// None is 0 and so is the default value.
+        /// </summary>
+        public enum Limit
+        {
+            None,
+            Stand,
+            LieDown,
+            TableMode,
+            TableModeInverted,
+            Sit,
+        }
+    }
+    
+    public class CameraLookAtObjectSignal : Signal<Transform> { }
+    
+    /// <summary>
+    /// Carries two transforms; their order must match between sender and listener.
+    /// </summary>
+    public class CameraLookAtPatientFaceSignal : Signal<Transform, Transform> { }
+    
+    public class ToggleReticulesSignal : Signal<bool> { }
+
+    /// <summary>
+    /// The int is an index into whatever set of reticules the listener holds.
+    /// </summary>
+    public class SelectReticuleSignal : Signal<int> { }
+    
+    public class ToggleFpcSignal : Signal<bool> { }
+    
+    public class OpenWorldToggleFpcSignal : Signal<bool> { }
+    
+    public class PinPlayerSignal : Signal<Transform> { }
+    
+    public class MovePlayerSignal : Signal<GameObject> { }
+
+    public class ToggleKeyboardControlForOrbitCamera : Signal<bool> { }
+}

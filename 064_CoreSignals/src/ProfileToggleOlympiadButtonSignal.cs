@@ -1,0 +1,6 @@
+using Supyrb;
+
+namespace Core.Signals
+{
+    public class ProfileToggleOlympiadButtonSignal : Signal<bool> { }
+}

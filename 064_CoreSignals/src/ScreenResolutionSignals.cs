@@ -1,0 +1,10 @@
+using Supyrb;
+
+namespace Core.Signals
+{
+    public class SetSafeAreaSignal : Signal { }
+    
+    public class SetupZoomSignal : Signal { }
+
+    public class ZoomChangedSignal : Signal { }
+}

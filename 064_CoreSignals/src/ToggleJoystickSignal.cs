@@ -1,0 +1,7 @@
+using Supyrb;
+using UnityEngine;
+
+namespace Core.Signals
+{
+    public class ToggleJoystickSignal : Signal<bool> { }
+}

@@ -1,0 +1,18 @@
+using Supyrb;
+using UnityEngine;
+
+namespace Core.Signals
+{
+    /// <summary>
+    /// None is 0 and so is the default value.
+    /// </summary>
+    public enum KeyboardAnchorType
+    {
+        None,
+        Tablet
+    }
+    
+    public class KeyboardAddAnchorPointSignal : Signal<Transform, KeyboardAnchorType> { }
+
+    public class KeyboardOpenSignal : Signal<GameObject, KeyboardAnchorType> { }
+}

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Core.Livepalp
+{
+    /// <summary>
+    /// Draws pad cells by grid position; crosses are toggled as a group.
+    /// </summary>
+    public interface ILivePalpVisualizer
+    {
+        void Clear();
+        void ShowAll(List<Vector2Int> zones, Color color);
+        void ShowZone(Vector2Int zone, Color color);
+        void ShowMany(List<Vector2Int> zones, Color color);
+        void HighlightMany(List<Vector2Int> zones, Color color);
+        void SetCrossesVisible(bool visible);
+    }
+}

@@ -1,0 +1,21 @@
+using Core.Books;
+using Core.Books.Speech;
+
+namespace Core.Diagnostic.ScenarioUI.Components.PanelScenarioSteps
+{
+    /// <summary>
+    /// Scenario stages in the order they are declared.
+    /// </summary>
+    public enum ScenarioStep
+    {
+        Begin,
+        DialogMain,
+        Asepsis,
+        Commands,
+        LabResearch,
+        InstrumentalResearch,
+        Diagnosis,
+        Treatment,
+        Ending
+    }   
+}
