@@ -1,0 +1,82 @@
+// Stands in for the SimpleJSON-style JSONObject that the speech-recognition code reads Vosk results
+// with (global namespace, as its callers use it without a using): a plain stand-in written from
+// this program's callers, over Newtonsoft.Json's JToken. A missing key or index reads as a null
+// node whose Value is "" and whose numbers are 0.
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+public class JSONObject
+{
+    private readonly JToken _token;
+
+    public JSONObject() : this(new JObject())
+    {
+    }
+
+    public JSONObject(JToken token)
+    {
+        _token = token ?? JValue.CreateNull();
+    }
+
+    public static JSONObject Parse(string json)
+    {
+        return new JSONObject(JToken.Parse(json));
+    }
+
+    public JToken Token => _token;
+
+    public bool IsNull => _token.Type == JTokenType.Null;
+
+    public bool IsObject => _token is JObject;
+
+    public bool IsArray => _token is JArray;
+
+    public int Count => _token is JContainer container ? container.Count : 0;
+
+    public bool HasKey(string key)
+    {
+        return _token is JObject obj && obj.ContainsKey(key);
+    }
+
+    public JSONObject this[string key]
+    {
+        get => new JSONObject(_token is JObject obj ? obj[key] : null);
+        set => ((JObject)_token)[key] = value?._token;
+    }
+
+    public JSONObject this[int index] =>
+        new JSONObject(_token is JArray array && index >= 0 && index < array.Count ? array[index] : null);
+
+    /// <summary>The object's members or the array's items.</summary>
+    public IEnumerable<JSONObject> Children =>
+        _token is JObject obj ? obj.Properties().Select(p => new JSONObject(p.Value))
+        : _token is JArray array ? array.Select(t => new JSONObject(t))
+        : Enumerable.Empty<JSONObject>();
+
+    public IEnumerable<string> Keys => _token is JObject obj ? obj.Properties().Select(p => p.Name) : Enumerable.Empty<string>();
+
+    public string Value =>
+        _token.Type == JTokenType.Null ? ""
+        : _token.Type == JTokenType.String ? (string)_token
+        : _token.ToString(Formatting.None);
+
+    public float AsFloat => float.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var f) ? f : 0f;
+
+    public double AsDouble => double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : 0d;
+
+    public int AsInt => (int)AsDouble;
+
+    public bool AsBool => bool.TryParse(Value, out var b) ? b : AsDouble != 0d;
+
+    public JSONObject AsObject => _token is JObject ? this : null;
+
+    public JSONObject AsArray => _token is JArray ? this : null;
+
+    public override string ToString()
+    {
+        return _token.ToString(Formatting.None);
+    }
+}

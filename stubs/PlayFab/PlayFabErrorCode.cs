@@ -1,0 +1,53 @@
+// Stands in for the PlayFab SDK's error codes: a plain stand-in written from this program's callers
+// (the codes they test for and the ones the local stand-in backend answers with).
+namespace PlayFab
+{
+    public enum PlayFabErrorCode
+    {
+        Unknown,
+        ConnectionError,
+        Success,
+        UnknownError,
+        InvalidParams,
+        AccountNotFound,
+        InvalidUsernameOrPassword,
+        InvalidEmailOrPassword,
+        InvalidEmailAddress,
+        EmailAddressNotAvailable,
+        InvalidUsername,
+        InvalidPassword,
+        UsernameNotAvailable,
+        NameNotAvailable,
+        InvalidAccount,
+        InvalidInputFields,
+        AccountAlreadyLinked,
+        AccountNotLinked,
+        LinkedIdentifierAlreadyClaimed,
+        NotAuthenticated,
+        NotAuthorized,
+        LoginSessionNotFound,
+        ServiceUnavailable,
+        DownstreamServiceUnavailable,
+        ConcurrentEditError,
+        APIClientRequestRateLimitExceeded,
+        APIConcurrentRequestLimitExceeded,
+        CloudScriptHTTPRequestError,
+        OverLimit,
+        DataUpdateRateExceeded,
+        DataUpdateFailed,
+        RequestMultiplayerServersThrottledFromRateLimiter,
+        MatchmakingServiceUnavailable,
+        MatchmakingTooManyRequests,
+        MatchmakingInternalServerError,
+        MatchmakingRequestTimeout,
+        CatalogThrottled,
+        LobbyServiceUnavailable,
+        LobbyTooManyRequests,
+        LobbyInternalServerError,
+        LobbyRequestTimeout,
+        LobbyConnectionFailed,
+        EntityFileOperationPending,
+        NoEntityFileOperationPending,
+        FileNotFound
+    }
+}

@@ -1,0 +1,158 @@
+// Stands in for Supyrb Signals' signal base class: a plain stand-in written from this program's
+// callers. Listeners are kept sorted by order (stable for equal orders). A dispatch walks them by
+// index, and adding or removing listeners while it runs shifts that index, so every listener still
+// present is called once. Pause stops after the current listener until Continue; Consume ends the
+// dispatch. An exception from a listener ends the dispatch and reaches the caller of Dispatch.
+using System;
+using System.Collections.Generic;
+
+namespace Supyrb
+{
+    public abstract class ASignal : ISignal
+    {
+        private readonly List<Delegate> _listeners = new List<Delegate>();
+        private readonly List<int> _orders = new List<int>();
+        private int _currentIndex = -1;
+        private bool _paused;
+        private bool _consumed;
+        private int _depth;
+
+        public int ListenerCount => _listeners.Count;
+
+        public bool IsDispatching => _depth > 0;
+
+        private bool InDispatch => _depth > 0 || _paused;
+
+        public bool IsPaused => _paused;
+
+        public bool IsConsumed => _consumed;
+
+        protected Delegate ListenerAt(int index) => _listeners[index];
+
+        /// <summary>Calls the listener at index with the arguments of the running dispatch.</summary>
+        protected abstract void Invoke(int index);
+
+        protected bool AddListenerDelegate(Delegate listener, int order)
+        {
+            if (listener == null || _listeners.Contains(listener))
+            {
+                return false;
+            }
+            var index = _orders.Count;
+            while (index > 0 && _orders[index - 1] > order)
+            {
+                index--;
+            }
+            _listeners.Insert(index, listener);
+            _orders.Insert(index, order);
+            if (InDispatch && index <= _currentIndex)
+            {
+                _currentIndex++;
+            }
+            return true;
+        }
+
+        protected bool RemoveListenerDelegate(Delegate listener)
+        {
+            var index = listener == null ? -1 : _listeners.IndexOf(listener);
+            if (index < 0)
+            {
+                return false;
+            }
+            _listeners.RemoveAt(index);
+            _orders.RemoveAt(index);
+            if (InDispatch && index <= _currentIndex)
+            {
+                _currentIndex--;
+            }
+            return true;
+        }
+
+        public void RemoveAllListeners()
+        {
+            _listeners.Clear();
+            _orders.Clear();
+            _currentIndex = -1;
+        }
+
+        public void Clear()
+        {
+            RemoveAllListeners();
+            _paused = false;
+            _consumed = false;
+        }
+
+        /// <summary>Runs one dispatch; the caller has stored the arguments Invoke uses.</summary>
+        protected void RunDispatch(Action storeArguments, Action restoreArguments)
+        {
+            var outerIndex = _currentIndex;
+            var outerPaused = _paused;
+            var outerConsumed = _consumed;
+            var nested = _depth > 0;
+            storeArguments();
+            _currentIndex = 0;
+            _paused = false;
+            _consumed = false;
+            RunListeners();
+            if (nested && !_paused)
+            {
+                // A dispatch from inside a listener: the outer dispatch goes on where it was.
+                restoreArguments();
+                _currentIndex = outerIndex;
+                _paused = outerPaused;
+                _consumed = outerConsumed;
+            }
+        }
+
+        private void RunListeners()
+        {
+            _depth++;
+            try
+            {
+                while (!_paused && !_consumed && _currentIndex >= 0 && _currentIndex < _listeners.Count)
+                {
+                    Invoke(_currentIndex);
+                    if (!_paused)
+                    {
+                        _currentIndex++;
+                    }
+                }
+            }
+            finally
+            {
+                _depth--;
+            }
+        }
+
+        /// <summary>Stops the running dispatch after the current listener until Continue is called.</summary>
+        public void Pause()
+        {
+            if (_depth > 0)
+            {
+                _paused = true;
+            }
+        }
+
+        /// <summary>Resumes a paused dispatch with the listener after the one that paused it.</summary>
+        public void Continue()
+        {
+            if (!_paused)
+            {
+                return;
+            }
+            _paused = false;
+            _currentIndex++;
+            RunListeners();
+        }
+
+        /// <summary>Ends the running dispatch: the listeners after the current one are not called.</summary>
+        public void Consume()
+        {
+            if (_depth > 0 || _paused)
+            {
+                _consumed = true;
+                _paused = false;
+            }
+        }
+    }
+}

@@ -1,0 +1,113 @@
+// Stand-in for UnityEngine.Application: a plain stand-in written from this program's callers.
+// Data folders live under the directory named by UNITY_STANDIN_DATA (default <temp>/unity-standin).
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
+        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, WSAPlayerX86 = 18, WSAPlayerX64 = 19, WSAPlayerARM = 20,
+        PS4 = 25, XboxOne = 27, tvOS = 31, Switch = 32, Lumin = 33, Stadia = 34, LinuxServer = 43, WindowsServer = 42, OSXServer = 44,
+        PS5 = 44 + 1, VisionOS = 50
+    }
+
+    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum SystemLanguage { Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hindi }
+
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        public static event LogCallback logMessageReceived;
+        public static event LogCallback logMessageReceivedThreaded;
+        public static event Action quitting;
+        public static event Func<bool> wantsToQuit;
+        public static event Action<bool> focusChanged;
+
+        private static string Root
+        {
+            get
+            {
+                var dir = Environment.GetEnvironmentVariable("UNITY_STANDIN_DATA");
+                if (string.IsNullOrEmpty(dir)) dir = Path.Combine(Path.GetTempPath(), "unity-standin");
+                return dir;
+            }
+        }
+
+        private static string Folder(string name)
+        {
+            var path = Path.Combine(Root, name);
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        public static string persistentDataPath { get { return Folder("persistent"); } }
+        public static string temporaryCachePath { get { return Folder("cache"); } }
+        public static string streamingAssetsPath { get { return Folder("StreamingAssets"); } }
+        public static string dataPath { get { return Folder("data"); } }
+        public static string consoleLogPath { get { return Path.Combine(Root, "player.log"); } }
+
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
+        public static string version { get; set; } = "1.0.0";
+        public static string unityVersion { get { return "2022.3.0f1"; } }
+        public static string productName { get; set; } = "Simulator";
+        public static string companyName { get; set; } = "DefaultCompany";
+        public static string identifier { get; set; } = "com.DefaultCompany.Simulator";
+        public static string buildGUID { get { return ""; } }
+        public static string absoluteURL { get; set; } = "";
+        public static bool isEditor { get { return false; } }
+        public static bool isPlaying { get { return true; } }
+        public static bool isFocused { get; private set; } = true;
+        public static bool isBatchMode { get { return true; } }
+        public static bool genuine { get { return false; } }
+        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
+        public static bool isConsolePlatform { get { return false; } }
+        public static bool runInBackground { get; set; } = true;
+        public static int targetFrameRate { get; set; } = -1;
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
+        public static string LastOpenedUrl { get; private set; }
+
+        public static void SetPlatform(RuntimePlatform value) { platform = value; }
+
+        public static void Quit() { Quit(0); }
+
+        public static void Quit(int exitCode)
+        {
+            if (wantsToQuit != null)
+            {
+                foreach (Func<bool> f in wantsToQuit.GetInvocationList()) if (!f()) return;
+            }
+            quitting?.Invoke();
+            PlayerLoopRunner.RequestQuit();
+        }
+
+        // Records the address; nothing is opened.
+        public static void OpenURL(string url)
+        {
+            LastOpenedUrl = url;
+            Debug.Log("Application.OpenURL: " + url);
+        }
+
+        // The stand-in's own hooks: a host reports pause and focus changes (OnApplicationPause/OnApplicationFocus).
+        public static void SetPause(bool paused) { PlayerLoopRunner.BroadcastPause(paused); }
+
+        public static void SetFocus(bool focused)
+        {
+            isFocused = focused;
+            focusChanged?.Invoke(focused);
+            PlayerLoopRunner.BroadcastFocus(focused);
+        }
+
+        internal static void RaiseLog(string message, string stackTrace, LogType type)
+        {
+            logMessageReceived?.Invoke(message, stackTrace, type);
+            logMessageReceivedThreaded?.Invoke(message, stackTrace, type);
+        }
+    }
+
+    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+}

@@ -1,0 +1,28 @@
+// Stand-in for UnityEngine.Color32: a plain stand-in written from this program's callers.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Color32 : IEquatable<Color32>
+    {
+        public byte r;
+        public byte g;
+        public byte b;
+        public byte a;
+
+        public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+
+        private static byte ToByte(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
+
+        public static implicit operator Color32(Color c) { return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a)); }
+        public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
+
+        public static Color32 Lerp(Color32 x, Color32 y, float t) { return Color.Lerp(x, y, t); }
+
+        public bool Equals(Color32 o) { return r == o.r && g == o.g && b == o.b && a == o.a; }
+        public override bool Equals(object other) { return other is Color32 c && Equals(c); }
+        public override int GetHashCode() { return (r << 24) | (g << 16) | (b << 8) | a; }
+        public override string ToString() { return "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")"; }
+    }
+}

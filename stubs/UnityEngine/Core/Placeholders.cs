@@ -1,0 +1,111 @@
+// Part of the Unity stand-in (written from this program's callers). No scene or prefab exists, so a
+// serialized reference left null gets what Unity would have loaded at least in shape: a blank child
+// GameObject carrying a component of the declared type, a blank asset, "" for strings, empty
+// collections and new [Serializable] values. Abstract and interface types stay null.
+using System;
+using System.Collections;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    internal static class Placeholders
+    {
+        private const int MaxDepth = 3;
+        [ThreadStatic] private static int _depth;
+
+        internal static void Fill(Component owner)
+        {
+            if (_depth > MaxDepth) return;
+            _depth++;
+            try
+            {
+                foreach (var f in SerializedFields.Of(owner.GetType()))
+                {
+                    if (f.DeclaringType.Assembly == typeof(Object).Assembly && !f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
+                    if (f.GetValue(owner) != null) continue;
+                    var value = Make(f.FieldType, f.Name, owner, 0);
+                    if (value != null) f.SetValue(owner, value);
+                }
+            }
+            finally
+            {
+                _depth--;
+            }
+        }
+
+        // Strings, collections and [Serializable] values (used for ScriptableObjects and nested values too).
+        internal static void FillData(object target, int level)
+        {
+            if (level > 4) return;
+            foreach (var f in SerializedFields.Of(target.GetType()))
+            {
+                if (f.GetValue(target) != null) continue;
+                var t = f.FieldType;
+                if (typeof(Object).IsAssignableFrom(t)) continue;
+                var value = Make(t, f.Name, null, level + 1);
+                if (value != null) f.SetValue(target, value);
+            }
+        }
+
+        private static object Make(Type t, string fieldName, Component owner, int level)
+        {
+            if (t == typeof(string)) return "";
+            if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+            if (SerializedFields.IsList(t)) return Activator.CreateInstance(t);
+            if (typeof(Object).IsAssignableFrom(t)) return owner == null ? null : MakeObject(t, fieldName, owner);
+            if (SerializedFields.IsSerializableClass(t) && level < 4)
+            {
+                try
+                {
+                    var value = Activator.CreateInstance(t, true);
+                    FillData(value, level + 1);
+                    return value;
+                }
+                catch (TargetInvocationException)
+                {
+                    return null;
+                }
+            }
+            return null;
+        }
+
+        internal static GameObject BlankChild(string name, Transform parent)
+        {
+            var go = new GameObject(name, false);
+            if (parent != null) go.transform.SetParentRaw(parent);
+            go.SetActive(true);
+            return go;
+        }
+
+        private static object MakeObject(Type t, string fieldName, Component owner)
+        {
+            if (t.IsAbstract || t.IsInterface || t == typeof(Object)) return null;
+            if (t == typeof(GameObject)) return BlankChild(fieldName, owner.transform);
+            if (typeof(Component).IsAssignableFrom(t))
+            {
+                var go = new GameObject(fieldName, false);
+                go.transform.SetParentRaw(owner.transform);
+                var c = typeof(Transform).IsAssignableFrom(t) ? go.transform : go.AddComponentCore(t, true);
+                go.SetActive(true);
+                return c;
+            }
+            return NewAsset(t);
+        }
+
+        // A blank asset: ScriptableObjects through CreateInstance, others through a parameterless constructor.
+        internal static Object NewAsset(Type t)
+        {
+            if (t.IsAbstract || t.IsInterface) return null;
+            if (typeof(ScriptableObject).IsAssignableFrom(t)) return ScriptableObject.CreateInstance(t);
+            if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
+            try
+            {
+                return (Object)Activator.CreateInstance(t, true);
+            }
+            catch (TargetInvocationException)
+            {
+                return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for UnityEngine.RaycastHit: a plain stand-in written from this program's callers.
+namespace UnityEngine
+{
+    public struct RaycastHit
+    {
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Collider collider { get; set; }
+        public Vector2 textureCoord { get; set; }
+        public int triangleIndex { get; set; }
+        public Transform transform { get { return collider != null ? collider.transform : null; } }
+        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
+    }
+}

@@ -1,0 +1,78 @@
+// Stand-in for UnityEngine.Resources: a plain stand-in written from this program's callers.
+// Assets come from files under <UNITY_STANDIN_DATA>/Resources (any extension; text/bytes become
+// TextAssets) or from objects a host registered with Register. Nothing found gives null, as in Unity.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class ResourceRequest : AsyncOperation
+    {
+        public Object asset { get; internal set; }
+        internal void Finish(Object value) { asset = value; SetDone(); }
+    }
+
+    public static class Resources
+    {
+        private static readonly Dictionary<string, Object> Registered = new Dictionary<string, Object>();
+
+        public static string Folder { get { return Path.Combine(Path.GetDirectoryName(Application.dataPath), "Resources"); } }
+
+        // The stand-in's own hook: makes an object loadable under a path.
+        public static void Register(string path, Object asset) { lock (Registered) Registered[path] = asset; }
+
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
+
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            lock (Registered)
+            {
+                if (Registered.TryGetValue(path, out var o) && o != null && systemTypeInstance.IsInstanceOfType(o)) return o;
+            }
+            if (!typeof(TextAsset).IsAssignableFrom(systemTypeInstance) && systemTypeInstance != typeof(Object)) return null;
+            var file = FindFile(path);
+            return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
+        }
+
+        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+
+        private static string FindFile(string path)
+        {
+            var full = Path.Combine(Folder, path.Replace('/', Path.DirectorySeparatorChar));
+            var dir = Path.GetDirectoryName(full);
+            if (!Directory.Exists(dir)) return null;
+            var name = Path.GetFileName(full);
+            return Directory.GetFiles(dir).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name && !f.EndsWith(".meta"));
+        }
+
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            lock (Registered)
+            {
+                return Registered.Where(kv => (kv.Key == path || kv.Key.StartsWith(path.TrimEnd('/') + "/")) && kv.Value is T).Select(kv => (T)kv.Value).ToArray();
+            }
+        }
+
+        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
+
+        public static ResourceRequest LoadAsync(string path, Type type)
+        {
+            var request = new ResourceRequest();
+            request.Finish(Load(path, type));
+            return request;
+        }
+
+        public static void UnloadAsset(Object assetToUnload) { }
+
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            var op = new AsyncOperation();
+            GC.Collect();
+            op.SetDone();
+            return op;
+        }
+    }
+}

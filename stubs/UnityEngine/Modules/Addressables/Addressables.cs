@@ -1,0 +1,260 @@
+// Stand-in for UnityEngine.AddressableAssets.Addressables: a plain stand-in written from this program's
+// callers. There is no content catalog here: a catalog file that exists loads as a locator with no keys,
+// so every key is unknown, and a load of an unknown key fails as Addressables' does (Status Failed with an
+// InvalidKeyException). Locations are found only in locators that callers add. Results arrive on the
+// main thread on the next frame.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine.AddressableAssets.ResourceLocators;
+using UnityEngine.ResourceManagement;
+using UnityEngine.ResourceManagement.AsyncOperations;
+using UnityEngine.ResourceManagement.ResourceLocations;
+using UnityEngine.ResourceManagement.ResourceProviders;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine.AddressableAssets
+{
+    public static class Addressables
+    {
+        public enum MergeMode { None = 0, UseFirst = 0, Union = 1, Intersection = 2 }
+
+        private static readonly List<IResourceLocator> Locators = new List<IResourceLocator>();
+        private static bool _initialized;
+
+        public static ResourceManager ResourceManager { get; } = new ResourceManager();
+        public static IEnumerable<IResourceLocator> ResourceLocators { get { return Locators.ToArray(); } }
+        public static string RuntimePath { get { return Path.Combine(Application.streamingAssetsPath, "aa"); } }
+        public static string BuildPath { get { return RuntimePath; } }
+        public static string PlayerBuildDataPath { get { return RuntimePath; } }
+
+        public static Func<IResourceLocation, string> InternalIdTransformFunc
+        {
+            get { return ResourceManager.InternalIdTransformFunc; }
+            set { ResourceManager.InternalIdTransformFunc = value; }
+        }
+
+        public static Action<Networking.UnityWebRequest> WebRequestOverride
+        {
+            get { return ResourceManager.WebRequestOverride; }
+            set { ResourceManager.WebRequestOverride = value; }
+        }
+
+        private static AsyncOperationHandle<T> Done<T>(string name, T result, Exception error = null, bool autoRelease = false)
+        {
+            return new AsyncOperationHandle<T>(ResourceOperation.Finish(name, result, error, autoRelease));
+        }
+
+        public static AsyncOperationHandle<IResourceLocator> InitializeAsync() { return InitializeAsync(false); }
+
+        public static AsyncOperationHandle<IResourceLocator> InitializeAsync(bool autoReleaseHandle)
+        {
+            _initialized = true;
+            return Done<IResourceLocator>("InitializationOperation", Locators.FirstOrDefault(), null, autoReleaseHandle);
+        }
+
+        public static AsyncOperationHandle<IResourceLocator> LoadContentCatalogAsync(string catalogPath, string providerSuffix = null)
+        {
+            return LoadContentCatalogAsync(catalogPath, false, providerSuffix);
+        }
+
+        // A catalog that can be read becomes a locator (with no keys: no content exists here); a missing
+        // one fails the operation.
+        public static AsyncOperationHandle<IResourceLocator> LoadContentCatalogAsync(string catalogPath, bool autoReleaseHandle, string providerSuffix = null)
+        {
+            _initialized = true;
+            var path = catalogPath;
+            if (path != null && path.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) path = new Uri(path).LocalPath;
+            if (string.IsNullOrEmpty(path) || !File.Exists(path))
+            {
+                var error = new Exception($"Unable to load ContentCatalogData from location {catalogPath}");
+                return Done<IResourceLocator>("ContentCatalogProvider", null, error, autoReleaseHandle);
+            }
+            var locator = new ResourceLocationMap(catalogPath + (providerSuffix ?? ""));
+            RemoveResourceLocator(Locators.FirstOrDefault(l => l.LocatorId == locator.LocatorId));
+            Locators.Add(locator);
+            return Done<IResourceLocator>("ContentCatalogProvider", locator, null, autoReleaseHandle);
+        }
+
+        public static void AddResourceLocator(IResourceLocator locator, string localCatalogHash = null, IResourceLocation remoteCatalogLocation = null)
+        {
+            if (locator != null) Locators.Add(locator);
+        }
+
+        public static void RemoveResourceLocator(IResourceLocator locator)
+        {
+            if (locator != null) Locators.Remove(locator);
+        }
+
+        public static void ClearResourceLocators() { Locators.Clear(); }
+
+        private static IEnumerable<object> Keys(object key)
+        {
+            if (key is string || !(key is IEnumerable list)) return new[] { key };
+            return list.Cast<object>();
+        }
+
+        private static bool TryLocate(object key, Type type, MergeMode mode, out IList<IResourceLocation> found)
+        {
+            found = null;
+            IEnumerable<IResourceLocation> result = null;
+            foreach (var k in Keys(key))
+            {
+                var forKey = new List<IResourceLocation>();
+                foreach (var locator in Locators)
+                {
+                    if (locator.Locate(k is IResourceLocation l ? l.PrimaryKey : k, type, out var locs)) forKey.AddRange(locs);
+                }
+                if (k is IResourceLocation location) forKey = new List<IResourceLocation> { location };
+                if (result == null) result = forKey;
+                else if (mode == MergeMode.Intersection) result = result.Intersect(forKey);
+                else if (mode == MergeMode.Union) result = result.Union(forKey);
+                if (forKey.Count > 0 && mode == MergeMode.UseFirst) break;
+            }
+            found = result?.Distinct().ToList() ?? new List<IResourceLocation>();
+            return found.Count > 0;
+        }
+
+        public static AsyncOperationHandle<IList<IResourceLocation>> LoadResourceLocationsAsync(object key, Type type = null)
+        {
+            TryLocate(key, type, MergeMode.Union, out var found);
+            return Done("LoadResourceLocationsAsync", found);
+        }
+
+        public static AsyncOperationHandle<IList<IResourceLocation>> LoadResourceLocationsAsync(IEnumerable keys, MergeMode mode, Type type = null)
+        {
+            TryLocate(keys, type, mode, out var found);
+            return Done("LoadResourceLocationsAsync", found);
+        }
+
+        // No provider exists to read a located asset, so a known key fails too, with the reason.
+        private static Exception LoadError(object key, Type type)
+        {
+            if (!TryLocate(key, type, MergeMode.Union, out var found)) return new InvalidKeyException(key, type);
+            return new Exception($"Unable to load asset of type {type} from location {found[0].InternalId}: no provider can read it");
+        }
+
+        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
+        {
+            return Done<TObject>($"LoadAssetAsync({key})", default, LoadError(key, typeof(TObject)));
+        }
+
+        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(IResourceLocation location) { return LoadAssetAsync<TObject>((object)location); }
+
+        public static AsyncOperationHandle<IList<TObject>> LoadAssetsAsync<TObject>(object key, Action<TObject> callback)
+        {
+            return Done<IList<TObject>>($"LoadAssetsAsync({key})", null, LoadError(key, typeof(TObject)));
+        }
+
+        public static AsyncOperationHandle<IList<TObject>> LoadAssetsAsync<TObject>(IEnumerable keys, Action<TObject> callback, MergeMode mode)
+        {
+            return Done<IList<TObject>>("LoadAssetsAsync", null, LoadError(keys, typeof(TObject)));
+        }
+
+        public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Transform parent = null, bool instantiateInWorldSpace = false, bool trackHandle = true)
+        {
+            return Done<GameObject>($"InstantiateAsync({key})", null, LoadError(key, typeof(GameObject)));
+        }
+
+        public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Vector3 position, Quaternion rotation, Transform parent = null, bool trackHandle = true)
+        {
+            return InstantiateAsync(key, parent, true, trackHandle);
+        }
+
+        public static AsyncOperationHandle<GameObject> InstantiateAsync(IResourceLocation location, Transform parent = null, bool instantiateInWorldSpace = false, bool trackHandle = true)
+        {
+            return InstantiateAsync((object)location, parent, instantiateInWorldSpace, trackHandle);
+        }
+
+        public static AsyncOperationHandle<SceneInstance> LoadSceneAsync(object key, LoadSceneMode loadMode = LoadSceneMode.Single, bool activateOnLoad = true, int priority = 100)
+        {
+            return Done<SceneInstance>($"LoadSceneAsync({key})", default, LoadError(key, typeof(SceneInstance)));
+        }
+
+        public static AsyncOperationHandle<SceneInstance> LoadSceneAsync(object key, LoadSceneParameters loadSceneParameters, bool activateOnLoad = true, int priority = 100)
+        {
+            return LoadSceneAsync(key, loadSceneParameters.loadSceneMode, activateOnLoad, priority);
+        }
+
+        public static AsyncOperationHandle<SceneInstance> UnloadSceneAsync(SceneInstance scene, bool autoReleaseHandle = true)
+        {
+            var error = scene.Scene.IsValid() ? null : new Exception("Addressables.UnloadSceneAsync() - Cannot unload a scene that was not loaded through Addressables");
+            return Done("UnloadSceneAsync", scene, error, autoReleaseHandle);
+        }
+
+        public static AsyncOperationHandle<SceneInstance> UnloadSceneAsync(AsyncOperationHandle<SceneInstance> handle, bool autoReleaseHandle = true)
+        {
+            return UnloadSceneAsync(handle.IsValid() ? handle.Result : default, autoReleaseHandle);
+        }
+
+        public static AsyncOperationHandle<long> GetDownloadSizeAsync(object key)
+        {
+            if (!TryLocate(key, typeof(object), MergeMode.Union, out _)) return Done<long>("GetDownloadSizeAsync", -1, new InvalidKeyException(key));
+            return Done<long>("GetDownloadSizeAsync", 0);
+        }
+
+        public static AsyncOperationHandle<long> GetDownloadSizeAsync(IEnumerable keys) { return GetDownloadSizeAsync((object)keys); }
+
+        public static AsyncOperationHandle DownloadDependenciesAsync(object key, bool autoReleaseHandle = false)
+        {
+            return Done<object>($"DownloadDependenciesAsync({key})", null, LoadError(key, typeof(object)), autoReleaseHandle);
+        }
+
+        public static AsyncOperationHandle DownloadDependenciesAsync(IEnumerable keys, MergeMode mode, bool autoReleaseHandle = false)
+        {
+            return Done<object>("DownloadDependenciesAsync", null, LoadError(keys, typeof(object)), autoReleaseHandle);
+        }
+
+        public static AsyncOperationHandle<bool> ClearDependencyCacheAsync(object key, bool autoReleaseHandle = true)
+        {
+            return Done("ClearDependencyCacheAsync", Caching.ClearCache(), null, autoReleaseHandle);
+        }
+
+        public static AsyncOperationHandle<List<string>> CheckForCatalogUpdates(bool autoReleaseHandle = true)
+        {
+            return Done("CheckForCatalogUpdates", new List<string>(), null, autoReleaseHandle);
+        }
+
+        public static AsyncOperationHandle<List<IResourceLocator>> UpdateCatalogs(IEnumerable<string> catalogs = null, bool autoReleaseHandle = true)
+        {
+            return Done("UpdateCatalogs", new List<IResourceLocator>(), null, autoReleaseHandle);
+        }
+
+        public static void Release<TObject>(TObject obj)
+        {
+            Debug.LogError("Addressables.Release was called on an object that Addressables was not previously aware of.  Thus nothing is being released");
+        }
+
+        public static void Release(AsyncOperationHandle handle) { ReleaseHandle(handle); }
+        public static void Release<TObject>(AsyncOperationHandle<TObject> handle) { ReleaseHandle(handle); }
+
+        public static bool ReleaseInstance(GameObject instance) { return false; }
+
+        public static bool ReleaseInstance(AsyncOperationHandle handle)
+        {
+            ReleaseHandle(handle);
+            return true;
+        }
+
+        public static bool ReleaseInstance(AsyncOperationHandle<GameObject> handle)
+        {
+            ReleaseHandle(handle);
+            return true;
+        }
+
+        private static void ReleaseHandle(AsyncOperationHandle handle)
+        {
+            if (!handle.IsValid())
+            {
+                Debug.LogError("Attempting to release an invalid operation handle");
+                return;
+            }
+            if (handle.Operation.Result is GameObject instance && instance) Object.Destroy(instance);
+            handle.Operation.Release();
+        }
+
+        internal static bool Initialized { get { return _initialized; } }
+    }
+}

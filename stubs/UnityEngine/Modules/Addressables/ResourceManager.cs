@@ -1,0 +1,21 @@
+// Stand-in for UnityEngine.ResourceManagement.ResourceManager: a plain stand-in written from this program's
+// callers. Holds the hooks callers set; no provider exists here.
+using System;
+using UnityEngine.Networking;
+using UnityEngine.ResourceManagement.ResourceLocations;
+
+namespace UnityEngine.ResourceManagement
+{
+    public class ResourceManager : IDisposable
+    {
+        public Action<UnityWebRequest> WebRequestOverride { get; set; }
+        public Func<IResourceLocation, string> InternalIdTransformFunc { get; set; }
+
+        public string TransformInternalId(IResourceLocation location)
+        {
+            return InternalIdTransformFunc == null ? location?.InternalId : InternalIdTransformFunc(location);
+        }
+
+        public void Dispose() { }
+    }
+}

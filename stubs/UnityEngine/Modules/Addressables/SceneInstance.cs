@@ -1,0 +1,24 @@
+// Stand-in for UnityEngine.ResourceManagement.ResourceProviders.SceneInstance and IAssetBundleResource:
+// plain stand-ins written from this program's callers.
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine.ResourceManagement.ResourceProviders
+{
+    public struct SceneInstance
+    {
+        internal AsyncOperation Operation;
+
+        public Scene Scene { get; internal set; }
+
+        public AsyncOperation ActivateAsync()
+        {
+            if (Operation != null) Operation.allowSceneActivation = true;
+            return Operation;
+        }
+    }
+
+    // The resource type of asset bundle locations; no bundle is ever loaded here.
+    public interface IAssetBundleResource
+    {
+    }
+}

@@ -1,0 +1,234 @@
+// Stand-in for UnityEngine.Animator and its small types (AnimatorStateInfo, AnimatorCullingMode,
+// AnimatorUpdateMode, AnimatorControllerParameter(Type)): plain stand-ins written from this program's
+// callers. No animation is evaluated here. Parameters keep their values (a trigger stays set until reset),
+// layers are known by name as they are asked for (the base layer is 0), and each layer's current state is
+// the last one played; its normalized time advances on the simulated clock over the length of the
+// controller's clip of that name, or one second when there is none.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
+
+    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2, Fixed = 1 }
+
+    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+
+    public class AnimatorControllerParameter
+    {
+        public string name { get; set; }
+        public int nameHash { get { return Animator.StringToHash(name); } }
+        public AnimatorControllerParameterType type { get; set; }
+        public float defaultFloat { get; set; }
+        public int defaultInt { get; set; }
+        public bool defaultBool { get; set; }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal string Name;
+        internal string LayerName;
+
+        public int fullPathHash { get { return Animator.StringToHash(LayerName + "." + Name); } }
+        public int shortNameHash { get { return Animator.StringToHash(Name); } }
+        public int nameHash { get { return fullPathHash; } }
+        public float normalizedTime { get; internal set; }
+        public float length { get; internal set; }
+        public float speed { get; internal set; }
+        public float speedMultiplier { get { return 1f; } }
+        public int tagHash { get { return 0; } }
+        public bool loop { get; internal set; }
+
+        public bool IsName(string name) { return name == Name || name == LayerName + "." + Name; }
+        public bool IsTag(string tag) { return false; }
+    }
+
+    public class Animator : Behaviour
+    {
+        private sealed class Parameter
+        {
+            public string Name;
+            public AnimatorControllerParameterType Type;
+            public float Value;
+        }
+
+        private sealed class Layer
+        {
+            public string Name;
+            public float Weight;
+            public string State;
+            public double StartedAt;
+            public float StartNormalized;
+        }
+
+        private readonly Dictionary<int, Parameter> _parameters = new Dictionary<int, Parameter>();
+        private readonly List<Layer> _layers = new List<Layer> { new Layer { Name = "Base Layer", Weight = 1f, State = "" } };
+
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public Avatar avatar { get; set; } = new Avatar();
+        public float speed { get; set; } = 1f;
+        public bool applyRootMotion { get; set; }
+        public AnimatorCullingMode cullingMode { get; set; }
+        public AnimatorUpdateMode updateMode { get; set; }
+        public bool keepAnimatorStateOnDisable { get; set; }
+        public bool isHuman { get { return avatar != null && avatar.isHuman; } }
+        public bool isInitialized { get { return runtimeAnimatorController != null; } }
+        public bool hasBoundPlayables { get { return runtimeAnimatorController != null; } }
+        public int layerCount { get { return _layers.Count; } }
+        public int parameterCount { get { return _parameters.Count; } }
+
+        public AnimatorControllerParameter[] parameters
+        {
+            get { return _parameters.Values.Select(p => new AnimatorControllerParameter { name = p.Name, type = p.Type, defaultFloat = p.Value, defaultInt = (int)p.Value, defaultBool = p.Value != 0f }).ToArray(); }
+        }
+
+        // CRC-32 of the name, as Unity hashes state and parameter names.
+        public static int StringToHash(string name)
+        {
+            uint crc = 0xFFFFFFFF;
+            foreach (var b in System.Text.Encoding.UTF8.GetBytes(name ?? ""))
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
+            }
+            return (int)~crc;
+        }
+
+        private Parameter Param(int id, string name, AnimatorControllerParameterType type)
+        {
+            if (!_parameters.TryGetValue(id, out var p)) _parameters[id] = p = new Parameter { Name = name ?? id.ToString(), Type = type };
+            return p;
+        }
+
+        private float Read(int id) { return _parameters.TryGetValue(id, out var p) ? p.Value : 0f; }
+
+        public void SetFloat(string name, float value) { Param(StringToHash(name), name, AnimatorControllerParameterType.Float).Value = value; }
+        public void SetFloat(int id, float value) { Param(id, null, AnimatorControllerParameterType.Float).Value = value; }
+        public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(name, value); }
+        public void SetFloat(int id, float value, float dampTime, float deltaTime) { SetFloat(id, value); }
+        public float GetFloat(string name) { return Read(StringToHash(name)); }
+        public float GetFloat(int id) { return Read(id); }
+        public void SetInteger(string name, int value) { Param(StringToHash(name), name, AnimatorControllerParameterType.Int).Value = value; }
+        public void SetInteger(int id, int value) { Param(id, null, AnimatorControllerParameterType.Int).Value = value; }
+        public int GetInteger(string name) { return (int)Read(StringToHash(name)); }
+        public int GetInteger(int id) { return (int)Read(id); }
+        public void SetBool(string name, bool value) { Param(StringToHash(name), name, AnimatorControllerParameterType.Bool).Value = value ? 1f : 0f; }
+        public void SetBool(int id, bool value) { Param(id, null, AnimatorControllerParameterType.Bool).Value = value ? 1f : 0f; }
+        public bool GetBool(string name) { return Read(StringToHash(name)) != 0f; }
+        public bool GetBool(int id) { return Read(id) != 0f; }
+        public void SetTrigger(string name) { Param(StringToHash(name), name, AnimatorControllerParameterType.Trigger).Value = 1f; }
+        public void SetTrigger(int id) { Param(id, null, AnimatorControllerParameterType.Trigger).Value = 1f; }
+        public void ResetTrigger(string name) { Param(StringToHash(name), name, AnimatorControllerParameterType.Trigger).Value = 0f; }
+        public void ResetTrigger(int id) { Param(id, null, AnimatorControllerParameterType.Trigger).Value = 0f; }
+
+        public int GetLayerIndex(string layerName)
+        {
+            if (string.IsNullOrEmpty(layerName)) return -1;
+            int index = _layers.FindIndex(l => l.Name == layerName);
+            if (index >= 0) return index;
+            _layers.Add(new Layer { Name = layerName, Weight = 0f, State = "" });
+            return _layers.Count - 1;
+        }
+
+        public string GetLayerName(int layerIndex) { return LayerAt(layerIndex).Name; }
+        public float GetLayerWeight(int layerIndex) { return LayerAt(layerIndex).Weight; }
+        public void SetLayerWeight(int layerIndex, float weight) { LayerAt(layerIndex).Weight = weight; }
+
+        private Layer LayerAt(int layerIndex)
+        {
+            if (layerIndex < 0 || layerIndex >= _layers.Count) throw new IndexOutOfRangeException("Invalid Layer Index '" + layerIndex + "'");
+            return _layers[layerIndex];
+        }
+
+        public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
+        public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
+
+        public void Play(string stateName, int layer, float normalizedTime)
+        {
+            var target = LayerAt(layer < 0 ? 0 : layer);
+            if (target.State == stateName && float.IsNegativeInfinity(normalizedTime)) return;
+            target.State = stateName ?? "";
+            target.StartedAt = Time.timeAsDouble;
+            target.StartNormalized = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
+        }
+
+        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity)
+        {
+            Play(stateName, layer, float.IsNegativeInfinity(fixedTime) ? fixedTime : fixedTime / Math.Max(0.0001f, ClipLength(stateName)));
+        }
+
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
+        {
+            Play(stateName, layer, normalizedTimeOffset);
+        }
+
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f)
+        {
+            PlayInFixedTime(stateName, layer, fixedTimeOffset);
+        }
+
+        public bool HasState(int layerIndex, int stateID)
+        {
+            return runtimeAnimatorController != null && runtimeAnimatorController.animationClips.Any(c => StringToHash(c.name) == stateID);
+        }
+
+        private float ClipLength(string state)
+        {
+            var clip = runtimeAnimatorController?.animationClips.FirstOrDefault(c => c.name == state);
+            return clip != null ? clip.length : 1f;
+        }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            var layer = LayerAt(layerIndex);
+            float length = ClipLength(layer.State);
+            float elapsed = (float)(Time.timeAsDouble - layer.StartedAt) * speed;
+            return new AnimatorStateInfo
+            {
+                Name = layer.State,
+                LayerName = layer.Name,
+                length = length,
+                speed = speed,
+                normalizedTime = layer.StartNormalized + (length > 0f ? elapsed / length : 0f),
+                loop = runtimeAnimatorController?.animationClips.FirstOrDefault(c => c.name == layer.State)?.isLooping ?? false,
+            };
+        }
+
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
+        {
+            var layer = LayerAt(layerIndex);
+            return new AnimatorStateInfo { Name = "", LayerName = layer.Name };
+        }
+
+        public bool IsInTransition(int layerIndex)
+        {
+            LayerAt(layerIndex);
+            return false;
+        }
+
+        public Transform GetBoneTransform(HumanBodyBones humanBoneId) { return null; }
+
+        public void Rebind()
+        {
+            foreach (var l in _layers)
+            {
+                l.State = "";
+                l.StartedAt = Time.timeAsDouble;
+                l.StartNormalized = 0f;
+            }
+        }
+
+        public void Update(float deltaTime) { }
+        public void WriteDefaultValues() { }
+    }
+
+    public enum HumanBodyBones
+    {
+        Hips = 0, LeftUpperLeg = 1, RightUpperLeg = 2, LeftLowerLeg = 3, RightLowerLeg = 4, LeftFoot = 5, RightFoot = 6,
+        Spine = 7, Chest = 8, Neck = 9, Head = 10, LeftShoulder = 11, RightShoulder = 12, LeftUpperArm = 13,
+        RightUpperArm = 14, LeftLowerArm = 15, RightLowerArm = 16, LeftHand = 17, RightHand = 18, LeftToes = 19,
+        RightToes = 20, LeftEye = 21, RightEye = 22, Jaw = 23, UpperChest = 54, LastBone = 55
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for UnityEngine.AudioListener: a plain stand-in written from this program's callers. Keeps the
+// global volume and pause; no sound is heard here, so the output read back is silence.
+using System;
+
+namespace UnityEngine
+{
+    public sealed class AudioListener : Behaviour
+    {
+        public static float volume { get; set; } = 1f;
+        public static bool pause { get; set; }
+
+        public static void GetOutputData(float[] samples, int channel) { Array.Clear(samples, 0, samples.Length); }
+        public static void GetSpectrumData(float[] samples, int channel, FFTWindow window) { Array.Clear(samples, 0, samples.Length); }
+    }
+}

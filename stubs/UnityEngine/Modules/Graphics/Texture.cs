@@ -1,0 +1,32 @@
+// Stand-in for UnityEngine.Texture: a plain stand-in written from this program's callers. Nothing is
+// drawn here; a texture keeps its size and settings.
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+    public class Texture : Object
+    {
+        private int _width, _height;
+
+        public virtual int width { get { return _width; } set { _width = value; } }
+        public virtual int height { get { return _height; } set { _height = value; } }
+        public virtual TextureDimension dimension { get; set; } = TextureDimension.Tex2D;
+        public virtual bool isReadable { get { return true; } }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
+        public int anisoLevel { get; set; } = 1;
+        public float mipMapBias { get; set; }
+        public int mipmapCount { get; protected set; } = 1;
+        public uint updateCount { get; protected set; }
+        public Vector2 texelSize { get { return new Vector2(width > 0 ? 1f / width : 0f, height > 0 ? 1f / height : 0f); } }
+        public Experimental.Rendering.GraphicsFormat graphicsFormat { get; protected set; } = Experimental.Rendering.GraphicsFormat.R8G8B8A8_UNorm;
+
+        public void IncrementUpdateCount() { updateCount++; }
+
+        internal void SetSize(int w, int h)
+        {
+            _width = w;
+            _height = h;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for UnityEngine.Networking.CertificateHandler: a plain stand-in written from this program's callers.
+using System;
+
+namespace UnityEngine.Networking
+{
+    public class CertificateHandler : IDisposable
+    {
+        protected virtual bool ValidateCertificate(byte[] certificateData) { return false; }
+
+        public void Dispose() { }
+    }
+}
