@@ -24,6 +24,14 @@ namespace Core
 
             [JsonProperty(PropertyName = "ConstantValue", Required = Required.Always)]
             public readonly IImmutComplexActionParameterConstantValue ConstantValue = ConstantValue;
+
+            [JsonConverter(typeof(JsonSubTypes.JsonSubtypes), "ConstantType")]
+            [JsonSubTypes.JsonSubtypes.KnownSubType(typeof(ImmutComplexActionParameterConstantValueNumber), "Number")]
+            [JsonSubTypes.JsonSubtypes.KnownSubType(typeof(ImmutComplexActionParameterConstantValueUnitNumber), "UnitNumber")]
+            [JsonSubTypes.JsonSubtypes.KnownSubType(typeof(ImmutComplexActionParameterConstantValueSelection), "Selection")]
+            public interface IImmutComplexActionParameterConstantValue
+            {
+            }
             public string GetId()
             {
                 // The id comes only from the binding, so two constants bound to the same action

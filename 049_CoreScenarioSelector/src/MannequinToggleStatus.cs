@@ -4,7 +4,6 @@ using Zenject;
 using Core.Bluetooth;
 using Core.Bluetooth.Common;
 using Core.Bluetooth.Configs;
-using Core.BooksLog;
 using Core.Common;
 using Core.Loading;
 using Core.Signals;

@@ -1,7 +1,5 @@
 using System.Collections;
 using Core.Books;
-using Core.Books.Repository;
-using Core.BooksLog;
 using Core.Common;
 using Core.HomeScreen;
 using Core.Loading;
@@ -17,7 +15,6 @@ using Supyrb;
 using UnityEngine;
 using Zenject;
 using Zenject.BDD;
-using static Core.BooksLog.BooksLogData;
 using static Core.Common.Extensions;
 
 namespace Core.ScenarioSelector

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Threading;
-using ApiFiles;
 
 namespace Core.Books
 {

@@ -1,6 +1,5 @@
 using Core.Api.Files.Download;
 using Core.Books;
-using Core.Books.TTS;
 using Core.Loading;
 using Core.Signals;
 using Cysharp.Threading.Tasks;

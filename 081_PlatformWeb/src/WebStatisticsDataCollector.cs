@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using Core.Books;
-using Core.Books.V2.Cases;
-using Core.Books.V2.Cases.Course;
 using Core.Common;
 using Core.Statistics;
 using Cysharp.Threading.Tasks;

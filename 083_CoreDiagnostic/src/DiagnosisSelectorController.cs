@@ -8,16 +8,10 @@ using Core.Diagnostic.Actions;
 using Core.Diagnostic.Data.CheckTable;
 using Core.Diagnostic.ScenarioUI.Components.ExtendedDiseaseWindow;
 using Core.Loading;
-using Core.Statistics.Events;
-using Core.Statistics.Events.Attempt;
-using Core.Statistics.Events.Result;
-using Core.Statistics.Events.Result.Diagnosis;
-using Core.Statistics.Events.Staging;
 using JetBrains.Annotations;
 using ModestTree;
 using UnityEngine;
 using Zenject;
-using Core.Statistics.Events.Result.Diagnosis.Items;
 
 namespace Core.Diagnostic
 {

@@ -78,7 +78,7 @@ namespace Pulse
             }
             // A wrapper such as {"ScalarPressure": {"Value": 90, "Unit": "mmHg"}}
             var props = obj.Properties().ToList();
-            return props.Count == 1 && props[0].Value is JObject && TryScalar(props[0].Value, out value, out unit);
+            return props.Count == 1 && props[0].Name.StartsWith("Scalar") && props[0].Value is JObject && TryScalar(props[0].Value, out value, out unit);
         }
 
         /// <summary>The value the state holds for the request, in the request's unit; NaN when it holds none.</summary>

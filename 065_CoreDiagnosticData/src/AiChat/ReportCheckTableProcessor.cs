@@ -5,7 +5,6 @@ using System.Threading;
 using Core.ArtificialIntelligence;
 using Core.Blackout;
 using Core.Books;
-using Core.Books.OlympiadNs;
 using Core.Books.V2;
 using Core.Books.V2.Source;
 using Core.Common;

@@ -14,17 +14,13 @@ namespace UnityEngine
     }
 
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum SystemLanguage { Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hindi }
 
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
         public static event LogCallback logMessageReceived;
-        public static event LogCallback logMessageReceivedThreaded;
         public static event Action quitting;
-        public static event Func<bool> wantsToQuit;
-        public static event Action<bool> focusChanged;
 
         private static string Root
         {
@@ -67,8 +63,6 @@ namespace UnityEngine
         public static bool runInBackground { get; set; } = true;
         public static int targetFrameRate { get; set; } = -1;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
         public static string LastOpenedUrl { get; private set; }
 
         public static void SetPlatform(RuntimePlatform value) { platform = value; }
@@ -77,10 +71,6 @@ namespace UnityEngine
 
         public static void Quit(int exitCode)
         {
-            if (wantsToQuit != null)
-            {
-                foreach (Func<bool> f in wantsToQuit.GetInvocationList()) if (!f()) return;
-            }
             quitting?.Invoke();
             PlayerLoopRunner.RequestQuit();
         }
@@ -98,16 +88,12 @@ namespace UnityEngine
         public static void SetFocus(bool focused)
         {
             isFocused = focused;
-            focusChanged?.Invoke(focused);
             PlayerLoopRunner.BroadcastFocus(focused);
         }
 
         internal static void RaiseLog(string message, string stackTrace, LogType type)
         {
             logMessageReceived?.Invoke(message, stackTrace, type);
-            logMessageReceivedThreaded?.Invoke(message, stackTrace, type);
         }
     }
-
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
 }

@@ -45,24 +45,6 @@ namespace UnityEngine
 
         public Vector3 ClosestPoint(Vector3 position) { return bounds.ClosestPoint(position); }
         public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
-
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            hitInfo = default(RaycastHit);
-            if (!_enabled || !bounds.IntersectRay(ray, out float d) || d > maxDistance) return false;
-            var p = ray.GetPoint(d);
-            var c = bounds.center; var e = bounds.extents;
-            var rel = p - c;
-            var n = Vector3.zero;
-            float best = -1f;
-            for (int i = 0; i < 3; i++)
-            {
-                float v = e[i] > 0f ? Math.Abs(rel[i]) / e[i] : 0f;
-                if (v > best) { best = v; n = Vector3.zero; n[i] = Math.Sign(rel[i]); }
-            }
-            hitInfo = new RaycastHit { point = p, distance = d, normal = n, collider = this };
-            return true;
-        }
     }
 
     public class BoxCollider : Collider
@@ -124,8 +106,6 @@ namespace UnityEngine
         public void MovePosition(Vector3 p) { transform.position = p; }
         public void MoveRotation(Quaternion r) { transform.rotation = r; }
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { velocity += mode == ForceMode.VelocityChange ? force : force / Math.Max(mass, 1e-6f); }
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { angularVelocity += torque; }
         public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
-        public void WakeUp() { }
     }
 }

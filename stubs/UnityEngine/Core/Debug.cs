@@ -31,7 +31,6 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Write(LogType.Error, Text(message), null); }
         public static void LogError(object message, Object context) { LogError(message); }
-        public static void LogAssertion(object message) { Write(LogType.Assert, Text(message), null); }
         public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogFormat(Object context, string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
@@ -52,13 +51,11 @@ namespace UnityEngine
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, Text(message), null); }
         public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message, null); }
         public static void Assert(bool condition, object message, Object context) { Assert(condition, message); }
-        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) Write(LogType.Assert, string.Format(format, args), null); }
 
         // Nothing is drawn here.
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
         public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
-        public static void Break() { }
     }
 }

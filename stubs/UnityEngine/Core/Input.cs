@@ -26,11 +26,7 @@ namespace UnityEngine
         public static bool touchSupported { get; set; }
         public static bool multiTouchEnabled { get; set; } = true;
         public static bool simulateMouseWithTouches { get; set; } = true;
-        public static bool imeIsSelected { get { return false; } }
         public static string inputString { get; set; } = "";
-        public static string compositionString { get { return ""; } }
-        public static Vector2 compositionCursorPos { get; set; }
-        public static Vector3 acceleration { get; set; }
         public static Touch[] touches { get { return (Touch[])_touches.Clone(); } }
         public static int touchCount { get { return _touches.Length; } }
 
@@ -82,23 +78,6 @@ namespace UnityEngine
         {
             float v = GetAxis(axisName);
             return v > 0f ? 1f : v < 0f ? -1f : 0f;
-        }
-
-        public static bool anyKey
-        {
-            get { lock (Keys) foreach (var s in Keys.Values) if (Held(s)) return true; return false; }
-        }
-
-        public static bool anyKeyDown
-        {
-            get { lock (Keys) foreach (var s in Keys.Values) if (s.DownFrame == Time.frameCount) return true; return false; }
-        }
-
-        public static void ResetInputAxes()
-        {
-            lock (Axes) Axes.Clear();
-            lock (Keys) Keys.Clear();
-            lock (Buttons) Buttons.Clear();
         }
 
         private static KeyCode KeyFromName(string name)

@@ -65,8 +65,6 @@ namespace UnityEngine
             return request;
         }
 
-        public static void UnloadAsset(Object assetToUnload) { }
-
         public static AsyncOperation UnloadUnusedAssets()
         {
             var op = new AsyncOperation();

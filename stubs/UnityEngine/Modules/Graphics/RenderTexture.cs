@@ -6,6 +6,8 @@ namespace UnityEngine
 {
     public class RenderTexture : Texture
     {
+        private RenderTexture() : this(256, 256, 24) { }
+
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)

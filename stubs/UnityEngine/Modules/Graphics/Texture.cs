@@ -8,6 +8,8 @@ namespace UnityEngine
     {
         private int _width, _height;
 
+        protected Texture() { }
+
         public virtual int width { get { return _width; } set { _width = value; } }
         public virtual int height { get { return _height; } set { _height = value; } }
         public virtual TextureDimension dimension { get; set; } = TextureDimension.Tex2D;

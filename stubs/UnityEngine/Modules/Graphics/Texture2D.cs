@@ -14,6 +14,9 @@ namespace UnityEngine
         private byte[] _encoded;
         private bool _modified;
 
+        // A blank placeholder for a texture field no asset fills.
+        private Texture2D() : this(2, 2, TextureFormat.RGBA32, false) { }
+
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
 

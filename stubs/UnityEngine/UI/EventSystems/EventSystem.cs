@@ -12,7 +12,7 @@ namespace UnityEngine.EventSystems
         private static readonly List<EventSystem> Systems = new List<EventSystem>();
         private static bool _creating;
 
-        [SerializeField] private GameObject m_FirstSelected;
+        private GameObject m_FirstSelected;
         [SerializeField] private bool m_sendNavigationEvents = true;
         [SerializeField] private int m_DragThreshold = 10;
 

@@ -1,5 +1,4 @@
 using System;
-using Core.Books.Content;
 using Core.Books.V2;
 using Core.Common;
 using Core.Skin;

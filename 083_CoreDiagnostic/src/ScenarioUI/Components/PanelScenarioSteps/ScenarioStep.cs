@@ -1,5 +1,4 @@
 using Core.Books;
-using Core.Books.Speech;
 
 namespace Core.Diagnostic.ScenarioUI.Components.PanelScenarioSteps
 {

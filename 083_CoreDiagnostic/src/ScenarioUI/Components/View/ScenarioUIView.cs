@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Cysharp.Threading.Tasks;
-using Core.ApiFiles;
 using Core.ArtificialIntelligence;
 using Core.Blackout;
 using Core.CorrectnessIndicator;

@@ -373,6 +373,14 @@ namespace Core.Physiology.Internal.Models.Action
 
     public partial class ComplexActionParameterConstantModel : IComplexActionParameterModel
     {
+        [JsonConverter(typeof(JsonSubtypes), "ConstantType")]
+        [JsonSubtypes.KnownSubType(typeof(ComplexActionParameterConstantValueNumber), "Number")]
+        [JsonSubtypes.KnownSubType(typeof(ComplexActionParameterConstantValueUnitNumber), "UnitNumber")]
+        [JsonSubtypes.KnownSubType(typeof(ComplexActionParameterConstantValueSelection), "Selection")]
+        public interface IComplexActionParameterConstantValue
+        {
+        }
+
         public class ComplexActionParameterConstantValueNumber : IComplexActionParameterConstantValue
         {
             [JsonProperty("ConstantType")]

@@ -1,4 +1,6 @@
 using Core.Common;
+using System;
+using System.Collections.Generic;
 using Pulse.CDM;
 using Res = Core.Common.Res;
 

@@ -1,0 +1,14 @@
+using System;
+using Newtonsoft.Json;
+
+namespace Core.Common
+{
+    /// <summary>
+    /// How the desktop speech recognizers name a language.
+    /// </summary>
+    [Serializable]
+    public class DesktopSpeechRecognitionConfig
+    {
+        [JsonProperty("WhisperCode")] public string WhisperCode;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Core.Common
+{
+    public class SuccessCaseLoadStatus : ICaseLoadStatus
+    {
+        public override string ToString() => "Case loaded";
+    }
+}

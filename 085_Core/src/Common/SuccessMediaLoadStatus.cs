@@ -1,0 +1,7 @@
+namespace Core.Common
+{
+    public class SuccessMediaLoadStatus : IMediaLoadStatus
+    {
+        public override string ToString() => "Media loaded";
+    }
+}
