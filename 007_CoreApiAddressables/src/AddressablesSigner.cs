@@ -21,7 +21,7 @@ namespace Core.Api.Addressables
     public static class AddressablesSigner
     {
         public async static UniTask<Res<Dictionary<string, string>>> SignUrls(
-            Opt<ApiAccess> accessOpt,
+            this Opt<ApiAccess> accessOpt,
             List<string> keys, 
             CancellationToken cancellationToken)
         {

@@ -9,9 +9,9 @@ namespace Core
     {
         public enum SelectionUiDisplayMode
         {
-            Default,
-            Horizontal,
-            Vertical,
+            Dropdown,
+            HorizontalToggleGroup,
+            ToggleGroup,
         }
 
         /// <summary>

@@ -84,7 +84,7 @@ namespace Core.PF
             
             PlayerPrefs.SetString(LastLoggedInPlayfabIdPpKey, playfabId);
             PlayerPrefs.Save();
-            Signals.Get<PlayfabIdChangedSignal>().Dispatch(playfabId);
+            Supyrb.Signals.Get<PlayfabIdChangedSignal>().Dispatch(playfabId);
         }
 
         public static string GetLastLoggedInId() => PlayerPrefs.GetString(LastLoggedInPlayfabIdPpKey, string.Empty);

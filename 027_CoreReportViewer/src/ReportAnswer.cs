@@ -1,5 +1,4 @@
 using System;
-using Core.Authentication;
 using Core.Books;
 using Newtonsoft.Json;
 

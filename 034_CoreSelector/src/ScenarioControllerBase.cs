@@ -5,7 +5,6 @@ using Core.Books.V2;
 using Core.Common;
 using Core.Loading;
 using Core.Signals;
-using Core.Zenject_usage;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 

@@ -7,7 +7,6 @@ using Core.Preview;
 using Core.Prefetch;
 using Core.Signals;
 using Core.UI.RecyclingListView;
-using Core.Zenject_usage;
 using Cysharp.Threading.Tasks;
 
 namespace Core.Selector

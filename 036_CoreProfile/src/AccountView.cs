@@ -4,7 +4,6 @@ using Core.PF;
 using Core.Prefetch;
 using Core.Signals;
 using Core.UI;
-using Core.Util;
 using Cysharp.Threading.Tasks;
 using EmailValidation;
 using PlayFab;

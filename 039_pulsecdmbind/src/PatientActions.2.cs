@@ -9,7 +9,7 @@ namespace pulse.cdm.bind {
 
   #region Messages
   [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
-  public sealed partial class TensionPneumothoraxData : pb::IMessage<TensionPneumothoraxData> {
+  public sealed partial class TensionPneumothoraxData : pb::IMessage<TensionPneumothoraxData>, pb::IBufferMessage {
     /// <summary>
     /// The factory gives the shared parser a fresh instance for every parse, so parsed messages
     /// never share state.
@@ -296,7 +296,7 @@ namespace pulse.cdm.bind {
   }
 
   [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
-  public sealed partial class TubeThoracostomyData : pb::IMessage<TubeThoracostomyData> {
+  public sealed partial class TubeThoracostomyData : pb::IMessage<TubeThoracostomyData>, pb::IBufferMessage {
     private static readonly pb::MessageParser<TubeThoracostomyData> _parser = new pb::MessageParser<TubeThoracostomyData>(() => new TubeThoracostomyData());
     private pb::UnknownFieldSet _unknownFields;
 
@@ -522,7 +522,7 @@ namespace pulse.cdm.bind {
   }
 
   [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
-  public sealed partial class UrinateData : pb::IMessage<UrinateData> {
+  public sealed partial class UrinateData : pb::IMessage<UrinateData>, pb::IBufferMessage {
     private static readonly pb::MessageParser<UrinateData> _parser = new pb::MessageParser<UrinateData>(() => new UrinateData());
     private pb::UnknownFieldSet _unknownFields;
 

@@ -3,15 +3,10 @@ using UnityEngine;
 using Zenject;
 using Core.Bluetooth;
 using Core.Bluetooth.Common;
-using Core.Bluetooth.Configs;
 using Core.Common;
 using Core.Loading;
 using Core.Signals;
-using Core.Saving;
-using Statistics;
-using Core.Languages;
 using Supyrb;
-using Core.CasePlayer;
 
 namespace Core.ScenarioSelector
 {

@@ -1,20 +1,16 @@
 using System.Collections;
 using Core.Books;
 using Core.Common;
-using Core.HomeScreen;
 using Core.Loading;
 using Core.Selector;
-using Core.Selector.Controls;
 using Core.Signals;
 using Core.Statistics;
-using Core.Supervisor;
 using Core.UI;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using Supyrb;
 using UnityEngine;
 using Zenject;
-using Zenject.BDD;
 using static Core.Common.Extensions;
 
 namespace Core.ScenarioSelector

@@ -14,7 +14,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
-using static Core.Common.EditorPlayModeBootstrapper;
 using static Core.Common.Extensions;
 
 namespace Core.ScenarioSelector

@@ -21,9 +21,9 @@ namespace Core.FlashCards.Internal.RepetitionData
         /// Copies the stored repetition values once; they are readonly, so session results go only
         /// into Processed and Repeat.
         /// </summary>
-        public QuestionWrapper(FlashCardsQuestion flashCardsQuestion, FlashCardsRepetitionData.Repetition repetition)
+        public QuestionWrapper(FlashCardsQuestion q, FlashCardsRepetitionData.Repetition repetition)
         {
-            FlashCardsQuestion = flashCardsQuestion;
+            FlashCardsQuestion = q;
             Processed = false;
             Repeat = false;
             RepetitionFlawlessCounter = repetition.Flawless;

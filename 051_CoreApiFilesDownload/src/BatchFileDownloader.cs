@@ -18,7 +18,7 @@ namespace Core.Api.Files.Download
     {
         public delegate void FileDownloadedHandler(BatchFileDownloadConfig downloadedConfig);
         
-        public static async UniTask<Res> Download(List<BatchFileDownloadConfig> configs, FileDownloadedHandler fileDownloadedHandler = null,
+        public static async UniTask<Res> Download(List<BatchFileDownloadConfig> configs, FileDownloadedHandler onFileDownloaded = null,
             Action<float> onProgress = null, int timeoutSeconds = 60, CancellationToken cancellationToken = default)
         {
             if (configs.Count == 0)
@@ -42,7 +42,7 @@ namespace Core.Api.Files.Download
                 {
                     return DownloadFile(file, batchFileDownloadConfig =>
                         {
-                            fileDownloadedHandler?.Invoke(batchFileDownloadConfig);
+                            onFileDownloaded?.Invoke(batchFileDownloadConfig);
                             totalProgress++;
                             singleProgress = 0;
                             onProgress?.Invoke((totalProgress + singleProgress) / total);
@@ -83,14 +83,14 @@ namespace Core.Api.Files.Download
                     throw new WebException("Connection Error", WebExceptionStatus.ConnectFailure);
                 
                 if (request.result != UnityWebRequest.Result.Success)
-                    return $"[{nameof(BatchLoadResultItem)}] Failed to download file: {request.result}";
+                    return $"[{nameof(BatchFileLoadResultItem)}] Failed to download file: {request.result}";
 
                 DirectoryPath.CheckDirectory(Path.GetDirectoryName(config.LocalPath));
 
                 var saveAsTempRes = await config.SaveAsTemp(request.downloadHandler, cancellationToken);
                 if (saveAsTempRes.IsErr(out var err))
                 {
-                    return $"[{nameof(BatchLoadResultItem)}] Failed to save temp file: {err}";
+                    return $"[{nameof(BatchFileLoadResultItem)}] Failed to save temp file: {err}";
                 }
                 
                 await TryBackupFile(config, cancellationToken);
@@ -103,7 +103,7 @@ namespace Core.Api.Files.Download
 
                 if (moveAutoretryRes.IsErr(out var moveErr))
                 {
-                    return $"[{nameof(BatchLoadResultItem)}] Failed to save file: {moveErr}";
+                    return $"[{nameof(BatchFileLoadResultItem)}] Failed to save file: {moveErr}";
                 }
 
                 onDone(config);

@@ -60,8 +60,8 @@ namespace Core.Api.Files.Download
             List<FileUpdateConfig> updateConfigs,
             [CanBeNull] BatchFileDownloadConfigGenerator batchFileDownloadConfigGenerator,
             [CanBeNull] BatchFileDownloader.FileDownloadedHandler fileDownloadedHandler,
-            [CanBeNull] Action<float> progress,
-            CancellationToken cancellationToken)
+            [CanBeNull] Action<float> progress = null,
+            CancellationToken cancellationToken = default)
         {
             return await BatchFileDownloader.Download(
                 downloadInfo.Batch

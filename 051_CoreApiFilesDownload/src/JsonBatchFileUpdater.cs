@@ -9,7 +9,7 @@ using UnityEngine;
 namespace Core.Api.Files.Download {
     public static class JsonBatchFileUpdater {
         public static UniTask<Res> UpdateFiles(Opt<ApiAccess> access, List<JsonFileUpdateConfig> updateConfigs,
-            Action<float> progress, CancellationToken cancellationToken) => BatchFileUpdater.UpdateFiles(access,
+            Action<float> progress = null, CancellationToken cancellationToken = default) => BatchFileUpdater.UpdateFiles(access,
             updateConfigs.Select(c => (FileUpdateConfig)c).ToList(), JsonBatchFileDownloadConfigGenerator,
             JsonFileDownloadedHandler, progress, cancellationToken);
         

@@ -7,8 +7,8 @@ using UnityEngine;
 
 namespace Core.Api.Files.Download {
     public static class MediaBatchFileUpdater {
-        public static UniTask<Res> UpdateFiles(Opt<ApiAccess> access, List<FileUpdateConfig> updateConfigs,
-            Action<string> onFileLoaded, Action<float> progress, CancellationToken cancellationToken) =>
+        public static UniTask<Res> UpdateFiles(this Opt<ApiAccess> access, List<FileUpdateConfig> updateConfigs,
+            Action<string> onFileLoaded = null, Action<float> progress = null, CancellationToken cancellationToken = default) =>
             BatchFileUpdater.UpdateFiles(access, updateConfigs,
                 MediaBatchFileDownloadConfigGenerator, config => MediaFileDownloadedHandlerWithReporter(config, onFileLoaded),
                 progress, cancellationToken);

@@ -20,6 +20,12 @@ namespace Core.Books
 
         public static bool IsReady => _namesById != null;
 
+        /// <summary>Named keys, looked up under their names.</summary>
+        public static class Key
+        {
+            public const string Selector_FilterAll = nameof(Selector_FilterAll);
+        }
+
         /// <summary>
         /// Replaces the whole table and then notifies every subscriber, such as LocalizeTMP, to
         /// re-read its text.

@@ -29,8 +29,8 @@ using Object = UnityEngine.Object;
 
 namespace CoreNonVr.RensaVo
 {
-    using PF;
-    using PF.TitleData;
+    using Core.PF;
+    using Core.PF.TitleData;
     using Core.Api.Files;
     using Core.Api.Files.Download;
     using ModestTree;

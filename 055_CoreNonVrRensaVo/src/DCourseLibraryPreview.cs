@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Core.Books;
 using Core.Books.V2;
-using Core.Common.Scope;
 using Core.PF;
 using Core.Prefetch;
 using Core.Signals;

@@ -1,5 +1,4 @@
 using System.Linq;
-using CorrectnessIndicator.CorrectnessDisplayer;
 using Core.Books;
 using Core.Books.V2;
 using Core.Common;

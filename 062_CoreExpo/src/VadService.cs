@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using Core.Api.Websocket.Responses;
 using Core.UI.ChatAi;
 using Cysharp.Threading.Tasks;
 using Newtonsoft.Json;

@@ -397,5 +397,11 @@ namespace Core.SpeechKit
 		Assistant,
 		ParentOfPatient,
 		None,
+		// Speakers named only in the subtitles of the hint panel.
+		Mamma,
+		Sister,
+		Child,
+		Model,
+		Left,
 	}
 }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Core.Books.V2;
-using Core.Books.V2.Icd10;
+using static Core.Books.V2.Icd10;
 using Core.Common;
 using ModestTree;
 using UnityEngine;

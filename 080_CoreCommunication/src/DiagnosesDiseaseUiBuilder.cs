@@ -4,7 +4,7 @@ using System.Linq;
 using Core.Books;
 using Core.Books.V2;
 using Core.Common;
-using Core.Books.V2.Icd10;
+using static Core.Books.V2.Icd10;
 using Core.UI;
 using ModestTree;
 using TMPro;

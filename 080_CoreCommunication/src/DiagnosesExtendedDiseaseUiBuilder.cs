@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Core.Books;
 using Core.Books.V2;
-using Core.Books.V2.Icd10;
+using static Core.Books.V2.Icd10;
 using Core.Books.V2.Source;
 using Core.Common;
 using Core.UI;

@@ -1,5 +1,4 @@
 using Core.Common;
-using Core.Diagnostic.Characters.Assistant;
 using Core.UI;
 
 namespace Core.Diagnostic

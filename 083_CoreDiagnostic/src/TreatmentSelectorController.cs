@@ -293,7 +293,7 @@ namespace Core.Diagnostic
         /// CRB-65, care setting, Talvetec, Talvetec setting, recommendations, surgeries, therapies,
         /// ATC.
         /// </summary>
-        public Opt<CheckTable.Trigger> GetCorrectTrigger()
+        public Opt<Data.CheckTable.Trigger> GetCorrectTrigger()
         {
             var runtime = _diagnosticController.RuntimeData;
             var message = "";
@@ -307,7 +307,7 @@ namespace Core.Diagnostic
             // exist.
             if (isStandardTreatments == false && isExtendedTreatments == false)
             {
-                return Opt<CheckTable.Trigger>.None();
+                return Opt<Data.CheckTable.Trigger>.None();
             }
 
             // New list instances replace the old ones, so earlier references no longer see the
@@ -422,10 +422,10 @@ namespace Core.Diagnostic
             // An empty message yields None, so a caller never receives a trigger without text.
             if (string.IsNullOrEmpty(message) == false)
             {
-                return new CheckTable.Trigger("SelectTreatment", message, ids);
+                return new Data.CheckTable.Trigger("SelectTreatment", message, ids);
             }
             
-            return Opt<CheckTable.Trigger>.None();
+            return Opt<Data.CheckTable.Trigger>.None();
         }
 
         /// <summary>

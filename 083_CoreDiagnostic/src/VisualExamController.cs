@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Core.Books.V2;
 using Core.Diagnostic.Actions;
-using Core.Linq;
 using Core.Prefetch;
 using Core.Signals;
 using Zenject;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Core.Common;
-using Core.Common.Audio;
 using Core.Microphone;
 using Core.SpeechRecognition;
 using JetBrains.Annotations;

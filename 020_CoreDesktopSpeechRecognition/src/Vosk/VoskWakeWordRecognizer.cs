@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using Core.Common;
-using Core.Common.Audio;
 using Core.Loading;
 using Core.Microphone;
 using Core.SpeechRecognition;

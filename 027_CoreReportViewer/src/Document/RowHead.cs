@@ -13,5 +13,6 @@ namespace Core.ReportViewer.Document
         Skipped,
         NotInTime,
         None,
+        Action,
     }
 }

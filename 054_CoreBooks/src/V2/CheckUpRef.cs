@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Core.Books.V2.Source;
 using Core.Common;
 using Newtonsoft.Json;
@@ -125,6 +126,46 @@ namespace Core.Books.V2
             UnitData = unitData;
         }
         
+        /// <summary>
+        /// Builds the finding from its source row: state, contact point group and names, media and the unit
+        /// values of the user's unit type (falling back to the default type when the row has none of it).
+        /// Children are linked afterwards.
+        /// </summary>
+        public static CheckUpRef From(Cu cu, List<CuState> states, Dictionary<int, string> contactPointNamesById,
+            List<Cpg> cpgList, int currentUnitTypeId, List<Unit> units)
+        {
+            var state = cu.StateId is int stateId && states.FirstOrDefault(s => s.Id == stateId) is { } cuState
+                ? Opt<CheckUpStateRef>.Some(new CheckUpStateRef(cuState.Id, cuState.State))
+                : Opt<CheckUpStateRef>.None();
+            var groupId = cu.GroupId is int g && cpgList.Any(c => c.Id == g) ? Opt<string>.Some(g.ToString()) : Opt<string>.None();
+            var media = string.IsNullOrWhiteSpace(cu.Preview)
+                ? Opt<MediaFileRef>.None()
+                : Opt<MediaFileRef>.Some(new MediaFileRef(cu.Preview, cu.Id.ToString()));
+            var contactPoints = (cu.ContactPointIds ?? new List<int>())
+                .Where(contactPointNamesById.ContainsKey)
+                .Select(id => contactPointNamesById[id])
+                .ToList();
+
+            var referenceRaw = PickUnitType(cu.UnitDataReferenceV2, r => r.UnitTypeId, currentUnitTypeId);
+            var dataRaw = PickUnitType(cu.UnitDataV2, d => d.UnitTypeId, currentUnitTypeId);
+
+            return new CheckUpRef(cu.Id, cu.Name, groupId, state, cu.IsNorm ?? false, cu.IsDefault ?? false, media,
+                contactPoints,
+                string.IsNullOrWhiteSpace(cu.Details) ? Opt<string>.None() : Opt<string>.Some(cu.Details),
+                cu.ParentId.HasValue ? Opt<string>.Some(cu.ParentId.Value.ToString()) : Opt<string>.None(),
+                string.IsNullOrWhiteSpace(cu.CriticalErrorMessage) ? Opt<string>.None() : Opt<string>.Some(cu.CriticalErrorMessage),
+                referenceRaw == null ? Opt<Source.UnitDataReference>.None() : Opt<Source.UnitDataReference>.Some(new Source.UnitDataReference(referenceRaw, units)),
+                dataRaw == null ? Opt<Source.UnitData>.None() : Opt<Source.UnitData>.Some(new Source.UnitData(dataRaw.UnitId, dataRaw.Indicator, units)));
+        }
+
+        private static T PickUnitType<T>(List<T> values, System.Func<T, int> unitTypeOf, int unitTypeId) where T : class
+        {
+            if (values == null || values.Count == 0)
+                return null;
+            return values.FirstOrDefault(v => unitTypeOf(v) == unitTypeId)
+                   ?? values.FirstOrDefault(v => unitTypeOf(v) == UnitType.DefaultUnitTypeId);
+        }
+
         public void AddChild(CheckUpRef child)
         {
             Children.Add(child);

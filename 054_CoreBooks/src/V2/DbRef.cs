@@ -200,7 +200,7 @@ namespace Core.Books.V2
 
                             if (itemData.LessonId.HasValue)
                             {
-                                return new CourseContentLesson(itemData.LessonId.Value, date, itemData.Score);
+                                return (CourseItem)new CourseContentLesson(itemData.LessonId.Value, date, itemData.Score);
                             }
                             else
                             {

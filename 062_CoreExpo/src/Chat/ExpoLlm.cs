@@ -200,7 +200,7 @@ Guidelines:
                     _previousMessageId = response.Id;
                     // Only the first content part of the first message is returned; an empty
                     // message gives "".
-                    return firstOutput.Content.FirstOrDefault()?.Text ?? "";
+                    return Res<string>.Ok(firstOutput.Content.FirstOrDefault()?.Text ?? "");
                 }
 
                 var functionCalls = response.Output.Where(output => output.IsFunctionCall).ToList();

@@ -13,8 +13,8 @@ namespace Core.Expo.Chat
         [JsonProperty("input")]
         public List<FunctionCallOutput> Input;
 
-        public ExpoLlmRequestFunction(string modelId, string systemMessage, string previousMessageId, string userId, List<FunctionTool> tools, List<FunctionCallOutput> input)
-            : base(modelId, systemMessage, previousMessageId, userId, tools)
+        public ExpoLlmRequestFunction(string modelId, string systemMessage, string previousMessageId, string userId, List<FunctionTool> functionTools, List<FunctionCallOutput> input)
+            : base(modelId, systemMessage, previousMessageId, userId, functionTools)
         {
             this.Input = input;
         }

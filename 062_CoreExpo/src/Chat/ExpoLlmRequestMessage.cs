@@ -13,8 +13,8 @@ namespace Core.Expo.Chat
         [JsonProperty("input")]
         public string Input;
 
-        public ExpoLlmRequestMessage(string modelId, string systemMessage, string previousMessageId, string userId, List<FunctionTool> tools, string input) 
-            : base(modelId, systemMessage, previousMessageId, userId, tools)
+        public ExpoLlmRequestMessage(string modelId, string systemMessage, string previousMessageId, string userId, List<FunctionTool> functionTools, string input) 
+            : base(modelId, systemMessage, previousMessageId, userId, functionTools)
         {
             this.Input = input;
         }

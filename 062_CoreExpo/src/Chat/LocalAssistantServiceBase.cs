@@ -7,7 +7,6 @@ using Core.Expo;
 using Core.PF.TitleData;
 using Core.Signals;
 using Core.SpeechKit;
-using Core.UI.Blackout;
 using Core.UI.ChatAi;
 using Core.UI.MessageHint;
 using Cysharp.Threading.Tasks;

@@ -11,6 +11,10 @@ namespace Core.Expo.Service
     /// </summary>
     public class WsResponse
     {
+        public const string NodeUpdate = "node_update", TtsStreamStart = "tts_stream_start", TtsStreamEnd = "tts_stream_end",
+            TtsStreamError = "tts_stream_error", TtsStopped = "tts_stopped", EventAcknowledged = "event_acknowledged",
+            ContactSaved = "contact_saved", Pong = "pong";
+
         /// <summary>
         /// Required.Always makes deserialization throw when "type" is missing, and FromJson turns
         /// that into an error result.

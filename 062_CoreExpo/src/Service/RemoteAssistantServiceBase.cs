@@ -1,6 +1,7 @@
 using System;
 using System.Security.Authentication;
 using System.Threading;
+using Core.Api.Websocket.Responses;
 using Core.Common;
 using Core.PF.TitleData;
 using Core.SpeechKit;

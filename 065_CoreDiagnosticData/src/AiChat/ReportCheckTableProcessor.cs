@@ -8,16 +8,8 @@ using Core.Books;
 using Core.Books.V2;
 using Core.Books.V2.Source;
 using Core.Common;
-using Core.Diagnostic.Characters.Doctor;
-using Core.Diagnostic.Characters.Doctor.Signals;
-using Core.Diagnostic.Characters.Manekin;
 using Core.Diagnostic.Characters.Patient;
-using Core.Diagnostic.Characters.Patient.Signals.Voiceless;
-using Core.Diagnostic.Characters.Patient.Signals.Voiceover;
-using Core.Diagnostic.Characters.Patient.VoicelessSignals;
 using Core.Diagnostic.Data.Report;
-using Core.Diagnostic.Ui.ChatUiEntities;
-using Core.UI.Supervisor;
 using Core.Utils;
 using Cysharp.Threading.Tasks;
 using Supyrb;
@@ -53,7 +45,7 @@ namespace Core.Diagnostic.Data.AiChat
             _dbRef = dbRef;
         }
 
-        public Res Init(CheckTable checkTable, ScenarioRuntimeData runtimeData, bool olympiadMode)
+        public Res Init(Books.V2.Source.CheckTable checkTable, ScenarioRuntimeData runtimeData, bool olympiadMode)
         {
             // Cancels any request still in flight from a previous session so its late response
             // cannot be classified against the new checklist.

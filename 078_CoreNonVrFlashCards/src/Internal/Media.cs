@@ -1,6 +1,6 @@
 using Core.Api.Files.Download;
 using Core.Common;
-using Core.PF;
+using TitleData = Core.PF.TitleData;
 
 namespace CoreNonVr.FlashCards.Internal
 {

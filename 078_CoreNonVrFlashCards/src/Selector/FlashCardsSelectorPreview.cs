@@ -1,6 +1,5 @@
 using Core.Books;
 using Core.Books.V2.Source;
-using Core.Texts;
 using Core.UI.RecyclingListView;
 using System;
 using TMPro;

@@ -7,7 +7,7 @@ using Core.ArtificialIntelligence;
 using Core.Books;
 using Core.Books.V2;
 using Core.Common;
-using Core.Common.Extensions;
+using static Core.Common.Extensions;
 using Core.Debriefing;
 using Core.Diagnostic.Data;
 using Core.Diagnostic.Data.PromptReport;

@@ -6,7 +6,6 @@ using Core.Diagnostic.Characters.Patient;
 using Core.Diagnostic.ScenarioUI.Components.PanelOnlyButtons;
 using Core.Diagnostic.ScenarioUI.Components.DataWindowUniversal;
 using Core.Diagnostic.ScenarioUI.Components.IpadUniversal;
-using Core.Diagnostic.ScenarioUI.Components.DataWindowIcons;
 using Core.Diagnostic.ScenarioUI.Components.PanelInstruments;
 using Core.Signals;
 using System;

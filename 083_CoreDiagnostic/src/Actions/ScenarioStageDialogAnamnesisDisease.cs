@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using ConsoleWriter;
 using Core.Books;
 using Core.Books.V2;
 using Core.Diagnostic.Characters.Patient;
@@ -12,13 +11,10 @@ using Core.Diagnostic.ScenarioUI.Components.DataWindowUniversal;
 using Core.Diagnostic.ScenarioUI.Components.General;
 using Core.Diagnostic.ScenarioUI.Components.IpadUniversal;
 using Core.Diagnostic.ScenarioUI.Components.PanelScenarioSteps;
-using Core.Microservices.Tts.Services;
 using Core.SpeechKit;
-using Core.SpeechKit.SpeechGeneration;
 using Core.Signals;
 using Cysharp.Threading.Tasks;
 using Supyrb;
-using Supyrb.Mediation;
 using UnityEngine;
 
 #endregion

@@ -5,7 +5,6 @@ using System.Threading;
 using Core.Books;
 using Core.Books.V2;
 using Core.Diagnostic.Actions;
-using Core.Diagnostic.Actions.MessageHints;
 using Core.Diagnostic.Characters.Patient;
 using Core.Diagnostic.ScenarioUI.Components.DataWindowUniversal;
 using Core.Diagnostic.ScenarioUI.Components.General;

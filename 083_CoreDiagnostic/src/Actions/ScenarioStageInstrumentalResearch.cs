@@ -6,7 +6,6 @@ using Core.Diagnostic.ScenarioUI.Components.General;
 using Core.Diagnostic.ScenarioUI.Components.DataWindowUniversal;
 using Core.Diagnostic.ScenarioUI.Components.IpadUniversal;
 using Core.Diagnostic.ScenarioUI.Components.FullScreenTable;
-using Core.Diagnostic.ScenarioUI.Components.InstrumentalResultUniversal;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,15 +7,7 @@ using Core.Books.V2;
 using Core.Books.V2.Source;
 using Core.Common;
 using Core.Diagnostic.Data.CheckTable;
-using Core.Diagnostic.Data.PhysicalExam;
-using Core.Diagnostic.Report.Views;
-using Core.Diagnostic.ScenarioUI.Components.ComplaintSelector;
 using Core.Diagnostic.ScenarioUI.Components.ExtendedDiseaseWindow;
-using Core.Diagnostic.ScenarioUI.Components.Instrumental;
-using Core.Diagnostic.ScenarioUI.Components.LabSelector;
-using Core.Diagnostic.ScenarioUI.Components.MedSelector;
-using Core.Diagnostic.ScenarioUI.Components.PhysicalExam;
-using Core.Diagnostic.ScenarioUI.Components.Treatment;
 using Core.Livepalp;
 using UnityEngine;
 

@@ -52,6 +52,11 @@ namespace Core.Common
 
         public T Unwrap() => _ok ? _value : throw new InvalidOperationException($"Unwrap called on error: {_error}");
 
+        /// <summary>
+        /// The value; throws on an error (as Unwrap).
+        /// </summary>
+        public T GetResult() => Unwrap();
+
         public T OrElse(T fallback) => _ok ? _value : fallback;
 
         public TOut Match<TOut>(Func<T, TOut> ok, Func<E, TOut> err) => _ok ? ok(_value) : err(_error);

@@ -12,6 +12,8 @@ namespace UnityEngine
         [NonSerialized] internal bool EnableCalled;
 
         public bool useGUILayout { get; set; } = true;
+        public bool didAwake => Awoken;
+        public bool didStart => Started;
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {

@@ -1,7 +1,8 @@
 // Part of the Unity stand-in (written from this program's callers). No scene or prefab exists, so a
 // serialized reference left null gets what Unity would have loaded at least in shape: a blank child
 // GameObject carrying a component of the declared type, a blank asset, "" for strings, empty
-// collections and new [Serializable] values. Abstract and interface types stay null.
+// collections and new [Serializable] values. Abstract and interface types stay null, but for the few
+// abstract engine types in Concrete; fields that Zenject injects are left to it.
 using System;
 using System.Collections;
 using System.Reflection;
@@ -23,6 +24,7 @@ namespace UnityEngine
                 {
                     if (f.DeclaringType.Assembly == typeof(Object).Assembly && !f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
                     if (f.GetValue(owner) != null) continue;
+                    if (Attribute.IsDefined(f, typeof(Zenject.InjectAttribute))) continue;
                     var value = Make(f.FieldType, f.Name, owner, 0);
                     if (value != null) f.SetValue(owner, value);
                 }
@@ -77,8 +79,18 @@ namespace UnityEngine
             return go;
         }
 
+        // Abstract engine types that the program declares fields of, and the concrete type a scene would hold.
+        private static readonly System.Collections.Generic.Dictionary<Type, Type> Concrete = new()
+        {
+            { typeof(TMPro.TMP_Text), typeof(TMPro.TextMeshProUGUI) },
+            { typeof(UI.Graphic), typeof(UI.Image) },
+            { typeof(UI.MaskableGraphic), typeof(UI.Image) },
+            { typeof(UI.Selectable), typeof(UI.Button) },
+        };
+
         private static object MakeObject(Type t, string fieldName, Component owner)
         {
+            if (Concrete.TryGetValue(t, out var concrete)) t = concrete;
             if (t.IsAbstract || t.IsInterface || t == typeof(Object)) return null;
             if (t == typeof(GameObject)) return BlankChild(fieldName, owner.transform);
             if (typeof(Component).IsAssignableFrom(t))

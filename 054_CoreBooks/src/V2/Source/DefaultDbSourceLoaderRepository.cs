@@ -38,7 +38,7 @@ namespace Core.Books.V2.Source {
             // A failed remote update is only logged, never returned, so parsing goes on against
             // whatever files are already on disk.
             if (loadSource == LoadSource.REMOTE) {
-                var updateResult = await JsonBatchFileUpdater.UpdateFiles(_apiAccessProvider.GetApiAccess(), configs, progressPercentage => Signals.Get<ShowLoadingProgressSignal>().Dispatch(progressPercentage), cancellationToken);
+                var updateResult = await JsonBatchFileUpdater.UpdateFiles(_apiAccessProvider.GetApiAccess(), configs, progressPercentage => Supyrb.Signals.Get<ShowLoadingProgressSignal>().Dispatch(progressPercentage), cancellationToken);
                 if (updateResult.IsErr(out var updateError)) {
                     Debug.LogError($"[DbSourceLoader] Failed to update, will try to use cached files: {updateError}");
                 }
@@ -46,7 +46,7 @@ namespace Core.Books.V2.Source {
 
             // Hidden on both paths, including when no remote update ran, so the progress UI never
             // stays up.
-            Signals.Get<HideLoadingProgressSignal>().Dispatch();
+            Supyrb.Signals.Get<HideLoadingProgressSignal>().Dispatch();
             return await ParseLocalFiles(data, configs, cancellationToken);
         }
 

@@ -29,7 +29,7 @@ namespace Core.Books.V2.Source {
         ) {
             var configs = IDbSourceLoaderRepository.GenerateConfigs(data, _s3ConfigProvider.S3Config.BooksConfig.GetBooksCurrentPath(), _language);
             // No download takes place, so any progress indicator is hidden right away.
-            Signals.Get<HideLoadingProgressSignal>().Dispatch();
+            Supyrb.Signals.Get<HideLoadingProgressSignal>().Dispatch();
             // The first failing file aborts the load, as in the default loader.
             foreach (var config in configs) {
                 var result = await ParseFileFromStreamingAssets(data, config, cancellationToken);

@@ -1,6 +1,5 @@
-// Stand-in for UnityEngine.Animator and its small types (AnimatorStateInfo, AnimatorCullingMode,
-// AnimatorUpdateMode, AnimatorControllerParameter(Type)): plain stand-ins written from this program's
-// callers. No animation is evaluated here. Parameters keep their values (a trigger stays set until reset),
+// Stand-in for UnityEngine.Animator and its enums (AnimatorCullingMode, AnimatorUpdateMode,
+// AnimatorControllerParameterType): plain stand-ins written from this program's callers. No animation is evaluated here. Parameters keep their values (a trigger stays set until reset),
 // layers are known by name as they are asked for (the base layer is 0), and each layer's current state is
 // the last one played; its normalized time advances on the simulated clock over the length of the
 // controller's clip of that name, or one second when there is none.
@@ -15,35 +14,6 @@ namespace UnityEngine
     public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2, Fixed = 1 }
 
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
-
-    public class AnimatorControllerParameter
-    {
-        public string name { get; set; }
-        public int nameHash { get { return Animator.StringToHash(name); } }
-        public AnimatorControllerParameterType type { get; set; }
-        public float defaultFloat { get; set; }
-        public int defaultInt { get; set; }
-        public bool defaultBool { get; set; }
-    }
-
-    public struct AnimatorStateInfo
-    {
-        internal string Name;
-        internal string LayerName;
-
-        public int fullPathHash { get { return Animator.StringToHash(LayerName + "." + Name); } }
-        public int shortNameHash { get { return Animator.StringToHash(Name); } }
-        public int nameHash { get { return fullPathHash; } }
-        public float normalizedTime { get; internal set; }
-        public float length { get; internal set; }
-        public float speed { get; internal set; }
-        public float speedMultiplier { get { return 1f; } }
-        public int tagHash { get { return 0; } }
-        public bool loop { get; internal set; }
-
-        public bool IsName(string name) { return name == Name || name == LayerName + "." + Name; }
-        public bool IsTag(string tag) { return false; }
-    }
 
     public class Animator : Behaviour
     {
@@ -222,13 +192,5 @@ namespace UnityEngine
 
         public void Update(float deltaTime) { }
         public void WriteDefaultValues() { }
-    }
-
-    public enum HumanBodyBones
-    {
-        Hips = 0, LeftUpperLeg = 1, RightUpperLeg = 2, LeftLowerLeg = 3, RightLowerLeg = 4, LeftFoot = 5, RightFoot = 6,
-        Spine = 7, Chest = 8, Neck = 9, Head = 10, LeftShoulder = 11, RightShoulder = 12, LeftUpperArm = 13,
-        RightUpperArm = 14, LeftLowerArm = 15, RightLowerArm = 16, LeftHand = 17, RightHand = 18, LeftToes = 19,
-        RightToes = 20, LeftEye = 21, RightEye = 22, Jaw = 23, UpperChest = 54, LastBone = 55
     }
 }

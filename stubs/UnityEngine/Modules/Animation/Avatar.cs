@@ -49,19 +49,4 @@ namespace UnityEngine
             _description.skeleton ??= Array.Empty<SkeletonBone>();
         }
     }
-
-    public static class AvatarBuilder
-    {
-        public static Avatar BuildHumanAvatar(GameObject go, HumanDescription humanDescription)
-        {
-            var avatar = new Avatar { name = go != null ? go.name : "" };
-            avatar.SetDescription(humanDescription);
-            return avatar;
-        }
-
-        public static Avatar BuildGenericAvatar(GameObject go, string rootMotionTransformName)
-        {
-            return new Avatar { name = go != null ? go.name : "" };
-        }
-    }
 }

@@ -1,8 +1,6 @@
 // Stand-in for UnityEngine.LineRenderer: a plain stand-in written from this program's callers. Keeps its
 // positions and settings; nothing is drawn.
 using System;
-using System.Linq;
-using UnityEngine.Rendering;
 
 namespace UnityEngine
 {

@@ -1,9 +1,5 @@
 // Stand-in for UnityEngine.MeshFilter: a plain stand-in written from this program's callers. As in Unity,
 // `mesh` hands out this filter's own copy of the shared mesh.
-using System;
-using System.Linq;
-using UnityEngine.Rendering;
-
 namespace UnityEngine
 {
     public sealed class MeshFilter : Component

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Renderer and its kinds (MeshRenderer, SkinnedMeshRenderer, SpriteRenderer,
-// LineRenderer, TrailRenderer), MeshFilter and ShadowCastingMode: plain stand-ins written from this
+// Stand-in for UnityEngine.Renderer, MeshRenderer and ShadowCastingMode: plain stand-ins written from this
 // program's callers. Nothing is drawn; renderers keep their materials and settings. As in Unity,
 // `material`/`materials` hand out this renderer's own copies of the shared materials.
 using System;

@@ -1,8 +1,6 @@
 // Stand-in for UnityEngine.SkinnedMeshRenderer: a plain stand-in written from this program's callers. Keeps
 // blend shape weights for the shapes its mesh names; baking copies the mesh (nothing is skinned here).
 using System;
-using System.Linq;
-using UnityEngine.Rendering;
 
 namespace UnityEngine
 {

@@ -1,9 +1,5 @@
 // Stand-in for UnityEngine.SpriteRenderer and SpriteDrawMode: plain stand-ins written from this program's
 // callers.
-using System;
-using System.Linq;
-using UnityEngine.Rendering;
-
 namespace UnityEngine
 {
     public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }

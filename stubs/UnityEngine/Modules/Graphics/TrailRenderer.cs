@@ -1,8 +1,4 @@
 // Stand-in for UnityEngine.TrailRenderer: a plain stand-in written from this program's callers.
-using System;
-using System.Linq;
-using UnityEngine.Rendering;
-
 namespace UnityEngine
 {
     public sealed class TrailRenderer : Renderer

@@ -1,5 +1,5 @@
-// Stand-ins for UnityEngine.Networking.UnityWebRequestMultimedia and UnityWebRequestTexture: plain
-// stand-ins written from this program's callers.
+// Stand-in for UnityEngine.Networking.UnityWebRequestMultimedia: a plain stand-in written from this
+// program's callers.
 using System;
 
 namespace UnityEngine.Networking
@@ -12,17 +12,5 @@ namespace UnityEngine.Networking
         }
 
         public static UnityWebRequest GetAudioClip(Uri uri, AudioType audioType) { return GetAudioClip(uri?.OriginalString, audioType); }
-    }
-
-    public static class UnityWebRequestTexture
-    {
-        public static UnityWebRequest GetTexture(string uri) { return GetTexture(uri, false); }
-
-        public static UnityWebRequest GetTexture(string uri, bool nonReadable)
-        {
-            return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerTexture(!nonReadable), null);
-        }
-
-        public static UnityWebRequest GetTexture(Uri uri) { return GetTexture(uri?.OriginalString, false); }
     }
 }

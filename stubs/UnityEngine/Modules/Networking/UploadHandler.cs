@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Networking.UploadHandler and UploadHandlerRaw: plain stand-ins written from this
-// program's callers. They hold the request body.
+// Stand-in for UnityEngine.Networking.UploadHandler: a plain stand-in written from this program's
+// callers.
 using System;
 
 namespace UnityEngine.Networking
@@ -13,19 +13,5 @@ namespace UnityEngine.Networking
         protected virtual byte[] GetData() { return null; }
 
         public virtual void Dispose() { }
-    }
-
-    public sealed class UploadHandlerRaw : UploadHandler
-    {
-        private readonly byte[] _data;
-
-        public UploadHandlerRaw(byte[] data)
-        {
-            _data = data ?? Array.Empty<byte>();
-        }
-
-        public UploadHandlerRaw(byte[] data, bool transferOwnership) : this(data) { }
-
-        protected override byte[] GetData() { return _data; }
     }
 }

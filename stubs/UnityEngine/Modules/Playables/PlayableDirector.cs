@@ -1,5 +1,5 @@
-// Stand-ins for UnityEngine.Playables.PlayableDirector, PlayableAsset, PlayState, DirectorWrapMode and
-// DirectorUpdateMode: plain stand-ins written from this program's callers. No timeline is evaluated here.
+// Stand-ins for UnityEngine.Playables.PlayableDirector, IPlayableAsset, PlayState, DirectorWrapMode
+// and DirectorUpdateMode: plain stand-ins written from this program's callers. No timeline is evaluated here.
 // A playing director's time follows the simulated clock (unless its update mode is Manual); at the end of
 // its asset's duration it holds, loops or stops as its wrap mode says. A director with no asset (a
 // placeholder) has no end.
@@ -17,11 +17,6 @@ namespace UnityEngine.Playables
     public interface IPlayableAsset
     {
         double duration { get; }
-    }
-
-    public abstract class PlayableAsset : ScriptableObject, IPlayableAsset
-    {
-        public virtual double duration { get { return 0; } }
     }
 
     public class PlayableDirector : Behaviour

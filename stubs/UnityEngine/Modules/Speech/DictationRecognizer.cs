@@ -1,7 +1,7 @@
-// Stand-ins for UnityEngine.Windows.Speech (DictationRecognizer, KeywordRecognizer, PhraseRecognizer,
-// PhraseRecognitionSystem, ConfidenceLevel, SpeechSystemStatus...): plain stand-ins written from this
-// program's callers. No speech recognizer exists on this machine: recognizers never produce results;
-// starting one fails, as on a machine without speech support, and reports it through status and events.
+// Stand-ins for UnityEngine.Windows.Speech.DictationRecognizer and the speech enums (ConfidenceLevel,
+// SpeechSystemStatus, SpeechError, DictationCompletionCause, DictationTopicConstraint): plain stand-ins
+// written from this program's callers. No speech recognizer exists on this machine: a recognizer never
+// produces results; starting one fails, as without speech support, and reports it through status and events.
 using System;
 
 namespace UnityEngine.Windows.Speech
@@ -70,75 +70,6 @@ namespace UnityEngine.Windows.Speech
             DictationResult = null;
             DictationComplete = null;
             DictationError = null;
-        }
-    }
-
-    public struct PhraseRecognizedEventArgs
-    {
-        public readonly ConfidenceLevel confidence;
-        public readonly string text;
-    }
-
-    public abstract class PhraseRecognizer : IDisposable
-    {
-        public delegate void PhraseRecognizedDelegate(PhraseRecognizedEventArgs args);
-
-        public event PhraseRecognizedDelegate OnPhraseRecognized;
-
-        public bool IsRunning { get; private set; }
-
-        public void Start()
-        {
-            IsRunning = false;
-            PhraseRecognitionSystem.ReportFailure();
-        }
-
-        public void Stop() { IsRunning = false; }
-
-        public void Dispose()
-        {
-            IsRunning = false;
-            OnPhraseRecognized = null;
-        }
-    }
-
-    public sealed class KeywordRecognizer : PhraseRecognizer
-    {
-        public KeywordRecognizer(string[] keywords) : this(keywords, ConfidenceLevel.Medium) { }
-
-        public KeywordRecognizer(string[] keywords, ConfidenceLevel minimumConfidence)
-        {
-            Keywords = keywords ?? throw new ArgumentNullException(nameof(keywords));
-        }
-
-        public string[] Keywords { get; }
-    }
-
-    public static class PhraseRecognitionSystem
-    {
-        public delegate void ErrorDelegate(SpeechError errorCode);
-        public delegate void StatusDelegate(SpeechSystemStatus status);
-
-        public static event ErrorDelegate OnError;
-        public static event StatusDelegate OnStatusChanged;
-
-        public static bool isSupported { get { return false; } }
-        public static SpeechSystemStatus Status { get; private set; } = SpeechSystemStatus.Stopped;
-
-        public static void Restart() { ReportFailure(); }
-
-        public static void Shutdown()
-        {
-            if (Status == SpeechSystemStatus.Stopped) return;
-            Status = SpeechSystemStatus.Stopped;
-            OnStatusChanged?.Invoke(Status);
-        }
-
-        internal static void ReportFailure()
-        {
-            Status = SpeechSystemStatus.Failed;
-            OnStatusChanged?.Invoke(Status);
-            OnError?.Invoke(SpeechError.UnknownError);
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.UI.Selectable: a plain stand-in written from this program's callers.
 // Tracks pointer and selection state and shows it on its target graphic (colour tint or sprite swap).
-// A selectable without a target graphic uses the Graphic on its own object, adding an Image if there is none.
+// A selectable without a target graphic uses the Graphic on its own object, adding an Image if there is none
+// (on Awake, as a blank placeholder for the graphic a prefab would carry).
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -209,6 +210,12 @@ namespace UnityEngine.UI
         {
             hasSelection = false;
             EvaluateAndTransitionToSelectionState();
+        }
+
+        protected override void Awake()
+        {
+            base.Awake();
+            var graphic = targetGraphic;
         }
 
         protected override void OnEnable()

@@ -3,7 +3,6 @@ using Core.Diagnostic.Characters.Patient;
 using Core.Diagnostic.Data.AiChat;
 using Core.SpeechKit;
 using System;
-using Core.Diagnostic.Scenario;
 using Core.Books;
 using Cysharp.Threading.Tasks;
 

@@ -1,10 +1,6 @@
 using System.Threading;
-using Core.Articles;
 using Core.Books;
-using Core.Diagnostic.CheckTables;
-using Core.Diagnostic.CheckTables.Checkupables;
 using Core.Diagnostic.Data.AiChat;
-using Core.Diagnostic.Scenario;
 using Core.SpeechKit;
 using Cysharp.Threading.Tasks;
 using System;

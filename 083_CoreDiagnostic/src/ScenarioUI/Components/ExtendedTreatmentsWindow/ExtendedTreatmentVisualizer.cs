@@ -5,7 +5,6 @@ using Core.Books;
 using Core.Books.V2;
 using Core.Books.V2.Source;
 using Core.Common;
-using Core.Diagnostic.Logger.Data;
 using ModestTree;
 using UnityEngine;
 using TMPro;

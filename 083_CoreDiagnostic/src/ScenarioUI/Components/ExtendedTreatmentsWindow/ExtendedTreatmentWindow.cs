@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Core.Books.V2;
 using Core.Common;
 using Core.Diagnostic.Actions;
-using Core.Diagnostic.DataModel.Events;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;

@@ -1,5 +1,4 @@
 using Core.Diagnostic.ScenarioUI.Components.General;
-using Core.Diagnostic.ScenarioUI.FullHistory;
 using Core.Skin;
 using System;
 using System.Collections.Generic;

@@ -16,6 +16,7 @@ namespace Core.Diagnostic.ScenarioUI.Components.PanelInstruments
         VisualInspection, 
         Palpation,
         Auscultation,
-        Percussion
+        Percussion,
+        Unknow
     }
 }

@@ -1,0 +1,22 @@
+using UnityEngine;
+
+namespace Core.Diagnostic.InteractableAssets
+{
+    /// <summary>
+    /// The box of gloves: locked while the gloves are being put on or are already worn, so they
+    /// can't be taken twice.
+    /// </summary>
+    public class Gloves : ControllerDependent
+    {
+        public bool IsLocked { get; private set; }
+
+        public void SetLocked(bool locked)
+        {
+            IsLocked = locked;
+            foreach (var collider in GetComponentsInChildren<Collider>(true))
+            {
+                collider.enabled = !locked;
+            }
+        }
+    }
+}
