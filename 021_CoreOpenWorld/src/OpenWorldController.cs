@@ -54,6 +54,7 @@ namespace Core.OpenWorld
         protected abstract void PostLaunch();
         protected abstract void PostFinish();
         protected Transform ModelCameraTrans => _modelCameras.FirstOrDefault(x => x.targetTexture == null)?.transform;
+        protected Transform CharacterCtrlTrans => PlayerManager.GetCamera()?.transform;
         private UnityEngine.Playables.PlayableDirector _playable;
 
         private Camera[] _modelCameras;
@@ -276,7 +277,7 @@ namespace Core.OpenWorld
             Supyrb.Signals.Get<LightSetupSignal>().Dispatch(location, cameraTransform);
         }
 
-        public override async UniTask Finish(bool isWithDebriefing, string critical = null, CancellationToken token = default)
+        public override async UniTask Finish(bool isWithDebriefing = true, string critical = null, CancellationToken token = default)
         {
             IsLoading = true;
             // Listeners hear about the finish before any teardown, even when Finish returns early.
@@ -326,7 +327,7 @@ namespace Core.OpenWorld
                         else
                         {
                             var results = await reportGenerator.Primary(CurrentScenario, _contextData.reportInfo, critical.IsCorrect(), null, _playfab.AuthData?.UserName);
-                            failedNumber = results.FailedCnt;
+                            failedNumber = results.Item1;
                         }
                         Supyrb.Signals.Get<UpdateStatisticsSignal>().Dispatch(nameof(Finish));
                         if (isAlgo)

@@ -9,7 +9,7 @@ namespace Core.OpenWorld
         public enum Type { SingleAnswer, Animation }
         public readonly Type type;
 
-        public readonly (bool isCorrect, string description, string snapPointName, int buttonsActionIndex)[] SnapPoints;
+        public readonly (bool Correct, string Path, string Description, int ActionIndex)[] SnapPoints;
 
         /// <summary>
         /// Copies the parent scenario's data into a per-step object; stepIndex is stored with every
@@ -42,7 +42,7 @@ namespace Core.OpenWorld
                     // holds only default entries.
                     if (Buttons != null && Buttons.Length != snapPointData.Length) { throw new ArgumentException(ManipulationId + ", " + Heading + ": Найдено несовпадение в кол-ве элементов! Исправление должны быть внесены в JSON!"); }
 
-                    SnapPoints = new (bool isCorrect, string description, string snapPointName, int buttonsActionIndex)[3];
+                    SnapPoints = new (bool Correct, string Path, string Description, int ActionIndex)[3];
 
                     if (Buttons != null)
                         for (int i = 0; i < Buttons.Length; i++)

@@ -15,7 +15,10 @@ namespace Core.OpenWorld
         Default = 0,
         Outline = 1,
         Highlight = 2,
-        Blink = 3
+        Blink = 3,
+        // Names the desktop states use: hover outlines the object, a picked answer blinks.
+        SelectableObject = Outline,
+        ActiveObject = Blink
     }
 
     public struct OpenWorldScenarioButtonAction

@@ -10,7 +10,11 @@ namespace Core.AppConfig
             LiteMode,
             DownloadAllowed,
             LoadingLog,
-            BetaTest
+            BetaTest,
+            OfflineMode,
+            Mobile,
+            DisplayLoadingLog = LoadingLog,
+            IS_LITEGRAPHICS = LiteMode
         }
 
         public event Action<bool> OnDownloadAllowedChanged;
@@ -18,6 +22,8 @@ namespace Core.AppConfig
 
         public bool Get(Type type)
         {
+            // Whether this is a mobile build is a fact of the platform, not a stored setting.
+            if (type == Type.Mobile) return Application.isMobilePlatform;
             // A missing key reads as 0, so every setting defaults to false until set.
             return PlayerPrefs.GetInt(TypeToString(type), 0) == 1;
         }
@@ -55,6 +61,10 @@ namespace Core.AppConfig
                     return "SETTINGS_SHOW_LOADING_LOG";
                 case Type.BetaTest:
                     return "IsBetaTest";
+                case Type.OfflineMode:
+                    return "IsOfflineMode";
+                case Type.Mobile:
+                    return "IsMobile";
             }
 
             // Reached only for a value outside the four enum members, such as a cast integer.

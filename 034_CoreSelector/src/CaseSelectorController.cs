@@ -115,7 +115,14 @@ namespace Core.Selector
             ResetSpecialPopUpButtons();
         }
 
+        protected void ResetPopUpButtons() => ResetPopUpButtons(Opt<(int, double)>.None());
+
         protected abstract void ResetSpecialPopUpButtons();
+
+        /// <summary>
+        /// Main-menu callback: shows or hides this selector's panel.
+        /// </summary>
+        protected void SetActivePanel(bool active) => view.SetActivePanel(active);
 
         private void SearchCase(string query)
         {

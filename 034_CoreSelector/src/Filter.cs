@@ -16,7 +16,9 @@ namespace Core.Selector
         {
             Skills,
             Competences,
-            Specializations
+            Specializations,
+            Specialization = Specializations,
+            Competence = Competences
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Core.Selector
     {
         public abstract UniTask<ICaseLoadStatus> Launch(ScenarioSelectorData selectorData, CaseMode launchingMode, ArrayList args);
 
-        public abstract UniTask Finish(bool isWithDebriefing, string critical = null, System.Threading.CancellationToken token = default);
+        public abstract UniTask Finish(bool isWithDebriefing = true, string critical = null, System.Threading.CancellationToken token = default);
 
         public bool IsLoading { get; protected set; }
 

@@ -1,5 +1,6 @@
 using Core.Books;
 using Core.Common;
+using Core.EmailValidator;
 using Core.FlashCards.Internal.RepetitionData;
 using Core.License;
 using Core.PF;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using AddressableAssets;
 using Core;
 using Core.Api.Tts;
 using Core.Blackout;
@@ -22,7 +21,6 @@ using Core.SpeechKit;
 using Core.Statistics;
 using Core.Type3;
 using Cysharp.Threading.Tasks;
-using Loading;
 using Core.Api.Files.Download;
 using Modules.Type3.Common;
 using Modules.Type3.Estimate;
@@ -34,11 +32,11 @@ using Modules.Type3.ModeProcessors;
 using Modules.Type3.Speakers;
 using Modules.Type3.Statuses;
 using Modules.Type3.View;
-using SceneLoader;
 using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using Zenject;
+using Action = System.Action;
 
 namespace Modules.Type3
 {
@@ -106,7 +104,7 @@ namespace Modules.Type3
             view.Init(this);
             EmptyStatesUpdate = () => { StatesUpdated?.Invoke(new Dictionary<string, string>(), States); };
             InitializationAction = freeAction =>
-                Interactable.AddActionToPointMenu(freeAction, this, view, PlayerManager);
+                Interactable.AddActionToPointMenu<Interactable>(freeAction, this, view, PlayerManager);
         }
 
         public override async UniTask<ICaseLoadStatus> Launch(ScenarioSelectorData scenario, CaseMode launchingMode,
@@ -413,7 +411,7 @@ namespace Modules.Type3
             }
         }
 
-        public override async UniTask Finish(bool isWithDebriefing, string critical = null,
+        public override async UniTask Finish(bool isWithDebriefing = true, string critical = null,
             CancellationToken token = new())
         {
             // Guards against finishing twice or finishing a scenario that never reached the

@@ -129,9 +129,9 @@ namespace Core.ScenarioSelector
                 case DeepLinkCaseLaunchConfig launchConfig:
                     var caseMode = launchConfig.Mode switch
                     {
-                        DeepLinkCaseLaunchConfig.CaseMode.Info => CaseMode.Info,
+                        DeepLinkCaseLaunchConfig.CaseMode.Learning => CaseMode.Info,
                         DeepLinkCaseLaunchConfig.CaseMode.Exam => CaseMode.Exam,
-                        DeepLinkCaseLaunchConfig.CaseMode.Self => CaseMode.Self,
+                        DeepLinkCaseLaunchConfig.CaseMode.Selfcheck => CaseMode.Self,
                         _ => throw new ArgumentOutOfRangeException()
                     };
 

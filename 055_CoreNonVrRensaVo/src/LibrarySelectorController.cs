@@ -201,7 +201,7 @@ namespace CoreNonVr.RensaVo
             SelectedCourse = @case as LessonSelectorData;
 			
 			// The preview key is "PVDC" followed by the course id, so for id 12 it is "PVDC12".
-			SetPreview("PVDC" + SelectedCourse.id, scenarioCount: 1);
+			SetPreview("PVDC" + SelectedCourse.id, type: 1);
 
             view.SetPopUpInfo(SelectedCourse.name, SelectedCourse.description, "");
 

@@ -16,7 +16,6 @@ using System.Linq;
 using System.Threading;
 using JetBrains.Annotations;
 using System;
-using Core.Abcde.API.Requests;
 using Core.Abcde.Diagnostic;
 using Core.Abcde.Grading;
 using Core.Abcde.Models;
@@ -34,20 +33,12 @@ using Core.SpeechKit;
 using Core.Statistics;
 using Core.UI;
 using Core.CorrectnessIndicator;
-using SALSA_LipSync;
-using SceneLoader;
 using Core.Miscellaneous;
 using Core.PF.TitleData;
 using Core.PlayerManager;
 using Core.Abcde.Patient;
 using Core.Abcde.ContactPoints;
-using Core.Abcde.DataRequests.View;
-using Core.Abcde.DiseaseHistories.DiseaseHistory.View;
-using PulseWrap;
-using Core.Abcde.DataRequests;
 using Core.Abcde.Models.ActionModels;
-using Core.Abcde.Models.ActionModels.Id;
-using Core.Abcde.Models.ActionModels.ModelData;
 using Newtonsoft.Json;
 
 namespace Core.Abcde

@@ -42,6 +42,7 @@ namespace Core.Abcde
 
         public class AudioManagerStopClipSignal : Supyrb.Signal
         {
+            public void Dispatch(string tag) => Dispatch();
         }
 
         /////////////////////////////////////////////////////////////
@@ -73,6 +74,7 @@ namespace Core.Abcde
         public class SetPatientPostToDefaultSignal : Supyrb.Signal
         {
             public SetPatientPostToDefaultSignal() : base() { }
+            public void Dispatch(string sender) => Dispatch();
         }
 
         /// <summary>
@@ -130,11 +132,11 @@ namespace Core.Abcde
                 /// All three choices are fixed here and the fields are readonly, so a different eye
                 /// state needs a new Config.
                 /// </summary>
-                public Config(OneOf<Yes, No> freeze, OneOf<Left, Right, Both> eye, OneOf<Yes, No> narrow)
+                public Config(OneOf<Yes, No> fastToggle, OneOf<Left, Right, Both> rightOrLeft, OneOf<Yes, No> toggle)
                 {
-                    _freeze = freeze;
-                    _eye = eye;
-                    _narrow = narrow;
+                    _freeze = fastToggle;
+                    _eye = rightOrLeft;
+                    _narrow = toggle;
                 }
 
                 /// <summary>
@@ -235,7 +237,7 @@ namespace Core.Abcde
         }
 
 
-        public class ActionStartedSignal : Supyrb.Signal<string> { }
+        public class ActionStartedSignal : Supyrb.Signal<string> { public void Dispatch(string actionId, string sender) => Dispatch(actionId); }
 
 
         /*

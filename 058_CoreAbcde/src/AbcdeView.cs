@@ -8,7 +8,6 @@ using Core.Abcde.ContactPoints;
 using Core.Abcde.Grading;
 using Core.Abcde.Models.ActionModels;
 using Core.Abcde.Models.Questions;
-using Core.Abcde.Models.Report.Actions;
 using Core.Abcde.UniversalPanel;
 using Core.Abcde.DiseaseHistory;
 using Core.Books;
@@ -159,8 +158,8 @@ namespace Core.Abcde
 						_universalPanelViewController,
 						_dataRequestViewController,
 						_researchPanelViewController,
-						deactivateGroupMenu: () => researchButton.Deactivate(),
-						setVisited: () => researchButton.SetVisited()
+						onPanelClose: () => researchButton.Deactivate(),
+						onResearchSelected: () => researchButton.SetVisited()
 					);
 				},
 				ExternalCloseUniversalPanelExternal
@@ -174,7 +173,7 @@ namespace Core.Abcde
 					UniversalPanelBuilderForQuestions.BuildQuestions(
 						_universalPanelViewController,
 						ScenarioState.ScenarioData.Diagnose,
-						deactivateGroupMenu: () => diagnoseButton.Deactivate(),
+						onPanelClose: () => diagnoseButton.Deactivate(),
 						ScenarioState.CaseMode,
 						() =>
 						{
@@ -205,7 +204,7 @@ namespace Core.Abcde
 						UniversalPanelBuilderForQuestions.BuildQuestions(
 							_universalPanelViewController,
 							ScenarioState.ScenarioData.Questions,
-							deactivateGroupMenu: () => finishButton.Deactivate(),
+							onPanelClose: () => finishButton.Deactivate(),
 							ScenarioState.CaseMode,
 							() =>
 							{
@@ -246,7 +245,7 @@ namespace Core.Abcde
 					UniversalPanelBuilderForAction.BuildAction(
 						_universalPanelViewController,
 						initialOxygenAction,
-						onPulseActionExecuted: (action, senderName) =>
+						onActionRequest: (action, senderName) =>
 						{
 							oxygenButton.SetVisited();
 
@@ -254,7 +253,7 @@ namespace Core.Abcde
 							UnlockVsmDataFields("EndTidalCarbonDioxidePressure(mmHg)", "Carina-CarbonDioxide-PartialPressure(mmHg)");
 							ScenarioState.ForceUpdate();
 						},
-						deactivateButton: () =>
+						onPanelHide: () =>
 						{
 							oxygenButton.Deactivate();
 
@@ -290,14 +289,14 @@ namespace Core.Abcde
 							_universalPanelViewController,
 							_gradingManager.PhysiologyReportDataCooker.ReportActions,
 							actionListGetter(),
-							onPulseActionExecuted: (action, senderName) =>
+							onPulseActionRequest: (action, senderName) =>
 							{
 								button.SetVisited();
 
 								OnPulseActionRequest?.Invoke(action, senderName);
 							},
-							deactivateGroupMenu: () => button.Deactivate(),
-							updateActions: () =>
+							onActionsListPanelCloseExternal: () => button.Deactivate(),
+							onActionPanelHide: () =>
 							{
 								var modifiedAction =
 									(_universalPanelViewController.State as UniversalPanelStateForAction)!.Action;
@@ -308,8 +307,8 @@ namespace Core.Abcde
 								actionsMod.RemoveAll(a => a.Id == modifiedAction.Id);
 								actionsMod.Add(modifiedAction);
 							},
-							updateLastBottomButton: () => button.ForceActivate(setInteractableNonVisited: false),
-							externalClose: () => button.Deactivate()
+							onBackFromActionPanel: () => button.ForceActivate(setInteractableNonVisited: false),
+							onActionPanelExternalClose: () => button.Deactivate()
 						);
 					},
 					ExternalCloseUniversalPanelExternal
@@ -341,7 +340,7 @@ namespace Core.Abcde
 							ScenarioState.DiagnosticData,
 							groupCheckUpId,
 							orderedTriggerIds,
-							onGroupItemSelected: (checkUp) =>
+							onCheckUpSelected: (checkUp) =>
 							{
 								button.SetVisited();
 
@@ -357,7 +356,7 @@ namespace Core.Abcde
 									deactivateGroupMenu: () => button.Deactivate()
 								);
 							},
-							deactivateGroupMenu: () => button.Deactivate()
+							onPanelCloseExternal: () => button.Deactivate()
 						);
 					},
 					ExternalCloseUniversalPanelExternal
@@ -636,7 +635,7 @@ namespace Core.Abcde
 			tempCamera.CopyFrom(cam);
 			tempCameraData.renderPostProcessing = true;
 
-			var spotlight = new GameObject("Spotlight").AddComponent<Light>();
+			var spotlight = new GameObject("Spotlight").AddComponent<UnityEngine.Light>();
 			spotlight.type = LightType.Spot;
 			spotlight.range = 1f;
 			spotlight.innerSpotAngle = 30f;

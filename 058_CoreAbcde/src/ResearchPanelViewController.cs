@@ -122,7 +122,7 @@ namespace Core.Abcde
             vp.Play();
         }
 
-        public virtual void Show(CheckUpRef checkUp, CaseMode caseMode, Action reopenGroupMenu)
+        public virtual void Show(CheckUpRef checkUp, CaseMode caseMode, Action reopenGroupMenu = null)
         {
             // Hide runs first so the widgets of the previous result are cleared. It also invokes
             // and clears the previous reopen callback before the new one is stored.

@@ -95,7 +95,7 @@ namespace Core.Expo
         {
             // The blackout is awaited first so the UI teardown and rebuild happen behind it. The
             // finally block always hides it, even after an error.
-            var bs = await _blackout.ShowAndGetHideTask(black: 0, white: 0);
+            var bs = await _blackout.ShowAndGetHideTask(showDelay: 0, hideDelay: 0);
             _loading.Show(TextData.Get(8));
             try
             {
@@ -226,7 +226,7 @@ namespace Core.Expo
                 return;
             }
 
-            var bs = await _blackout.ShowAndGetHideTask(black: 0, white: 0);
+            var bs = await _blackout.ShowAndGetHideTask(showDelay: 0, hideDelay: 0);
             try
             {
                 // Teardown must run before SetupLcdCanvas, or a second MaskPanel would become a

@@ -14,7 +14,7 @@ namespace Core.Expo
 
         private void Awake()
         {
-            Signals.Get(out _signal);
+            Supyrb.Signals.Get(out _signal);
             _signal.AddListener(OnToggled);
 
             // Starts hidden until the first toggle signal arrives.

@@ -22,7 +22,7 @@ namespace Core.Expo
 
         private void Reset()
         {
-            Signals.Get<ResetExpoSessionSignal>().Dispatch();
+            Supyrb.Signals.Get<ResetExpoSessionSignal>().Dispatch();
         }
     }
 }

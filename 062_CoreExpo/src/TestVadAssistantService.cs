@@ -14,6 +14,8 @@ using ErrorEventArgs = WebSocketSharp.ErrorEventArgs;
 
 namespace Core.Expo
 {
+    using Microphone = UnityEngine.Microphone;
+
     /// <summary>
     /// Test assistant that streams microphone audio over a WebSocket and only logs server events.
     /// </summary>

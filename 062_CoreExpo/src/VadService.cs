@@ -11,6 +11,8 @@ using Debug = UnityEngine.Debug;
 
 namespace Core.Expo
 {
+    using Microphone = UnityEngine.Microphone;
+
     /// <summary>
     /// Streams microphone audio as 0.2 s chunks to a supplied WebSocket and feeds RMS loudness to
     /// VolumeDataVisualizer, which must be assigned before Start or Stop are called.

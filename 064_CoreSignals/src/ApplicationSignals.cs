@@ -13,7 +13,11 @@ namespace Core.Signals
     
     public class ApplicationLoadedSignal : Signal { }
     
-    public class AppUpdateSignal : Signal { }
+    public class AppUpdateSignal : Signal
+    {
+        public static AppUpdateSignal Get() => Supyrb.Signals.Get<AppUpdateSignal>();
+        public static void Send() => Get().Dispatch();
+    }
     
     public class AssetInitializedSignal : Signal<int, GameObject> { }
 }

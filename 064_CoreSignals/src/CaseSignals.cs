@@ -5,7 +5,11 @@ namespace Core.Signals
 {
     public class CaseControllerLaunchedSignal: Signal { }
     
-    public class CaseControllerFinishedSignal: Signal { }
+    public class CaseControllerFinishedSignal: Signal
+    {
+        public static CaseControllerFinishedSignal Get() => Supyrb.Signals.Get<CaseControllerFinishedSignal>();
+        public static void Send() => Get().Dispatch();
+    }
 
     /// <summary>
     /// Config is a mutable class, so a listener that edits it alters the object the sender still

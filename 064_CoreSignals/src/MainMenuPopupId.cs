@@ -13,6 +13,15 @@ namespace Core.Signals
         SupportChat,
         ComplexCoursesDetails,
         FlashCardsDetails,
-        FlashCardsStatistics
+        FlashCardsStatistics,
+
+        // Other names the program uses for the same popups.
+        ScenarioPopup = ScenarioDetails,
+        LibrarySelector = CourseDetails,
+        DebriefingExam = Debriefing,
+        News = Announcement,
+        Help = SupportChat,
+        Chat = SupportChat,
+        ComplexCourseDetail = ComplexCoursesDetails
     }
 }

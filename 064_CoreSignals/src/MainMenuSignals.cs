@@ -4,10 +4,16 @@ using UnityEngine.Events;
 
 namespace Core.Signals
 {
-    public class MainMenuShowModuleSignal : Signal<MainMenuModuleId> { }
+    public class MainMenuShowModuleSignal : Signal<MainMenuModuleId>
+    {
+        public static MainMenuShowModuleSignal Get() => Supyrb.Signals.Get<MainMenuShowModuleSignal>();
+        public static void Send(MainMenuModuleId moduleId) => Get().Dispatch(moduleId);
+    }
     
     public class MainMenuAddModuleSignal : Signal<MainMenuAddModuleSignal.Config>
     {
+        public static MainMenuAddModuleSignal Get() => Supyrb.Signals.Get<MainMenuAddModuleSignal>();
+
         public class Config
         {
             public readonly MainMenuModuleId moduleId;
@@ -63,6 +69,8 @@ namespace Core.Signals
 
     public class MainMenuAddPopupSignal : Signal<MainMenuAddPopupSignal.Config>
     {
+        public static MainMenuAddPopupSignal Get() => Supyrb.Signals.Get<MainMenuAddPopupSignal>();
+
         public class Config
         {
             public readonly MainMenuPopupId popupId;
@@ -78,9 +86,16 @@ namespace Core.Signals
         }
     }
     
-    public class MainMenuRemovePopupSignal : Signal<MainMenuPopupId> { }
+    public class MainMenuRemovePopupSignal : Signal<MainMenuPopupId>
+    {
+        public static MainMenuRemovePopupSignal Get() => Supyrb.Signals.Get<MainMenuRemovePopupSignal>();
+    }
     
-    public class MainMenuShowPopupSignal : Signal<MainMenuPopupId> { }
+    public class MainMenuShowPopupSignal : Signal<MainMenuPopupId>
+    {
+        public static MainMenuShowPopupSignal Get() => Supyrb.Signals.Get<MainMenuShowPopupSignal>();
+        public static void Send(MainMenuPopupId popupId) => Get().Dispatch(popupId);
+    }
     
     /// <summary>
     /// The int is the sorting order the popup is shown with.
@@ -93,5 +108,9 @@ namespace Core.Signals
     /// </summary>
     public class MainMenuToggleSignal : Signal { }
 
-    public class MainMenuToggleVisibilitySignal : Signal<bool> { }
+    public class MainMenuToggleVisibilitySignal : Signal<bool>
+    {
+        public static MainMenuToggleVisibilitySignal Get() => Supyrb.Signals.Get<MainMenuToggleVisibilitySignal>();
+        public static void Send(bool visible) => Get().Dispatch(visible);
+    }
 }

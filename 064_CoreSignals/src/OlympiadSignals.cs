@@ -24,5 +24,9 @@ namespace Core.Signals
     /// <summary>
     /// Carries two strings and an int whose meaning is set only by sender and listener.
     /// </summary>
-    public class OlympiadReportGenerateSignal : Signal<string, int, string> { }
+    public class OlympiadReportGenerateSignal : Signal<string, int, string>
+    {
+        public static OlympiadReportGenerateSignal Get() => Supyrb.Signals.Get<OlympiadReportGenerateSignal>();
+        public static void Send(string scenarioId, int score, string path) => Get().Dispatch(scenarioId, score, path);
+    }
 }

@@ -51,7 +51,11 @@ namespace Core.Signals
     /// </summary>
     public class SelectReticuleSignal : Signal<int> { }
     
-    public class ToggleFpcSignal : Signal<bool> { }
+    public class ToggleFpcSignal : Signal<bool>
+    {
+        public static ToggleFpcSignal Get() => Supyrb.Signals.Get<ToggleFpcSignal>();
+        public static void Send(bool value) => Get().Dispatch(value);
+    }
     
     public class OpenWorldToggleFpcSignal : Signal<bool> { }
     

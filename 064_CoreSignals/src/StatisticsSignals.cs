@@ -6,7 +6,13 @@ namespace Core.Signals
     
     public class SceneLoadedSignal : Signal { }
 
-    public class UpdateStatisticsSignal : Signal { }
+    public class UpdateStatisticsSignal : Signal
+    {
+        public static UpdateStatisticsSignal Get() => Supyrb.Signals.Get<UpdateStatisticsSignal>();
+        public static void Send() => Get().Dispatch();
+        /// <summary>The caller's name is only for the log; listeners get a plain dispatch.</summary>
+        public void Dispatch(string caller) => Dispatch();
+    }
     
     public class StatisticsUpdatedSignal : Signal { }
 }

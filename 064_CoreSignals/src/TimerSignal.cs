@@ -3,9 +3,17 @@ using Supyrb;
 
 namespace Core.Signals
 {
-    public class StartClockSignal : Signal { }
+    public class StartClockSignal : Signal
+    {
+        public static StartClockSignal Get() => Supyrb.Signals.Get<StartClockSignal>();
+        public static void Send() => Get().Dispatch();
+    }
     
-    public class StartTimerSignal : Signal { }
+    public class StartTimerSignal : Signal
+    {
+        public static StartTimerSignal Get() => Supyrb.Signals.Get<StartTimerSignal>();
+        public static void Send() => Get().Dispatch();
+    }
 
     /// <summary>
     /// The Action receives string updates while the countdown runs.

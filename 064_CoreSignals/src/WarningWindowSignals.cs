@@ -165,7 +165,11 @@ namespace Core.Signals
     /// <summary>
     /// Carries a base WarningConfig; the concrete subtype decides how the dialog is built.
     /// </summary>
-    public class ShowWarningSignal : Signal<WarningConfig> { }
+    public class ShowWarningSignal : Signal<WarningConfig>
+    {
+        public static ShowWarningSignal Get() => Supyrb.Signals.Get<ShowWarningSignal>();
+        public static void Send(WarningConfig config) => Get().Dispatch(config);
+    }
     
     public class HideWarningSignal : Signal { }
 }

@@ -8,6 +8,17 @@ namespace Core.Livepalp
     /// </summary>
     public interface ILivePalpVisualizer
     {
+        float MaxExcess { get; }
+
+        void Activate(LivePalpController controller);
+        void Deactivate();
+        void ShowLoading();
+        void HideLoading();
+        void Reset();
+        void ToggleLattice(bool value);
+        void StartPalpation(Transform abdRoot, Vector3 localPos, Vector3 localRot);
+        void StopPalpation();
+
         void Clear();
         void ShowAll(List<Vector2Int> zones, Color color);
         void ShowZone(Vector2Int zone, Color color);

@@ -19,6 +19,9 @@ namespace Core.Livepalp
         [Inject] private IApiAccessProvider _apiAccessProvider;
         private const string WsUri = "ws://livepalp.local:8765";
         private const int MatrixSize = 256;
+        public const int GridRows = 16;
+        public const int GridCols = 16;
+        public const int GridCells = GridRows * GridCols;
 
         public event Action OnConnected;
         public event Action OnPalpationPerformed;

@@ -2,6 +2,7 @@ using Core.Common;
 using Cysharp.Threading.Tasks;
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
@@ -192,6 +193,59 @@ namespace Core.Livepalp
                 if (_cellCrosses[i]) _cellCrosses[i].SetActive(false);
             PaintResting();
             ApplyCellColors();
+        }
+
+        public void Clear()
+        {
+            PaintResting();
+            ApplyCellColors();
+            SetCrossesVisible(false);
+        }
+
+        public void ShowAll(List<Vector2Int> zones, Color color)
+        {
+            // Every given cell takes the colour and every other cell goes back to rest.
+            PaintResting();
+            PaintCells(zones, color);
+            ApplyCellColors();
+        }
+
+        public void ShowZone(Vector2Int zone, Color color) => ShowMany(new List<Vector2Int> { zone }, color);
+
+        public void ShowMany(List<Vector2Int> zones, Color color)
+        {
+            // Colours the given cells on top of what is shown.
+            PaintCells(zones, color);
+            ApplyCellColors();
+        }
+
+        public void HighlightMany(List<Vector2Int> zones, Color color)
+        {
+            // Blends the colour into the given cells, so the zone underneath stays readable.
+            foreach (var i in CellIndices(zones))
+                _pixels[i] = Color.Lerp(_pixels[i], color, 0.5f);
+            ApplyCellColors();
+        }
+
+        public void SetCrossesVisible(bool visible)
+        {
+            for (int i = 0; i < LivePalpController.GridCells; i++)
+                if (_cellCrosses[i]) _cellCrosses[i].SetActive(visible);
+        }
+
+        void PaintCells(List<Vector2Int> zones, Color color)
+        {
+            foreach (var i in CellIndices(zones))
+                _pixels[i] = color;
+        }
+
+        /// <summary>Grid positions are (column, row); positions outside the grid are skipped.</summary>
+        static IEnumerable<int> CellIndices(List<Vector2Int> zones)
+        {
+            if (zones == null) yield break;
+            foreach (var z in zones)
+                if (z.x >= 0 && z.x < LivePalpController.GridCols && z.y >= 0 && z.y < LivePalpController.GridRows)
+                    yield return z.y * LivePalpController.GridCols + z.x;
         }
 
         public void ToggleLattice(bool value)
@@ -389,7 +443,7 @@ namespace Core.Livepalp
         void RestoreCrosses()
         {
             for (int i = 0; i < LivePalpController.GridCells; i++)
-                if (_cellCrosses[i]) _cellCrosses[i].SetActive(_controller.Processor.ShouldShowCross(_cellState[i].WasFlashed, flashing: false));
+                if (_cellCrosses[i]) _cellCrosses[i].SetActive(_controller.Processor.ShouldShowCross(_cellState[i].WasFlashed, isFlashingZone: false));
         }
 
         /// <summary>Ghost zone color: the dark BG blended slightly with the zone hue,

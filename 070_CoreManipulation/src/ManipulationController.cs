@@ -31,6 +31,7 @@ using UnityEngine.Playables;
 using UnityEngine.UI;
 using UnityEngine.XR;
 using Zenject;
+using Source = Core.Books.V2.Source;
 
 namespace Core.Manipulation
 {

@@ -53,16 +53,16 @@ namespace CoreNonVr.FlashCards
         {
             canvas.SetActive(false);
             sessionView.Init(
-                showEnd: () => Signals.Get<ShowWarningSignal>().Dispatch(new Warning2Config(
+                () => Signals.Get<ShowWarningSignal>().Dispatch(new Warning2Config(
                         text: TextData.Get(579),
                         button1: new WarningButtonConfig(() => Finish().Forget()))), 
-                showNextQuestion: ShowNextQuestion,
-                onDoNotKnowSelected: OnDoNotKnowSelected,
-                onNotSureSelected: OnNotSureSelected, 
-                onSureSelected: OnSureSelected);
+                ShowNextQuestion,
+                OnDoNotKnowSelected,
+                OnNotSureSelected, 
+                OnSureSelected);
             statisticsView.Init(
-                nextSession: () => NextSession().Forget(),
-                end: () => Finish().Forget());
+                () => NextSession().Forget(),
+                () => Finish().Forget());
         }
 
         public async UniTask<ICaseLoadStatus> Launch(FlashCardsBundle flashCardsBundle)

@@ -99,7 +99,7 @@ namespace Core.Communication
             SessionData.Set(SessionData.Key.CurrentScriptInfo,
                 $"COMMUNICATION - ID: {selectorData.id} | Name: {selectorData.name} | Mode: {launchingMode}");
 
-            if (selectorData.CheckTableId.IsNone)
+            if (selectorData.CheckTableId.IsNone())
                 return new FailedLoadStatus(debugMessage: "CheckTable is not defined",
                     errorType: FailedLoadStatus.ErrorType.InvalidCaseData);
 

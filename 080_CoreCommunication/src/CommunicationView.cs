@@ -8,7 +8,6 @@ using Core.Signals;
 using Core.SpeechKit;
 using Core.UI;
 using Core.UI.DiseaseHistoryTablet;
-using Core.UI.DiseaseHistoryTablet.Panels;
 using Cysharp.Threading.Tasks;
 using TMPro;
 using UnityEngine;

@@ -29,12 +29,12 @@ namespace Core.Communication
         /// The flag is true only for an unknown command, which announces a hint; for sit the caller
         /// gets the blackout signals to hide the overlay after the animation.
         /// </summary>
-        public async UniTask<(BlackoutSignals blackoutSignals, bool invokeSuccess)> ExecuteCommandAsync(string command)
+        public async UniTask<(BlackoutSignals signal, bool success)> ExecuteCommandAsync(string command)
         {
             if (command == "sit")
             {
                 var blackoutSignals = await _blackout.ShowAndGetHideTask(0f, 0f);
-                await _patientController.ActivateAnimCommand(PatientAnimCommands.Sit);
+                await _patientController.ActivateAnimCommand(PatientAnimCommands.SitDown, doctorSpeak: false);
                 return (blackoutSignals, false);
             }
             else if (command == "user_introduction")

@@ -15,6 +15,9 @@ namespace Supyrb
             RemoveListenerDelegate(listener);
         }
 
+        // The program names the dispatching member after the arguments; the name changes nothing.
+        public void Dispatch(string caller) => Dispatch();
+
         public void Dispatch()
         {
             RunDispatch(() => { }, () => { });

@@ -17,6 +17,9 @@ namespace Supyrb
             RemoveListenerDelegate(listener);
         }
 
+        // The program names the dispatching member after the arguments; the name changes nothing.
+        public void Dispatch(T arg1, string caller) => Dispatch(arg1);
+
         public void Dispatch(T arg1)
         {
             var outer1 = _arg1;

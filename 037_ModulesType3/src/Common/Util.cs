@@ -4,7 +4,7 @@ namespace Modules.Type3.Common
 {
     public static class Util
     {
-        public static (string, string) Get2ValuesFromString(string s)
+        public static (string, string) Get2ValuesFromString(this string s)
         {
             // Whitespace is removed first. The groups are greedy, so with extra commas the last
             // comma splits the values: "<a,b,c>" gives ("a,b", "c"). If nothing matches, both
@@ -16,7 +16,7 @@ namespace Modules.Type3.Common
             return (value1, value2);
         }        
         
-        public static (string, string, string) Get3ValuesFromString(string s)
+        public static (string, string, string) Get3ValuesFromString(this string s)
         {
             Match match = Regex.Match(Regex.Replace(s, @"\s+", ""), @"<(.*),(.*),(.*)>");
 

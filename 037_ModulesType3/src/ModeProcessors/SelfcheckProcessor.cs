@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Core.Common;
 using Core.CorrectnessIndicator;
+using Cysharp.Threading.Tasks;
 using Modules.Type3.Interactables;
 using TMPro;
 

@@ -14,13 +14,13 @@ namespace Modules.Type3.View
         void ShowHint(string text, object source, Transform anchor);
         void HideHint(object source);
         
-        void ShowButtons(IEnumerable<(string, Action)> options, Interactable source);
+        void ShowButtons(IEnumerable<(string text, Action action)> options, Interactable source);
         void HideButtons();
         
-        void ShowSelect(string questionText, IEnumerable<(string, Action)> options, Interactable source, bool firstStage);
+        void ShowSelect(string questionText, IEnumerable<(string text, Action action)> options, Interactable source, bool firstStage);
         void HideSelect();
         
-        void ShowExam(string header, string description, Opt<(string Text, Object Media)> media);
+        void ShowExam(string header, string description, Opt<(string type, Object value)> media);
         
         void ShowCheckUpHint(IEnumerable<string> texts);
     }

@@ -6,6 +6,7 @@ using Core.Books;
 using Core.Common;
 using Core.Signals;
 using Core.UI;
+using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using Modules.Type3.Interactables;
 using Modules.Type3.Statuses;

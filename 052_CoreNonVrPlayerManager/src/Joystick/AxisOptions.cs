@@ -1,4 +1,3 @@
-using Core.Platforms;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -1,5 +1,6 @@
 using System;
 using Core.Signals;
+using Supyrb;
 using JetBrains.Annotations;
 using UnityEngine;
 

@@ -132,7 +132,7 @@ namespace Core.Books.V2
         /// Children are linked afterwards.
         /// </summary>
         public static CheckUpRef From(Cu cu, List<CuState> states, Dictionary<int, string> contactPointNamesById,
-            List<Cpg> cpgList, int currentUnitTypeId, List<Unit> units)
+            List<Cpg> cpgList, int currentUnitTypeId, List<Source.Unit> units)
         {
             var state = cu.StateId is int stateId && states.FirstOrDefault(s => s.Id == stateId) is { } cuState
                 ? Opt<CheckUpStateRef>.Some(new CheckUpStateRef(cuState.Id, cuState.State))

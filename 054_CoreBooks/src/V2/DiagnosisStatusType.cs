@@ -10,6 +10,11 @@ namespace Core.Books.V2
         /// </summary>
         None = 0,
         Diseases = 1,
-        Syndroms = 2
+        Syndroms = 2,
+
+        // The same values under the names other parts of the program use.
+        DiseaseCodes = Diseases,
+        Syndromes = Syndroms,
+        Systems = Syndroms
     }
 }

@@ -12,6 +12,17 @@ namespace Core.Books.V2
         Underlying = 1,
         Concomitant = 2,
         Background = 3,
-        Complication = 4
+        Complication = 4,
+
+        // The same values under the names other parts of the program use.
+        None = Unknown,
+        Unspecified = Unknown,
+        MainDisease = Underlying,
+        UnderlyingDisease = Underlying,
+        Disease = Underlying,
+        ConcomitantDisease = Concomitant,
+        Comorbidity = Concomitant,
+        BackgroundDisease = Background,
+        ComplicationOfTheUnderlyingDisease = Complication
     }
 }

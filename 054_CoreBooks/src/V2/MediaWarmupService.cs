@@ -7,13 +7,7 @@ namespace Core.Books.V2
 	using Common;
 	using Cysharp.Threading.Tasks;
 	using UnityEngine;
-
-	public interface IMediaWarmupService
-	{
-		UniTask Warm(HashSet<MediaFileRef> refs, CancellationToken cancellationToken);
-		UniTask<Res<Object>> Get(MediaFileRef r);
-		void Clear();
-	}
+	using Object = UnityEngine.Object;
 
 	[UsedImplicitly]
 	public sealed class MediaWarmupService : IMediaWarmupService, IDisposable

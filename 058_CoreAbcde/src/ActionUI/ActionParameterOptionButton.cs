@@ -17,7 +17,7 @@ namespace Core.Abcde.ActionUI
         private Action<string> _clickExternal;
         public string Title { get; private set; }
 
-        public ActionParameterOptionButton Init(string titleText, Action onClick, Action<string> onClickExternal)
+        public ActionParameterOptionButton Init(string titleText, Action onClick, Action<string> onClickExternal = null)
         {
             Title = titleText;
             tmp.text = titleText;

@@ -187,7 +187,7 @@ namespace Core.Abcde.ContactPoints
                         // exam resets the pose.
                         case "10107":
                         case "10109":
-                            Supy.Get<AbcdeSignals.SetPatientPoseSignal>().Dispatch(PatientController.LieLeftSidePose);
+                            Supy.Get<AbcdeSignals.SetPatientPoseSignal>().Dispatch(Core.Abcde.Patient.PatientController.LieLeftSidePose);
                             break;
                         default:
                             Supy.Get<AbcdeSignals.SetPatientPostToDefaultSignal>().Dispatch("ShowExam");

@@ -80,5 +80,18 @@ namespace Core.Abcde.Diagnostic
         {
             return IsDescendantOf(checkUp, parentId => parentId == targetParentId, dbRef);
         }
+
+        /// <summary>
+        /// True when the check-up or any ancestor has one of the given ids.
+        /// </summary>
+        public static bool IsDescendantOf(this CheckUpRef checkUp, int[] targetParentIds, DbRef dbRef)
+        {
+            return IsDescendantOf(checkUp, (int parentId) => System.Array.IndexOf(targetParentIds, parentId) >= 0, dbRef);
+        }
+
+        public static bool IsDescendantOf(this CheckUpRef checkUp, string[] targetParentIds, DbRef dbRef)
+        {
+            return IsDescendantOf(checkUp, (string parentId) => System.Array.IndexOf(targetParentIds, parentId) >= 0, dbRef);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using Core.Books.V2;
 using Core.Common;
+using Source = Core.Books.V2.Source;
 
 namespace Core.Abcde.Diagnostic
 {

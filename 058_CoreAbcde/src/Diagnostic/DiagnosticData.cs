@@ -124,7 +124,7 @@ namespace Core.Abcde.Diagnostic
                 token);
         }
 
-        public void SelectCheckUp(CheckUpRef checkUp, Opt<DhType> dhType, string userName = null, bool playNextHint = true)
+        public void SelectCheckUp(CheckUpRef checkUp, Opt<DhType> dhType = default, string userName = null, bool playNextHint = true, bool forceLockAfterSelection = false)
         {
             var id = checkUp.Id;
             Debug.Log($"[T: {nameof(DiagnosticData)}] Selecting check up: [{id}:{checkUp.Name}]");
@@ -188,13 +188,14 @@ namespace Core.Abcde.Diagnostic
 
             // Added only after all locks, so grading below sees the check-up as selected.
             SelectedCheckUpIds.Add(id);
+            if (forceLockAfterSelection && !LockedCheckupIds.Contains(id)) LockedCheckupIds.Add(id);
 
             checkUpType = Grading.CheckTableActionType.SelectedCheckUpType(checkUp, _dbRef, Status);
 
             OnCheckUpToggle?.Invoke(new CheckUpTogglePayload(checkUp, true, dhType, checkUpType,  userName, playNextHint));
         }
 
-        public void DeselectCheckUp(CheckUpRef checkUp, Opt<DhType> dhType, string userName = null)
+        public void DeselectCheckUp(CheckUpRef checkUp, Opt<DhType> dhType = default, string userName = null)
         {
             var checkUpId = checkUp.Id;
             Debug.Log($"[T: {nameof(DiagnosticData)}] Deselecting check up: [{checkUpId}:{checkUp.Name}]");

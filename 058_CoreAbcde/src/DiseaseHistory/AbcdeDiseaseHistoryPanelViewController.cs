@@ -1,20 +1,14 @@
 using System;
 using System.Linq;
-using AbcdeSignals;
-using Core.Abcde.ActionsValidator;
-using Core.Abcde.ActionsValidator.Evaluators;
-using Core.Abcde.Books;
+using static Core.Abcde.AbcdeSignals;
 using Core.Abcde.Diagnostic;
 using Core.Abcde.Grading;
-using Core.Abcde.Grading.ReportViewControllers;
 using Core.Abcde.Models.Grades;
 using Core.Books;
 using Core.Books.V2;
 using Core.Common;
 using Core.UI.DiseaseHistoryTablet;
 using Core.UI.DiseaseHistoryTablet.MovingGroup;
-using Core.UI.Internal.ExamTablet.CheckUpAnswerContainer;
-using Core.UI.Internal.ExamTablet.CheckUpAnswerContainer.Answer;
 using Cysharp.Threading.Tasks;
 using Supyrb;
 using TMPro;
@@ -38,11 +32,11 @@ namespace Core.Abcde.DiseaseHistory
         protected new void Awake()
         {
             base.Awake();
-            Signals.Get(out _addSingleActionSignal);
+            Supyrb.Signals.Get(out _addSingleActionSignal);
             _addSingleActionSignal.AddListener(AddSingleAction);
-            Signals.Get(out _modifyResearchSignal);
+            Supyrb.Signals.Get(out _modifyResearchSignal);
             _modifyResearchSignal.AddListener(ModifyResearch);
-            Signals.Get(out _modifyPhysicalExamPointSignal);
+            Supyrb.Signals.Get(out _modifyPhysicalExamPointSignal);
             _modifyPhysicalExamPointSignal.AddListener(ModifyPhysicalExamPointFromSignal);
         }
 
@@ -154,8 +148,8 @@ namespace Core.Abcde.DiseaseHistory
             {
                 // Choice types are grouped under the parent check-up, so each choice replaces the
                 // previous one under one title.
-                case DhType.NoValue:
-                case DhType.Choices:
+                case DhType.SingleAnswer:
+                case DhType.MultipleAnswer:
                     return (parentCheckup.Id, parentCheckup.Name, checkUp.Name);
                 // Point values are keyed by their own id, so several can sit next to each other
                 // under one parent.

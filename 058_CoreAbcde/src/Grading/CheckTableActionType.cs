@@ -68,7 +68,7 @@ namespace Core.Abcde.Grading
                         return Type.Simple;
                 }
             }
-            return None.Value;
+            return Opt.None;
         }
         /// <summary>
         /// Classifies a selected (leaf) check-up. Unlike the trigger path, a physical exam root
@@ -116,7 +116,7 @@ namespace Core.Abcde.Grading
             // children give no type.
             if (checkUp.Children.Count != 1)
             {
-                return None.Value;
+                return Opt.None;
             }
 
             var childCheckUp = checkUp.Children.FirstOrDefault();
@@ -132,7 +132,7 @@ namespace Core.Abcde.Grading
                         return Type.Simple;
                 }
             }
-            return None.Value;
+            return Opt.None;
         }
     }
 }

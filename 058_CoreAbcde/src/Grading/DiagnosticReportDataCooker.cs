@@ -5,11 +5,10 @@ using Core.Abcde.Diagnostic;
 using Core.Books.V2;
 using Core.Books.V2.Source;
 using Core.Common;
-using PlayerManagement.API.Domain;
 using Supyrb;
 using static Core.Common.Extensions;
-using static Core.Abcde.CheckTableActionType;
-using Type = Core.Abcde.CheckTableActionType.Type;
+using static Core.Abcde.Grading.CheckTableActionType;
+using Type = Core.Abcde.Grading.CheckTableActionType.Type;
 
 namespace Core.Abcde.Grading
 {
@@ -388,18 +387,18 @@ namespace Core.Abcde.Grading
             if (payload.PlayNextHint)
             {
                 SimpleCorrectableAction correctableAction = SimpleCorrectableAction.FromCheckUpValidationResult(correct);
-                Signals.Get<AbcdeSignals.HintCorrectSignal>().Dispatch(correctableAction);
+                Supyrb.Signals.Get<AbcdeSignals.HintCorrectSignal>().Dispatch(correctableAction);
             }
 
             if (!correct) return;
 
             if (!GetFirstIncompleteCheckTableId().IsSome(out var firstIncompleteActionOrCheckupId))
             {
-                Signals.Get<AbcdeSignals.ActionStartedSignal>().Dispatch("AllCheckUpsCompleted");
+                Supyrb.Signals.Get<AbcdeSignals.ActionStartedSignal>().Dispatch("AllCheckUpsCompleted");
                 return;
             }
 
-            Signals.Get<AbcdeSignals.ActionStartedSignal>().Dispatch(firstIncompleteActionOrCheckupId);
+            Supyrb.Signals.Get<AbcdeSignals.ActionStartedSignal>().Dispatch(firstIncompleteActionOrCheckupId);
         }
 
         private Opt<bool> Validate(CheckUpTogglePayload payload)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Core.Abcde.Diagnostic;
-using Core.Abcde.Grading.ReportViewControllers;
 using Core.Abcde.Models.ActionModels;
 using Core.Abcde.Models.Grades;
 using Core.Common;

@@ -7,7 +7,7 @@ using Cysharp.Threading.Tasks;
 using UnityEngine.Rendering;
 using Random = UnityEngine.Random;
 using Core.Abcde.Models.ActionModels;
-using AbcdeSignals;
+using static Core.Abcde.AbcdeSignals;
 using Core.Abcde.Patient;
 using System.Threading;
 using Supyrb;
@@ -72,22 +72,22 @@ namespace Core.Abcde.Patient
 		/// </summary>
 		protected virtual void Awake()
 		{
-			Signals.Get(out _setPatientPoseSignal);
+			Supyrb.Signals.Get(out _setPatientPoseSignal);
 			_setPatientPoseSignal.AddListener(SetPose);
-			Signals.Get(out _setPatientPostToDefaultSignal);
+			Supyrb.Signals.Get(out _setPatientPostToDefaultSignal);
 			_setPatientPostToDefaultSignal.AddListener(SetPoseToDefault);
-			Signals.Get(out _setPatientEyeNarrowSignal);
+			Supyrb.Signals.Get(out _setPatientEyeNarrowSignal);
 			_setPatientEyeNarrowSignal.AddListener(SetEyeNarrow);
-			Signals.Get(out _patientActionReactorSignal);
+			Supyrb.Signals.Get(out _patientActionReactorSignal);
 			_patientActionReactorSignal.AddListener(OnActionSignal);
 			
-			Signals.Get(out _setPatientChildToggleSignalSignal);
+			Supyrb.Signals.Get(out _setPatientChildToggleSignalSignal);
 			_setPatientChildToggleSignalSignal.AddListener(OnSetPatientChildToggleSignal);
 			
-			Signals.Get(out _toggleMouthSignal);
+			Supyrb.Signals.Get(out _toggleMouthSignal);
 			_toggleMouthSignal.AddListener(ToggleMouth);
 			
-			Signals.Get(out _toggleEyeBlinkingSignal);
+			Supyrb.Signals.Get(out _toggleEyeBlinkingSignal);
 			_toggleEyeBlinkingSignal.AddListener(ToggleBlinkingSignal);
 		}
 

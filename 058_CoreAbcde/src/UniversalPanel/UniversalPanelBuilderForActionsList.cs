@@ -5,9 +5,7 @@ using Core.Abcde.Grading;
 using Core.Abcde.Models.ActionModels;
 using Core.Books;
 using Core.UI;
-using Debriefing;
 using TMPro;
-using Blackout;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -45,7 +43,7 @@ namespace Core.Abcde.UniversalPanel {
                 // the action panel's "back" can return to it.
                 btn.btn.onClick.AddListener(() => {
                     vc.VisitedPhysiologyActionsAndParameters.Add(actionModel.Id);
-                    vc.NavigateTo();
+                    vc.NavigateTo(null);
                     vc.BuildAction(actionModel, onPulseActionRequest, onActionPanelHide, onBackFromActionPanel, onActionPanelExternalClose);
                 });
 

@@ -111,7 +111,7 @@ namespace Core.Abcde.UniversalPanel
 						// together.
 						foreach (var toggleButton in toggleButtons)
 						{
-							toggleButton.Deactivate(mute: false);
+							toggleButton.Deactivate(visualOnly: false);
 						}
 
 						vc.SelectCheckUp(checkUp, DhType.PointValue);

@@ -8,7 +8,7 @@ using Core.UI;
 using Cysharp.Threading.Tasks;
 using Supyrb;
 using UnityEngine.Events;
-using AbcdeSignals;
+using static Core.Abcde.AbcdeSignals;
 using Core.Signals;
 using UnityEngine.Assertions;
 using static Supyrb.Signals;
@@ -29,7 +29,7 @@ namespace Core.Abcde.UniversalPanel {
                                                         Action onBackFromPanel,
                                                         Action onPanelExternalClose,
                                                         CaseMode caseMode) {
-            vc.NavigateTo();
+            vc.NavigateTo(null);
             vc.ShowBegin(
                 fullCheckUp.Name,
                 null,
@@ -52,7 +52,7 @@ namespace Core.Abcde.UniversalPanel {
                                                          Action onBackFromPanel,
                                                          Action onPanelExternalClose,
                                                          CaseMode caseMode) {
-            vc.NavigateTo();
+            vc.NavigateTo(null);
             vc.ShowBegin(
                 null,
                 null,
@@ -89,7 +89,7 @@ namespace Core.Abcde.UniversalPanel {
                                                                  Action onBackFromPanel,
                                                                  Action onPanelExternalClose,
                                                                  CaseMode caseMode) {
-            vc.NavigateTo();
+            vc.NavigateTo(null);
             vc.ShowBegin(
                 checkUp.Name,
                 null,
@@ -118,7 +118,7 @@ namespace Core.Abcde.UniversalPanel {
                                                      string text,
                                                      Action onBackFromPanel,
                                                      Action onPanelExternalClose) {
-            vc.NavigateTo();
+            vc.NavigateTo(null);
             vc.ShowBegin(title,
                          text,
                          () => vc.NavigateTo("back"),
@@ -143,7 +143,7 @@ namespace Core.Abcde.UniversalPanel {
                                                                                 Action onBackFromPanel,
                                                                                 Action onPanelExternalClose,
                                                                                 CaseMode caseMode) {
-            vc.NavigateTo();
+            vc.NavigateTo(null);
             vc.ShowBegin(
                 checkUp.Name,
                 null,

@@ -35,14 +35,14 @@ namespace Core.Abcde.UniversalPanel
 
 				// Clears the current route before the panel is rebuilt.
 				vc.NavigateTo(null);
-				vc.ShowBegin(buttonBackAction: () => vc.NavigateTo(key: "back"),
-					buttonBackConfig: new TextButtonConfig(text: TextData.Get(76),
-						action: () =>
+				vc.ShowBegin(onBackButtonPressed: () => vc.NavigateTo("back"),
+					footerLeftButtonConfig: new TextButtonConfig(TextData.Get(76),
+						() =>
 						{
-							vc.NavigateTo(key: "back");
+							vc.NavigateTo("back");
 							Supyrb.Signals.Get<Core.Signals.UniversalPanelFooterButtonSignal>().Dispatch(true);
-						}, activeDefaultAction: () => vc.NavigateTo(key: "back")),
-					onPanelExternalClose: () => { onPanelExternalClose?.Invoke(); }, actions: new Dictionary<string, Action>
+						}, () => vc.NavigateTo("back")),
+					onPanelExternalClose: () => { onPanelExternalClose?.Invoke(); }, onPanelNavigation: new Dictionary<string, Action>
 					{
 						{ "back", onBackFromPanel },
 					});
@@ -119,7 +119,7 @@ namespace Core.Abcde.UniversalPanel
 				bool isLastQuestion = vc.GetTotalUnansweredQuestionsCount() == 1;
 				foreach (var answer in answers)
 				{
-					vc.ScenarioState.DiagnosticData.SelectCheckUp(answer, Opt<DhType>.None(), autoLockResetForParent: null, forceLockAfterSelection: isLastQuestion);
+					vc.ScenarioState.DiagnosticData.SelectCheckUp(answer, Opt<DhType>.None(), forceLockAfterSelection: isLastQuestion);
 				}
 
 				onDialogFinished.Invoke();

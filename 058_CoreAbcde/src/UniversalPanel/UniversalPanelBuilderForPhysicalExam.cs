@@ -13,12 +13,12 @@ namespace Core.Abcde.UniversalPanel
             List<CheckUpRef> noPoints, List<CheckUpRef> points, System.Action<string> onPointSelected, 
             System.Action onBackToGroup, System.Action onExternalClose, CaseMode caseMode)
         {
-            vc.NavigateTo(key: null);
-            vc.ShowBegin(title: checkUp.Name,
-                buttonBackConfig: new TextButtonConfig(text: TextData.Get(219),
-                    action: () => vc.NavigateTo(key: "back_to_group")),
+            vc.NavigateTo(null);
+            vc.ShowBegin(titleText: checkUp.Name,
+                footerLeftButtonConfig: new TextButtonConfig(TextData.Get(219),
+                    () => vc.NavigateTo("back_to_group")),
                 onPanelExternalClose: onExternalClose,
-                actions: new Dictionary<string, System.Action>
+                onPanelNavigation: new Dictionary<string, System.Action>
                 {
                     { "back_to_group", onBackToGroup },
                 });

@@ -5,6 +5,7 @@ using Core.Abcde.Models.Questions;
 using Core.Common;
 using Core.Physiology.Internal;
 using Core.Physiology.Internal.Models.Questions;
+using QuestionModel = Core.Abcde.Models.Questions.QuestionModel;
 using Core.Signals;
 using Core.UI;
 using Supyrb;
@@ -38,11 +39,11 @@ namespace Core.Abcde.UniversalPanel
             };
             
             vc.ShowBegin(
-                onSetButtonConfiguration: new TextButtonConfig(
+                footerRightButtonConfig: new TextButtonConfig(
                     Core.Books.TextData.Get(375),
                     onSetButtonCallback,
                     onCloseButtonCallback),
-                onPanelClose: onPanelClose
+                onPanelExternalClose: onPanelClose
             );
 
             // In practice mode only the answer stored first in the list gets a button.

@@ -18,7 +18,7 @@ namespace Core.Abcde.UniversalPanel
         {
             var dataRequests = vc.ScenarioState.ScenarioData.ResearchDataRequests.Select(model => model.Name).ToList();
             
-            vc.ShowBegin(onPanelClose: onPanelClose);
+            vc.ShowBegin(onPanelExternalClose: onPanelClose);
 
             foreach (var requestName in dataRequests)
             {

@@ -37,7 +37,7 @@ namespace Core.Expo.Chat
         {
             _cts?.Cancel();
             _cts = new CancellationTokenSource();
-            if (await _llm.Send(question, _cts.Token).IsErr(out var e, out var ok))
+            if ((await _llm.Send(question, _cts.Token)).IsErr(out var e, out var ok))
             {
                 OnFailure?.Invoke(e);
             }

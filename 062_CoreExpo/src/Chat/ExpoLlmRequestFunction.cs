@@ -13,10 +13,10 @@ namespace Core.Expo.Chat
         [JsonProperty("input")]
         public List<FunctionCallOutput> Input;
 
-        public ExpoLlmRequestFunction(string modelId, string systemMessage, string previousMessageId, string userId, List<FunctionTool> functionTools, List<FunctionCallOutput> input)
+        public ExpoLlmRequestFunction(string modelId, string systemMessage, string previousMessageId, string userId, List<FunctionTool> functionTools, List<FunctionCallOutput> functionOutputs)
             : base(modelId, systemMessage, previousMessageId, userId, functionTools)
         {
-            this.Input = input;
+            this.Input = functionOutputs;
         }
 
         public class FunctionCallOutput

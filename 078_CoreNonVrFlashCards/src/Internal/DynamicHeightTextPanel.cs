@@ -29,7 +29,7 @@ namespace CoreNonVr.FlashCards.Internal
         /// <summary>
         /// Waits one frame before measuring, so the new text has gone through layout first.
         /// </summary>
-        public async UniTask<float> SetTextAsync(string text, float padding)
+        public async UniTask<float> SetTextAsync(string text, float padding = 0)
         {
             ChangeText(text);
 

@@ -137,7 +137,7 @@ namespace CoreNonVr.FlashCards.Selector
                 // loop checks it; without them the loop could exit at once.
                 await UniTask.WaitForEndOfFrame();
                 await UniTask.WaitForEndOfFrame();
-                while (FlashCardsController.Status == FlashCardsController.FlashCardsStatus.Running)
+                while (_flashCardsController.IsRunning())
                     await UniTask.WaitForEndOfFrame();
                 Signals.Get<MainMenuShowModuleSignal>().Dispatch(MainMenuModuleId.Flashcards);
             }
@@ -352,7 +352,7 @@ namespace CoreNonVr.FlashCards.Selector
 
         private void SetPreview(string previewId)
         {
-            _previewDownloader.ShowPreview(previewId, IPreviewManager.Size.Small, _currentView.SetPreview);
+            _previewDownloader.ShowPreview(previewId, 2, _currentView.SetPreview);
         }
 
         protected override void OnDestroy()

@@ -16,14 +16,12 @@ using Core.ReportViewer;
 using Core.Signals;
 using Core.Statistics;
 using Core.ReportViewer.Document;
-using Core.Skin.Communication.PromptReport;
 using Cysharp.Threading.Tasks;
 using JetBrains.Annotations;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
-using DataModule = Core.Books.V2.Source.DataModule;
 using Prompt = Core.Books.V2.Source.Prompt;
 
 namespace Core.Communication.Report

@@ -43,10 +43,10 @@ namespace Core.Common
             return aes.DecryptCbc(encrypted.AsSpan(IvSize), iv, PaddingMode.PKCS7);
         }
 
-        public static byte[] EncryptStringToBytes_Des(string plainText) =>
+        public static byte[] EncryptStringToBytes_Des(this string plainText) =>
             EncryptBytes(Encoding.UTF8.GetBytes(plainText ?? string.Empty));
 
-        public static Res<string> DecryptStringFromBytes_Des(byte[] cipherBytes)
+        public static Res<string> DecryptStringFromBytes_Des(this byte[] cipherBytes)
         {
             try
             {

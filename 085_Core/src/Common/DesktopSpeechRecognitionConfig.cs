@@ -9,6 +9,6 @@ namespace Core.Common
     [Serializable]
     public class DesktopSpeechRecognitionConfig
     {
-        [JsonProperty("WhisperCode")] public string WhisperCode;
+        [JsonProperty("WhisperCode")] public int WhisperCode;
     }
 }

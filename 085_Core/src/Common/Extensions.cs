@@ -14,6 +14,8 @@ namespace Core.Common
     {
         public static bool IsNullOrEmpty(this string text) => string.IsNullOrEmpty(text);
 
+        public static bool IsOperationCanceledException(this Exception exception) => exception is OperationCanceledException;
+
         public static bool IsNullOrEmpty<T>(this IEnumerable<T> items)
         {
             if (items == null) return true;

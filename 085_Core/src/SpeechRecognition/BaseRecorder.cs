@@ -100,6 +100,24 @@ namespace Core.SpeechRecognition
             return (float)Math.Sqrt(sum / frame.Length);
         }
 
+        /// <summary>
+        /// The same for 16-bit samples, scaled to -1..1.
+        /// </summary>
+        public static float CalculateRms(short[] frame)
+        {
+            if (frame == null || frame.Length == 0)
+            {
+                return 0f;
+            }
+            var sum = 0.0;
+            foreach (var sample in frame)
+            {
+                var value = sample / (double)short.MaxValue;
+                sum += value * value;
+            }
+            return (float)Math.Sqrt(sum / frame.Length);
+        }
+
         public virtual void Dispose()
         {
             if (IsRecording)

@@ -60,7 +60,7 @@ namespace Core.Abcde.Models.ActionModels
         {
             if (Options == null)
             {
-                return None.Value;
+                return Opt<SelectionModel>.None();
             }
 
             if (Id == selectionId)
@@ -68,7 +68,7 @@ namespace Core.Abcde.Models.ActionModels
                 var option = Options?.FirstOrDefault(o => o.Id == optionId);
                 if (option != null)
                 {
-                    return Some.Of(CopyWith(option));
+                    return Opt.Some(CopyWith(option));
                 }
                 return $"[ABCDE] Found inner selection with id: {selectionId}, but it does not have option with id: {optionId}";
             }
@@ -96,10 +96,10 @@ namespace Core.Abcde.Models.ActionModels
                 }
                 // The rebuilt option also becomes the explicit selection, so WasActuallySelected
                 // turns true even when the first option was only the fallback.
-                return Some.Of(CopyWith(innerOption, modifiedOptions));
+                return Opt.Some(CopyWith(innerOption, modifiedOptions));
             }
 
-            return None.Value;
+            return Opt<SelectionModel>.None();
         }
         public Opt<SelectionModel> FindParameterStructured(string id)
         {

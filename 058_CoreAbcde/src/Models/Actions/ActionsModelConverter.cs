@@ -20,7 +20,7 @@ namespace Core.Abcde.Models.Actions
         /// PulseActions, minus any that failed. Failures are only logged, so the caller cannot tell
         /// from the list alone which names were dropped.
         /// </summary>
-        public static List<SEAction> ToSeAction(ActionModel model)
+        public static List<SEAction> ToSeAction(this ActionModel model)
         {
             var seActions = new List<SEAction>();
             var exceptions = new List<Exception>();
@@ -111,7 +111,7 @@ namespace Core.Abcde.Models.Actions
             // A plain number with no unit, so no unit parsing step is needed. Keys follow the
             // pattern "<PulseClassName>.<Parameter>" throughout this class.
             var appliedForceFractionValue = model.FindConstantNumberValue("SEChestCompressionAutomated.AppliedForceFraction");
-            if (appliedForceFractionValue.IsNone)
+            if (appliedForceFractionValue.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEChestCompressionAutomated.AppliedForceFraction";
             }
@@ -120,7 +120,7 @@ namespace Core.Abcde.Models.Actions
 
             // A unit number pairs the value (Item1) with its unit text (Item2).
             var compressionFrequency = model.FindConstantUnitNumberValue("SEChestCompressionAutomated.CompressionFrequency");
-            if (compressionFrequency.IsNone)
+            if (compressionFrequency.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEChestCompressionAutomated.CompressionFrequency";
             }
@@ -139,7 +139,7 @@ namespace Core.Abcde.Models.Actions
             }
 
             var depth = model.FindConstantUnitNumberValue("SEChestCompressionAutomated.Depth");
-            if (depth.IsNone)
+            if (depth.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEChestCompressionAutomated.Depth";
             }
@@ -155,7 +155,7 @@ namespace Core.Abcde.Models.Actions
             }
 
             var force = model.FindConstantUnitNumberValue("SEChestCompressionAutomated.Force");
-            if (force.IsNone)
+            if (force.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEChestCompressionAutomated.Force";
             }
@@ -182,7 +182,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SEInhalerConfiguration();
 
             var state = model.FindConstantSelectionValue("SEInhalerConfiguration.State");
-            if (state.IsNone)
+            if (state.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEInhalerConfiguration.State";
             }
@@ -197,7 +197,7 @@ namespace Core.Abcde.Models.Actions
             action.GetConfiguration().setState(stateVal);
 
             var substance = model.FindConstantSelectionValue("SEInhalerConfiguration.Substance");
-            if (substance.IsNone)
+            if (substance.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEInhalerConfiguration.Substance";
             }
@@ -205,7 +205,7 @@ namespace Core.Abcde.Models.Actions
 
 
             var meteredDose = model.FindConstantUnitNumberValue("SEInhalerConfiguration.MeteredDose");
-            if (meteredDose.IsNone)
+            if (meteredDose.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEInhalerConfiguration.MeteredDose";
             }
@@ -221,7 +221,7 @@ namespace Core.Abcde.Models.Actions
             }
 
             var nozzleLoss = model.FindConstantNumberValue("SEInhalerConfiguration.NozzleLoss");
-            if (nozzleLoss.IsNone)
+            if (nozzleLoss.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEInhalerConfiguration.NozzleLoss";
             }
@@ -239,7 +239,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SEAcuteRespiratoryDistressSyndromeExacerbation();
 
             var lungValue = model.FindConstantSelectionValue("SEAcuteRespiratoryDistressSyndromeExacerbation.LungCompartment");
-            if (lungValue.IsNone)
+            if (lungValue.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEAcuteRespiratoryDistressSyndromeExacerbation.LungCompartment";
             }
@@ -289,7 +289,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SEArrhythmia();
 
             var type = model.FindConstantSelectionValue("SEArrhythmia.Type");
-            if (type.IsNone)
+            if (type.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEArrhythmia.Type";
             }
@@ -342,7 +342,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SEChestCompression();
 
             var force = model.FindConstantUnitNumberValue("SEChestCompression.Force");
-            if (force.IsNone)
+            if (force.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEChestCompression.Force";
             }
@@ -358,7 +358,7 @@ namespace Core.Abcde.Models.Actions
             }
 
             var depth = model.FindConstantUnitNumberValue("SEChestCompression.Depth");
-            if (depth.IsNone)
+            if (depth.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEChestCompression.Depth";
             }
@@ -374,7 +374,7 @@ namespace Core.Abcde.Models.Actions
             }
 
             var compressionPeriod = model.FindConstantUnitNumberValue("SEChestCompression.CompressionPeriod");
-            if (compressionPeriod.IsNone)
+            if (compressionPeriod.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEChestCompression.CompressionPeriod";
             }
@@ -397,7 +397,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SEChestOcclusiveDressing();
 
             var side = model.FindConstantSelectionValue("SEChestOcclusiveDressing.Side");
-            if (side.IsNone)
+            if (side.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEChestOcclusiveDressing.Side";
             }
@@ -409,7 +409,7 @@ namespace Core.Abcde.Models.Actions
             action.SetSide(sideVal);
 
             var state = model.FindConstantSelectionValue("SEChestOcclusiveDressing.State");
-            if (state.IsNone)
+            if (state.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEChestOcclusiveDressing.State";
             }
@@ -432,7 +432,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SEChronicObstructivePulmonaryDiseaseExacerbation();
 
             var lungValue = model.FindConstantSelectionValue("SEChronicObstructivePulmonaryDiseaseExacerbation.EmphysemaLungCompartment");
-            if (lungValue.IsNone)
+            if (lungValue.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEChronicObstructivePulmonaryDiseaseExacerbation.EmphysemaLungCompartment";
             }
@@ -443,7 +443,7 @@ namespace Core.Abcde.Models.Actions
             }
 
             var emphysemaSeverityValue = model.FindConstantNumberValue("SEChronicObstructivePulmonaryDiseaseExacerbation.EmphysemaSeverity");
-            if (emphysemaSeverityValue.IsNone)
+            if (emphysemaSeverityValue.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEChronicObstructivePulmonaryDiseaseExacerbation.EmphysemaSeverity";
             }
@@ -455,7 +455,7 @@ namespace Core.Abcde.Models.Actions
             action.GetEmphysemaSeverity(lungCompartment).SetValue(emphysemaSeverityValue.Value);
 
             var bronchitisSeverityValue = model.FindConstantNumberValue("SEChronicObstructivePulmonaryDiseaseExacerbation.BronchitisSeverity");
-            if (bronchitisSeverityValue.IsNone)
+            if (bronchitisSeverityValue.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEChronicObstructivePulmonaryDiseaseExacerbation.BronchitisSeverity";
             }
@@ -469,14 +469,14 @@ namespace Core.Abcde.Models.Actions
             var action = new SEDyspnea();
 
             var tidalVolumeSeverity = model.FindConstantNumberValue("SEDyspnea.TidalVolumeSeverity");
-            if (tidalVolumeSeverity.IsNone)
+            if (tidalVolumeSeverity.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEDyspnea.TidalVolumeSeverity";
             }
             action.GetTidalVolumeSeverity().SetValue(tidalVolumeSeverity.Value);
 
             var respirationRateSeverity = model.FindConstantNumberValue("SEDyspnea.RespirationRateSeverity");
-            if (respirationRateSeverity.IsNone)
+            if (respirationRateSeverity.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEDyspnea.RespirationRateSeverity";
             }
@@ -490,7 +490,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SEExercise();
 
             var intensity = model.FindConstantNumberValue("SEExercise.Intensity");
-            if (intensity.IsNone)
+            if (intensity.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEExercise.Intensity";
             }
@@ -514,7 +514,7 @@ namespace Core.Abcde.Models.Actions
             action.SetType(type);
 
             var compartment = model.FindConstantSelectionValue($"{prefix}.Compartment");
-            if (compartment.IsNone)
+            if (compartment.IsNone())
             {
                 return $"[ActionsModelConverter] Could not find parameter for {prefix}.Compartment";
             }
@@ -528,7 +528,7 @@ namespace Core.Abcde.Models.Actions
             action.SetCompartment(compartmentVal);
 
             var flowRateValue = model.FindConstantUnitNumberValue($"{prefix}.FlowRate");
-            if (flowRateValue.IsNone)
+            if (flowRateValue.IsNone())
             {
                 return $"[ActionsModelConverter] Could not find parameter for {prefix}.FlowRate";
             }
@@ -561,7 +561,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SEIntubation();
 
             var type = model.FindConstantSelectionValue("SEIntubation.Type");
-            if (type.IsNone)
+            if (type.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEIntubation.Type";
             }
@@ -580,7 +580,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SENeedleDecompression();
 
             var side = model.FindConstantSelectionValue("SENeedleDecompression.Side");
-            if (side.IsNone)
+            if (side.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SENeedleDecompression.Side";
             }
@@ -593,7 +593,7 @@ namespace Core.Abcde.Models.Actions
             action.SetSide(sideVal);
 
             var state = model.FindConstantSelectionValue("SENeedleDecompression.State");
-            if (state.IsNone)
+            if (state.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SENeedleDecompression.State";
             }
@@ -613,7 +613,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SEPericardialEffusion();
 
             var rate = model.FindConstantUnitNumberValue("SEPericardialEffusion.EffusionRate");
-            if (rate.IsNone)
+            if (rate.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEPericardialEffusion.EffusionRate";
             }
@@ -661,7 +661,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SESubstanceBolus();
 
             var substance = model.FindConstantSelectionValue("SESubstanceBolus.Drugs");
-            if (substance.IsNone)
+            if (substance.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SESubstanceBolus.Drugs";
             }
@@ -671,7 +671,7 @@ namespace Core.Abcde.Models.Actions
             action.SetSubstance(substance.Value);
 
             var adminRouteRaw = model.FindConstantSelectionValue("SESubstanceBolus.AdminRoute");
-            if (adminRouteRaw.IsNone)
+            if (adminRouteRaw.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SESubstanceBolus.AdminRoute";
             }
@@ -683,7 +683,7 @@ namespace Core.Abcde.Models.Actions
             action.SetAdminRoute(route);
 
             var dose = model.FindConstantUnitNumberValue("SESubstanceBolus.Dose");
-            if (dose.IsNone)
+            if (dose.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SESubstanceBolus.Dose";
             }
@@ -700,7 +700,7 @@ namespace Core.Abcde.Models.Actions
 
 
             var concentration = model.FindConstantUnitNumberValue("SESubstanceBolus.Concentration");
-            if (concentration.IsNone)
+            if (concentration.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SESubstanceBolus.Concentration";
             }
@@ -727,7 +727,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SESubstanceCompoundInfusion();
 
             var compound = model.FindConstantSelectionValue("SESubstanceCompoundInfusion.SubstanceCompound");
-            if (compound.IsNone)
+            if (compound.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SESubstanceCompoundInfusion.SubstanceCompound";
             }
@@ -735,7 +735,7 @@ namespace Core.Abcde.Models.Actions
             action.SetSubstanceCompound(compound.Value);
 
             var bagVolume = model.FindConstantUnitNumberValue("SESubstanceCompoundInfusion.BagVolume");
-            if (bagVolume.IsNone)
+            if (bagVolume.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SESubstanceCompoundInfusion.BagVolume";
             }
@@ -751,7 +751,7 @@ namespace Core.Abcde.Models.Actions
             }
 
             var rate = model.FindConstantUnitNumberValue("SESubstanceCompoundInfusion.Rate");
-            if (rate.IsNone)
+            if (rate.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SESubstanceCompoundInfusion.Rate";
             }
@@ -778,7 +778,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SESubstanceInfusion();
 
             var substance = model.FindConstantSelectionValue("SESubstanceInfusion.Substance");
-            if (substance.IsNone)
+            if (substance.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SESubstanceInfusion.Substance";
             }
@@ -786,7 +786,7 @@ namespace Core.Abcde.Models.Actions
             action.SetSubstance(substance.Value);
 
             var rate = model.FindConstantUnitNumberValue("SESubstanceInfusion.Rate");
-            if (rate.IsNone)
+            if (rate.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SESubstanceInfusion.Rate";
             }
@@ -802,7 +802,7 @@ namespace Core.Abcde.Models.Actions
             }
 
             var concentration = model.FindConstantUnitNumberValue("SESubstanceInfusion.Concentration");
-            if (concentration.IsNone)
+            if (concentration.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SESubstanceInfusion.Concentration";
             }
@@ -828,7 +828,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SESupplementalOxygen();
 
             var device = model.FindConstantSelectionValue("SESupplementalOxygen.Device");
-            if (device.IsNone)
+            if (device.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SESupplementalOxygen.Device";
             }
@@ -841,7 +841,7 @@ namespace Core.Abcde.Models.Actions
             action.SetDevice(deviceTypeVal);
 
             var flowRate = model.FindConstantUnitNumberValue("SESupplementalOxygen.Flow");
-            if (flowRate.IsNone)
+            if (flowRate.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SESupplementalOxygen.Flow";
             }
@@ -883,7 +883,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SETensionPneumothorax();
 
             var side = model.FindConstantSelectionValue("SETensionPneumothorax.Side");
-            if (side.IsNone)
+            if (side.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SETensionPneumothorax.Side";
             }
@@ -896,7 +896,7 @@ namespace Core.Abcde.Models.Actions
             action.SetSide(sideVal);
 
             var type = model.FindConstantSelectionValue("SETensionPneumothorax.Type");
-            if (type.IsNone)
+            if (type.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SETensionPneumothorax.Type";
             }
@@ -927,7 +927,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SEMechanicalVentilatorContinuousPositiveAirwayPressure();
 
             var connection = model.FindConstantSelectionValue("SEMechanicalVentilatorContinuousPositiveAirwayPressure.State");
-            if (connection.IsNone)
+            if (connection.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorContinuousPositiveAirwayPressure.State";
             }
@@ -942,7 +942,7 @@ namespace Core.Abcde.Models.Actions
             action.SetConnection(connVal);
 
             var fio2 = model.FindConstantNumberValue("SEMechanicalVentilatorContinuousPositiveAirwayPressure.FiO2");
-            if (fio2.IsNone)
+            if (fio2.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorContinuousPositiveAirwayPressure.FiO2";
             }
@@ -951,7 +951,7 @@ namespace Core.Abcde.Models.Actions
             action.GetFractionInspiredOxygen().SetValue(fio2.Value);
 
             var peep = model.FindConstantUnitNumberValue("SEMechanicalVentilatorContinuousPositiveAirwayPressure.PEEP");
-            if (peep.IsNone)
+            if (peep.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorContinuousPositiveAirwayPressure.PEEP";
             }
@@ -967,7 +967,7 @@ namespace Core.Abcde.Models.Actions
             }
 
             var vt = model.FindConstantUnitNumberValue("SEMechanicalVentilatorContinuousPositiveAirwayPressure.VT");
-            if (vt.IsNone)
+            if (vt.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorContinuousPositiveAirwayPressure.VT";
             }
@@ -985,7 +985,7 @@ namespace Core.Abcde.Models.Actions
             }
 
             var flow = model.FindConstantUnitNumberValue("SEMechanicalVentilatorContinuousPositiveAirwayPressure.Flow");
-            if (flow.IsNone)
+            if (flow.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorContinuousPositiveAirwayPressure.Flow";
             }
@@ -1010,7 +1010,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SEMechanicalVentilatorHold();
 
             var stateValue = model.FindConstantSelectionValue("SEMechanicalVentilatorHold.State");
-            if (stateValue.IsNone)
+            if (stateValue.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorHold.State";
             }
@@ -1033,7 +1033,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SEMechanicalVentilatorPressureControl();
 
             var connection = model.FindConstantSelectionValue("SEMechanicalVentilatorPressureControl.State");
-            if (connection.IsNone)
+            if (connection.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorPressureControl.State";
             }
@@ -1046,7 +1046,7 @@ namespace Core.Abcde.Models.Actions
             action.SetConnection(connVal);
 
             var mode = model.FindConstantSelectionValue("SEMechanicalVentilatorPressureControl.Mode");
-            if (mode.IsNone)
+            if (mode.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorPressureControl.Mode";
             }
@@ -1060,14 +1060,14 @@ namespace Core.Abcde.Models.Actions
             action.SetMode(modeVal);
 
             var fio2 = model.FindConstantNumberValue("SEMechanicalVentilatorPressureControl.FiO2");
-            if (fio2.IsNone)
+            if (fio2.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorPressureControl.FiO2";
             }
             action.GetFractionInspiredOxygen().SetValue(fio2.Value);
 
             var pInsp = model.FindConstantUnitNumberValue("SEMechanicalVentilatorPressureControl.Pinsp");
-            if (pInsp.IsNone)
+            if (pInsp.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorPressureControl.Pinsp";
             }
@@ -1083,7 +1083,7 @@ namespace Core.Abcde.Models.Actions
             }
 
             var ti = model.FindConstantUnitNumberValue("SEMechanicalVentilatorPressureControl.Ti");
-            if (ti.IsNone)
+            if (ti.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorPressureControl.Ti";
             }
@@ -1099,7 +1099,7 @@ namespace Core.Abcde.Models.Actions
             }
 
             var rr = model.FindConstantUnitNumberValue("SEMechanicalVentilatorPressureControl.RR");
-            if (rr.IsNone)
+            if (rr.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorPressureControl.RR";
             }
@@ -1115,7 +1115,7 @@ namespace Core.Abcde.Models.Actions
             }
 
             var peep = model.FindConstantUnitNumberValue("SEMechanicalVentilatorPressureControl.PEEP");
-            if (peep.IsNone)
+            if (peep.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorPressureControl.PEEP";
             }
@@ -1131,7 +1131,7 @@ namespace Core.Abcde.Models.Actions
             }
 
             var slope = model.FindConstantUnitNumberValue("SEMechanicalVentilatorPressureControl.Slope");
-            if (slope.IsNone)
+            if (slope.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorPressureControl.Slope";
             }
@@ -1158,7 +1158,7 @@ namespace Core.Abcde.Models.Actions
             var action = new SEMechanicalVentilatorVolumeControl();
 
             var connection = model.FindConstantSelectionValue("SEMechanicalVentilatorVolumeControl.State");
-            if (connection.IsNone)
+            if (connection.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorVolumeControl.State";
             }
@@ -1171,14 +1171,14 @@ namespace Core.Abcde.Models.Actions
             action.SetConnection(connVal);
 
             var fio2 = model.FindConstantNumberValue("SEMechanicalVentilatorVolumeControl.FiO2");
-            if (fio2.IsNone)
+            if (fio2.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorVolumeControl.FiO2";
             }
             action.GetFractionInspiredOxygen().SetValue(fio2.Value);
 
             var vt = model.FindConstantUnitNumberValue("SEMechanicalVentilatorVolumeControl.VT");
-            if (vt.IsNone)
+            if (vt.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorVolumeControl.VT";
             }
@@ -1194,7 +1194,7 @@ namespace Core.Abcde.Models.Actions
             }
 
             var ti = model.FindConstantUnitNumberValue("SEMechanicalVentilatorVolumeControl.Ti");
-            if (ti.IsNone)
+            if (ti.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorVolumeControl.Ti";
             }
@@ -1210,7 +1210,7 @@ namespace Core.Abcde.Models.Actions
             }
 
             var rr = model.FindConstantUnitNumberValue("SEMechanicalVentilatorVolumeControl.RR");
-            if (rr.IsNone)
+            if (rr.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorVolumeControl.RR";
             }
@@ -1226,7 +1226,7 @@ namespace Core.Abcde.Models.Actions
             }
 
             var peep = model.FindConstantUnitNumberValue("SEMechanicalVentilatorVolumeControl.PEEP");
-            if (peep.IsNone)
+            if (peep.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorVolumeControl.PEEP";
             }
@@ -1242,7 +1242,7 @@ namespace Core.Abcde.Models.Actions
             }
 
             var flow = model.FindConstantUnitNumberValue("SEMechanicalVentilatorVolumeControl.Flow");
-            if (flow.IsNone)
+            if (flow.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for SEMechanicalVentilatorVolumeControl.Flow";
             }
@@ -1299,7 +1299,7 @@ namespace Core.Abcde.Models.Actions
         private static Res SetSeverityFromModel(string actionName, ActionModel model, SEScalar0To1 target)
         {
             var severity = model.FindConstantNumberValue(actionName + ".Severity");
-            if (severity.IsNone)
+            if (severity.IsNone())
             {
                 return "[ActionsModelConverter] Could not find parameter for " + actionName + ".Severity";
             }

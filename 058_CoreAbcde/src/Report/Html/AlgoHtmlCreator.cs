@@ -90,7 +90,7 @@ namespace Core.Abcde.Report.Html
                 "info3",
                 info3Line);
 
-            Patient patient = _data.ScenarioState.DiagnosticData.ScenarioRuntimeData.Patient;
+            Core.Books.V2.Patient patient = _data.ScenarioState.DiagnosticData.ScenarioRuntimeData.Patient;
 
             float bmi = patient.BMI;
             string info4Line = $"{patient.GetInfo()} | {TextData.Get(95)}: {bmi}";

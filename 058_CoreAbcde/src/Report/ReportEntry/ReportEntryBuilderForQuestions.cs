@@ -4,6 +4,7 @@ using System.Linq;
 using Core.Abcde.Models.Questions;
 using Core.Books;
 using Core.Physiology.Internal.Models.Questions;
+using QuestionModel = Core.Abcde.Models.Questions.QuestionModel;
 using Core.Physiology.Internal.Report;
 using UnityEngine;
 

@@ -1,0 +1,115 @@
+using System.Linq;
+using Core.Physiology.Internal;
+using Core.Physiology.Internal.Grading;
+using Core.Physiology.Internal.Models.Action;
+using Core.Physiology.Internal.Models.Questions;
+using Pulse.Unity;
+using UnityEngine;
+using Xunit;
+
+namespace Core.Tests
+{
+    // The action panel's actions are graded against the grading file of the scenario: an oxygen
+    // action expecting the mask (weight 1) at 5..10 L/min (weight 2) within the first minute (weight 1).
+    public class PhysiologyGradingTests
+    {
+        private const string ActionsJson = @"[{""Id"":""oxygen"",""Name"":""Oxygen"",""SeActions"":[""SESupplementalOxygen""],""Parameters"":[
+            {""ParameterType"":""Selection"",""Binding"":{""Action"":""SESupplementalOxygen"",""Parameter"":""Device""},""Name"":""Device"",
+             ""Options"":[{""Id"":""NasalCannula"",""Name"":""Cannula""},{""Id"":""SimpleMask"",""Name"":""Mask""}]},
+            {""ParameterType"":""Number"",""Binding"":{""Action"":""SESupplementalOxygen"",""Parameter"":""Flow""},""Name"":""Flow"",""Min"":0,""Max"":15}]}]";
+
+        private const string GradingJson = @"[{""ActionId"":""oxygen"",""Time"":0,""Duration"":60,""TimeWeight"":1,""Hint"":""Give oxygen"",""Matchers"":[
+            {""MatcherType"":""Selection"",""Id"":""SESupplementalOxygen.Device"",""Weight"":1,""Value"":""SimpleMask""},
+            {""MatcherType"":""Number"",""Id"":""SESupplementalOxygen.Flow"",""Weight"":2,""Min"":5,""Max"":10}]}]";
+
+        private static Grader NewGrader(string gradingJson = GradingJson)
+        {
+            var res = Grader.New(gradingJson, ComplexActionModel.FromJson(ActionsJson).Unwrap(), Enumerable.Empty<QuestionModel>());
+            return res.Unwrap();
+        }
+
+        // What the action panel hands over: the user's choices frozen into the immutable model.
+        private static ImmutComplexActionModel UserAction(string device, double flow)
+        {
+            var action = ComplexActionModel.FromJson(ActionsJson).Unwrap()[0];
+            action.ResetSelectables();
+            ((ComplexActionParameterSelectionModel)action.Parameters[0]).SelectedOptionId = device;
+            ((ComplexActionParameterNumberModel)action.Parameters[1]).SelectedValue = flow;
+            return action.ToImmut().Unwrap();
+        }
+
+        private static PulseData Monitor()
+        {
+            var data = ScriptableObject.CreateInstance<PulseData>();
+            data.fields = new StringList();
+            data.timeStampList = new DoubleList { list = { 0, 1 } };
+            data.valuesTable = new System.Collections.Generic.List<DoubleList>();
+            foreach (var name in new[] { VSMViewController.ECGIIIDataFieldName, VSMViewController.ABPDataFieldName, VSMViewController.CO2DataFieldName,
+                         VSMViewController.HeartRateDataFieldName, VSMViewController.SystolicArterialPressureDataFieldName,
+                         VSMViewController.DiastolicArterialPressureDataFieldName, VSMViewController.SaturationDataFieldName,
+                         VSMViewController.EndTidalCarbonDioxidePressureDataFieldName, VSMViewController.RespirationRateDataFieldName,
+                         VSMViewController.SkinTemperatureDataFieldName })
+            {
+                data.fields.Add(name.Replace("/", "∕"));
+                data.valuesTable.Add(new DoubleList { list = { 70, 72 } });
+            }
+            return data;
+        }
+
+        [Fact]
+        public void RightActionInTimeCompletesTheScenario()
+        {
+            var grader = NewGrader();
+
+            var line = grader.RegisterUserAction(UserAction("SimpleMask", 8), Monitor(), 30, null).Unwrap();
+
+            Assert.True(line.Done());
+            Assert.Equal(72, line.DataSnapshot.HeartRate.Item2.list.Last());
+            Assert.Equal(1.0, grader.CalculateTotalPercent(), 6);
+            Assert.Equal("1", grader.CalculateCompleteActions());
+            Assert.True(grader.GetFirstIncompleteGradingModel().IsNone());
+        }
+
+        [Fact]
+        public void BetterRetryTakesTheSlotAndTheFirstTryCostsAsAnExtra()
+        {
+            var grader = NewGrader();
+
+            grader.RegisterUserAction(UserAction("SimpleMask", 2), Monitor(), 10, null).Unwrap();
+            Assert.Equal("1", grader.CalculateErrorActions());
+            grader.RegisterUserAction(UserAction("SimpleMask", 8), Monitor(), 20, null).Unwrap();
+
+            Assert.Equal(2, grader.ReportActions.Count);
+            Assert.True(grader.ReportActions[0].Done());
+            Assert.Equal(20, grader.ReportActions[0].Time);
+            Assert.False(grader.ReportActions[1].Gradable);
+            Assert.Equal(0.95, grader.CalculateTotalPercent(), 6);
+        }
+
+        // Lateness alone is not an error: the parameters count, the time share is lost.
+        [Fact]
+        public void RightActionTooLateIsNotInTimeAndLosesTheTimeShare()
+        {
+            var grader = NewGrader();
+
+            var line = grader.RegisterUserAction(UserAction("SimpleMask", 8), Monitor(), 90, null).Unwrap();
+
+            Assert.True(line.NotInTime());
+            Assert.False(line.Error());
+            Assert.False(line.Done());
+            Assert.Equal(0.5, grader.CalculateTotalPercent(), 6);
+        }
+
+        [Fact]
+        public void LoadFailsOnGradingOfAnUnknownActionOrMonitorWithoutVitals()
+        {
+            Assert.True(Grader.New(GradingJson.Replace("\"oxygen\"", "\"intubation\""), ComplexActionModel.FromJson(ActionsJson).Unwrap(), null).IsErr());
+
+            var grader = NewGrader();
+            var monitor = Monitor();
+            monitor.fields.list.RemoveAt(3);
+            Assert.True(grader.RegisterUserAction(UserAction("SimpleMask", 8), monitor, 30, null).IsErr());
+            Assert.Null(grader.ReportActions[0].ActionModel);
+        }
+    }
+}
