@@ -144,7 +144,7 @@ namespace Core.ReportViewer
                 var result = await reportAiChatController.Init(prompt, GetScrollPrompt(), initCts.Token);
                 _currentView.SetActivePanel(true);
                 Exception error = null;
-                if (result.IsErr(ref error))
+                if (result.IsErr(out error))
                 {
                     Debug.LogError($"[{nameof(ReportController)}] Failed to initialize reportAiChatController: {error}");
                     Supyrb.Signals.Get<ShowWarningSignal>().Dispatch(new Warning1Config(TextData.Get(423)));

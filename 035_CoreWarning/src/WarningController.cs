@@ -5,6 +5,8 @@ using UnityEngine;
 
 namespace Core.Warning
 {
+    using Signals = Supyrb.Signals;
+
     /// <summary>
     /// Bridges warning signals to the WarningView on this GameObject. Input stays blocked from a
     /// show until the matching hide.

@@ -8,6 +8,8 @@ using UnityEngine.UI;
 
 namespace Core.Warning
 {
+    using Signals = Supyrb.Signals;
+
     /// <summary>
     /// Holds one panel with up to three buttons, reused for every warning. Button listeners are
     /// rebuilt on each show and cleared on each hide.

@@ -63,6 +63,29 @@ namespace Core.Connection
 		}
 
 		/// <summary>
+		/// True for failures of the network itself (no connection, DNS, sockets, timeouts), found
+		/// anywhere in the exception chain; a server's error answer or a bad payload is not one.
+		/// </summary>
+		private static bool IsNetworkException(string source, Exception exception)
+		{
+			for (var e = exception; e != null; e = e.InnerException)
+			{
+				switch (e)
+				{
+					case UnityWebRequestException webRequest when webRequest.Result == UnityWebRequest.Result.ConnectionError:
+					case System.Net.WebException:
+					case System.Net.Http.HttpRequestException:
+					case SocketException:
+					case NetworkInformationException:
+					case TimeoutException:
+						return true;
+				}
+			}
+
+			return false;
+		}
+
+		/// <summary>
 		/// Polls every two seconds until one ping succeeds, then sets Connected back to true.
 		/// Cancellation passes through. Any other error is swallowed, and the loop tries again.
 		/// </summary>

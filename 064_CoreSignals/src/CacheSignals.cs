@@ -12,7 +12,11 @@ namespace Core.Signals
     /// <summary>
     /// Validation progress is reported through the Began and Finish signals that follow.
     /// </summary>
-    public class CacheValidationRequestSignal : Signal { }
+    public class CacheValidationRequestSignal : Signal
+    {
+        /// <summary>The caller's name is only for the log; listeners get a plain dispatch.</summary>
+        public void Dispatch(string caller) => Dispatch();
+    }
 
     public class CacheValidationBeganSignal : Signal { }
     

@@ -60,6 +60,9 @@ namespace Core.Signals
         {
             TextConfig = textConfig;
         }
+
+        /// <summary>Shows this warning.</summary>
+        public void Dispatch() => ShowWarningSignal.Send(this);
     }
     
     public class Warning1Config : WarningConfig
@@ -130,7 +133,7 @@ namespace Core.Signals
         public Warning2Config(
             string text,
             UnityAction yes,
-            UnityAction no
+            UnityAction no = null
         ) : base(new WarningTextConfig(text))
         {
             // Null text leaves button captions to the listener; yes maps to button 1 and no to

@@ -94,11 +94,49 @@ namespace Platform.Web
 		private GameObject abcdePrefab;
 
 		/// <summary>
-		/// No bindings are installed, so none of the install methods below take effect until they
-		/// are called from here.
+		/// Binds every service of the web build. The menu, the warning window and the bootstrap are
+		/// created on the spot, so they come last, after everything they inject is bound.
 		/// </summary>
 		public override void InstallBindings()
 		{
+			InstallApiAccessProvider();
+			InstallUserNameProvider();
+			InstallLanguage();
+			InstallAppConfig();
+			InstallS3ConfigProvider();
+			InstallMediaLoader();
+			InstallLocalSpeechProcessor();
+			InstallSingleTextFileLoader();
+			InstallMicrophoneService();
+			InstallAudioSource();
+			InstallSpeaker();
+			InstallDbRef();
+			InstallAddressables();
+			InstallSceneLoader();
+			InstallCasePrefetcher();
+			InstallCallarixPackProvider();
+			InstallLargeLanguageModelProvider();
+			InstallSpeechRecognition();
+			InstallStatisticsManager();
+			InstallFileOpener();
+			InstallLoadingModule();
+			InstallDownloadConfirmerModule();
+			InstallPostProcessController();
+			InstallBlackoutModule();
+			InstallCorrectnessIndicatorModule();
+			InstallPlayerManager();
+			InstallReportViewer();
+			InstallDebriefing();
+			InstallAssetRegistry();
+			InstallDiagnosticMediaPreloader();
+			InstallScenarioControllerAggregator();
+			InstallDiagnostic();
+			InstallAbcde();
+			InstallAppControls();
+
+			InstallWarningModule();
+			InstallMainMenuModule();
+			InstallBootstrap();
 		}
 
 		/// <summary>

@@ -81,7 +81,7 @@ namespace Core.ArtificialIntelligence
 
                 _messages.Add(outgoing.Last());
                 _messages.Add(new Message { Role = "assistant", Content = answer });
-                return answer;
+                return Res<string>.Ok(answer);
             }
             catch (OperationCanceledException)
             {

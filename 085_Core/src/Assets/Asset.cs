@@ -25,7 +25,7 @@ namespace Core.Assets
             if (string.IsNullOrEmpty(info.Id)) info.Id = name;
             if (string.IsNullOrEmpty(info.Name)) info.Name = name;
             Initialized?.Invoke(this);
-            Signals.Get<AssetInitializedSignal>().Dispatch(info.NumericId, gameObject);
+            Supyrb.Signals.Get<AssetInitializedSignal>().Dispatch(info.NumericId, gameObject);
         }
 
         private void OnDestroy()

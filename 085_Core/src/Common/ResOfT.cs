@@ -47,13 +47,6 @@ namespace Core.Common
             return _error != null;
         }
 
-        // Keeps the caller's earlier error when this one is Ok.
-        public bool IsErr(ref Exception error)
-        {
-            if (_error != null) error = _error;
-            return _error != null;
-        }
-
         public bool IsErr(out Exception error, out T value)
         {
             error = _error;

@@ -48,13 +48,13 @@ namespace Core.Debriefing
 
         private void Start()
         {
-            Signals.Get<MainMenuAddPopupSignal>()
+            Supyrb.Signals.Get<MainMenuAddPopupSignal>()
                    .Dispatch(new MainMenuAddPopupSignal.Config(MainMenuPopupId.Debriefing, SetVisible, root.transform));
         }
 
         private void OnDestroy()
         {
-            Signals.Get<MainMenuRemovePopupSignal>().Dispatch(MainMenuPopupId.Debriefing);
+            Supyrb.Signals.Get<MainMenuRemovePopupSignal>().Dispatch(MainMenuPopupId.Debriefing);
         }
 
         public void Init(CaseMode mode, Opt<string> critical = default, bool withAiDebriefing = true)

@@ -31,9 +31,9 @@ namespace Core.DeepLinking
         {
             _mainThread = SynchronizationContext.Current ?? PlayerLoopRunner.MainThreadContext;
 
-            Signals.Get(out _internalSignal);
+            Supyrb.Signals.Get(out _internalSignal);
             _internalSignal.AddListener(HandleLink);
-            Signals.Get(out _loadedSignal);
+            Supyrb.Signals.Get(out _loadedSignal);
             _loadedSignal.AddListener(OnApplicationLoaded);
 
             foreach (var arg in Environment.GetCommandLineArgs())
@@ -61,8 +61,8 @@ namespace Core.DeepLinking
                 return;
             }
 
-            Signals.Get<MainMenuToggleVisibilitySignal>().Dispatch(true);
-            Signals.Get<DeepLinkContentSignal>().Dispatch(deepLinkConfig);
+            Supyrb.Signals.Get<MainMenuToggleVisibilitySignal>().Dispatch(true);
+            Supyrb.Signals.Get<DeepLinkContentSignal>().Dispatch(deepLinkConfig);
         }
 
         private void OnApplicationLoaded()

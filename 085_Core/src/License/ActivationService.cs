@@ -37,7 +37,7 @@ namespace Core.License
         public ActivationService(IApiAccessProvider apiAccessProvider)
         {
             _apiAccessProvider = apiAccessProvider;
-            Signals.Get(out _applicationInitializedSignal);
+            Supyrb.Signals.Get(out _applicationInitializedSignal);
             _applicationInitializedSignal.AddListener(OnApplicationInitialized);
         }
 
@@ -109,7 +109,7 @@ namespace Core.License
             }
             catch (Exception ex)
             {
-                if (ex is UnityWebRequestException or WebException) Signals.Get<ExceptionInNetworkModulesSignal>().Dispatch(nameof(ActivationService), ex);
+                if (ex is UnityWebRequestException or WebException) Supyrb.Signals.Get<ExceptionInNetworkModulesSignal>().Dispatch(nameof(ActivationService), ex);
                 return Res<JToken>.Err(ex);
             }
         }

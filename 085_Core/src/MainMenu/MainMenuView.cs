@@ -33,30 +33,30 @@ namespace Core.MainMenu
 
         private void Awake()
         {
-            Signals.Get<MainMenuAddModuleSignal>().AddListener(AddModule);
-            Signals.Get<MainMenuRemoveModuleSignal>().AddListener(RemoveModule);
-            Signals.Get<MainMenuShowModuleSignal>().AddListener(ShowModule);
-            Signals.Get<MainMenuAddPopupSignal>().AddListener(AddPopup);
-            Signals.Get<MainMenuRemovePopupSignal>().AddListener(RemovePopup);
-            Signals.Get<MainMenuShowPopupSignal>().AddListener(ShowPopup);
-            Signals.Get<MainMenuShowPopupAdjustSortingOrderSignal>().AddListener(ShowPopupWithSortingOrder);
-            Signals.Get<MainMenuToggleSignal>().AddListener(Toggle);
-            Signals.Get<MainMenuToggleVisibilitySignal>().AddListener(SetVisible);
+            Supyrb.Signals.Get<MainMenuAddModuleSignal>().AddListener(AddModule);
+            Supyrb.Signals.Get<MainMenuRemoveModuleSignal>().AddListener(RemoveModule);
+            Supyrb.Signals.Get<MainMenuShowModuleSignal>().AddListener(ShowModule);
+            Supyrb.Signals.Get<MainMenuAddPopupSignal>().AddListener(AddPopup);
+            Supyrb.Signals.Get<MainMenuRemovePopupSignal>().AddListener(RemovePopup);
+            Supyrb.Signals.Get<MainMenuShowPopupSignal>().AddListener(ShowPopup);
+            Supyrb.Signals.Get<MainMenuShowPopupAdjustSortingOrderSignal>().AddListener(ShowPopupWithSortingOrder);
+            Supyrb.Signals.Get<MainMenuToggleSignal>().AddListener(Toggle);
+            Supyrb.Signals.Get<MainMenuToggleVisibilitySignal>().AddListener(SetVisible);
             closeButton.onClick.AddListener(() => SetVisible(false));
             SetVisible(false);
         }
 
         private void OnDestroy()
         {
-            Signals.Get<MainMenuAddModuleSignal>().RemoveListener(AddModule);
-            Signals.Get<MainMenuRemoveModuleSignal>().RemoveListener(RemoveModule);
-            Signals.Get<MainMenuShowModuleSignal>().RemoveListener(ShowModule);
-            Signals.Get<MainMenuAddPopupSignal>().RemoveListener(AddPopup);
-            Signals.Get<MainMenuRemovePopupSignal>().RemoveListener(RemovePopup);
-            Signals.Get<MainMenuShowPopupSignal>().RemoveListener(ShowPopup);
-            Signals.Get<MainMenuShowPopupAdjustSortingOrderSignal>().RemoveListener(ShowPopupWithSortingOrder);
-            Signals.Get<MainMenuToggleSignal>().RemoveListener(Toggle);
-            Signals.Get<MainMenuToggleVisibilitySignal>().RemoveListener(SetVisible);
+            Supyrb.Signals.Get<MainMenuAddModuleSignal>().RemoveListener(AddModule);
+            Supyrb.Signals.Get<MainMenuRemoveModuleSignal>().RemoveListener(RemoveModule);
+            Supyrb.Signals.Get<MainMenuShowModuleSignal>().RemoveListener(ShowModule);
+            Supyrb.Signals.Get<MainMenuAddPopupSignal>().RemoveListener(AddPopup);
+            Supyrb.Signals.Get<MainMenuRemovePopupSignal>().RemoveListener(RemovePopup);
+            Supyrb.Signals.Get<MainMenuShowPopupSignal>().RemoveListener(ShowPopup);
+            Supyrb.Signals.Get<MainMenuShowPopupAdjustSortingOrderSignal>().RemoveListener(ShowPopupWithSortingOrder);
+            Supyrb.Signals.Get<MainMenuToggleSignal>().RemoveListener(Toggle);
+            Supyrb.Signals.Get<MainMenuToggleVisibilitySignal>().RemoveListener(SetVisible);
         }
 
         private void AddModule(MainMenuAddModuleSignal.Config config)
@@ -160,7 +160,7 @@ namespace Core.MainMenu
                 return;
             }
 
-            Signals.Get<ToggleCursorSignal>().Dispatch(true);
+            Supyrb.Signals.Get<ToggleCursorSignal>().Dispatch(true);
         }
 
         private void HideAll()

@@ -19,7 +19,7 @@ namespace Core.Miscellaneous
             var confirmed = false;
             var text = TextData.Get("ExaminerConfirmation");
             var button = TextData.Get("ExaminerConfirmationButton");
-            Signals.Get<ShowWarningSignal>().Dispatch(new Warning1Config(
+            Supyrb.Signals.Get<ShowWarningSignal>().Dispatch(new Warning1Config(
                 new WarningTextConfig(string.IsNullOrEmpty(text) ? "Examiner: confirm to show the results." : text),
                 new WarningButtonConfig(string.IsNullOrEmpty(button) ? "OK" : button, () => confirmed = true)));
 
@@ -29,7 +29,7 @@ namespace Core.Miscellaneous
             }
             finally
             {
-                if (!confirmed) Signals.Get<HideWarningSignal>().Dispatch();
+                if (!confirmed) Supyrb.Signals.Get<HideWarningSignal>().Dispatch();
             }
         }
     }

@@ -62,7 +62,7 @@ namespace Core.Prefetch
             if (!IsDownloading) return UniTask.FromResult(false);
 
             var text = TextData.Get("DownloadInProgress");
-            Signals.Get<ShowWarningSignal>().Dispatch(new Warning1Config(
+            Supyrb.Signals.Get<ShowWarningSignal>().Dispatch(new Warning1Config(
                 string.IsNullOrEmpty(text) ? "Please wait until the downloads have finished." : text));
             return UniTask.FromResult(true);
         }

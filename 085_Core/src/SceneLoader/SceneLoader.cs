@@ -47,10 +47,10 @@ namespace Core.SceneLoader
                 }
 
                 CurrentSceneKey = sceneKey;
-                Signals.Get<SceneLoadedSignal>().Dispatch();
+                Supyrb.Signals.Get<SceneLoadedSignal>().Dispatch();
                 if (initAssetsInScene)
                 {
-                    Signals.Get<SearchAssetsOnSceneSignal>().Dispatch();
+                    Supyrb.Signals.Get<SearchAssetsOnSceneSignal>().Dispatch();
                 }
 
                 return new SuccessCaseLoadStatus();

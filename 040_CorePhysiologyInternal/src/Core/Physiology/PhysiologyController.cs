@@ -264,7 +264,7 @@ namespace Core.Physiology
                     action.ResetSelectables();
                     
                     if (action.ToImmut().IsErr(out exception, out var immutAction)) return exception;
-                    if (ComplexActionModelConverter.ToSeAction(immutAction).IsErr(ref exception)) return exception;
+                    if (ComplexActionModelConverter.ToSeAction(immutAction).IsErr(out exception)) return exception;
                 }
 
                 // The panel shows only the base actions this scenario lists plus its custom ones.
@@ -393,7 +393,7 @@ namespace Core.Physiology
                 {
                     foreach (var action in scenario.Actions)
                     {
-                        if (ComplexActionModelConverter.ToSeAction(action).IsErr(ref exception)) return exception;
+                        if (ComplexActionModelConverter.ToSeAction(action).IsErr(out exception)) return exception;
                     }
                 }
 

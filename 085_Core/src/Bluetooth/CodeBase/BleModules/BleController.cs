@@ -95,7 +95,7 @@ namespace Core.Bluetooth.CodeBase.BleModules
                 if (res.IsErr(out var error))
                 {
                     Debug.LogWarning($"[{nameof(BleController)}] Manikin not connected: {error.Message}");
-                    Signals.Get<ShowWarningSignal>().Dispatch(new Warning1Config(
+                    Supyrb.Signals.Get<ShowWarningSignal>().Dispatch(new Warning1Config(
                         Fallback(TextData.Get("MannequinNotConnected"), "The manikin could not be connected.")));
                     return;
                 }
@@ -104,7 +104,7 @@ namespace Core.Bluetooth.CodeBase.BleModules
             }
             catch (OperationCanceledException)
             {
-                Signals.Get<ShowWarningSignal>().Dispatch(new Warning1Config(
+                Supyrb.Signals.Get<ShowWarningSignal>().Dispatch(new Warning1Config(
                     Fallback(TextData.Get("MannequinNotFound"), "No manikin was found nearby.")));
             }
             finally
