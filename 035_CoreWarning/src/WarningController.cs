@@ -1,5 +1,6 @@
 using Core.Common;
 using Core.Signals;
+using Cysharp.Threading.Tasks;
 using Supyrb;
 using UnityEngine;
 
@@ -16,6 +17,7 @@ namespace Core.Warning
         private WarningView _warningView;
         private ShowWarningSignal _showWarningSignal;
         private HideWarningSignal _hideWarningSignal;
+        private WarningConfig _shownConfig;
 
         protected void Awake()
         {
@@ -44,6 +46,15 @@ namespace Core.Warning
             });
             // Runs after the canvas is moved, so the panel opens already in front of the camera.
             _warningView.ShowWarning(config);
+            _shownConfig = config;
+            if (config is Warning1Config { DurationOfWarningInSec: { } seconds }) HideAfter(config, seconds).Forget();
+        }
+
+        /// <summary>A timed warning closes by itself unless another one has replaced it.</summary>
+        private async UniTaskVoid HideAfter(WarningConfig config, float seconds)
+        {
+            await UniTask.Delay(System.TimeSpan.FromSeconds(seconds), true);
+            if (this != null && _shownConfig == config) Signals.Get<HideWarningSignal>().Dispatch();
         }
 
         private void OnHideWarningSignal()
@@ -51,6 +62,7 @@ namespace Core.Warning
             // Every button dispatches the hide signal, so this is where input is released again.
             SessionData.Set(SessionData.Key.BlockInput, false);
             _hideWarningSignal.Consume();
+            _shownConfig = null;
             _warningView.HideWarnings();
         }
 

@@ -11,6 +11,7 @@ using Core.Signals;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using Zenject;
 
 namespace Core.Bootstrap
 {
@@ -25,17 +26,19 @@ namespace Core.Bootstrap
     {
         private readonly Language _language;
         private readonly DbRef _dbRef;
-        private readonly IAddressablesInitializer _addressables;
+        private readonly DiContainer _container;
         private readonly CacheValidationRequestSignal _validationRequestSignal;
         private readonly CacheResetRequestSignal _resetRequestSignal;
         private readonly CancellationTokenSource _cts = new CancellationTokenSource();
         private bool _running;
 
-        public CacheValidator(Language language, DbRef dbRef, IAddressablesInitializer addressables)
+        // The installer creates the validator before the addressables are bound, so they are
+        // looked up when a validation runs.
+        public CacheValidator(Language language, DbRef dbRef, DiContainer container)
         {
             _language = language;
             _dbRef = dbRef;
-            _addressables = addressables;
+            _container = container;
             Signals.Get(out _validationRequestSignal);
             _validationRequestSignal.AddListener(OnValidationRequest);
             Signals.Get(out _resetRequestSignal);
@@ -73,7 +76,8 @@ namespace Core.Bootstrap
             try
             {
                 await UniTask.WaitUntil(() => _language.CurrentLanguage != null && _dbRef.Ready, cancellationToken: token);
-                await UniTask.WaitWhile(() => _addressables.Source == LoadSource.Waiting, cancellationToken: token);
+                var addressables = _container.Resolve<IAddressablesInitializer>();
+                await UniTask.WaitWhile(() => addressables.Source == LoadSource.Waiting, cancellationToken: token);
 
                 var language = _language.CurrentLanguage;
                 var cached = CaseCache.GetCachedScenarios(language);

@@ -25,12 +25,12 @@ namespace Core.Signals
             /// </summary>
             private readonly int _index;
 
-            public Config(MainMenuModuleId moduleId, Sprite sprite, UnityAction<bool> call, Transform trans, int index)
+            public Config(MainMenuModuleId id, Sprite icon, UnityAction<bool> clickCall, Transform parent, int index = -1)
             {
-                this.moduleId = moduleId;
-                this.sprite = sprite;
-                this.call = call;
-                this.trans = trans;
+                moduleId = id;
+                sprite = icon;
+                call = clickCall;
+                trans = parent;
                 _index = index;
             }
 
@@ -77,11 +77,11 @@ namespace Core.Signals
             public readonly UnityAction<bool> call;
             public readonly Transform trans;
 
-            public Config(MainMenuPopupId popupId, UnityAction<bool> call, Transform trans)
+            public Config(MainMenuPopupId id, UnityAction<bool> clickCall, Transform parent)
             {
-                this.popupId = popupId;
-                this.call = call;
-                this.trans = trans;
+                popupId = id;
+                call = clickCall;
+                trans = parent;
             }
         }
     }

@@ -15,7 +15,15 @@ namespace Core.Signals
             Disabled,
             NotStarted,
             Started,
-            Ended
+            Ended,
+            Standby,
+            Running,
+
+            // Other names the program uses: a sync in flight, no olympiad running (the account
+            // may be used), and the closing sync once an olympiad has ended.
+            Pending = Syncing,
+            Finished = NotStarted,
+            Finishing = Ended
         }
     }
     

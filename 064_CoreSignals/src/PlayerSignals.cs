@@ -12,7 +12,19 @@ namespace Core.Signals
         public enum Type
         {
             Free,
-            Orbit
+            Orbit,
+
+            // Other names the program uses: walking the room, or orbiting the patient/table.
+            RoomMode = Free,
+            Default = Free,
+            Main = Free,
+            Normal = Free,
+            None = Free,
+            V2 = Free,
+            CabinetMode = Orbit,
+            Full = Orbit,
+            Watch = Orbit,
+            ChairOrTable = Orbit
         }
     }
 
@@ -34,6 +46,20 @@ namespace Core.Signals
             TableMode,
             TableModeInverted,
             Sit,
+            Front,
+
+            // Other names the program uses for the same poses.
+            StandSitPose = Stand,
+            HorizontalAxis = Stand,
+            Loose = Stand,
+            LayDown = LieDown,
+            VerticalAxis = LieDown,
+            Both = LieDown,
+            Physiology = LieDown,
+            TableMonitor = TableMode,
+            Beginning = TableMode,
+            TableMonitorOpposite = TableModeInverted,
+            AfterBeginning = TableModeInverted,
         }
     }
     

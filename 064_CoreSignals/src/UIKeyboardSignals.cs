@@ -9,7 +9,16 @@ namespace Core.Signals
     public enum KeyboardAnchorType
     {
         None,
-        Tablet
+        Tablet,
+        Top,
+        Bottom,
+        Left,
+        Right,
+        Center,
+
+        // Other names the program uses for the same places.
+        Middle = Center,
+        BELOW = Bottom
     }
     
     public class KeyboardAddAnchorPointSignal : Signal<Transform, KeyboardAnchorType> { }

@@ -33,10 +33,10 @@ namespace Core.Signals
         /// <summary>
         /// A null Text marks a button that has no caption of its own.
         /// </summary>
-        public WarningButtonConfig(UnityAction call)
+        public WarningButtonConfig(UnityAction action)
         {
             Text = null;
-            Call = call;
+            Call = action;
         }
         
         /// <summary>
@@ -61,17 +61,26 @@ namespace Core.Signals
             TextConfig = textConfig;
         }
 
-        /// <summary>Shows this warning.</summary>
-        public void Dispatch() => ShowWarningSignal.Send(this);
+        /// <summary>Shows this warning (through the given warning signal).</summary>
+        public void Dispatch() => Dispatch<ShowWarningSignal>();
+
+        public void Dispatch<TSignal>() where TSignal : Signal<WarningConfig>, new() => Supyrb.Signals.Get<TSignal>().Dispatch(this);
     }
     
     public class Warning1Config : WarningConfig
     {
         public readonly WarningButtonConfig ButtonConfig;
+        /// <summary>When set, the warning closes by itself after this many seconds.</summary>
+        public readonly float? DurationOfWarningInSec;
 
-        public Warning1Config(WarningTextConfig textConfig, WarningButtonConfig buttonConfig) : base(textConfig)
+        public Warning1Config(WarningTextConfig text, WarningButtonConfig button1) : base(text)
         {
-            ButtonConfig = buttonConfig;
+            ButtonConfig = button1;
+        }
+
+        public Warning1Config(string text, float? durationOfWarningInSec) : this(text)
+        {
+            DurationOfWarningInSec = durationOfWarningInSec;
         }
         
         /// <summary>
@@ -97,17 +106,23 @@ namespace Core.Signals
         public readonly WarningButtonConfig Button2Config;
 
         public Warning2Config(
-            WarningTextConfig textConfig,
-            WarningButtonConfig button1Config,
-            WarningButtonConfig button2Config
-        ) : base(textConfig)
+            WarningTextConfig text1,
+            WarningButtonConfig button1,
+            WarningButtonConfig button2 = null
+        ) : base(text1)
         {
             ImageSprite = null;
             // Opaque white, so the sprite shows in its own colors.
             SpriteColor = new Color(1f, 1f, 1f, 1f);
             SubheaderText = null;
-            Button1Config = button1Config;
-            Button2Config = button2Config;
+            Button1Config = button1;
+            // A missing second button is one with neither caption nor callback.
+            Button2Config = button2 ?? new WarningButtonConfig();
+        }
+
+        public Warning2Config(string text, WarningButtonConfig button1, WarningButtonConfig button2 = null)
+            : this(new WarningTextConfig(text), button1, button2)
+        {
         }
         
         public Warning2Config(
@@ -132,14 +147,14 @@ namespace Core.Signals
         /// </summary>
         public Warning2Config(
             string text,
-            UnityAction yes,
-            UnityAction no = null
+            UnityAction positiveCallback,
+            UnityAction negativeCallback = null
         ) : base(new WarningTextConfig(text))
         {
-            // Null text leaves button captions to the listener; yes maps to button 1 and no to
-            // button 2.
-            Button1Config = new WarningButtonConfig(null, yes);
-            Button2Config = new WarningButtonConfig(null, no);
+            // Null text leaves button captions to the listener; the positive callback maps to
+            // button 1 and the negative one to button 2.
+            Button1Config = new WarningButtonConfig(null, positiveCallback);
+            Button2Config = new WarningButtonConfig(null, negativeCallback);
         }
     }
     

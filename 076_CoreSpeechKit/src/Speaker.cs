@@ -76,7 +76,7 @@ namespace Core.SpeechKit
 			}
 		}
 
-		public async UniTask WaitSpeaking(CancellationToken token)
+		public async UniTask WaitSpeaking(CancellationToken token = default)
 		{
 			if (!IsSpeaking)
 			{
@@ -177,8 +177,9 @@ namespace Core.SpeechKit
 			string text,
 			CharacterType characterType,
 			AudioSource audioSource = null,
-			CancellationToken cancellationToken = default)
+			CancellationToken token = default)
 		{
+			var cancellationToken = token;
 			Res preloadRes = await PreloadSpeech(new List<SpeechLoadRequest>
 			{
 				SpeechLoadRequestFromCharacter(
@@ -251,13 +252,13 @@ namespace Core.SpeechKit
 
 		public UniTask SpeakPreloaded(
 			string text,
-			CharacterType characterType,
+			CharacterType characterType = CharacterType.Doctor,
 
 			AudioSource audioSource = null,
 			CancellationToken cancellationToken = default) =>
 			SpeakPreloadedFromFolder(text, characterType, null, audioSource, cancellationToken);
 
-		public void SetCharacterTypeGender(CharacterType characterType, CharacterGender gender) =>
+		public void SetCharacterTypeGender(CharacterType characterType, CharacterGender gender = CharacterGender.Female) =>
 			_gendersByCharacterType[characterType] = gender;
 
 		/// <summary>
@@ -305,8 +306,8 @@ namespace Core.SpeechKit
 
 		public async UniTask<Res> PreloadSpeech(
 			List<SpeechLoadRequest> requests,
-			Action<string> onSingleSpeechLoaded,
-			Action<float> onProgress,
+			Action<string> onSingleSpeechLoaded = null,
+			Action<float> onProgress = null,
 			CancellationToken cancellationToken = default)
 		{
 			Res<SpeechLoadResponse> response =
@@ -336,14 +337,14 @@ namespace Core.SpeechKit
 		}
 
 		public static SpeechLoadRequest SpeechLoadRequestFromCharacter(
-			string text,
+			string name,
 			LanguageModel language,
-			CharacterType type,
-			CharacterGender gender
+			CharacterType characterType = CharacterType.Assistant,
+			CharacterGender gender = CharacterGender.Female
 		)
 		{
-			VoiceConfig voiceConfig = GetVoiceConfigFromLanguage(type, gender, language);
-			return new SpeechLoadRequest(text, voiceConfig);
+			VoiceConfig voiceConfig = GetVoiceConfigFromLanguage(characterType, gender, language);
+			return new SpeechLoadRequest(name, voiceConfig);
 		}
 
 		/// <summary>
@@ -403,5 +404,25 @@ namespace Core.SpeechKit
 		Child,
 		Model,
 		Left,
+
+		// Other names the program uses for the same voices.
+		doctor = Doctor,
+		student = Doctor,
+		Player = Doctor,
+		MainPlayer = Doctor,
+		patient = Patient,
+		PatientSpeaker = Patient,
+		Actor = Patient,
+		AI = Assistant,
+		Ai = Assistant,
+		Narrator = Assistant,
+		Trainer = Assistant,
+		Nurse = Assistant,
+		Supporting = Assistant,
+		NPC4 = Assistant,
+		Other = Assistant,
+		Parent = ParentOfPatient,
+		ChildAndMother = ParentOfPatient,
+		Environment = None,
 	}
 }

@@ -26,7 +26,7 @@ namespace Core.Diagnostic
         private DiagnosticController _diagnosticController;
 
         /// <summary>
-        /// Category "1" is the adult point set; any other category the child set.
+        /// The adult category gets the adult point set; any other category the child set.
         /// </summary>
         public void Init(string contactPointCategory, DiagnosticController diagnosticController)
         {
@@ -34,7 +34,7 @@ namespace Core.Diagnostic
             Clear();
 
             var root = pointsRoot != null ? pointsRoot : transform;
-            var points = contactPointCategory == "1" ? _dbRef.ContactPointsRef.AdultPoints : _dbRef.ContactPointsRef.ChildPoints;
+            var points = contactPointCategory == ContactPointCategory.Adult.ToString() ? _dbRef.ContactPointsRef.AdultPoints : _dbRef.ContactPointsRef.ChildPoints;
             foreach (var point in points)
             {
                 if (contactPoints.ContainsKey(point.Name))

@@ -77,7 +77,7 @@ namespace Core.Tests
             _loader.OnUpdate += () => updates++;
 
             _config.Source = LoadSource.Cache;
-            Assert.True(PlayerLoopRunner.RunUntil(() => _loader.Source != LoadSource.Undefined, 2000));
+            Assert.True(PlayerLoop.RunUntil(() => _loader.Source != LoadSource.Undefined));
 
             Assert.Equal(LoadSource.Cache, _loader.Source);
             Assert.Equal(1, updates);
@@ -97,7 +97,7 @@ namespace Core.Tests
             {
                 _config.Source = LoadSource.Cache;
                 _loader = new DbSourceLoader(new Access(), _config, _language, new EmbeddedDbSourceLoaderRepository(_config, _language));
-                Assert.True(PlayerLoopRunner.RunUntil(() => notStandAlone > 0, 2000));
+                Assert.True(PlayerLoop.RunUntil(() => notStandAlone > 0));
                 Assert.Equal(LoadSource.Undefined, _loader.Source);
             }
             finally
@@ -112,13 +112,13 @@ namespace Core.Tests
             var repository = new Repository();
             _config.Source = LoadSource.Server;
             _loader = new DbSourceLoader(new Access(), _config, _language, repository);
-            Assert.True(PlayerLoopRunner.RunUntil(() => _loader.Source != LoadSource.Undefined, 2000));
+            Assert.True(PlayerLoop.RunUntil(() => _loader.Source != LoadSource.Undefined));
             Assert.Equal(LoadSource.Cache, _loader.Source);
             Assert.Equal(new[] { LoadSource.Server, LoadSource.Cache }, repository.Loads);
 
             repository.ServerUp = true;
             Supyrb.Signals.Get<ConnectionSignal>().Dispatch(true);
-            Assert.True(PlayerLoopRunner.RunUntil(() => _loader.Source == LoadSource.Server, 2000));
+            Assert.True(PlayerLoop.RunUntil(() => _loader.Source == LoadSource.Server));
             Supyrb.Signals.Get<ConnectionSignal>().Dispatch(true);
             PlayerLoopRunner.RunFrames(3);
             Assert.Equal(3, repository.Loads.Count);

@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 using Xunit;
@@ -10,9 +12,18 @@ namespace Core.Tests
     {
         public const string Name = "Player loop";
 
+        // Runs frames until done, for at most ten seconds of real time (file and web requests
+        // finish off the loop's thread).
+        public static bool RunUntil(Func<bool> done)
+        {
+            var clock = Stopwatch.StartNew();
+            PlayerLoopRunner.RunUntil(() => done() || clock.Elapsed > TimeSpan.FromSeconds(10), int.MaxValue);
+            return done();
+        }
+
         public static T Await<T>(UniTask<T> task)
         {
-            Assert.True(PlayerLoopRunner.RunUntil(() => task.Status != UniTaskStatus.Pending, 2000));
+            Assert.True(RunUntil(() => task.Status != UniTaskStatus.Pending));
             return task.GetAwaiter().GetResult();
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using Core.Api.Tts;
 using Core.Common;
+using Zenject;
 
 namespace Core.ArtificialIntelligence
 {
@@ -16,13 +17,16 @@ namespace Core.ArtificialIntelligence
         public const string OlympiadModelName = "olympiad";
 
         private readonly IApiAccessProvider _apiAccessProvider;
-        private readonly ILocalSpeechProcessor _speechProcessor;
+        private readonly DiContainer _container;
         private readonly CancellationTokenSource _lifetime = new CancellationTokenSource();
+        private ILocalSpeechProcessor _speechProcessor;
 
-        public LargeLanguageModelProvider(IApiAccessProvider apiAccessProvider, ILocalSpeechProcessor speechProcessor)
+        // The installer creates the provider before the speech processor is bound, so the
+        // processor is looked up when the first model is handed out.
+        public LargeLanguageModelProvider(IApiAccessProvider apiAccessProvider, DiContainer container)
         {
             _apiAccessProvider = apiAccessProvider;
-            _speechProcessor = speechProcessor;
+            _container = container;
         }
 
         public Res<ApiLargeLanguageModel> GetModel(string name = DefaultModelName)
@@ -37,8 +41,11 @@ namespace Core.ArtificialIntelligence
         /// <summary>Olympiad runs always use their own model, whether or not access is ready yet.</summary>
         public ApiLargeLanguageModel GetOlympiadModel() => Create(OlympiadModelName);
 
-        private ApiLargeLanguageModel Create(string name) =>
-            new ApiLargeLanguageModel(name, _apiAccessProvider, _speechProcessor, _lifetime.Token);
+        private ApiLargeLanguageModel Create(string name)
+        {
+            _speechProcessor ??= _container?.TryResolve<ILocalSpeechProcessor>();
+            return new ApiLargeLanguageModel(name, _apiAccessProvider, _speechProcessor, _lifetime.Token);
+        }
 
         public void Dispose()
         {

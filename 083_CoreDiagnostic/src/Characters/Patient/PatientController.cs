@@ -100,7 +100,7 @@ namespace Core.Diagnostic.Characters.Patient
                 .ToArray();
             _colliders = _meshes.Select(x => (Collider)x.gameObject.AddComponent<MeshCollider>()).ToArray();
 
-            ShowClothesHelper(_diagnosticController.RuntimeData == null || _diagnosticController.RuntimeData.IsPatientDressed);
+            ApplyClothes(_diagnosticController.RuntimeData == null || _diagnosticController.RuntimeData.IsPatientDressed);
         }
 
         /// <summary>
@@ -144,6 +144,11 @@ namespace Core.Diagnostic.Characters.Patient
             if (IsNaked != val)
                 return;
 
+            ApplyClothes(val);
+        }
+
+        private void ApplyClothes(bool val)
+        {
             IsNaked = !val;
             for (var i = 0; i < _patientClothes.Length; i++)
             {
@@ -598,8 +603,10 @@ namespace Core.Diagnostic.Characters.Patient
                     FollowPlayer(true, true);
                 }
 
+                // Dialog buttons are tracked as "dialog_" plus their id; "continue" stands alone.
                 if (id.IsCorrect())
-                    _diagnosticController.checkTableController.RegisterTriggerInvoke(id, true, true, true);
+                    _diagnosticController.checkTableController.RegisterTriggerInvoke(
+                        id == Config.ContinueTriggerId ? id : "dialog_" + id, true, true, true);
             }
             finally
             {
