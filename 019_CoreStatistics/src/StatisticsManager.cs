@@ -51,7 +51,7 @@ namespace Core.Statistics
             string id
             , string[] specializationIds
             , StatisticsData.Item data
-            , bool isCourse
+            , bool isCourse = false
             , CancellationToken token = default
         )
         {

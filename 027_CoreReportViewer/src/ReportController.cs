@@ -244,7 +244,7 @@ namespace Core.ReportViewer
             _currentView.headerText.text = header;
         }
 
-        public void FillUserStatusPanel(string username, StatisticsData.Item statData, string specialization, string modeTitle, string patientVitalInfo)
+        public void FillUserStatusPanel(string username, StatisticsData.Item statData, string specialization, string modeTitle, string patientVitalInfo = "")
         {
             // statData.date must be exactly dd/MM/yyyy, or ParseExact throws. It is reformatted
             // with dots, for example "05/03/2024" becomes "05.03.2024".

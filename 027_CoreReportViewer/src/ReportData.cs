@@ -5,6 +5,8 @@ namespace Core.ReportViewer
         Pass,
         Wrong,
         NotSet,
+        // Names the module reports use for the same statuses.
+        NotPassed = Wrong, WrongAnswer = Wrong, NotCompleted = NotSet, Empty = NotSet,
     }
 
     public enum LabHeaderStatus
@@ -54,5 +56,7 @@ namespace Core.ReportViewer
         Space,
         Correct,
         Wrong,
+        // Names the module reports use: a blank entry, a passed step, an error text.
+        Blank = Space, NONE = Space, Green = Correct, PASS = Correct, TextWithBlot = Wrong, ERROR = Wrong,
     } 
 }

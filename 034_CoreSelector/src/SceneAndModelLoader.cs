@@ -90,17 +90,29 @@ namespace Core.Selector
             }
         }
 
+        [Inject(Optional = true)] private Core.Blackout.IBlackout _blackout;
+
         /// <summary>
         /// Exceptions from the scene or the model are reported on the signal and turned into a
-        /// failed status, so callers only get a status back.
+        /// failed status, so callers only get a status back. With useFade the screen fades to black
+        /// while the scene is swapped and clears once the swap has ended.
         /// </summary>
-        protected async UniTask<IModelLoadStatus> LoadSceneAndModel(string sceneKey, string modelKey, bool initAssetsInScene = true, Action<GameObject> onModelDownloaded = null)
+        protected async UniTask<IModelLoadStatus> LoadSceneAndModel(string sceneKey, string modelKey, bool initAssetsInScene = true, Action<GameObject> onModelDownloaded = null, bool useFade = false)
         {
             try
             {
                 Debug.Log($"[SceneAndModelLoader] Loading Location");
 
-                var sceneLoadStatus = await _sceneLoader.Init(sceneKey, initAssetsInScene);
+                var fade = useFade && _blackout != null ? await _blackout.ShowAndGetHideTask() : null;
+                ICaseLoadStatus sceneLoadStatus;
+                try
+                {
+                    sceneLoadStatus = await _sceneLoader.Init(sceneKey, initAssetsInScene);
+                }
+                finally
+                {
+                    fade?.FireOperation();
+                }
 
                 if (sceneLoadStatus is FailedLoadStatus failed)
                 {

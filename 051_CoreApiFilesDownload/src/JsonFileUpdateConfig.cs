@@ -18,7 +18,7 @@ namespace Core.Api.Files.Download {
             new
             JsonFileUpdateConfig(remotePath, localDirectory + System.IO.Path.GetFileName(remotePath), id);
 
-        public static JsonFileUpdateConfig ForDb(string remotePath, string id = null) =>
-            new JsonFileUpdateConfig(remotePath, DirectoryPath.DB + remotePath, id);
+        public static JsonFileUpdateConfig ForDb(string remoteFilePath, string id = null) =>
+            new JsonFileUpdateConfig(remoteFilePath, DirectoryPath.DB + remoteFilePath, id);
     }
 }

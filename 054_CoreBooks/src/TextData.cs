@@ -17,6 +17,9 @@ namespace Core.Books
         public static string _216_НазначенИзлишне => Get(216);
         public static string _418_НазначенСОшибкой => Get(418);
         public static string _413_ИзлишнеНазначенныхОтветов => Get(413);
+        // Numbers of texts that callers pass to Get themselves.
+        public const int _60_Мена = 60, _61_Меня = 61, _323_НеудаетсяСвязатьсяСихСервисом = 323, _360_Автоприветствие = 360;
+        public const int _690_ТутименяназываютименаПроизносирезаказанноеимя = 690, _692_НужнопродолжитьЭтотдиалог = 692;
 
         public static bool IsReady => _namesById != null;
 
@@ -24,6 +27,15 @@ namespace Core.Books
         public static class Key
         {
             public const string Selector_FilterAll = nameof(Selector_FilterAll);
+        }
+
+        /// <summary>Text ids: Briefing is the heading that the diagnostic tablet shows over the briefing (449),
+        /// Time the label that the reports put before a time (163); the others are looked up under their names.</summary>
+        public static class Id
+        {
+            public const string Briefing = "449";
+            public const string Time = "163";
+            public const string PleaseWaitForFileToDownload = nameof(PleaseWaitForFileToDownload);
         }
 
         /// <summary>

@@ -12,8 +12,8 @@ namespace Core.Books
         public const string BMI = "95";
         public const string Loading_Message = "357";
         public const string VITAL_DATA = nameof(VITAL_DATA);
-        public const string REPORT_TITLE = nameof(REPORT_TITLE);
-        public const string ALGO_REPORT_TITLE = nameof(ALGO_REPORT_TITLE);
+        public const string REPORT_TITLE = "289";
+        public const string ALGO_REPORT_TITLE = "610";
         public const string WARNING_DEEP_LINK_CASE_NOT_FOUND = nameof(WARNING_DEEP_LINK_CASE_NOT_FOUND);
         public const string WARNING_OUTDATED_VERSION = nameof(WARNING_OUTDATED_VERSION);
         public const string WARNING_OUTDATED_VERSION_NOT_VR = nameof(WARNING_OUTDATED_VERSION_NOT_VR);

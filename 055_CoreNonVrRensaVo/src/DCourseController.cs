@@ -407,8 +407,7 @@ namespace CoreNonVr.RensaVo
                 var paddedCourseId = courseId.PadLeft(12, '0');
                 var preLoadLessonDataConfig = JsonFileUpdateConfig.ForDb(
                     remoteFilePath:
-                    $"{lessonRuntimeRemotePath}/{paddedCourseId}/{_language.CurrentLanguage.LanguageCode}.json",
-                    onFileUpdated: null
+                    $"{lessonRuntimeRemotePath}/{paddedCourseId}/{_language.CurrentLanguage.LanguageCode}.json"
                 );
 
                 var runtimeResult =

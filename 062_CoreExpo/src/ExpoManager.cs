@@ -15,6 +15,7 @@ using Core.CorrectnessIndicator;
 using Core.SpeechRecognition;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Zenject;
 

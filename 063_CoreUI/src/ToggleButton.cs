@@ -84,9 +84,10 @@ namespace Core.UI
         }
 
         /// <summary>
-        /// No-op when already active, so callbacks never fire twice.
+        /// No-op when already active, so callbacks never fire twice. setInteractableNonVisited also
+        /// makes the button interactable with the visited mark cleared.
         /// </summary>
-        public void Activate(bool visualOnly)
+        public void Activate(bool visualOnly = false, bool setInteractableNonVisited = false)
         {
             if (Active)
             {
@@ -94,9 +95,10 @@ namespace Core.UI
             }
 
             OnClick(visualOnly);
+            ResetInteractableNonVisited(setInteractableNonVisited);
         }
 
-        public void Deactivate(bool visualOnly)
+        public void Deactivate(bool visualOnly = false, bool setInteractableNonVisited = false)
         {
             if (!Active)
             {
@@ -104,16 +106,18 @@ namespace Core.UI
             }
 
             OnClick(visualOnly);
+            ResetInteractableNonVisited(setInteractableNonVisited);
         }
 
         /// <summary>
         /// Presets the opposite state so the flip always happens and callbacks fire even if already
         /// active.
         /// </summary>
-        public void ForceActivate(bool visualOnly)
+        public void ForceActivate(bool visualOnly = false, bool setInteractableNonVisited = false)
         {
             _active = false;
             OnClick(visualOnly);
+            ResetInteractableNonVisited(setInteractableNonVisited);
         }
 
         public void ForceDeactivate(bool visualOnly)
@@ -152,7 +156,18 @@ namespace Core.UI
             button.interactable = interactable;
         }
 
-        public void SetVisited(bool visited)
+        private void ResetInteractableNonVisited(bool reset)
+        {
+            if (!reset)
+            {
+                return;
+            }
+
+            _visited = false;
+            SetInteractable(true);
+        }
+
+        public void SetVisited(bool visited = true)
         {
             _visited = visited;
             // While not interactable the visited flag is only stored. SetInteractable(true)

@@ -35,6 +35,8 @@ namespace Core.Signals
     /// </summary>
     public class SetOrbitCameraLimitSignal : Signal<SetOrbitCameraLimitSignal.Limit, Transform, float?>
     {
+        public void Dispatch(Limit limit, Transform point) => Dispatch(limit, point, null);
+
         /// <summary>
         /// None is 0 and so is the default value.
         /// </summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Cysharp.Threading.Tasks;
 using UnityEngine;
 
 namespace Core.Livepalp
@@ -25,5 +26,6 @@ namespace Core.Livepalp
         void ShowMany(List<Vector2Int> zones, Color color);
         void HighlightMany(List<Vector2Int> zones, Color color);
         void SetCrossesVisible(bool visible);
+        UniTask<string> CaptureHistoryScreenshotAsync();
     }
 }

@@ -142,7 +142,7 @@ namespace Core.Communication
 
                 // Assumes the patient age period and gender are present. A missing value throws
                 // here, and since only cancellation is caught, the exception leaves Launch.
-                _speaker.SetCharacterTypeGender(CharacterType.Patient, (CharacterGender)runtimeData.Patient.AgePeriod!.Gender!);
+                _speaker.SetCharacterTypeGender(CharacterType.Patient, (CharacterGender)runtimeData.Patient.AgePeriod!.Gender!.Value);
 
                 // The patient object is looked up by this name in the loaded scene. It is
                 // required. The assistant object found next may be null and is passed on as is.
@@ -192,9 +192,9 @@ namespace Core.Communication
                 }
 
                 await communicationModules.PatientController.LaunchPatientStateById(patientStateId,
-                    immediately: true,
-                    hasTransition: true,
-                    isFirstLaunch: false,
+                    doctorSpeak: false,
+                    skipBlackout: true,
+                    withRegister: false,
                     token: cancellationSource.Token);
                 // A short pause after the pose change, probably so the pose settles before the
                 // body collider is rebaked from it.

@@ -77,7 +77,7 @@ namespace Core.Communication
         {
             vc.CleanContent();
             vc.ShowBegin(null, null, null, null, new TextButtonConfig(TextData.Get(375),
-                onClick: () => OnConfirm(vc, onPanelHide)), 
+                click: () => OnConfirm(vc, onPanelHide)), 
                 onPanelHide: onPanelHide);
             
             var buttonGroupsByType = new Dictionary<DiagnosisType, Dictionary<string, ToggleTextButton>>();
@@ -94,8 +94,8 @@ namespace Core.Communication
                     // throws.
                     buttonGroupsByType[type].Add(disease.Hash, toggleTextButton);
                     toggleTextButton.SetText(disease.Icd.DisplayString);
-                    toggleTextButton.AssignActions(onSelect: () => OnButtonSelected(buttonGroupsByType, type, disease, vc),
-                        onDeselect: () => OnButtonUnselected(buttonGroupsByType, type, disease, vc));
+                    toggleTextButton.AssignActions(onActivate: () => OnButtonSelected(buttonGroupsByType, type, disease, vc),
+                        onDeactivate: () => OnButtonUnselected(buttonGroupsByType, type, disease, vc));
                 }
             }
 

@@ -90,7 +90,7 @@ namespace Core.Communication
                 },
                 null,
                 new TextButtonConfig(TextData.Get(375),
-                    onClick: () =>
+                    click: () =>
                     {
                         _currentIndex++;
                         OnConfirm(vc, onPanelHide);
@@ -123,7 +123,7 @@ namespace Core.Communication
                     buttonsByHash.Add(description.Hash, button);
                     button.SetText(description.Name);
                     
-                    button.AssignActions(onSelect: () =>
+                    button.AssignActions(onActivate: () =>
                     {
                         // Enforces one description per disease by deselecting the previous choice
                         // before recording the new one.
@@ -133,7 +133,7 @@ namespace Core.Communication
                         }
 
                         SelectedExtendedDiseases[type][diseaseHash] = description.Hash;
-                    }, onDeselect: () =>
+                    }, onDeactivate: () =>
                     {
                         SelectedExtendedDiseases[type][diseaseHash] = Opt<string>.None();
                     });

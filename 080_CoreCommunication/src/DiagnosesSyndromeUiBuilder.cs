@@ -43,7 +43,7 @@ namespace Core.Communication
         {
             vc.CleanContent();
             vc.ShowBegin(TextData.Get(461), null, null, null, new TextButtonConfig(TextData.Get(375), 
-                onClick: () =>
+                click: () =>
                 {
                     _triggerProcessor.RegisterTriggerInvoke("SelectDiagnosis", true, true, true);
                     vc.ExternalClose();
@@ -54,12 +54,12 @@ namespace Core.Communication
                 var toggleTextButton = vc.InstantiateInContent(vc.toggleTextButtonPrefab);
                 toggleTextButton.SetText(syndrome.Name);
                 toggleTextButton.AssignActions(
-                    onSelect: () =>
+                    onActivate: () =>
                     {
                         Selected.Add(syndrome.Hash);
                         vc.SetFooterButtonsInteractable(true);
                     },
-                    onDeselect: () =>
+                    onDeactivate: () =>
                     {
                         Selected.Remove(syndrome.Hash);
                         // Confirm is disabled again only when the last selected syndrome is

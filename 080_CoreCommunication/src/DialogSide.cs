@@ -61,8 +61,8 @@ namespace Core.Communication
             p.Vc.CleanContent();
             p.Vc.ShowBegin(
                 Books.TextData.Get(_headerTextDataKey),
-                navigateBack: () => p.Vc.NavigateTo("back"),
-                yesConfig: new TextButtonConfig(Books.TextData.Get(358), () =>
+                onBackButtonPressed: () => p.Vc.NavigateTo("back"),
+                footerLeftButtonConfig: new TextButtonConfig(Books.TextData.Get(358), () =>
                 {
                     // Yes plays the reply aloud; only one toggle can be active because activating
                     // one deactivates the rest.
@@ -70,15 +70,15 @@ namespace Core.Communication
                     if (showedButton != null)
                         Execute(buttonsToActions[showedButton], false, p).Forget();
                 }),
-                noConfig: new TextButtonConfig(Books.TextData.Get(359), () =>
+                footerRightButtonConfig: new TextButtonConfig(Books.TextData.Get(359), () =>
                 {
                     // No runs the same action in skip-dialog mode, as silent.
                     var showedButton = buttonsToActions.Keys.FirstOrDefault(b => b.Active);
                     if (showedButton != null)
                         Execute(buttonsToActions[showedButton], true, p).Forget();
                 }),
-                onHide: p.OnPanelHide,
-                navigableContentControllers: new Dictionary<string, System.Action>
+                onPanelHide: p.OnPanelHide,
+                onPanelNavigation: new Dictionary<string, System.Action>
                 {
                     { "back", p.ReopenDialogs }
                 }
@@ -92,14 +92,14 @@ namespace Core.Communication
                 buttonsToActions.Add(button, action);
                 button.SetText(action.ButtonName.OrElse(action.Name));
                 button.AssignActions(
-                    onActive: () =>
+                    onActivate: () =>
                     {
                         // Keeps at most one toggle active, so FirstOrDefault in the footer
                         // handlers picks the trainee's choice.
                         buttonsToActions.Keys.Where(b => b != button).ForEach(b => b.Deactivate(false));
                         p.Vc.SetFooterButtonsInteractable(true);
                     },
-                    onInactive: () => { p.Vc.SetFooterButtonsInteractable(false); }
+                    onDeactivate: () => { p.Vc.SetFooterButtonsInteractable(false); }
                 );
                 // Done actions stay listed but cannot be picked again.
                 button.SetInteractable(!_completeActionIds.Contains(action.RuntimeId));
@@ -131,7 +131,7 @@ namespace Core.Communication
             // A PatientSit trigger plays the sitting state instead of a reply; an action with
             // neither trigger nor speech or answer is only logged, yet still counts as done.
             if (action.ActionTriggers.IsSomeAnd(actionTriggers => actionTriggers.Any(trigger => trigger.Equals("PatientSit"))))
-                await _modules.PatientController.LaunchPatientStateById(3, async:true, emitTriggers: false, register: true, _cts.Token);
+                await _modules.PatientController.LaunchPatientStateById(3, doctorSpeak: false, withRegister: true, token: _cts.Token);
             else if (action.Speech.IsSome() || action.Answer.IsSome())
                 await _modules.PatientController.StartDialogAsync(action.RuntimeId, action.Speech.OrElse(null), action.Answer.OrElse(null), true, _cts.Token);
             else

@@ -65,7 +65,7 @@ namespace Core.Communication
                 case 1: // приветствие или прощание
                     // Greeting and farewell share this category, so both sides get the id; each
                     // ignores ids it does not hold.
-                    _triggerProcessor.RegisterTriggerInvoke("dialog_" + data, emitEvent:true, askedToPatient:true, isAction:true);
+                    _triggerProcessor.RegisterTriggerInvoke("dialog_" + data, true, true, true);
                     _beginning.TrySyncUiWithRegisteredAnswer(data);
                     _ending.TrySyncUiWithRegisteredAnswer(data);
                     break;

@@ -23,7 +23,7 @@ namespace Core.Communication
 
             // Header text key 361; the beginning and ending buttons reuse the menus' own header
             // keys 360 and 366.
-            p.Vc.ShowBegin(Books.TextData.Get(361), onHide: p.OnPanelHide);
+            p.Vc.ShowBegin(Books.TextData.Get(361), onPanelHide: p.OnPanelHide);
 
             if (beginningPresent)
             {

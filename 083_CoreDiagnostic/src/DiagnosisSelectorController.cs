@@ -145,7 +145,7 @@ namespace Core.Diagnostic
             ResetExtendedPassedAnswers();
             _diagnosticController.ExtendedDiseaseWindow.Init(_diagnosticController, _window, selectedDiseases);
             if(selectedDiseases.Any())
-                _diagnosticController.ExtendedDiseaseWindow.SetStatus();
+                _diagnosticController.ExtendedDiseaseWindow.SetStatus(true);
         }
         
         private void ResetExtendedPassedAnswers() {

@@ -48,6 +48,8 @@ using TextData = Core.Books.TextData;
 
 namespace Core.Diagnostic
 {
+    using Signals = Supyrb.Signals;
+
     [RequireComponent(typeof(CheckTableController))]
     [RequireComponent(typeof(DiagnosisSelectorController))]
     [RequireComponent(typeof(TreatmentSelectorController))]
@@ -71,7 +73,7 @@ namespace Core.Diagnostic
         #region Consts
 
         public static readonly Color SelectedColor = new Color(1f, 1f, 1f, 1f);
-        public static readonly Color VisitedColor = new Color(0.8f, 0.5137f, 0.8862f, 1).GetNewColor();
+        public static readonly Color VisitedColor = ColorManager.GetNewColor(new Color(0.8f, 0.5137f, 0.8862f, 1));
         public static readonly Color DisabledColor = new Color(0.7333f, 0.7333f, 0.7333f, 1f);
 
         const string PalpationCheckupId = "5787";
@@ -338,9 +340,9 @@ namespace Core.Diagnostic
                 _livePalpController.SetMode(IsLearningMode
                     ? LivePalpController.Mode.Learning
                     : IsSelfcheckMode
-                        ? LivePalpController.Mode.Training
+                        ? LivePalpController.Mode.Selfcheck
                         : LivePalpController.Mode.Exam);
-                _livePalpController.StartPalpation(_model.transform.FindChildByNameRecursive("CC_Base_Spine01"),
+                _livePalpController.StartPalpation(_model.transform.FindChildRecursive("CC_Base_Spine01"),
                     new Vector3(0, -0.0257f, 0.2f), new Vector3(180, 0, 180));
             }
             else

@@ -13,7 +13,16 @@ namespace Core.Diagnostic
     {
         NoAnswer,
         Norma,
-        Pathology
+        Pathology,
+
+        // Other names the instruments use for the same answers.
+        None = NoAnswer,
+        Norm = Norma,
+        Normal = Norma,
+        Correct = Norma,
+        NotNorm = Pathology,
+        Patalogy = Pathology,
+        Incorrect = Pathology
     }
 
     public enum TreatmentType

@@ -34,7 +34,7 @@ namespace Core.Diagnostic
             scrollHint.SetText(hintText);
         }
 
-        public void AssistantFollowPlayer(bool val, bool isStraightLook)
+        public void AssistantFollowPlayer(bool val = false, bool isStraightLook = false)
         {
             var assistant = _diagnosticController.assets.assistantController;
             if (assistant == null)

@@ -30,11 +30,6 @@ namespace RTLTMPro
             return false;
         }
 
-        public static string FixRTL(string input, bool fixTextTags, bool preserveNumbers, bool farsi)
-        {
-            return GetRtlSubstrings(input, farsi, fixTextTags, preserveNumbers, null);
-        }
-
         // Returns the display-order text; each left-to-right run is added to ltrSubstrings as
         // (end, start), both inclusive indices into the returned text.
         public static string GetRtlSubstrings(string input, bool farsi, bool fixTextTags, bool preserveNumbers, List<(int, int)> ltrSubstrings)

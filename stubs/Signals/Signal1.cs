@@ -18,7 +18,7 @@ namespace Supyrb
         }
 
         // The program names the dispatching member after the arguments; the name changes nothing.
-        public void Dispatch(T arg1, string caller) => Dispatch(arg1);
+        public void Dispatch(T arg1, string caller, string file = null, int line = 0) => Dispatch(arg1);
 
         public void Dispatch(T arg1)
         {

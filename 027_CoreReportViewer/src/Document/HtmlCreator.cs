@@ -289,7 +289,7 @@ namespace Core.ReportViewer.Document
 			}
 		}
 
-		public void GenerateCurrentUser(string name, string details, string vitoDetails)
+		public void GenerateCurrentUser(string name, string details, string vitoDetails = "")
 		{
 			// Each user line is shown only when its value is non-empty; these flags also decide
 			// whether MergeAllParts outputs the matching template.

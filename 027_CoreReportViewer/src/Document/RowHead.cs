@@ -14,5 +14,9 @@ namespace Core.ReportViewer.Document
         NotInTime,
         None,
         Action,
+        // Names the module reports use for the same icons.
+        Completed = Pass, Mistakes = Wrong, WrongAnswer = Wrong, NotCompleted = Skipped,
+        NotInTimeLimited = NotInTime, Empty = None, TitleHint = None, Warning = Action,
+        DoneIcon = Pass, WrongIcon = Wrong, NotDoneIcon = Skipped, ChecklistItem = Action,
     }
 }

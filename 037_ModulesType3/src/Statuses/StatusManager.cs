@@ -123,7 +123,7 @@ namespace Modules.Type3.Statuses
             // "42" becomes "000000000042".
             var (name, id) = Util.Get2ValuesFromString(statusString);
             id = id.PadLeft(12, '0');
-            var config = JsonFileUpdateConfig.ForGs($"CallarixBooks/statuses/{id}.json", DirectoryPath.Statuses, defaultJsonPath: null);
+            var config = JsonFileUpdateConfig.ForGs($"CallarixBooks/statuses/{id}.json", DirectoryPath.Statuses);
             return (await loader.LoadObject<StatusInstanceJson>(
                 config, token)
                 )

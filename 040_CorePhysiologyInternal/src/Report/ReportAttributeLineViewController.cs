@@ -118,12 +118,18 @@ namespace Core.Physiology.Internal.Report
         }
 
 
+        // The other names are the same four icons under the names the Abcde report code uses
+        // (status words: Done "correct", NotDone "skipped", Error "wrong", Time "not in time").
         public enum DetailIconType
         {
             Done,
             NotDone,
             Error,
-            Time
+            Time,
+            Checkmark = Done, Tick = Done, Green = Done, CorrectAction = Done, correct = Done,
+            Exclamation = NotDone, Grey = NotDone, NeutralAction = NotDone, unsolved = NotDone,
+            Cross = Error, Red = Error, IncorrectAction = Error, wrong = Error,
+            Clock = Time, NoActivity = Time, wrongTime = Time
         }
     }
 }

@@ -63,7 +63,7 @@ namespace Core.Diagnostic.Data.Report
             return element;
         }
 
-        public void AddOverappointed(int count)
+        public void AddOverappointed(int count = 1)
         {
             OverappointedCount += count;
         }

@@ -1,3 +1,4 @@
+using Core.Common;
 using Core.ReportViewer.Document;
 
 namespace Core.Diagnostic.Data.Report
@@ -21,5 +22,9 @@ namespace Core.Diagnostic.Data.Report
                     return IconType.None;
             }
         }
+
+        /// <summary>No outcome (algorithm mode) gives the row no icon.</summary>
+        public static IconType ToIconType(this Opt<AssessmentItemType> type)
+            => type.IsSome(out var value) ? value.ToIconType() : IconType.None;
     }
 }

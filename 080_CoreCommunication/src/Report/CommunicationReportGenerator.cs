@@ -213,7 +213,7 @@ namespace Core.Communication.Report
       // A failed request is also announced through ExceptionInNetworkModulesSignal, and the failed
       // result is still returned to the caller.
       if (aiResponse.IsErr(out Exception exception))
-        Signals.Get<ExceptionInNetworkModulesSignal>().Dispatch(nameof(CommunicationReportGenerator), exception);
+        Supyrb.Signals.Get<ExceptionInNetworkModulesSignal>().Dispatch(nameof(CommunicationReportGenerator), exception);
 
       return aiResponse;
     }
@@ -238,7 +238,7 @@ namespace Core.Communication.Report
       {
         RowHeader rowHeader = _reportController.GenerateCustomElement<RowHeader>(UI.rowHeaderSummaryPrefab);
         rowHeader.transform.SetLocalPositionAndRotation(Vector3.zero, Quaternion.identity);
-        rowHeader.Init(title: section.TitleForSummary, gradeText: section.GradeText(model.Algo),
+        rowHeader.Init(text: section.TitleForSummary, percentage: section.GradeText(model.Algo),
           color: section.GradeHexColor(model.Algo));
         // Maps the section score to an index into UI.bars: 90 or more gives 5, 70 to 89 gives 4,
         // 50 to 69 gives 3, 30 to 49 gives 2 and anything lower gives 1. A score of 65 therefore
@@ -271,7 +271,7 @@ namespace Core.Communication.Report
       model.IterateLinear(section =>
         {
           GenerateRowLine();
-          GenerateRowHeader().Init(title: section.Title, gradeText: section.GradeText(model.Algo),
+          GenerateRowHeader().Init(text: section.Title, percentage: section.GradeText(model.Algo),
             color: section.GradeHexColor(model.Algo));
         },
         group =>

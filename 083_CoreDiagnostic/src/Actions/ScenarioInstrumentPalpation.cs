@@ -1044,7 +1044,7 @@ namespace Core.Diagnostic.Actions
             {
                 DiagnosticController.physicalExamController.RegisterAnswerNewUI(
                     keyValue.Value ? PhysicalPointAnswerType.Normal : default,
-                    keyValue.Key,
+                    keyValue.Key.Id,
                     useGeneratedAnswers: true);
             }
 

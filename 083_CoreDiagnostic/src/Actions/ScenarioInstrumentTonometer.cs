@@ -17,6 +17,8 @@ using Object = UnityEngine.Object;
 
 namespace Core.Diagnostic.Actions
 {
+	using Signals = Supyrb.Signals;
+
 	public class ScenarioInstrumentTonometer : ScenarioInstrument
 	{
 		private readonly List<string> _checkUpIds = new List<string> { "7766" };

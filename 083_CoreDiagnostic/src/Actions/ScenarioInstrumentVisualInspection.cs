@@ -1011,7 +1011,7 @@ namespace Core.Diagnostic.Actions
             foreach (var (key, value) in _allSelectedAnswersByGroupID)
             {
                 // A passed group registers as Norm and anything else as None.
-                DiagnosticController.physicalExamController.RegisterAnswerNewUI(value ? PhysicalPointAnswerType.Norm : PhysicalPointAnswerType.None, key, true);
+                DiagnosticController.physicalExamController.RegisterAnswerNewUI(value ? PhysicalPointAnswerType.Norm : PhysicalPointAnswerType.None, key.Id, true);
             }
 
             if (showIpadHistory)
@@ -1155,7 +1155,7 @@ namespace Core.Diagnostic.Actions
 
         public override void Lock()
         {
-            InstrumentButton.Disable(status: false);
+            InstrumentButton.Disable(false);
         }
 
         public override void Unlock()

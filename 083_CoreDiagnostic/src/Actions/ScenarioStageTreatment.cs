@@ -22,6 +22,9 @@ namespace Core.Diagnostic.Actions
     /// </summary>
     public class ScenarioStageTreatment : ScenarioStage
     {
+        /// <summary>Checkbox group indices, as stored in each checkbox value's first item.</summary>
+        public enum Objects { Recommendations, Reanimation, Sedation, Therapy, Vasoactive, Pharmacotherapy }
+
         public Action OnSubmit { get; set; }
 
         private readonly DataWindowUniversal _dataWindowUniversalLeft;

@@ -442,6 +442,6 @@ namespace Core.Diagnostic.Report
             => await _statisticsDataCollector.AddReport(
                 model.ScenarioId,
                 model.Specializations.Select(s => s.Id.ToString()).ToArray(),
-                model.StatData);
+                model.StatData, false);
     }
 }

@@ -52,7 +52,7 @@ namespace Core.Diagnostic.Report
 
                 // Actions with no grade count as zero and are skipped, as are those graded zero or
                 // below, so only scored actions reach the report.
-                if (!action.Grade.OrElse(0).IsPositive())
+                if (action.Grade.OrElse(0) <= 0)
                 {
                     continue;
                 }

@@ -1,61 +1,28 @@
-// Stands in for the action and condition messages of namespace pulse.cdm.bind that the program's
-// bind folder uses but doesn't hold; a plain stand-in written from this program's callers, which
-// use them whole (parse, merge, clone, write). Field numbers are the stand-in's own: an action
-// carries its PatientActionData (1) and a severity (2); a condition a comment (1) and a severity (2).
-// Anything else on the wire is kept as unknown fields.
-using System.Collections.Generic;
+// Stands in for the patient action messages of namespace pulse.cdm.bind that the program's bind
+// folder uses but doesn't hold; a plain stand-in written from this program's callers, which use
+// them whole (parse, merge, clone, write). Field numbers are the stand-in's own: an action carries
+// its PatientActionData (1) and a severity (2). Anything else on the wire is kept as unknown fields.
 
 namespace pulse.cdm.bind
 {
     public sealed class PatientActionData : StandInMessage<PatientActionData>
     {
-        public string Comment { get => Get(1, ""); set => Set(1, value); }
-        protected override void DeclareFields(List<BindField> fields) => fields.Add(BindField.String(1, "Comment"));
-    }
-
-    public sealed class EquipmentActionData : StandInMessage<EquipmentActionData>
-    {
-        public string Comment { get => Get(1, ""); set => Set(1, value); }
-        protected override void DeclareFields(List<BindField> fields) => fields.Add(BindField.String(1, "Comment"));
+        [Field(1)] public string Comment { get => Get<string>(); set => Set(value); }
     }
 
     public abstract class StandInPatientAction<T> : StandInMessage<T> where T : StandInPatientAction<T>, new()
     {
-        public PatientActionData PatientAction { get => Get<PatientActionData>(1); set => Set(1, value); }
-        public Scalar0To1Data Severity { get => Get<Scalar0To1Data>(2); set => Set(2, value); }
-
-        protected override void DeclareFields(List<BindField> fields)
-        {
-            fields.Add(BindField.Message<PatientActionData>(1, "PatientAction"));
-            fields.Add(BindField.Message<Scalar0To1Data>(2, "Severity"));
-        }
+        [Field(1)] public PatientActionData PatientAction { get => Get<PatientActionData>(); set => Set(value); }
+        [Field(2)] public Scalar0To1Data Severity { get => Get<Scalar0To1Data>(); set => Set(value); }
     }
 
     /// <summary>The actions set on one side (side 3, state 4).</summary>
     public abstract class StandInSideAction<T> : StandInPatientAction<T> where T : StandInSideAction<T>, new()
     {
-        public eSide Side { get => Get<eSide>(3); set => Set(3, value); }
-        public eSwitch State { get => Get<eSwitch>(4); set => Set(4, value); }
-
-        protected override void DeclareFields(List<BindField> fields)
-        {
-            base.DeclareFields(fields);
-            fields.Add(BindField.Enum<eSide>(3, "Side"));
-            fields.Add(BindField.Enum<eSwitch>(4, "State"));
-        }
+        [Field(3)] public eSide Side { get => Get<eSide>(); set => Set(value); }
+        [Field(4)] public eSwitch State { get => Get<eSwitch>(); set => Set(value); }
     }
 
-    public abstract class StandInCondition<T> : StandInMessage<T> where T : StandInCondition<T>, new()
-    {
-        public string Comment { get => Get(1, ""); set => Set(1, value); }
-        public Scalar0To1Data Severity { get => Get<Scalar0To1Data>(2); set => Set(2, value); }
-
-        protected override void DeclareFields(List<BindField> fields)
-        {
-            fields.Add(BindField.String(1, "Comment"));
-            fields.Add(BindField.Message<Scalar0To1Data>(2, "Severity"));
-        }
-    }
 
     public sealed class AcuteRespiratoryDistressSyndromeExacerbationData : StandInPatientAction<AcuteRespiratoryDistressSyndromeExacerbationData> { }
     public sealed class AcuteStressData : StandInPatientAction<AcuteStressData> { }
@@ -87,18 +54,4 @@ namespace pulse.cdm.bind
     public sealed class RespiratoryMechanicsModificationData : StandInPatientAction<RespiratoryMechanicsModificationData> { }
     public sealed class SubstanceBolusData : StandInPatientAction<SubstanceBolusData> { }
     public sealed class SubstanceCompoundInfusionData : StandInPatientAction<SubstanceCompoundInfusionData> { }
-
-    public sealed class AcuteRespiratoryDistressSyndromeData : StandInCondition<AcuteRespiratoryDistressSyndromeData> { }
-    public sealed class ChronicAnemiaData : StandInCondition<ChronicAnemiaData> { }
-    public sealed class ChronicObstructivePulmonaryDiseaseData : StandInCondition<ChronicObstructivePulmonaryDiseaseData> { }
-    public sealed class ChronicPericardialEffusionData : StandInCondition<ChronicPericardialEffusionData> { }
-    public sealed class ChronicRenalStenosisData : StandInCondition<ChronicRenalStenosisData> { }
-    public sealed class ChronicVentricularSystolicDysfunctionData : StandInCondition<ChronicVentricularSystolicDysfunctionData> { }
-    public sealed class ConsumeMealData : StandInCondition<ConsumeMealData> { }
-    public sealed class DehydrationData : StandInCondition<DehydrationData> { }
-    public sealed class ImpairedAlveolarExchangeData : StandInCondition<ImpairedAlveolarExchangeData> { }
-    public sealed class PneumoniaData : StandInCondition<PneumoniaData> { }
-    public sealed class PulmonaryFibrosisData : StandInCondition<PulmonaryFibrosisData> { }
-    public sealed class PulmonaryShuntData : StandInCondition<PulmonaryShuntData> { }
-    public sealed class SepsisData : StandInCondition<SepsisData> { }
 }

@@ -7,5 +7,6 @@ namespace pulse.cdm.bind
     public enum eGate { Open = 0, Closed = 1 }
     public enum eSwitch { Off = 0, On = 1, NullSwitch = 2 }
     public enum eDefaultType { Model = 0, Zero = 1 }
-    public enum eMergeType { Append = 0, Replace = 1 }
+    public enum eDriverWaveform { NullDriverWaveform = 0, Square = 1, Ramp = 2, Sinusoidal = 3 }
+    public enum eBreathState { NoBreath = 0, Inhale = 1, Exhale = 2 }
 }

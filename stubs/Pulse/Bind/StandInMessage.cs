@@ -1,15 +1,15 @@
 // Base of the stand-in protobuf messages of namespace pulse.cdm.bind that the program's bind
-// folder uses but doesn't hold; a plain stand-in written from this program's callers. Each
-// message lists its fields (numbers of the stand-in's own choosing) and this base does the wire
-// work through Google.Protobuf's parse/write contexts: fields it doesn't know are kept as unknown
-// fields, merging is protobuf merging (parse of the other's bytes), and the descriptor is built
-// from the same field list.
+// folder uses but doesn't hold; a plain stand-in written from this program's callers. A message
+// marks its properties with [Field(number)]; this base keeps the values and does the wire work
+// through Google.Protobuf's parse/write contexts: fields it doesn't know are kept as unknown
+// fields, merging is protobuf merging (parse of the other's bytes), and a oneof holds one member.
+// The descriptor comes from BindSchema.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
-using System.Text;
+using System.Runtime.CompilerServices;
 using Google.Protobuf;
+using Google.Protobuf.Collections;
 using Google.Protobuf.Reflection;
 
 namespace pulse.cdm.bind
@@ -18,37 +18,59 @@ namespace pulse.cdm.bind
         where T : StandInMessage<T>, new()
     {
         public static MessageParser<T> Parser { get; } = new MessageParser<T>(() => new T());
-        static BindField[] _fields;
-        static MessageDescriptor _descriptor;
+        static readonly BindField[] Fields = BindSchema.FieldsOf(typeof(T));
+        static readonly Dictionary<string, BindField> ByName = Fields.ToDictionary(f => f.Name);
 
         readonly Dictionary<int, object> _values = new Dictionary<int, object>();
         UnknownFieldSet _unknownFields;
 
-        /// <summary>Declares the message's fields (called once per message type).</summary>
-        protected abstract void DeclareFields(List<BindField> fields);
+        public static MessageDescriptor Descriptor => BindSchema.DescriptorOf(typeof(T));
+        MessageDescriptor IMessage.Descriptor => Descriptor;
 
-        internal static BindField[] Fields
+        protected TV Get<TV>([CallerMemberName] string name = null)
         {
-            get
+            var f = ByName[name];
+            if (_values.TryGetValue(f.Number, out var v)) return (TV)v;
+            return typeof(TV) == typeof(string) ? (TV)(object)"" : default;
+        }
+
+        protected void Set(object value, [CallerMemberName] string name = null) => Set(ByName[name], value);
+
+        void Set(BindField f, object value)
+        {
+            if (f.Oneof != null)
             {
-                if (_fields != null) return _fields;
-                var list = new List<BindField>();
-                new T().DeclareFields(list);
-                return _fields = list.ToArray();
+                ClearOneof(f.Oneof);
+                if (value != null) _values[f.Number] = value;
+            }
+            else if (value == null || BindField.IsDefault(value)) _values.Remove(f.Number); // proto3: a default is not present
+            else _values[f.Number] = value;
+        }
+
+        /// <summary>A repeated or map field's collection (made on first use, then kept).</summary>
+        protected TC Collection<TC>([CallerMemberName] string name = null)
+        {
+            var f = ByName[name];
+            if (!_values.TryGetValue(f.Number, out var v)) _values[f.Number] = v = f.NewValue();
+            return (TC)v;
+        }
+
+        protected RepeatedField<TE> List<TE>([CallerMemberName] string name = null) => Collection<RepeatedField<TE>>(name);
+        protected MapField<TK, TV> Map<TK, TV>([CallerMemberName] string name = null) => Collection<MapField<TK, TV>>(name);
+
+        /// <summary>The field number of the oneof's member that is set (0 for none).</summary>
+        protected int OneofCase(string oneof) => Fields.FirstOrDefault(f => f.Oneof == oneof && _values.ContainsKey(f.Number))?.Number ?? 0;
+
+        protected void ClearOneof(string oneof)
+        {
+            foreach (var f in Fields)
+            {
+                if (f.Oneof == oneof) _values.Remove(f.Number);
             }
         }
 
-        public static MessageDescriptor Descriptor => _descriptor ??= BindSchema.Build(typeof(T));
-        MessageDescriptor IMessage.Descriptor => Descriptor;
-
-        protected TV Get<TV>(int number, TV fallback = default) => _values.TryGetValue(number, out var v) ? (TV)v : fallback;
-        protected void Set(int number, object value)
-        {
-            // proto3: a field holding its default value is not present
-            if (value == null || BindField.IsDefault(value)) _values.Remove(number); else _values[number] = value;
-        }
-
         public T Clone() => Parser.ParseFrom(this.ToByteString());
+
         public void MergeFrom(T message)
         {
             if (message != null) this.MergeFrom(message.ToByteString());
@@ -62,7 +84,7 @@ namespace pulse.cdm.bind
             var size = 0;
             foreach (var f in Fields)
             {
-                if (_values.TryGetValue(f.Number, out var v)) size += f.Size(v);
+                if (_values.TryGetValue(f.Number, out var v) && !f.IsAbsent(v)) size += f.Size(v);
             }
             return size + (_unknownFields?.CalculateSize() ?? 0);
         }
@@ -71,7 +93,7 @@ namespace pulse.cdm.bind
         {
             foreach (var f in Fields)
             {
-                if (_values.TryGetValue(f.Number, out var v)) f.Write(ref output, v);
+                if (_values.TryGetValue(f.Number, out var v) && !f.IsAbsent(v)) f.Write(ref output, v);
             }
             _unknownFields?.WriteTo(ref output);
         }
@@ -88,8 +110,8 @@ namespace pulse.cdm.bind
                     _unknownFields = UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
                     continue;
                 }
-                _values.TryGetValue(number, out var current);
-                Set(number, field.Read(ref input, current));
+                if (!_values.TryGetValue(number, out var current) && (field.IsRepeated || field.IsMap)) current = field.NewValue();
+                Set(field, field.Read(ref input, current));
             }
         }
 
@@ -101,6 +123,8 @@ namespace pulse.cdm.bind
             {
                 _values.TryGetValue(f.Number, out var a);
                 other._values.TryGetValue(f.Number, out var b);
+                if (a != null && f.IsAbsent(a) && (f.IsRepeated || f.IsMap)) a = null;
+                if (b != null && f.IsAbsent(b) && (f.IsRepeated || f.IsMap)) b = null;
                 if (!BindField.ValueEquals(a, b)) return false;
             }
             return Equals(_unknownFields, other._unknownFields);
@@ -113,22 +137,11 @@ namespace pulse.cdm.bind
             var hash = 1;
             foreach (var f in Fields)
             {
-                if (_values.TryGetValue(f.Number, out var v)) hash ^= BindField.ValueHash(v) * 31 + f.Number;
+                if (_values.TryGetValue(f.Number, out var v) && !f.IsAbsent(v)) hash ^= (v.GetHashCode() * 31) + f.Number;
             }
             return hash ^ (_unknownFields?.GetHashCode() ?? 0);
         }
 
-        /// <summary>A JSON-like text of the set fields.</summary>
-        public override string ToString()
-        {
-            var sb = new StringBuilder("{ ");
-            foreach (var f in Fields)
-            {
-                if (!_values.TryGetValue(f.Number, out var v)) continue;
-                if (sb.Length > 2) sb.Append(", ");
-                sb.Append('"').Append(f.Name).Append("\": ").Append(BindField.Text(v));
-            }
-            return sb.Append(sb.Length > 2 ? " }" : "}").ToString();
-        }
+        public override string ToString() => JsonFormatter.ToDiagnosticString(this);
     }
 }

@@ -1,38 +1,37 @@
 // Stands in for the remaining messages of namespace pulse.cdm.bind that the program's bind folder
-// uses but doesn't hold (formatting, averages, curves, compartments, substance quantities, system
-// and equipment settings); a plain stand-in written from this program's callers, which use them
-// whole. Field numbers are the stand-in's own; other wire fields are kept as unknown fields.
-using System.Collections.Generic;
+// uses but doesn't hold (formatting, averages, functions, curves, compartments, substances, meals,
+// lung impairments, system and equipment settings); a plain stand-in written from this program's
+// callers, which use them whole. Field numbers are the stand-in's own; other wire fields are kept
+// as unknown fields.
+using Google.Protobuf.Collections;
 
 namespace pulse.cdm.bind
 {
     public sealed class DecimalFormatData : StandInMessage<DecimalFormatData>
     {
-        public int Precision { get => Get<int>(1); set => Set(1, value); }
-        public string Notation { get => Get(2, ""); set => Set(2, value); }
-        protected override void DeclareFields(List<BindField> fields)
-        {
-            fields.Add(BindField.Int32(1, "Precision"));
-            fields.Add(BindField.String(2, "Notation"));
-        }
+        [Field(1)] public int Precision { get => Get<int>(); set => Set(value); }
+        [Field(2)] public string Notation { get => Get<string>(); set => Set(value); }
     }
 
     public sealed class RunningAverageData : StandInMessage<RunningAverageData>
     {
-        public double Sum { get => Get<double>(1); set => Set(1, value); }
-        public int NumSamples { get => Get<int>(2); set => Set(2, value); }
-        protected override void DeclareFields(List<BindField> fields)
-        {
-            fields.Add(BindField.Double(1, "Sum"));
-            fields.Add(BindField.Int32(2, "NumSamples"));
-        }
+        [Field(1)] public double Sum { get => Get<double>(); set => Set(value); }
+        [Field(2)] public int NumSamples { get => Get<int>(); set => Set(value); }
+    }
+
+    /// <summary>A function as pairs of dependent and independent values.</summary>
+    public sealed class FunctionData : StandInMessage<FunctionData>
+    {
+        [Field(1)] public RepeatedField<double> Dependent => List<double>();
+        [Field(2)] public string DependentUnit { get => Get<string>(); set => Set(value); }
+        [Field(3)] public RepeatedField<double> Independent => List<double>();
+        [Field(4)] public string IndependentUnit { get => Get<string>(); set => Set(value); }
     }
 
     /// <summary>Messages known by name only: one name field (1).</summary>
     public abstract class StandInNamed<T> : StandInMessage<T> where T : StandInNamed<T>, new()
     {
-        public string Name { get => Get(1, ""); set => Set(1, value); }
-        protected override void DeclareFields(List<BindField> fields) => fields.Add(BindField.String(1, "Name"));
+        [Field(1)] public string Name { get => Get<string>(); set => Set(value); }
     }
 
     public sealed class CurveData : StandInNamed<CurveData> { }
@@ -41,4 +40,17 @@ namespace pulse.cdm.bind
     public sealed class SubstanceQuantityData : StandInNamed<SubstanceQuantityData> { }
     public sealed class BloodChemistrySystemData : StandInNamed<BloodChemistrySystemData> { }
     public sealed class ECMOSettingsData : StandInNamed<ECMOSettingsData> { }
+    public sealed class MealData : StandInNamed<MealData> { }
+
+    /// <summary>A name (a substance, a compartment) and an amount.</summary>
+    public abstract class StandInNamedAmount<T, TS> : StandInMessage<T> where T : StandInNamedAmount<T, TS>, new() where TS : Google.Protobuf.IMessage, new()
+    {
+        [Field(1)] public string Name { get => Get<string>(); set => Set(value); }
+        [Field(2)] public TS Amount { get => Get<TS>(); set => Set(value); }
+    }
+
+    public sealed class SubstanceFractionData : StandInNamedAmount<SubstanceFractionData, Scalar0To1Data> { }
+    public sealed class SubstanceConcentrationData : StandInNamedAmount<SubstanceConcentrationData, ScalarData> { }
+    /// <summary>An impaired lung compartment (by name) and how severely.</summary>
+    public sealed class LungImpairmentData : StandInNamedAmount<LungImpairmentData, Scalar0To1Data> { }
 }

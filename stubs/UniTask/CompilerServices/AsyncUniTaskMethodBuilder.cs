@@ -1,40 +1,18 @@
 // Stand-in for UniTask's AsyncUniTaskMethodBuilder (the builder of `async UniTask` methods): a plain
-// stand-in written from this program's callers.
+// stand-in written from this program's callers. It is the builder of UniTask<AsyncUnit> with the unit
+// result dropped.
 using System;
 using System.Runtime.CompilerServices;
-using Cysharp.Threading.Tasks.Internal;
 
 namespace Cysharp.Threading.Tasks.CompilerServices
 {
     public struct AsyncUniTaskMethodBuilder
     {
-        private Promise _promise;
-        private Action _moveNext;
-        private Exception _syncException;
-        private bool _syncDone;
+        private AsyncUniTaskMethodBuilder<AsyncUnit> _inner;
 
         public static AsyncUniTaskMethodBuilder Create() => default;
 
-        public UniTask Task
-        {
-            get
-            {
-                if (_promise != null)
-                {
-                    return new UniTask(_promise);
-                }
-                if (_syncException != null)
-                {
-                    return UniTask.FromException(_syncException);
-                }
-                if (_syncDone)
-                {
-                    return UniTask.CompletedTask;
-                }
-                _promise = new Promise();
-                return new UniTask(_promise);
-            }
-        }
+        public UniTask Task => _inner.Task;
 
         public void Start<TStateMachine>(ref TStateMachine stateMachine) where TStateMachine : IAsyncStateMachine
         {
@@ -45,50 +23,20 @@ namespace Cysharp.Threading.Tasks.CompilerServices
         {
         }
 
-        public void SetResult()
-        {
-            if (_promise != null)
-            {
-                _promise.TrySetResult();
-            }
-            else
-            {
-                _syncDone = true;
-            }
-        }
+        public void SetResult() => _inner.SetResult(AsyncUnit.Default);
 
-        public void SetException(Exception exception)
-        {
-            if (_promise != null)
-            {
-                _promise.TrySetException(exception);
-            }
-            else
-            {
-                _syncException = exception;
-            }
-        }
+        public void SetException(Exception exception) => _inner.SetException(exception);
 
         public void AwaitOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : INotifyCompletion where TStateMachine : IAsyncStateMachine
         {
-            awaiter.OnCompleted(Prepare(ref stateMachine));
+            _inner.AwaitOnCompleted(ref awaiter, ref stateMachine);
         }
 
         public void AwaitUnsafeOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : ICriticalNotifyCompletion where TStateMachine : IAsyncStateMachine
         {
-            awaiter.UnsafeOnCompleted(Prepare(ref stateMachine));
-        }
-
-        private Action Prepare<TStateMachine>(ref TStateMachine stateMachine) where TStateMachine : IAsyncStateMachine
-        {
-            if (_moveNext != null)
-            {
-                return _moveNext;
-            }
-            _promise ??= new Promise();
-            return StateMachineBox<TStateMachine>.Box(ref stateMachine, ref _moveNext);
+            _inner.AwaitUnsafeOnCompleted(ref awaiter, ref stateMachine);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Core.Common;
+using Core.Api.Files.Download;
 using Cysharp.Threading.Tasks;
 using Newtonsoft.Json;
 using Core.Pulse.Wrap;
@@ -882,6 +883,22 @@ namespace Core.Physiology
         /// </summary>
         public override IEnumerable<string> GetSupportedScenarioTypes() 
             => new[] { "6" };
+
+        /// <summary>
+        /// Brings one data file of the scenario up to date from the server, in the current language, and
+        /// reads the local copy; when the update fails the copy fetched before is read.
+        /// </summary>
+        private async UniTask<Res<string>> LoadDataFile(string fileName, CancellationToken cancellationToken)
+        {
+            var languageCode = _language.CurrentLanguage.LanguageCode;
+            var config = JsonFileUpdateConfig.ForGs($"IxnobexBooks/Physiology/{languageCode}/{fileName}.json", $"{DirectoryPath.PhysiologyFiles}{languageCode}/", fileName);
+            if ((await JsonBatchFileUpdater.UpdateFiles(_playfab.GetApiAccess(), new List<JsonFileUpdateConfig> { config }, null, cancellationToken)).IsErr(out var err))
+            {
+                Debug.LogError($"[PhysiologyController] Failed to update {fileName}, will try to use the cached file: {err}");
+            }
+
+            return await LocalFileProcessor.ReadLocalJsonAsync(config, cancellationToken);
+        }
 
         public void OpenDocument(string filePath)
         {

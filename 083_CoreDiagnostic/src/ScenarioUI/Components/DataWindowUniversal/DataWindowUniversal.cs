@@ -315,6 +315,14 @@ namespace Core.Diagnostic.ScenarioUI.Components.DataWindowUniversal
             return checkBoxBigButton;
         }
 
+        /// <summary>
+        /// A box of an answer list that starts unticked and can be unticked again; with multiselect
+        /// several boxes of the group can be ticked at once. This window has one checkbox prefab
+        /// (the big one), so isCheckBoxesBig does not change the look here.
+        /// </summary>
+        public CheckBoxBigButton GenerateCheckBox(string text, int groupId, bool isHasMultiselect, bool isCheckBoxesBig = true)
+            => GenerateCheckBox(text, groupId, true, CheckBoxState.None, !isHasMultiselect);
+
         public void DeactivateAllExamButtons()
         {
             SetVisibilityLeftButton(false);

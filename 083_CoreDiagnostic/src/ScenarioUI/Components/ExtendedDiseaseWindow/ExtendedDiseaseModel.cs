@@ -138,7 +138,9 @@ namespace Core.Diagnostic.ScenarioUI.Components.ExtendedDiseaseWindow
             None,
             Correct,
             Incorrect,
-            RegisteredDistractor
+            RegisteredDistractor,
+            RegisteredCorrect = Correct,
+            RegisteredWrong = Incorrect
         }
     }
 

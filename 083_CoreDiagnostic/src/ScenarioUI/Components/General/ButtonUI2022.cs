@@ -18,6 +18,7 @@ namespace Core.Diagnostic.ScenarioUI.Components.General
         [SerializeField] private Button _button;
         [SerializeField] private TextMeshProUGUI _title;
         [SerializeField] private Image _background;
+        [SerializeField] private Image _icon;
         [SerializeField] private GameObject _visitedMark;
         [SerializeField] private Color _normalColor = Color.white;
         [SerializeField] private Color _chosenColor = new Color(0.63f, 0.82f, 1f, 1f);
@@ -164,11 +165,21 @@ namespace Core.Diagnostic.ScenarioUI.Components.General
             Refresh();
         }
 
-        public void SetDisabled(bool disabled)
+        public bool IsUnpressed() => !IsChosen;
+
+        public void SetIconSprite(Sprite sprite)
+        {
+            if (_icon != null)
+            {
+                _icon.sprite = sprite;
+            }
+        }
+
+        public void SetDisabled(bool disabled, bool resetChosen = false)
         {
             if (disabled)
             {
-                Disable();
+                Disable(resetChosen);
             }
             else
             {

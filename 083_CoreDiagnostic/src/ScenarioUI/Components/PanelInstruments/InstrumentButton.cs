@@ -59,7 +59,7 @@ namespace Core.Diagnostic.ScenarioUI.Components.PanelInstruments
 
         public void SetChoosen(bool status) => ButtonUI.SetChosenStatus(status);
 
-        public void SetVisitedState(bool visited)
+        public void SetVisitedState(bool visited = true)
         {
             _isMarked = visited;
             ButtonUI.SetVisitedState(visited);

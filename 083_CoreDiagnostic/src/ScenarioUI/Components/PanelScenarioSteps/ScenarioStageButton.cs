@@ -25,6 +25,14 @@ namespace Core.Diagnostic.ScenarioUI.Components.PanelScenarioSteps
             GetButtonUi();
         }
 
+        public ButtonUI2022 Button => GetButtonUi();
+
+        public void RemoveAllListeners()
+        {
+            OnPress = null;
+            OnFocusLost = null;
+        }
+
         public ButtonUI2022 GetButtonUi()
         {
             if (_buttonUi != null)

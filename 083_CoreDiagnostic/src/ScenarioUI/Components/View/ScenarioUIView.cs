@@ -827,7 +827,7 @@ namespace Core.Diagnostic.ScenarioUI.Components.View
 			}
 			finally
 			{
-				Supyrb.Signals.Get<CameraLookAtPatientFaceSignal>().Dispatch(pController.CurrentPointTransform, pController.GetNoseTransform(), dbg : "ChangeCameraType");
+				Supyrb.Signals.Get<CameraLookAtPatientFaceSignal>().Dispatch(pController.CurrentPointTransform, pController.GetNoseTransform(), "ChangeCameraType");
 				blackoutSignals.FireOperation();
 			}
 		}
