@@ -27,11 +27,6 @@ namespace DG.Tweening
             return Insert(_duration, tween);
         }
 
-        public Sequence Join(Tween tween)
-        {
-            return Insert(_lastAppendStart, tween);
-        }
-
         public Sequence Insert(float atPosition, Tween tween)
         {
             if (tween == null || tween.sequenceParent != null || !tween.active)
@@ -42,13 +37,6 @@ namespace DG.Tweening
             var start = atPosition + tween.delay;
             _items.Add((start, tween, null));
             _duration = Math.Max(_duration, start + tween.Duration());
-            return this;
-        }
-
-        public Sequence AppendInterval(float interval)
-        {
-            _lastAppendStart = _duration;
-            _duration += Math.Max(0f, interval);
             return this;
         }
 

@@ -51,10 +51,6 @@ namespace DG.Tweening
 
         public bool IsActive() => active;
 
-        public bool IsPlaying() => active && isPlaying;
-
-        public bool IsComplete() => active && isComplete;
-
         internal void Step(float deltaTime)
         {
             if (!active || !isPlaying || isComplete)
@@ -127,26 +123,6 @@ namespace DG.Tweening
             {
                 isPlaying = true;
             }
-        }
-
-        public void Pause()
-        {
-            isPlaying = false;
-        }
-
-        public void Restart(bool includeDelay = true)
-        {
-            if (!active)
-            {
-                return;
-            }
-            _elapsedDelay = includeDelay ? 0f : delay;
-            isComplete = false;
-            if (started)
-            {
-                Goto(0f);
-            }
-            isPlaying = true;
         }
 
         /// <summary>Sends the tween to its end values at once and calls OnComplete.</summary>

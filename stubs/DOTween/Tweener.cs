@@ -29,8 +29,6 @@ namespace DG.Tweening
             this.duration = Math.Max(0f, duration);
         }
 
-        public T startValue => _startValue;
-
         internal override void Startup()
         {
             _startValue = _getter();

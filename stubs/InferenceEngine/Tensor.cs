@@ -58,8 +58,6 @@ namespace Unity.InferenceEngine
 
         internal T[] Data => _data;
 
-        public int count => shape.length;
-
         public T this[int index]
         {
             get => _data[index];

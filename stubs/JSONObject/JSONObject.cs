@@ -26,16 +26,6 @@ public class JSONObject
         return new JSONObject(JToken.Parse(json));
     }
 
-    public JToken Token => _token;
-
-    public bool IsNull => _token.Type == JTokenType.Null;
-
-    public bool IsObject => _token is JObject;
-
-    public bool IsArray => _token is JArray;
-
-    public int Count => _token is JContainer container ? container.Count : 0;
-
     public bool HasKey(string key)
     {
         return _token is JObject obj && obj.ContainsKey(key);
@@ -47,16 +37,11 @@ public class JSONObject
         set => ((JObject)_token)[key] = value?._token;
     }
 
-    public JSONObject this[int index] =>
-        new JSONObject(_token is JArray array && index >= 0 && index < array.Count ? array[index] : null);
-
     /// <summary>The object's members or the array's items.</summary>
     public IEnumerable<JSONObject> Children =>
         _token is JObject obj ? obj.Properties().Select(p => new JSONObject(p.Value))
         : _token is JArray array ? array.Select(t => new JSONObject(t))
         : Enumerable.Empty<JSONObject>();
-
-    public IEnumerable<string> Keys => _token is JObject obj ? obj.Properties().Select(p => p.Name) : Enumerable.Empty<string>();
 
     public string Value =>
         _token.Type == JTokenType.Null ? ""
@@ -64,16 +49,6 @@ public class JSONObject
         : _token.ToString(Formatting.None);
 
     public float AsFloat => float.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var f) ? f : 0f;
-
-    public double AsDouble => double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : 0d;
-
-    public int AsInt => (int)AsDouble;
-
-    public bool AsBool => bool.TryParse(Value, out var b) ? b : AsDouble != 0d;
-
-    public JSONObject AsObject => _token is JObject ? this : null;
-
-    public JSONObject AsArray => _token is JArray ? this : null;
 
     public override string ToString()
     {

@@ -16,10 +16,6 @@ namespace PlayFab
     {
         private static readonly Regex EmailPattern = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
 
-        public static bool IsClientLoggedIn() => B.HasSession;
-
-        public static void ForgetAllCredentials() => B.ForgetSession();
-
         public static void LoginWithCustomID(LoginWithCustomIDRequest request, Action<LoginResult> resultCallback,
             Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {

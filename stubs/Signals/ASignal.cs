@@ -1,8 +1,7 @@
 // Stands in for Supyrb Signals' signal base class: a plain stand-in written from this program's
 // callers. Listeners are kept sorted by order (stable for equal orders). A dispatch walks them by
 // index, and adding or removing listeners while it runs shifts that index, so every listener still
-// present is called once. Pause stops after the current listener until Continue; Consume ends the
-// dispatch. An exception from a listener ends the dispatch and reaches the caller of Dispatch.
+// present is called once. Consume ends the dispatch. An exception from a listener ends the dispatch and reaches the caller of Dispatch.
 using System;
 using System.Collections.Generic;
 
@@ -17,15 +16,7 @@ namespace Supyrb
         private bool _consumed;
         private int _depth;
 
-        public int ListenerCount => _listeners.Count;
-
-        public bool IsDispatching => _depth > 0;
-
         private bool InDispatch => _depth > 0 || _paused;
-
-        public bool IsPaused => _paused;
-
-        public bool IsConsumed => _consumed;
 
         protected Delegate ListenerAt(int index) => _listeners[index];
 
@@ -68,20 +59,6 @@ namespace Supyrb
             return true;
         }
 
-        public void RemoveAllListeners()
-        {
-            _listeners.Clear();
-            _orders.Clear();
-            _currentIndex = -1;
-        }
-
-        public void Clear()
-        {
-            RemoveAllListeners();
-            _paused = false;
-            _consumed = false;
-        }
-
         /// <summary>Runs one dispatch; the caller has stored the arguments Invoke uses.</summary>
         protected void RunDispatch(Action storeArguments, Action restoreArguments)
         {
@@ -122,27 +99,6 @@ namespace Supyrb
             {
                 _depth--;
             }
-        }
-
-        /// <summary>Stops the running dispatch after the current listener until Continue is called.</summary>
-        public void Pause()
-        {
-            if (_depth > 0)
-            {
-                _paused = true;
-            }
-        }
-
-        /// <summary>Resumes a paused dispatch with the listener after the one that paused it.</summary>
-        public void Continue()
-        {
-            if (!_paused)
-            {
-                return;
-            }
-            _paused = false;
-            _currentIndex++;
-            RunListeners();
         }
 
         /// <summary>Ends the running dispatch: the listeners after the current one are not called.</summary>

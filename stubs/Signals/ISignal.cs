@@ -3,10 +3,5 @@ namespace Supyrb
 {
     public interface ISignal
     {
-        int ListenerCount { get; }
-        void Pause();
-        void Continue();
-        void Consume();
-        void Clear();
     }
 }

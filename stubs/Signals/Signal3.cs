@@ -19,9 +19,6 @@ namespace Supyrb
             RemoveListenerDelegate(listener);
         }
 
-        // The program names the dispatching member after the arguments; the name changes nothing.
-        public void Dispatch(T1 arg1, T2 arg2, T3 arg3, string caller) => Dispatch(arg1, arg2, arg3);
-
         public void Dispatch(T1 arg1, T2 arg2, T3 arg3)
         {
             var outer1 = _arg1;

@@ -31,14 +31,5 @@ namespace Supyrb
                 return signal;
             }
         }
-
-        /// <summary>Forgets every signal instance (listeners included), as at a fresh start.</summary>
-        public static void Clear()
-        {
-            lock (Instances)
-            {
-                Instances.Clear();
-            }
-        }
     }
 }

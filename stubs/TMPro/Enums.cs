@@ -27,9 +27,5 @@ namespace TMPro
         Strikethrough = 0x40, Superscript = 0x80, Subscript = 0x100, Highlight = 0x200,
     }
 
-    public enum FontWeight { Thin = 100, ExtraLight = 200, Light = 300, Regular = 400, Medium = 500, SemiBold = 600, Bold = 700, Heavy = 800, Black = 900 }
-
-    public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3, ScrollRect = 4, Page = 5, Linked = 6 }
-
     public enum TMP_TextElementType { Character, Sprite }
 }

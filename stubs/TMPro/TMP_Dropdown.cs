@@ -41,13 +41,8 @@ namespace TMPro
         private DropdownEvent _onValueChanged = new DropdownEvent();
         private TMP_Text _captionText;
         private int _value;
-
-        public RectTransform template { get; set; }
         public Image captionImage { get; set; }
         public Graphic placeholder { get; set; }
-        public TMP_Text itemText { get; set; }
-        public Image itemImage { get; set; }
-        public float alphaFadeSpeed { get; set; } = 0.15f;
         public bool IsExpanded { get; private set; }
         public DropdownEvent onValueChanged { get { return _onValueChanged; } set { _onValueChanged = value; } }
 
@@ -110,12 +105,6 @@ namespace TMPro
         }
 
         public void AddOptions(List<string> options)
-        {
-            foreach (var s in options) this.options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<Sprite> options)
         {
             foreach (var s in options) this.options.Add(new OptionData(s));
             RefreshShownValue();

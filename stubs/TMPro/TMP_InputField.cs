@@ -24,7 +24,6 @@ namespace TMPro
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SelectionEvent : UnityEvent<string> { }
-        [Serializable] public class TextSelectionEvent : UnityEvent<string, int, int> { }
 
         private string _text = string.Empty;
         private string _originalText = string.Empty;
@@ -40,8 +39,6 @@ namespace TMPro
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public SelectionEvent onSelect { get; set; } = new SelectionEvent();
         public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
-        public TextSelectionEvent onTextSelection { get; set; } = new TextSelectionEvent();
-        public TextSelectionEvent onEndTextSelection { get; set; } = new TextSelectionEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public OnValidateInput onValidateInput { get; set; }
         public LineType lineType { get; set; } = LineType.SingleLine;
@@ -49,17 +46,8 @@ namespace TMPro
         public CharacterValidation characterValidation { get; set; } = CharacterValidation.None;
         public char asteriskChar { get; set; } = '*';
         public bool readOnly { get; set; }
-        public bool richText { get; set; } = true;
         public bool onFocusSelectAll { get; set; } = true;
-        public bool resetOnDeActivation { get; set; } = true;
         public bool restoreOriginalTextOnEscape { get; set; } = true;
-        public bool shouldHideMobileInput { get; set; }
-        public bool shouldHideSoftKeyboard { get; set; }
-        public float caretBlinkRate { get; set; } = 0.85f;
-        public int caretWidth { get; set; } = 1;
-        public Color caretColor { get; set; } = new Color(0.196f, 0.196f, 0.196f, 1f);
-        public Color selectionColor { get; set; } = new Color(0.659f, 0.808f, 1f, 0.753f);
-        public float pointSize { get; set; } = 14f;
         public bool isFocused { get; private set; }
         public bool multiLine { get { return lineType != LineType.SingleLine; } }
         public bool wasCanceled { get; private set; }
@@ -67,16 +55,6 @@ namespace TMPro
         public string text { get { return _text; } set { SetText(value, true); } }
 
         public void SetTextWithoutNotify(string input) { SetText(input, false); }
-
-        public int characterLimit
-        {
-            get { return _characterLimit; }
-            set
-            {
-                _characterLimit = Math.Max(0, value);
-                if (_characterLimit > 0 && _text.Length > _characterLimit) SetText(_text.Substring(0, _characterLimit), true);
-            }
-        }
 
         // The content type sets the line type, input type and validation, as in the inspector.
         public ContentType contentType
@@ -100,13 +78,6 @@ namespace TMPro
                 UpdateLabel();
             }
         }
-
-        public int caretPosition { get { return _caret; } set { _caret = _anchor = Mathf.Clamp(value, 0, _text.Length); } }
-        public int stringPosition { get { return caretPosition; } set { caretPosition = value; } }
-        public int selectionAnchorPosition { get { return _anchor; } set { _anchor = Mathf.Clamp(value, 0, _text.Length); } }
-        public int selectionFocusPosition { get { return _caret; } set { _caret = Mathf.Clamp(value, 0, _text.Length); } }
-        public int selectionStringAnchorPosition { get { return selectionAnchorPosition; } set { selectionAnchorPosition = value; } }
-        public int selectionStringFocusPosition { get { return selectionFocusPosition; } set { selectionFocusPosition = value; } }
 
         private void SetText(string value, bool sendCallback)
         {
@@ -170,18 +141,6 @@ namespace TMPro
                 textComponent.text = inputType == InputType.Password ? new string(asteriskChar, _text.Length) : _text;
             }
             if (placeholder != null) placeholder.enabled = string.IsNullOrEmpty(_text);
-        }
-
-        public void MoveTextEnd(bool shift)
-        {
-            _caret = _text.Length;
-            if (!shift) _anchor = _caret;
-        }
-
-        public void MoveTextStart(bool shift)
-        {
-            _caret = 0;
-            if (!shift) _anchor = 0;
         }
 
         public void ActivateInputField()

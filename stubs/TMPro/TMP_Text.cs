@@ -19,30 +19,23 @@ namespace TMPro
         private const char SpriteChar = '\uE000';
 
         protected string m_text = string.Empty;
-        private TMP_FontAsset _font;
-        private Material _fontSharedMaterial;
-        private TMP_SpriteAsset _spriteAsset;
         private float _fontSize = 36f;
         private float _fontSizeMin = 18f;
         private float _fontSizeMax = 72f;
         private bool _autoSizing;
         private FontStyles _fontStyle = FontStyles.Normal;
-        private FontWeight _fontWeight = FontWeight.Regular;
         private TextAlignmentOptions _alignment = TextAlignmentOptions.TopLeft;
         private bool _richText = true;
         private bool _parseCtrlCharacters = true;
         private bool _wordWrap = true;
         private bool _rightToLeft;
-        private TextOverflowModes _overflowMode = TextOverflowModes.Overflow;
         private int _maxVisibleCharacters = 99999;
         private int _maxVisibleWords = 99999;
         private int _maxVisibleLines = 99999;
         private int _firstVisibleCharacter;
-        private int _pageToDisplay = 1;
         private float _characterSpacing;
         private float _wordSpacing;
         private float _lineSpacing;
-        private float _paragraphSpacing;
         private Vector4 _margin;
         private TMP_TextInfo _textInfo;
         private bool _layoutStale = true;
@@ -66,33 +59,14 @@ namespace TMPro
         }
 
         public void SetText(string sourceText) { text = sourceText; }
-        public void SetText(string sourceText, bool syncTextInputBox) { text = sourceText; }
-        public void SetText(StringBuilder sourceText) { text = sourceText != null ? sourceText.ToString() : string.Empty; }
-        public void SetText(char[] sourceText) { text = sourceText != null ? new string(sourceText) : string.Empty; }
 
         public override Color color
         {
             get { return base.color; }
             set { if (base.color != value) { base.color = value; OnTextSettingChanged(); } }
         }
-
-        public float alpha
-        {
-            get { return color.a; }
-            set { var c = color; c.a = value; color = c; }
-        }
-
-        public TMP_FontAsset font { get { return _font; } set { if (_font != value) { _font = value; OnTextSettingChanged(); } } }
-        public virtual Material fontSharedMaterial { get { return _fontSharedMaterial; } set { _fontSharedMaterial = value; SetMaterialDirty(); } }
-        public virtual Material fontMaterial { get { return _fontSharedMaterial; } set { _fontSharedMaterial = value; SetMaterialDirty(); } }
-        public TMP_SpriteAsset spriteAsset { get { return _spriteAsset; } set { _spriteAsset = value; } }
         public float fontSize { get { return _fontSize; } set { Set(ref _fontSize, value); } }
-        public float fontSizeMin { get { return _fontSizeMin; } set { Set(ref _fontSizeMin, value); } }
-        public float fontSizeMax { get { return _fontSizeMax; } set { Set(ref _fontSizeMax, value); } }
-        public bool enableAutoSizing { get { return _autoSizing; } set { Set(ref _autoSizing, value); } }
         public FontStyles fontStyle { get { return _fontStyle; } set { Set(ref _fontStyle, value); } }
-        public FontWeight fontWeight { get { return _fontWeight; } set { Set(ref _fontWeight, value); } }
-        public bool isUsingBold { get { return (_fontStyle & FontStyles.Bold) != 0; } }
         public TextAlignmentOptions alignment { get { return _alignment; } set { Set(ref _alignment, value); } }
 
         public HorizontalAlignmentOptions horizontalAlignment
@@ -107,40 +81,13 @@ namespace TMPro
             set { alignment = (TextAlignmentOptions)(((int)_alignment & 0xFF) | (int)value); }
         }
 
-        public bool richText { get { return _richText; } set { Set(ref _richText, value); } }
-        public bool parseCtrlCharacters { get { return _parseCtrlCharacters; } set { Set(ref _parseCtrlCharacters, value); } }
-        public bool enableWordWrapping { get { return _wordWrap; } set { Set(ref _wordWrap, value); } }
-        public bool isRightToLeftText { get { return _rightToLeft; } set { Set(ref _rightToLeft, value); } }
-        public TextOverflowModes overflowMode { get { return _overflowMode; } set { Set(ref _overflowMode, value); } }
-        public int maxVisibleCharacters { get { return _maxVisibleCharacters; } set { Set(ref _maxVisibleCharacters, value); } }
-        public int maxVisibleWords { get { return _maxVisibleWords; } set { Set(ref _maxVisibleWords, value); } }
-        public int maxVisibleLines { get { return _maxVisibleLines; } set { Set(ref _maxVisibleLines, value); } }
-        public int firstVisibleCharacter { get { return _firstVisibleCharacter; } set { Set(ref _firstVisibleCharacter, value); } }
-        public int pageToDisplay { get { return _pageToDisplay; } set { Set(ref _pageToDisplay, value); } }
-        public float characterSpacing { get { return _characterSpacing; } set { Set(ref _characterSpacing, value); } }
-        public float wordSpacing { get { return _wordSpacing; } set { Set(ref _wordSpacing, value); } }
-        public float lineSpacing { get { return _lineSpacing; } set { Set(ref _lineSpacing, value); } }
-        public float paragraphSpacing { get { return _paragraphSpacing; } set { Set(ref _paragraphSpacing, value); } }
-        public Vector4 margin { get { return _margin; } set { Set(ref _margin, value); } }
-        public bool enableKerning { get; set; } = true;
-        public bool extraPadding { get; set; }
-        public bool autoSizeTextContainer { get; set; }
-
-        public bool isTextOverflowing { get { EnsureLayout(); return _overflowing; } }
-
         public TMP_TextInfo textInfo { get { EnsureLayout(); return _textInfo; } }
 
         public virtual float preferredWidth { get { return GetPreferredValues(m_text, float.PositiveInfinity, float.PositiveInfinity).x; } }
         public virtual float preferredHeight { get { return GetPreferredValues().y; } }
-        public virtual float renderedWidth { get { EnsureLayout(); return _rendered.x; } }
-        public virtual float renderedHeight { get { EnsureLayout(); return _rendered.y; } }
-        public Vector2 GetRenderedValues() { EnsureLayout(); return _rendered; }
-        public Vector2 GetRenderedValues(bool onlyVisibleCharacters) { return GetRenderedValues(); }
 
         // Width without wrapping; height wrapped at the rect's width, as the text would show.
         public Vector2 GetPreferredValues() { return GetPreferredValues(m_text, WrapWidth(), float.PositiveInfinity); }
-        public Vector2 GetPreferredValues(float width, float height) { return GetPreferredValues(m_text, width, height); }
-        public Vector2 GetPreferredValues(string text) { return GetPreferredValues(text, WrapWidth(), float.PositiveInfinity); }
 
         public Vector2 GetPreferredValues(string text, float width, float height)
         {
@@ -148,14 +95,6 @@ namespace TMPro
             var unwrapped = Measure(Parse(text ?? string.Empty), float.PositiveInfinity, _fontSize);
             var wrapped = Measure(Parse(text ?? string.Empty), wrapAt, _fontSize);
             return new Vector2(unwrapped.x + _margin.x + _margin.z, wrapped.y + _margin.y + _margin.w);
-        }
-
-        public string GetParsedText()
-        {
-            var info = textInfo;
-            var sb = new StringBuilder(info.characterCount);
-            for (int i = 0; i < info.characterCount; i++) sb.Append(info.characterInfo[i].character);
-            return sb.ToString();
         }
 
         public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
@@ -168,8 +107,6 @@ namespace TMPro
         }
 
         public void UpdateFontAsset() { OnTextSettingChanged(); }
-        public virtual void UpdateMeshPadding() { }
-        public virtual void ClearMesh() { canvasRenderer.Clear(); }
 
         protected void OnTextSettingChanged()
         {

@@ -35,7 +35,6 @@ namespace TMPro
         public int characterCount;
         public int visibleCharacterCount;
         public int spaceCount;
-        public int wordCount;
         public int firstCharacterIndex;
         public int firstVisibleCharacterIndex;
         public int lastCharacterIndex;
@@ -55,14 +54,6 @@ namespace TMPro
         public int firstCharacterIndex;
         public int lastCharacterIndex;
         public int characterCount;
-
-        public string GetWord()
-        {
-            var sb = new StringBuilder();
-            var chars = textComponent.textInfo.characterInfo;
-            for (int i = firstCharacterIndex; i <= lastCharacterIndex && i < chars.Length; i++) sb.Append(chars[i].character);
-            return sb.ToString();
-        }
     }
 
     public struct TMP_LinkInfo
@@ -76,14 +67,6 @@ namespace TMPro
         internal string linkId;
 
         public string GetLinkID() { return linkId ?? string.Empty; }
-
-        public string GetLinkText()
-        {
-            var sb = new StringBuilder();
-            var chars = textComponent.textInfo.characterInfo;
-            for (int i = linkTextfirstCharacterIndex; i < linkTextfirstCharacterIndex + linkTextLength && i < chars.Length; i++) sb.Append(chars[i].character);
-            return sb.ToString();
-        }
     }
 
     public class TMP_TextInfo

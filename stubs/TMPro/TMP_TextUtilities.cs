@@ -39,42 +39,5 @@ namespace TMPro
             }
             return -1;
         }
-
-        public static int FindIntersectingCharacter(TMP_Text text, Vector3 position, Camera camera, bool visibleOnly)
-        {
-            if (!Local(text, position, camera, out var p)) return -1;
-            var info = text.textInfo;
-            for (int i = 0; i < info.characterCount; i++)
-            {
-                if ((!visibleOnly || info.characterInfo[i].isVisible) && Inside(info.characterInfo[i], p)) return i;
-            }
-            return -1;
-        }
-
-        public static int FindIntersectingWord(TMP_Text text, Vector3 position, Camera camera)
-        {
-            if (!Local(text, position, camera, out var p)) return -1;
-            var info = text.textInfo;
-            for (int w = 0; w < info.wordCount; w++)
-            {
-                var word = info.wordInfo[w];
-                for (int i = word.firstCharacterIndex; i <= word.lastCharacterIndex; i++)
-                {
-                    if (Inside(info.characterInfo[i], p)) return w;
-                }
-            }
-            return -1;
-        }
-
-        public static int FindIntersectingLine(TMP_Text text, Vector3 position, Camera camera)
-        {
-            if (!Local(text, position, camera, out var p)) return -1;
-            var info = text.textInfo;
-            for (int l = 0; l < info.lineCount; l++)
-            {
-                if (p.y <= info.lineInfo[l].ascender && p.y >= info.lineInfo[l].descender) return l;
-            }
-            return -1;
-        }
     }
 }

@@ -7,7 +7,5 @@ namespace TMPro
     [RequireComponent(typeof(RectTransform))]
     public class TextMeshPro : TMP_Text
     {
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
     }
 }

@@ -10,10 +10,7 @@ namespace TMPro
     public class TextMeshProUGUI : TMP_Text, ILayoutElement
     {
         public virtual float minWidth { get { return 0f; } }
-        public virtual float flexibleWidth { get { return -1f; } }
         public virtual float minHeight { get { return 0f; } }
-        public virtual float flexibleHeight { get { return -1f; } }
-        public virtual int layoutPriority { get { return 0; } }
         public void CalculateLayoutInputHorizontal() { }
         public void CalculateLayoutInputVertical() { }
     }

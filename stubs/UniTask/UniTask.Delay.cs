@@ -46,8 +46,6 @@ namespace Cysharp.Threading.Tasks
 
         public static UniTask NextFrame() => NextFrame(PlayerLoopTiming.Update, CancellationToken.None);
 
-        public static UniTask NextFrame(PlayerLoopTiming timing) => NextFrame(timing, CancellationToken.None);
-
         public static UniTask NextFrame(CancellationToken cancellationToken, bool cancelImmediately = false)
         {
             return NextFrame(PlayerLoopTiming.Update, cancellationToken, cancelImmediately);
@@ -115,13 +113,6 @@ namespace Cysharp.Threading.Tasks
             CancellationToken cancellationToken = default, bool cancelImmediately = false)
         {
             return Delay(delayTimeSpan, DelayType.DeltaTime, delayTiming, cancellationToken, cancelImmediately);
-        }
-
-        public static UniTask Delay(int millisecondsDelay, DelayType delayType,
-            PlayerLoopTiming delayTiming = PlayerLoopTiming.Update, CancellationToken cancellationToken = default,
-            bool cancelImmediately = false)
-        {
-            return Delay(TimeSpan.FromMilliseconds(millisecondsDelay), delayType, delayTiming, cancellationToken, cancelImmediately);
         }
 
         public static UniTask Delay(TimeSpan delayTimeSpan, DelayType delayType,

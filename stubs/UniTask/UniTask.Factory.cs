@@ -1,5 +1,5 @@
 // Stand-in for UniTask's ready-made tasks (CompletedTask, FromResult, FromException, FromCanceled,
-// Never, Create, Action): a plain stand-in written from this program's callers.
+// Create): a plain stand-in written from this program's callers.
 using System;
 using System.Threading;
 using Cysharp.Threading.Tasks.Internal;
@@ -11,13 +11,6 @@ namespace Cysharp.Threading.Tasks
         public static readonly UniTask CompletedTask = new UniTask();
 
         public static UniTask<T> FromResult<T>(T value) => new UniTask<T>(value);
-
-        public static UniTask FromException(Exception exception)
-        {
-            var promise = new Promise();
-            promise.TrySetException(exception);
-            return new UniTask(promise);
-        }
 
         public static UniTask<T> FromException<T>(Exception exception)
         {
@@ -40,23 +33,8 @@ namespace Cysharp.Threading.Tasks
             return new UniTask<T>(promise);
         }
 
-        public static UniTask Never(CancellationToken cancellationToken)
-        {
-            var promise = new Promise();
-            if (cancellationToken.CanBeCanceled)
-            {
-                cancellationToken.Register(() => promise.TrySetCanceled(cancellationToken));
-            }
-            return new UniTask(promise);
-        }
-
         public static UniTask Create(Func<UniTask> factory) => factory();
 
         public static UniTask<T> Create<T>(Func<UniTask<T>> factory) => factory();
-
-        // Wraps an async method as a plain delegate that starts it and forgets it (exceptions logged).
-        public static System.Action Action(Func<UniTaskVoid> asyncAction) => () => asyncAction().Forget();
-
-        public static System.Action Action(Func<UniTask> asyncAction) => () => asyncAction().Forget();
     }
 }

@@ -53,21 +53,6 @@ namespace Cysharp.Threading.Tasks
             return new UniTask<bool>(promise);
         }
 
-        // Lets an awaiting caller continue even when the awaited task faults or is canceled later.
-        public UniTask Preserve() => this;
-
-        public UniTask<AsyncUnit> AsAsyncUnitUniTask()
-        {
-            var source = Source;
-            if (source == null)
-            {
-                return new UniTask<AsyncUnit>(AsyncUnit.Default);
-            }
-            var promise = new Promise<AsyncUnit>();
-            UniTaskCompletionSource.Forward(source, promise, () => AsyncUnit.Default);
-            return new UniTask<AsyncUnit>(promise);
-        }
-
         public override string ToString() => Status.ToString();
 
         public readonly struct Awaiter : ICriticalNotifyCompletion

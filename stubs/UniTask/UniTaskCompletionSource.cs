@@ -12,11 +12,7 @@ namespace Cysharp.Threading.Tasks
 
         public UniTask Task => new UniTask(_promise);
 
-        public UniTaskStatus UnsafeGetStatus() => _promise.Status;
-
         public bool TrySetResult() => _promise.TrySetResult();
-
-        public bool TrySetException(Exception exception) => _promise.TrySetException(exception);
 
         public bool TrySetCanceled(CancellationToken cancellationToken = default) => _promise.TrySetCanceled(cancellationToken);
 
@@ -35,28 +31,6 @@ namespace Cysharp.Threading.Tasks
                     target.TrySetException(source.Error);
                     break;
             }
-        }
-
-        // Completes target with task's outcome once task has finished.
-        internal static void Forward(UniTask task, Promise target)
-        {
-            var source = task.Source;
-            if (source == null)
-            {
-                target.TrySetResult();
-                return;
-            }
-            source.OnCompleted(() =>
-            {
-                if (source.Status == UniTaskStatus.Succeeded)
-                {
-                    target.TrySetResult();
-                }
-                else
-                {
-                    target.TrySetException(source.Error);
-                }
-            });
         }
 
         internal static void Forward<T>(UniTask<T> task, Promise<T> target)

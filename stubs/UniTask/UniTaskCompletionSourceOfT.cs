@@ -11,13 +11,5 @@ namespace Cysharp.Threading.Tasks
         private readonly Promise<T> _promise = new Promise<T>();
 
         public UniTask<T> Task => new UniTask<T>(_promise);
-
-        public UniTaskStatus UnsafeGetStatus() => _promise.Status;
-
-        public bool TrySetResult(T result) => _promise.TrySetResult(result);
-
-        public bool TrySetException(Exception exception) => _promise.TrySetException(exception);
-
-        public bool TrySetCanceled(CancellationToken cancellationToken = default) => _promise.TrySetCanceled(cancellationToken);
     }
 }

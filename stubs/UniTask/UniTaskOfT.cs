@@ -34,37 +34,6 @@ namespace Cysharp.Threading.Tasks
             return new UniTask(task.Source);
         }
 
-        public UniTask AsUniTask() => this;
-
-        public UniTask<T> Preserve() => this;
-
-        // (IsCanceled, Result) instead of throwing when canceled.
-        public UniTask<(bool IsCanceled, T Result)> SuppressCancellationThrow()
-        {
-            var source = Source;
-            if (source == null)
-            {
-                return new UniTask<(bool, T)>((false, _result));
-            }
-            var promise = new Promise<(bool, T)>();
-            source.OnCompleted(() =>
-            {
-                switch (source.Status)
-                {
-                    case UniTaskStatus.Canceled:
-                        promise.TrySetResult((true, default));
-                        break;
-                    case UniTaskStatus.Faulted:
-                        promise.TrySetException(source.Error);
-                        break;
-                    default:
-                        promise.TrySetResult((false, source.GetResult()));
-                        break;
-                }
-            });
-            return new UniTask<(bool, T)>(promise);
-        }
-
         public override string ToString()
         {
             return Source == null ? _result?.ToString() : "(" + Source.Status + ")";

@@ -12,11 +12,5 @@ namespace Cysharp.Threading.Tasks
     public static class UniTaskStatusExtensions
     {
         public static bool IsCompleted(this UniTaskStatus status) => status != UniTaskStatus.Pending;
-
-        public static bool IsCompletedSuccessfully(this UniTaskStatus status) => status == UniTaskStatus.Succeeded;
-
-        public static bool IsCanceled(this UniTaskStatus status) => status == UniTaskStatus.Canceled;
-
-        public static bool IsFaulted(this UniTaskStatus status) => status == UniTaskStatus.Faulted;
     }
 }

@@ -17,12 +17,6 @@ namespace Cysharp.Threading.Tasks
             return ToUniTask(asyncOperation).GetAwaiter();
         }
 
-        public static UniTask WithCancellation(this AsyncOperation asyncOperation, CancellationToken cancellationToken,
-            bool cancelImmediately = false)
-        {
-            return ToUniTask(asyncOperation, cancellationToken: cancellationToken, cancelImmediately: cancelImmediately);
-        }
-
         public static UniTask ToUniTask(this AsyncOperation asyncOperation, IProgress<float> progress = null,
             PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default,
             bool cancelImmediately = false)

@@ -4,14 +4,9 @@ namespace UnityEngine.UI.Extensions
 {
     public class FlowLayoutGroup : LayoutGroup
     {
-        public enum Axis { Horizontal = 0, Vertical = 1 }
 
         public float SpacingX { get; set; }
         public float SpacingY { get; set; }
-        public bool ExpandHorizontalSpacing { get; set; }
-        public bool ChildForceExpandWidth { get; set; }
-        public bool ChildForceExpandHeight { get; set; }
         public bool invertOrder { get; set; }
-        public Axis startAxis { get; set; }
     }
 }

@@ -18,12 +18,6 @@ namespace Zenject
             Info = info;
         }
 
-        public ConcreteBinder WithId(object id)
-        {
-            Info.Id = id;
-            return this;
-        }
-
         public ConcreteBinder To<TConcrete>()
         {
             return To(typeof(TConcrete));
@@ -41,18 +35,6 @@ namespace Zenject
             return this;
         }
 
-        public ConcreteBinder ToSelf()
-        {
-            Info.ConcreteType = null;
-            return this;
-        }
-
-        public ConcreteBinder FromNew()
-        {
-            Info.Kind = ProviderKind.New;
-            return this;
-        }
-
         public ConcreteBinder FromInstance(object instance)
         {
             foreach (var contract in Info.ContractTypes)
@@ -64,32 +46,6 @@ namespace Zenject
             Info.Kind = ProviderKind.Instance;
             Info.Instance = instance;
             Info.Container.QueueForInject(instance);
-            return this;
-        }
-
-        public ConcreteBinder FromMethod(Func<InjectContext, object> method)
-        {
-            Info.Kind = ProviderKind.Method;
-            Info.Method = method;
-            return this;
-        }
-
-        public ConcreteBinder FromMethod(Func<object> method)
-        {
-            return FromMethod(_ => method());
-        }
-
-        public ConcreteBinder FromResolve(object id = null)
-        {
-            Info.Kind = ProviderKind.Resolve;
-            Info.ResolveId = id;
-            return this;
-        }
-
-        public ConcreteBinder FromFactory<TFactory>() where TFactory : IFactory
-        {
-            Info.Kind = ProviderKind.Factory;
-            Info.FactoryType = typeof(TFactory);
             return this;
         }
 
@@ -114,54 +70,6 @@ namespace Zenject
             return this;
         }
 
-        public ConcreteBinder FromNewComponentOn(GameObject gameObject)
-        {
-            return FromNewComponentOn(_ => gameObject);
-        }
-
-        public ConcreteBinder FromNewComponentOn(Func<InjectContext, GameObject> gameObjectGetter)
-        {
-            Info.Kind = ProviderKind.NewComponentOn;
-            Info.TargetGameObject = gameObjectGetter;
-            return this;
-        }
-
-        public ConcreteBinder FromComponentOn(GameObject gameObject)
-        {
-            return FromComponentOn(_ => gameObject);
-        }
-
-        public ConcreteBinder FromComponentOn(Func<InjectContext, GameObject> gameObjectGetter)
-        {
-            Info.Kind = ProviderKind.ComponentOn;
-            Info.TargetGameObject = gameObjectGetter;
-            return this;
-        }
-
-        public ConcreteBinder FromComponentInHierarchy(bool includeInactive = true)
-        {
-            Info.Kind = ProviderKind.ComponentInHierarchy;
-            Info.IncludeInactive = includeInactive;
-            return this;
-        }
-
-        public ConcreteBinder UnderTransform(Transform parent)
-        {
-            return UnderTransform(_ => parent);
-        }
-
-        public ConcreteBinder UnderTransform(Func<InjectContext, Transform> parentGetter)
-        {
-            Info.Parent = parentGetter;
-            return this;
-        }
-
-        public ConcreteBinder WithGameObjectName(string gameObjectName)
-        {
-            Info.GameObjectName = gameObjectName;
-            return this;
-        }
-
         public ConcreteBinder AsSingle()
         {
             Info.Scope = ScopeKind.Single;
@@ -174,68 +82,9 @@ namespace Zenject
             return this;
         }
 
-        public ConcreteBinder AsTransient()
-        {
-            Info.Scope = ScopeKind.Transient;
-            return this;
-        }
-
-        public ConcreteBinder WithArguments(params object[] args)
-        {
-            Info.Arguments.AddRange(TypeValuePair.FromObjects(args));
-            return this;
-        }
-
-        public ConcreteBinder OnInstantiated(Action<InjectContext, object> callback)
-        {
-            Info.OnInstantiated += callback;
-            return this;
-        }
-
-        public ConcreteBinder OnInstantiated<T>(Action<InjectContext, T> callback)
-        {
-            return OnInstantiated((ctx, obj) =>
-            {
-                if (obj is T typed) callback(ctx, typed);
-            });
-        }
-
-        public ConcreteBinder When(Func<InjectContext, bool> condition)
-        {
-            Info.Condition = condition;
-            return this;
-        }
-
-        public ConcreteBinder WhenInjectedInto<T>()
-        {
-            return WhenInjectedInto(typeof(T));
-        }
-
-        public ConcreteBinder WhenInjectedInto(params Type[] targets)
-        {
-            return When(ctx => ctx.ObjectType != null && targets.Any(t => ctx.ObjectType.DerivesFromOrEqual(t)));
-        }
-
-        public ConcreteBinder WhenNotInjectedInto<T>()
-        {
-            return When(ctx => ctx.ObjectType == null || !ctx.ObjectType.DerivesFromOrEqual(typeof(T)));
-        }
-
-        public ConcreteBinder IfNotBound()
-        {
-            Info.IfNotBound = true;
-            return this;
-        }
-
         public ConcreteBinder NonLazy()
         {
             Info.NonLazy = true;
-            return this;
-        }
-
-        public ConcreteBinder Lazy()
-        {
-            Info.NonLazy = false;
             return this;
         }
     }

@@ -23,21 +23,6 @@ namespace Zenject
 
         public bool Initialized { get; private set; }
 
-        public IEnumerable<MonoInstaller> Installers
-        {
-            get { return _monoInstallers; }
-            set
-            {
-                _monoInstallers.Clear();
-                _monoInstallers.AddRange(value);
-            }
-        }
-
-        public IEnumerable<Type> InstallerTypes
-        {
-            get { return _installerTypes; }
-        }
-
         // MonoInstaller types become components of this context's object; other installer types are
         // created through the container when the context runs.
         public void AddInstallers(IEnumerable<Type> installerTypes)

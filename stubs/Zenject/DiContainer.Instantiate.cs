@@ -48,11 +48,6 @@ namespace Zenject
             return InstantiateCore(concreteType, TypeValuePair.FromObjects(extraArgs), null);
         }
 
-        internal object InstantiateExplicit(Type concreteType, List<TypeValuePair> extraArgs)
-        {
-            return InstantiateCore(concreteType, extraArgs, null);
-        }
-
         private object InstantiateCore(Type type, List<TypeValuePair> args, Action<object> constructed)
         {
             if (type.IsAbstract || type.IsInterface || type.ContainsGenericParameters)
@@ -102,17 +97,6 @@ namespace Zenject
         public void Inject(object injectable, IEnumerable<object> extraArgs)
         {
             InjectCore(injectable, TypeValuePair.FromObjects(extraArgs));
-        }
-
-        public void InjectGameObject(GameObject gameObject)
-        {
-            InjectGameObjectCore(gameObject, null, null);
-        }
-
-        public T InjectGameObjectForComponent<T>(GameObject gameObject, IEnumerable<object> extraArgs = null) where T : Component
-        {
-            InjectGameObjectCore(gameObject, typeof(T), TypeValuePair.FromObjects(extraArgs));
-            return gameObject.GetComponentInChildren<T>(true);
         }
 
         // Injected when the container starts (ResolveRoots), or at once if it has started already.
@@ -218,23 +202,9 @@ namespace Zenject
             }
         }
 
-        // ---- Components and GameObjects ----
-
-        public GameObject CreateEmptyGameObject(string name)
-        {
-            var go = new GameObject(name);
-            if (DefaultParentOrNull() != null) go.transform.SetParent(DefaultParentOrNull(), false);
-            return go;
-        }
-
         public T InstantiateComponent<T>(GameObject gameObject) where T : Component
         {
             return (T)InstantiateComponent(typeof(T), gameObject);
-        }
-
-        public T InstantiateComponent<T>(GameObject gameObject, IEnumerable<object> extraArgs) where T : Component
-        {
-            return (T)InstantiateComponent(typeof(T), gameObject, extraArgs);
         }
 
         public Component InstantiateComponent(Type componentType, GameObject gameObject, IEnumerable<object> extraArgs = null)
@@ -284,27 +254,9 @@ namespace Zenject
             return InstantiatePrefabCore(prefab, parentTransform, null, Enumerable.Empty<Type>(), null, null, null);
         }
 
-        public GameObject InstantiatePrefab(Object prefab, Vector3 position, Quaternion rotation, Transform parentTransform)
-        {
-            var go = InstantiatePrefab(prefab, parentTransform);
-            go.transform.position = position;
-            go.transform.rotation = rotation;
-            return go;
-        }
-
         public T InstantiatePrefabForComponent<T>(Object prefab)
         {
             return InstantiatePrefabForComponent<T>(prefab, null, null);
-        }
-
-        public T InstantiatePrefabForComponent<T>(Object prefab, IEnumerable<object> extraArgs)
-        {
-            return InstantiatePrefabForComponent<T>(prefab, null, extraArgs);
-        }
-
-        public T InstantiatePrefabForComponent<T>(Object prefab, Transform parentTransform)
-        {
-            return InstantiatePrefabForComponent<T>(prefab, parentTransform, null);
         }
 
         public T InstantiatePrefabForComponent<T>(Object prefab, Transform parentTransform, IEnumerable<object> extraArgs)
@@ -413,18 +365,6 @@ namespace Zenject
             {
                 return e.Types.Where(t => t != null);
             }
-        }
-
-        // ---- Installers and start-up ----
-
-        public void Install<TInstaller>() where TInstaller : InstallerBase
-        {
-            Instantiate<TInstaller>().InstallBindings();
-        }
-
-        public void Install<TInstaller>(object[] extraArgs) where TInstaller : InstallerBase
-        {
-            Instantiate<TInstaller>(extraArgs).InstallBindings();
         }
 
         // Builds the NonLazy bindings in binding order, then injects the queued instances (a queued

@@ -30,23 +30,8 @@ namespace Zenject
             _parent = parentContainer;
         }
 
-        public DiContainer ParentContainer
-        {
-            get { return _parent; }
-        }
-
-        public DiContainer[] ParentContainers
-        {
-            get { return _parent == null ? new DiContainer[0] : new[] { _parent }; }
-        }
-
         // Where new GameObjects go when no parent is given (the context's transform for the project context).
         public Transform DefaultParent { get; set; }
-
-        public DiContainer CreateSubContainer()
-        {
-            return new DiContainer(this);
-        }
 
         // ---- Binding ----
 
@@ -104,33 +89,12 @@ namespace Zenject
             return Bind(type.GetInterfaces().Concat(new[] { type })).To(type);
         }
 
-        public ConcreteBinder BindInstance<TContract>(TContract instance)
-        {
-            return Bind(typeof(TContract)).FromInstance(instance);
-        }
-
-        public void BindInstances(params object[] instances)
-        {
-            foreach (var instance in instances) Bind(instance.GetType()).FromInstance(instance);
-        }
-
         public FactoryBinder BindFactory<TValue, TFactory>() where TFactory : PlaceholderFactory<TValue>
         {
             return BindFactoryCore(typeof(TValue), typeof(TFactory));
         }
 
         public FactoryBinder BindFactory<TParam1, TValue, TFactory>() where TFactory : PlaceholderFactory<TParam1, TValue>
-        {
-            return BindFactoryCore(typeof(TValue), typeof(TFactory));
-        }
-
-        public FactoryBinder BindFactory<TParam1, TParam2, TValue, TFactory>() where TFactory : PlaceholderFactory<TParam1, TParam2, TValue>
-        {
-            return BindFactoryCore(typeof(TValue), typeof(TFactory));
-        }
-
-        public FactoryBinder BindFactory<TParam1, TParam2, TParam3, TValue, TFactory>()
-            where TFactory : PlaceholderFactory<TParam1, TParam2, TParam3, TValue>
         {
             return BindFactoryCore(typeof(TValue), typeof(TFactory));
         }
@@ -152,16 +116,6 @@ namespace Zenject
             return new FactoryBinder(factoryInfo, valueInfo);
         }
 
-        public void BindExecutionOrder<T>(int order)
-        {
-            BindExecutionOrder(typeof(T), order);
-        }
-
-        public void BindExecutionOrder(Type type, int order)
-        {
-            _executionOrders.Add(new ValuePair<Type, int>(type, order));
-        }
-
         internal int ExecutionOrderOf(object instance)
         {
             for (var c = this; c != null; c = c._parent)
@@ -171,33 +125,6 @@ namespace Zenject
             }
 
             return 0;
-        }
-
-        public bool Unbind<TContract>()
-        {
-            return UnbindId(typeof(TContract), null);
-        }
-
-        public bool UnbindId(Type contractType, object id)
-        {
-            if (!_byContract.TryGetValue(contractType, out var list)) return false;
-            return list.RemoveAll(info => Equals(info.Id, id)) > 0;
-        }
-
-        public ConcreteBinder Rebind<TContract>()
-        {
-            Unbind<TContract>();
-            return Bind<TContract>();
-        }
-
-        public bool HasBinding<TContract>()
-        {
-            return HasBindingId(typeof(TContract), null);
-        }
-
-        public bool HasBinding(Type contractType)
-        {
-            return HasBindingId(contractType, null);
         }
 
         public bool HasBindingId(Type contractType, object id)
@@ -234,11 +161,6 @@ namespace Zenject
             return ResolveId(contractType, null);
         }
 
-        public T ResolveId<T>(object id)
-        {
-            return (T)ResolveId(typeof(T), id);
-        }
-
         public object ResolveId(Type contractType, object id)
         {
             return Resolve(new InjectContext(this, contractType, id));
@@ -254,29 +176,9 @@ namespace Zenject
             return TryResolveId(contractType, null);
         }
 
-        public T TryResolveId<T>(object id) where T : class
-        {
-            return (T)TryResolveId(typeof(T), id);
-        }
-
         public object TryResolveId(Type contractType, object id)
         {
             return Resolve(new InjectContext(this, contractType, id, true));
-        }
-
-        public List<T> ResolveAll<T>()
-        {
-            return ResolveAllCore(typeof(T), null, new InjectContext(this, typeof(T)), true).Cast<T>().ToList();
-        }
-
-        public IList ResolveAll(Type contractType)
-        {
-            return MakeList(contractType, ResolveAllCore(contractType, null, new InjectContext(this, contractType), true));
-        }
-
-        public List<T> ResolveIdAll<T>(object id)
-        {
-            return ResolveAllCore(typeof(T), id, new InjectContext(this, typeof(T), id), true).Cast<T>().ToList();
         }
 
         public object Resolve(InjectContext context)

@@ -3,8 +3,5 @@ namespace Zenject
 {
     public interface IInstaller
     {
-        bool IsEnabled { get; }
-
-        void InstallBindings();
     }
 }

@@ -4,17 +4,6 @@ namespace Zenject
 {
     public abstract class InstallerBase : IInstaller
     {
-        [Inject] private DiContainer _container;
-
-        protected DiContainer Container
-        {
-            get { return _container; }
-        }
-
-        public virtual bool IsEnabled
-        {
-            get { return true; }
-        }
 
         public abstract void InstallBindings();
     }

@@ -7,7 +7,6 @@ namespace uMicrophoneWebGL
     [Serializable]
     public class Device
     {
-        public string deviceId;
         public string label;
         public int sampleRate;
     }

@@ -40,8 +40,6 @@ namespace PlayFab.ClientModels
 
     public class ContactEmailInfoModel
     {
-        public string Name;
-        public string EmailAddress;
     }
 
     public class LinkCustomIDRequest

@@ -7,7 +7,6 @@ namespace PlayFab.ClientModels
 {
     public class LoginWithCustomIDRequest
     {
-        public string TitleId;
         public string CustomId;
         public bool? CreateAccount;
         public GetPlayerCombinedInfoRequestParams InfoRequestParameters;
@@ -23,7 +22,6 @@ namespace PlayFab.ClientModels
 
     public class LoginWithEmailAddressRequest
     {
-        public string TitleId;
         public string Email;
         public string Password;
         public GetPlayerCombinedInfoRequestParams InfoRequestParameters;

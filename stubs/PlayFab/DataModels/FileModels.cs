@@ -29,7 +29,6 @@ namespace PlayFab.DataModels
     {
         public EntityKey Entity;
         public List<string> FileNames;
-        public int? ProfileVersion;
     }
 
     public class InitiateFileUploadsResponse
@@ -49,7 +48,6 @@ namespace PlayFab.DataModels
     {
         public EntityKey Entity;
         public List<string> FileNames;
-        public int ProfileVersion;
     }
 
     public class FinalizeFileUploadsResponse
@@ -63,7 +61,6 @@ namespace PlayFab.DataModels
     {
         public EntityKey Entity;
         public List<string> FileNames;
-        public int? ProfileVersion;
     }
 
     public class AbortFileUploadsResponse

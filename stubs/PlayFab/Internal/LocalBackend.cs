@@ -36,17 +36,6 @@ namespace PlayFab.Internal
 
         public static string TitleDataPath => Path.Combine(DataFolder, "titledata.json");
 
-        internal static bool HasSession => _sessionTicket != null;
-
-        internal static void ForgetSession()
-        {
-            lock (Gate)
-            {
-                _sessionPlayFabId = null;
-                _sessionTicket = null;
-            }
-        }
-
         // Runs the request against the local store now and hands its outcome to the callbacks on a later
         // main-thread turn of the player loop.
         internal static void Answer<T>(string api, Func<T> work, Action<T> resultCallback,

@@ -9,8 +9,6 @@ namespace Cysharp.Threading.Tasks.Triggers
     {
         private readonly CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
 
-        public CancellationToken CancellationToken => _cancellationTokenSource.Token;
-
         private void OnDestroy()
         {
             _cancellationTokenSource.Cancel();

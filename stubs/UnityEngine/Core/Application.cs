@@ -13,8 +13,6 @@ namespace UnityEngine
         PS5 = 44 + 1, VisionOS = 50
     }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -40,32 +38,18 @@ namespace UnityEngine
         }
 
         public static string persistentDataPath { get { return Folder("persistent"); } }
-        public static string temporaryCachePath { get { return Folder("cache"); } }
         public static string streamingAssetsPath { get { return Folder("StreamingAssets"); } }
         public static string dataPath { get { return Folder("data"); } }
-        public static string consoleLogPath { get { return Path.Combine(Root, "player.log"); } }
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static string version { get; set; } = "1.0.0";
         public static string unityVersion { get { return "2022.3.0f1"; } }
-        public static string productName { get; set; } = "Simulator";
-        public static string companyName { get; set; } = "DefaultCompany";
-        public static string identifier { get; set; } = "com.DefaultCompany.Simulator";
-        public static string buildGUID { get { return ""; } }
         public static string absoluteURL { get; set; } = "";
         public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
-        public static bool isFocused { get; private set; } = true;
-        public static bool isBatchMode { get { return true; } }
-        public static bool genuine { get { return false; } }
         public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
-        public static bool isConsolePlatform { get { return false; } }
         public static bool runInBackground { get; set; } = true;
         public static int targetFrameRate { get; set; } = -1;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static string LastOpenedUrl { get; private set; }
-
-        public static void SetPlatform(RuntimePlatform value) { platform = value; }
 
         public static void Quit() { Quit(0); }
 
@@ -80,15 +64,6 @@ namespace UnityEngine
         {
             LastOpenedUrl = url;
             Debug.Log("Application.OpenURL: " + url);
-        }
-
-        // The stand-in's own hooks: a host reports pause and focus changes (OnApplicationPause/OnApplicationFocus).
-        public static void SetPause(bool paused) { PlayerLoopRunner.BroadcastPause(paused); }
-
-        public static void SetFocus(bool focused)
-        {
-            isFocused = focused;
-            PlayerLoopRunner.BroadcastFocus(focused);
         }
 
         internal static void RaiseLog(string message, string stackTrace, LogType type)

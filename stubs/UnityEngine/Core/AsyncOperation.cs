@@ -11,18 +11,6 @@ namespace UnityEngine
 
         public bool isDone { get; private set; }
         public float progress { get { return isDone ? 1f : _progress; } protected internal set { _progress = value; } }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone) value?.Invoke(this);
-                else _completed += value;
-            }
-            remove { _completed -= value; }
-        }
 
         protected internal void SetDone()
         {

@@ -20,16 +20,12 @@ namespace UnityEngine
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-        public bool allowHDR { get; set; }
-        public bool allowMSAA { get; set; }
 
         private float? _aspect;
         public float aspect { get { return _aspect ?? (float)pixelWidth / Math.Max(1, pixelHeight); } set { _aspect = value; } }
-        public void ResetAspect() { _aspect = null; }
 
         public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
         public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
-        public Rect pixelRect { get { return new Rect(0f, 0f, pixelWidth, pixelHeight); } }
 
         public static Camera main
         {
@@ -48,7 +44,6 @@ namespace UnityEngine
         }
 
         public Vector3 ViewportToWorldPoint(Vector3 v) { return transform.position + transform.rotation * ViewportToLocal(v); }
-        public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(ScreenToViewportPoint(p)); }
         public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z); }
         public Vector3 ViewportToScreenPoint(Vector3 v) { return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z); }
 
@@ -82,8 +77,5 @@ namespace UnityEngine
             targetTexture = other.targetTexture; rect = other.rect; _aspect = other._aspect;
             transform.SetPositionAndRotation(other.transform.position, other.transform.rotation);
         }
-
-        // Nothing is drawn: rendering only notifies nobody.
-        public void Render() { }
     }
 }

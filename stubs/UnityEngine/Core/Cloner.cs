@@ -34,7 +34,7 @@ namespace UnityEngine
             {
                 return requested == typeof(Object) ? new GameObject("New Game Object") : Placeholders.NewAsset(requested);
             }
-            var go = new GameObject(requested != null && requested != typeof(GameObject) ? requested.Name : "New Game Object", false);
+            var go = new GameObject(requested != null && requested != typeof(GameObject) ? requested.Name : "New Game Object", false) { IsPlaceholder = true };
             Place(go.transform, parent, false, position, rotation);
             Component comp = null;
             if (requested != null && typeof(Component).IsAssignableFrom(requested))
@@ -88,6 +88,7 @@ namespace UnityEngine
         {
             var copy = new GameObject(original.name, parent == null ? false : original.activeSelf);
             copy.tag = original.tag;
+            copy.IsPlaceholder = original.IsPlaceholder;
             copy.layer = original.layer;
             if (parent != null) copy.transform.SetParentRaw(parent);
             map[original] = copy;

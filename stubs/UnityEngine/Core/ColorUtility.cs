@@ -24,12 +24,6 @@ namespace UnityEngine
             return Hex(c.r) + Hex(c.g) + Hex(c.b);
         }
 
-        public static string ToHtmlStringRGBA(Color color)
-        {
-            Color32 c = color;
-            return Hex(c.r) + Hex(c.g) + Hex(c.b) + Hex(c.a);
-        }
-
         // Accepts #RGB, #RGBA, #RRGGBB, #RRGGBBAA and the usual colour names.
         public static bool TryParseHtmlString(string htmlString, out Color color)
         {

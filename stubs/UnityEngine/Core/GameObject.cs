@@ -15,6 +15,9 @@ namespace UnityEngine
         internal readonly List<Component> Components = new List<Component>();
         private bool _activeSelf = true;
         private Transform _transform;
+        // A blank placeholder for a scene or prefab object: a component that the program asks it for and
+        // that it lacks is added blank, as the prefab would have held it.
+        internal bool IsPlaceholder;
 
         public GameObject() : this("New Game Object") { }
 
@@ -49,12 +52,10 @@ namespace UnityEngine
         public Transform transform { get { return _transform; } }
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public bool isStatic { get; set; }
 
         // Objects are not kept per scene here: every object belongs to the active scene.
         public SceneManagement.Scene scene { get { return SceneManagement.SceneManager.GetActiveScene(); } }
         public bool activeSelf { get { return _activeSelf; } }
-        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 
         public bool activeInHierarchy
         {
@@ -132,15 +133,11 @@ namespace UnityEngine
             {
                 if (!c.IsDead && type.IsInstanceOfType(c)) return c;
             }
+            if (IsPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) return AddComponentCore(type, true);
             return null;
         }
 
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-
-        public Component GetComponent(string type)
-        {
-            return Components.FirstOrDefault(c => !c.IsDead && c.GetType().Name == type);
-        }
 
         public bool TryGetComponent<T>(out T component)
         {
@@ -148,20 +145,8 @@ namespace UnityEngine
             return component != null;
         }
 
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
-
         public Component[] GetComponents(Type type) { return Components.Where(c => !c.IsDead && type.IsInstanceOfType(c)).ToArray(); }
         public T[] GetComponents<T>() { return Components.Where(c => !c.IsDead && c is T).Cast<T>().ToArray(); }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponents<T>());
-        }
 
         internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
         {
@@ -180,14 +165,6 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponentsInChildren<T>(includeInactive));
-        }
-
-        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
 
         public Component GetComponentInChildren(Type type, bool includeInactive = false)
         {
@@ -212,13 +189,6 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
         public T GetComponentInParent<T>(bool includeInactive) { return (T)(object)GetComponentInParent(typeof(T), includeInactive); }
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false) { return SelfAndAncestors(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray(); }
-        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-        public T[] GetComponentsInParent<T>(bool includeInactive) { return GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray(); }
-
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
@@ -231,11 +201,6 @@ namespace UnityEngine
             {
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
             }
-        }
-
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var g in SelfAndDescendants(false).ToList()) g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
         }
 
         internal override void DestroyNow()
@@ -272,10 +237,6 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag) { return AllSnapshot().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag); }
-        public static GameObject[] FindGameObjectsWithTag(string tag) { return AllSnapshot().Where(g => g.activeInHierarchy && g.tag == tag).ToArray(); }
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }

@@ -15,27 +15,12 @@ namespace UnityEngine
 
         public Hash128(ulong u64_0, ulong u64_1) { _u0 = u64_0; _u1 = u64_1; }
 
-        public bool isValid { get { return _u0 != 0 || _u1 != 0; } }
-
         public static Hash128 Compute(string data) { return Compute(Encoding.UTF8.GetBytes(data ?? "")); }
 
         public static Hash128 Compute(byte[] data)
         {
             var h = MD5.HashData(data ?? new byte[0]);
             return new Hash128(BitConverter.ToUInt64(h, 0), BitConverter.ToUInt64(h, 8));
-        }
-
-        public static Hash128 Compute(int data) { return Compute(BitConverter.GetBytes(data)); }
-        public static Hash128 Compute(float data) { return Compute(BitConverter.GetBytes(data)); }
-
-        public void Append(string data) { this = Compute(ToString() + (data ?? "")); }
-        public void Append(int data) { Append(data.ToString(CultureInfo.InvariantCulture)); }
-        public void Append(float data) { Append(data.ToString("R", CultureInfo.InvariantCulture)); }
-
-        public static Hash128 Parse(string hashString)
-        {
-            if (hashString == null || hashString.Length != 32) return default(Hash128);
-            return new Hash128(ulong.Parse(hashString.Substring(0, 16), NumberStyles.HexNumber), ulong.Parse(hashString.Substring(16), NumberStyles.HexNumber));
         }
 
         public override string ToString() { return _u0.ToString("x16") + _u1.ToString("x16"); }

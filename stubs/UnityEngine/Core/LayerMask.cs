@@ -15,8 +15,6 @@ namespace UnityEngine
 
         private int _mask;
 
-        public int value { get { return _mask; } set { _mask = value; } }
-
         public static implicit operator int(LayerMask mask) { return mask._mask; }
         public static implicit operator LayerMask(int mask) { return new LayerMask { _mask = mask }; }
 
@@ -31,22 +29,6 @@ namespace UnityEngine
                 Names.Add(layerName);
                 return Names.Count - 1;
             }
-        }
-
-        public static string LayerToName(int layer)
-        {
-            lock (Names) return layer >= 0 && layer < Names.Count ? Names[layer] : "";
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (var n in layerNames)
-            {
-                int l = NameToLayer(n);
-                if (l >= 0) mask |= 1 << l;
-            }
-            return mask;
         }
     }
 }

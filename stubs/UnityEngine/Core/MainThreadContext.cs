@@ -35,8 +35,6 @@ namespace UnityEngine
 
         public override SynchronizationContext CreateCopy() { return this; }
 
-        internal bool HasWork { get { return !_queue.IsEmpty; } }
-
         // Runs what is queued, including what those callbacks queue, up to a bound.
         internal void Drain()
         {

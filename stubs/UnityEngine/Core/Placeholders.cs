@@ -11,8 +11,11 @@ namespace UnityEngine
 {
     internal static class Placeholders
     {
-        private const int MaxDepth = 3;
+        // Component placeholders are shared by type while they live, as a scene holds one object that many
+        // others point at; this also ends reference cycles. MaxDepth is a last guard.
+        private const int MaxDepth = 16;
         [ThreadStatic] private static int _depth;
+        private static readonly System.Collections.Generic.Dictionary<Type, Component> Made = new();
 
         internal static void Fill(Component owner)
         {
@@ -73,7 +76,7 @@ namespace UnityEngine
 
         internal static GameObject BlankChild(string name, Transform parent)
         {
-            var go = new GameObject(name, false);
+            var go = new GameObject(name, false) { IsPlaceholder = true };
             if (parent != null) go.transform.SetParentRaw(parent);
             go.SetActive(true);
             return go;
@@ -95,9 +98,13 @@ namespace UnityEngine
             if (t == typeof(GameObject)) return BlankChild(fieldName, owner.transform);
             if (typeof(Component).IsAssignableFrom(t))
             {
-                var go = new GameObject(fieldName, false);
+                if (Made.TryGetValue(t, out var made) && made != null) return made;
+                var go = new GameObject(fieldName, false) { IsPlaceholder = true };
                 go.transform.SetParentRaw(owner.transform);
-                var c = typeof(Transform).IsAssignableFrom(t) ? go.transform : go.AddComponentCore(t, true);
+                if (typeof(Transform).IsAssignableFrom(t)) { go.SetActive(true); return go.transform; }
+                var c = go.AddComponentCore(t, false);
+                Made[t] = c;
+                Fill(c);
                 go.SetActive(true);
                 return c;
             }

@@ -102,8 +102,5 @@ namespace UnityEngine
             PlayerPrefs.Save();
             QuitRequested = true;
         }
-
-        internal static void BroadcastPause(bool paused) { LifeCycle.Broadcast("pause", paused); }
-        internal static void BroadcastFocus(bool focused) { LifeCycle.Broadcast("focus", focused); }
     }
 }

@@ -8,10 +8,6 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    public class PlayerPrefsException : Exception
-    {
-        public PlayerPrefsException(string error) : base(error) { }
-    }
 
     public static class PlayerPrefs
     {
@@ -60,7 +56,6 @@ namespace UnityEngine
         public static void SetString(string key, string value) { Set(key, "string", value ?? ""); }
         public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { var v = Get(key, "int"); return v != null ? int.Parse(v, CultureInfo.InvariantCulture) : defaultValue; }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
         public static float GetFloat(string key, float defaultValue) { var v = Get(key, "float"); return v != null ? float.Parse(v, CultureInfo.InvariantCulture) : defaultValue; }
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Get(key, "string") ?? defaultValue; }
@@ -73,11 +68,6 @@ namespace UnityEngine
         public static void DeleteKey(string key)
         {
             lock (Gate) Values.Remove(key);
-        }
-
-        public static void DeleteAll()
-        {
-            lock (Gate) Values.Clear();
         }
 
         public static void Save()

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Resources: a plain stand-in written from this program's callers.
 // Assets come from files under <UNITY_STANDIN_DATA>/Resources (any extension; text/bytes become
-// TextAssets) or from objects a host registered with Register. Nothing found gives null, as in Unity.
+// TextAssets). Nothing found gives null, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,22 +8,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class ResourceRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
-        internal void Finish(Object value) { asset = value; SetDone(); }
-    }
 
     public static class Resources
     {
         private static readonly Dictionary<string, Object> Registered = new Dictionary<string, Object>();
 
         public static string Folder { get { return Path.Combine(Path.GetDirectoryName(Application.dataPath), "Resources"); } }
-
-        // The stand-in's own hook: makes an object loadable under a path.
-        public static void Register(string path, Object asset) { lock (Registered) Registered[path] = asset; }
-
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
 
         public static Object Load(string path, Type systemTypeInstance)
         {
@@ -45,24 +35,6 @@ namespace UnityEngine
             if (!Directory.Exists(dir)) return null;
             var name = Path.GetFileName(full);
             return Directory.GetFiles(dir).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name && !f.EndsWith(".meta"));
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            lock (Registered)
-            {
-                return Registered.Where(kv => (kv.Key == path || kv.Key.StartsWith(path.TrimEnd('/') + "/")) && kv.Value is T).Select(kv => (T)kv.Value).ToArray();
-            }
-        }
-
-        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
-
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var request = new ResourceRequest();
-            request.Finish(Load(path, type));
-            return request;
         }
 
         public static AsyncOperation UnloadUnusedAssets()

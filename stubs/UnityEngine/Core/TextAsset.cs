@@ -12,8 +12,6 @@ namespace UnityEngine
         internal TextAsset(byte[] bytes) { _bytes = bytes ?? new byte[0]; }
 
         public string text { get { return Encoding.UTF8.GetString(_bytes); } }
-        public byte[] bytes { get { return (byte[])_bytes.Clone(); } }
-        public long dataSize { get { return _bytes.Length; } }
         public override string ToString() { return text; }
     }
 }

@@ -12,18 +12,11 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime { get { return deltaTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime { get { return fixedDeltaTime; } }
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static int frameCount { get; private set; }
         public static float time { get { return (float)_time; } }
         public static double timeAsDouble { get { return _time; } }
         public static float unscaledTime { get { return (float)_unscaled; } }
-        public static double unscaledTimeAsDouble { get { return _unscaled; } }
-        public static float fixedTime { get { return (float)_fixedTime; } }
-        public static float timeSinceLevelLoad { get { return (float)_time; } }
-        public static bool inFixedTimeStep { get { return false; } }
 
         // Never behind the simulated clock, never behind the wall clock (so busy waits end).
         public static double realtimeSinceStartupAsDouble

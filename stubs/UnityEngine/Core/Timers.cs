@@ -35,11 +35,6 @@ namespace UnityEngine
             lock (Entries) Entries.RemoveAll(e => e.Owner == (object)owner && (name == null || e.Name == name));
         }
 
-        internal static bool IsInvoking(MonoBehaviour owner, string name)
-        {
-            lock (Entries) return Entries.Any(e => e.Owner == (object)owner && (name == null || e.Name == name));
-        }
-
         internal static void Run()
         {
             Entry[] list;

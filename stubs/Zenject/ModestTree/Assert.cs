@@ -6,10 +6,6 @@ namespace ModestTree
 {
     public static class Assert
     {
-        public static void That(bool condition)
-        {
-            if (!condition) throw new ZenjectException("Assert hit!");
-        }
 
         public static void That(bool condition, string message, params object[] args)
         {
@@ -19,24 +15,6 @@ namespace ModestTree
         public static void IsNotNull(object value, string message = null, params object[] args)
         {
             if (IsNullOrDestroyed(value)) throw new ZenjectException("Assert hit! Unexpected null value. " + Format(message, args));
-        }
-
-        public static void IsNull(object value, string message = null, params object[] args)
-        {
-            if (!IsNullOrDestroyed(value)) throw new ZenjectException("Assert hit! Expected null but found '" + value + "'. " + Format(message, args));
-        }
-
-        public static void IsEqual(object left, object right, string message = null, params object[] args)
-        {
-            if (!Equals(left, right))
-            {
-                throw new ZenjectException("Assert hit! Expected '" + right + "' but found '" + left + "'. " + Format(message, args));
-            }
-        }
-
-        public static void IsNotEqual(object left, object right, string message = null, params object[] args)
-        {
-            if (Equals(left, right)) throw new ZenjectException("Assert hit! Expected a value other than '" + right + "'. " + Format(message, args));
         }
 
         private static bool IsNullOrDestroyed(object value)

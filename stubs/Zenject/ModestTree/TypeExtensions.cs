@@ -7,20 +7,6 @@ namespace ModestTree
 {
     public static class TypeExtensions
     {
-        public static bool DerivesFrom<T>(this Type type)
-        {
-            return DerivesFrom(type, typeof(T));
-        }
-
-        public static bool DerivesFrom(this Type type, Type parentType)
-        {
-            return type != parentType && parentType.IsAssignableFrom(type);
-        }
-
-        public static bool DerivesFromOrEqual<T>(this Type type)
-        {
-            return DerivesFromOrEqual(type, typeof(T));
-        }
 
         public static bool DerivesFromOrEqual(this Type type, Type parentType)
         {

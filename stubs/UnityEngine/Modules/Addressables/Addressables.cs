@@ -26,9 +26,6 @@ namespace UnityEngine.AddressableAssets
 
         public static ResourceManager ResourceManager { get; } = new ResourceManager();
         public static IEnumerable<IResourceLocator> ResourceLocators { get { return Locators.ToArray(); } }
-        public static string RuntimePath { get { return Path.Combine(Application.streamingAssetsPath, "aa"); } }
-        public static string BuildPath { get { return RuntimePath; } }
-        public static string PlayerBuildDataPath { get { return RuntimePath; } }
 
         public static Func<IResourceLocation, string> InternalIdTransformFunc
         {
@@ -36,28 +33,9 @@ namespace UnityEngine.AddressableAssets
             set { ResourceManager.InternalIdTransformFunc = value; }
         }
 
-        public static Action<Networking.UnityWebRequest> WebRequestOverride
-        {
-            get { return ResourceManager.WebRequestOverride; }
-            set { ResourceManager.WebRequestOverride = value; }
-        }
-
         private static AsyncOperationHandle<T> Done<T>(string name, T result, Exception error = null, bool autoRelease = false)
         {
             return new AsyncOperationHandle<T>(ResourceOperation.Finish(name, result, error, autoRelease));
-        }
-
-        public static AsyncOperationHandle<IResourceLocator> InitializeAsync() { return InitializeAsync(false); }
-
-        public static AsyncOperationHandle<IResourceLocator> InitializeAsync(bool autoReleaseHandle)
-        {
-            _initialized = true;
-            return Done<IResourceLocator>("InitializationOperation", Locators.FirstOrDefault(), null, autoReleaseHandle);
-        }
-
-        public static AsyncOperationHandle<IResourceLocator> LoadContentCatalogAsync(string catalogPath, string providerSuffix = null)
-        {
-            return LoadContentCatalogAsync(catalogPath, false, providerSuffix);
         }
 
         // A catalog that can be read becomes a locator (with no keys: no content exists here); a missing
@@ -76,11 +54,6 @@ namespace UnityEngine.AddressableAssets
             RemoveResourceLocator(Locators.FirstOrDefault(l => l.LocatorId == locator.LocatorId));
             Locators.Add(locator);
             return Done<IResourceLocator>("ContentCatalogProvider", locator, null, autoReleaseHandle);
-        }
-
-        public static void AddResourceLocator(IResourceLocator locator, string localCatalogHash = null, IResourceLocation remoteCatalogLocation = null)
-        {
-            if (locator != null) Locators.Add(locator);
         }
 
         public static void RemoveResourceLocator(IResourceLocator locator)
@@ -123,12 +96,6 @@ namespace UnityEngine.AddressableAssets
             return Done("LoadResourceLocationsAsync", found);
         }
 
-        public static AsyncOperationHandle<IList<IResourceLocation>> LoadResourceLocationsAsync(IEnumerable keys, MergeMode mode, Type type = null)
-        {
-            TryLocate(keys, type, mode, out var found);
-            return Done("LoadResourceLocationsAsync", found);
-        }
-
         // No provider exists to read a located asset, so a known key fails too, with the reason.
         private static Exception LoadError(object key, Type type)
         {
@@ -136,57 +103,14 @@ namespace UnityEngine.AddressableAssets
             return new Exception($"Unable to load asset of type {type} from location {found[0].InternalId}: no provider can read it");
         }
 
-        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
-        {
-            return Done<TObject>($"LoadAssetAsync({key})", default, LoadError(key, typeof(TObject)));
-        }
-
-        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(IResourceLocation location) { return LoadAssetAsync<TObject>((object)location); }
-
-        public static AsyncOperationHandle<IList<TObject>> LoadAssetsAsync<TObject>(object key, Action<TObject> callback)
-        {
-            return Done<IList<TObject>>($"LoadAssetsAsync({key})", null, LoadError(key, typeof(TObject)));
-        }
-
-        public static AsyncOperationHandle<IList<TObject>> LoadAssetsAsync<TObject>(IEnumerable keys, Action<TObject> callback, MergeMode mode)
-        {
-            return Done<IList<TObject>>("LoadAssetsAsync", null, LoadError(keys, typeof(TObject)));
-        }
-
         public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Transform parent = null, bool instantiateInWorldSpace = false, bool trackHandle = true)
         {
             return Done<GameObject>($"InstantiateAsync({key})", null, LoadError(key, typeof(GameObject)));
         }
 
-        public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Vector3 position, Quaternion rotation, Transform parent = null, bool trackHandle = true)
-        {
-            return InstantiateAsync(key, parent, true, trackHandle);
-        }
-
-        public static AsyncOperationHandle<GameObject> InstantiateAsync(IResourceLocation location, Transform parent = null, bool instantiateInWorldSpace = false, bool trackHandle = true)
-        {
-            return InstantiateAsync((object)location, parent, instantiateInWorldSpace, trackHandle);
-        }
-
         public static AsyncOperationHandle<SceneInstance> LoadSceneAsync(object key, LoadSceneMode loadMode = LoadSceneMode.Single, bool activateOnLoad = true, int priority = 100)
         {
             return Done<SceneInstance>($"LoadSceneAsync({key})", default, LoadError(key, typeof(SceneInstance)));
-        }
-
-        public static AsyncOperationHandle<SceneInstance> LoadSceneAsync(object key, LoadSceneParameters loadSceneParameters, bool activateOnLoad = true, int priority = 100)
-        {
-            return LoadSceneAsync(key, loadSceneParameters.loadSceneMode, activateOnLoad, priority);
-        }
-
-        public static AsyncOperationHandle<SceneInstance> UnloadSceneAsync(SceneInstance scene, bool autoReleaseHandle = true)
-        {
-            var error = scene.Scene.IsValid() ? null : new Exception("Addressables.UnloadSceneAsync() - Cannot unload a scene that was not loaded through Addressables");
-            return Done("UnloadSceneAsync", scene, error, autoReleaseHandle);
-        }
-
-        public static AsyncOperationHandle<SceneInstance> UnloadSceneAsync(AsyncOperationHandle<SceneInstance> handle, bool autoReleaseHandle = true)
-        {
-            return UnloadSceneAsync(handle.IsValid() ? handle.Result : default, autoReleaseHandle);
         }
 
         public static AsyncOperationHandle<long> GetDownloadSizeAsync(object key)
@@ -202,24 +126,9 @@ namespace UnityEngine.AddressableAssets
             return Done<object>($"DownloadDependenciesAsync({key})", null, LoadError(key, typeof(object)), autoReleaseHandle);
         }
 
-        public static AsyncOperationHandle DownloadDependenciesAsync(IEnumerable keys, MergeMode mode, bool autoReleaseHandle = false)
-        {
-            return Done<object>("DownloadDependenciesAsync", null, LoadError(keys, typeof(object)), autoReleaseHandle);
-        }
-
         public static AsyncOperationHandle<bool> ClearDependencyCacheAsync(object key, bool autoReleaseHandle = true)
         {
             return Done("ClearDependencyCacheAsync", Caching.ClearCache(), null, autoReleaseHandle);
-        }
-
-        public static AsyncOperationHandle<List<string>> CheckForCatalogUpdates(bool autoReleaseHandle = true)
-        {
-            return Done("CheckForCatalogUpdates", new List<string>(), null, autoReleaseHandle);
-        }
-
-        public static AsyncOperationHandle<List<IResourceLocator>> UpdateCatalogs(IEnumerable<string> catalogs = null, bool autoReleaseHandle = true)
-        {
-            return Done("UpdateCatalogs", new List<IResourceLocator>(), null, autoReleaseHandle);
         }
 
         public static void Release<TObject>(TObject obj)
@@ -228,7 +137,6 @@ namespace UnityEngine.AddressableAssets
         }
 
         public static void Release(AsyncOperationHandle handle) { ReleaseHandle(handle); }
-        public static void Release<TObject>(AsyncOperationHandle<TObject> handle) { ReleaseHandle(handle); }
 
         public static bool ReleaseInstance(GameObject instance) { return false; }
 
@@ -254,7 +162,5 @@ namespace UnityEngine.AddressableAssets
             if (handle.Operation.Result is GameObject instance && instance) Object.Destroy(instance);
             handle.Operation.Release();
         }
-
-        internal static bool Initialized { get { return _initialized; } }
     }
 }

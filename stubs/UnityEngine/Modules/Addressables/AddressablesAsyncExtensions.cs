@@ -1,4 +1,4 @@
-// Stand-in for UniTask's Addressables bridge (awaiting AsyncOperationHandle, ToUniTask, WithCancellation):
+// Stand-in for UniTask's Addressables bridge (awaiting AsyncOperationHandle, ToUniTask):
 // a plain stand-in written from this program's callers. The task ends when the handle's Completed fires;
 // a failed handle throws its OperationException. A handle already released counts as complete.
 using System;
@@ -12,11 +12,6 @@ namespace Cysharp.Threading.Tasks
     public static class AddressablesAsyncExtensions
     {
         public static UniTask.Awaiter GetAwaiter(this AsyncOperationHandle handle) { return ToUniTask(handle).GetAwaiter(); }
-
-        public static UniTask WithCancellation(this AsyncOperationHandle handle, CancellationToken cancellationToken, bool cancelImmediately = false, bool autoReleaseWhenCanceled = false)
-        {
-            return ToUniTask(handle, null, PlayerLoopTiming.Update, cancellationToken, cancelImmediately, autoReleaseWhenCanceled);
-        }
 
         public static UniTask ToUniTask(this AsyncOperationHandle handle, IProgress<float> progress = null, PlayerLoopTiming timing = PlayerLoopTiming.Update,
             CancellationToken cancellationToken = default, bool cancelImmediately = false, bool autoReleaseWhenCanceled = false)
@@ -38,11 +33,6 @@ namespace Cysharp.Threading.Tasks
             return ToUniTask(handle, null, timing, cancellationToken);
         }
 
-        public static UniTask ToUniTask(this AsyncOperationHandle handle, PlayerLoopTiming timing, IProgress<float> progress, CancellationToken cancellationToken = default)
-        {
-            return ToUniTask(handle, progress, timing, cancellationToken);
-        }
-
         public static UniTask<T> ToUniTask<T>(this AsyncOperationHandle<T> handle, PlayerLoopTiming timing, CancellationToken cancellationToken = default)
         {
             return ToUniTask(handle, null, timing, cancellationToken);
@@ -54,11 +44,6 @@ namespace Cysharp.Threading.Tasks
         }
 
         public static UniTask<T>.Awaiter GetAwaiter<T>(this AsyncOperationHandle<T> handle) { return ToUniTask(handle).GetAwaiter(); }
-
-        public static UniTask<T> WithCancellation<T>(this AsyncOperationHandle<T> handle, CancellationToken cancellationToken, bool cancelImmediately = false, bool autoReleaseWhenCanceled = false)
-        {
-            return ToUniTask(handle, null, PlayerLoopTiming.Update, cancellationToken, cancelImmediately, autoReleaseWhenCanceled);
-        }
 
         public static UniTask<T> ToUniTask<T>(this AsyncOperationHandle<T> handle, IProgress<float> progress = null, PlayerLoopTiming timing = PlayerLoopTiming.Update,
             CancellationToken cancellationToken = default, bool cancelImmediately = false, bool autoReleaseWhenCanceled = false)

@@ -17,7 +17,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             _version = operation?.Version ?? 0;
         }
 
-        private ResourceOperation Valid
+        internal ResourceOperation Valid
         {
             get
             {
@@ -27,9 +27,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         }
 
         public bool IsValid() { return Operation != null && Operation.Version == _version && Operation.ReferenceCount > 0; }
-        public string DebugName { get { return IsValid() ? Operation.DebugName : "InvalidHandle"; } }
         public AsyncOperationStatus Status { get { return Valid.Status; } }
-        public object Result { get { return Valid.Result; } }
         public bool IsDone { get { return !IsValid() || Operation.IsDone; } }
         public float PercentComplete { get { return Valid.PercentComplete; } }
         public Exception OperationException { get { return Valid.OperationException; } }
@@ -41,20 +39,11 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             remove { Valid.RemoveCompleted(Wrap(value)); }
         }
 
-        public event Action<AsyncOperationHandle> Destroyed
-        {
-            add { Valid.AddDestroyed(Wrap(value)); }
-            remove { Valid.RemoveDestroyed(Wrap(value)); }
-        }
-
         private static Action<ResourceOperation> Wrap(Action<AsyncOperationHandle> handler)
         {
             return handler == null ? null : HandlerCache<AsyncOperationHandle>.Get(handler, op => handler(new AsyncOperationHandle(op)));
         }
 
-        public DownloadStatus GetDownloadStatus() { return Valid.Download; }
-        public object WaitForCompletion() { Valid.WaitForCompletion(); return Operation.Result; }
-        public void Release() { if (IsValid()) Operation.Release(); }
         public AsyncOperationHandle<T> Convert<T>() { return new AsyncOperationHandle<T>(Operation); }
 
         object IEnumerator.Current { get { return Operation?.Result; } }
@@ -66,78 +55,40 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public override int GetHashCode() { return Operation == null ? 0 : Operation.GetHashCode() * 17 + _version; }
     }
 
+    // The typed handle is the typeless one with its result cast to TObject.
     public struct AsyncOperationHandle<TObject> : IEnumerator, IEquatable<AsyncOperationHandle<TObject>>
     {
-        internal readonly ResourceOperation Operation;
-        private readonly int _version;
+        private readonly AsyncOperationHandle _handle;
 
         internal AsyncOperationHandle(ResourceOperation operation)
         {
-            Operation = operation;
-            _version = operation?.Version ?? 0;
+            _handle = new AsyncOperationHandle(operation);
         }
 
-        private ResourceOperation Valid
-        {
-            get
-            {
-                if (!IsValid()) throw new Exception("Attempting to use an invalid operation handle");
-                return Operation;
-            }
-        }
-
-        public bool IsValid() { return Operation != null && Operation.Version == _version && Operation.ReferenceCount > 0; }
-        public string DebugName { get { return IsValid() ? Operation.DebugName : "InvalidHandle"; } }
-        public AsyncOperationStatus Status { get { return Valid.Status; } }
-        public TObject Result { get { return Valid.Result is TObject t ? t : default; } }
-        public bool IsDone { get { return !IsValid() || Operation.IsDone; } }
-        public float PercentComplete { get { return Valid.PercentComplete; } }
-        public Exception OperationException { get { return Valid.OperationException; } }
+        internal ResourceOperation Operation { get { return _handle.Operation; } }
+        public bool IsValid() { return _handle.IsValid(); }
+        public AsyncOperationStatus Status { get { return _handle.Status; } }
+        public TObject Result { get { return _handle.Valid.Result is TObject t ? t : default; } }
+        public bool IsDone { get { return _handle.IsDone; } }
+        public Exception OperationException { get { return _handle.OperationException; } }
 
         public Task<TObject> Task
         {
-            get { return Valid.Task.ContinueWith(t => t.Result is TObject r ? r : default, TaskContinuationOptions.ExecuteSynchronously); }
+            get { return _handle.Task.ContinueWith(t => t.Result is TObject r ? r : default, TaskContinuationOptions.ExecuteSynchronously); }
         }
-
-        public event Action<AsyncOperationHandle<TObject>> Completed
-        {
-            add { Valid.AddCompleted(Wrap(value)); }
-            remove { Valid.RemoveCompleted(Wrap(value)); }
-        }
-
-        public event Action<AsyncOperationHandle> CompletedTypeless
-        {
-            add { Valid.AddCompleted(value == null ? null : HandlerCache<AsyncOperationHandle>.Get(value, op => value(new AsyncOperationHandle(op)))); }
-            remove { Valid.RemoveCompleted(value == null ? null : HandlerCache<AsyncOperationHandle>.Get(value, null)); }
-        }
-
-        public event Action<AsyncOperationHandle> Destroyed
-        {
-            add { Valid.AddDestroyed(value == null ? null : HandlerCache<AsyncOperationHandle>.Get(value, op => value(new AsyncOperationHandle(op)))); }
-            remove { Valid.RemoveDestroyed(value == null ? null : HandlerCache<AsyncOperationHandle>.Get(value, null)); }
-        }
-
-        private static Action<ResourceOperation> Wrap(Action<AsyncOperationHandle<TObject>> handler)
-        {
-            return handler == null ? null : HandlerCache<AsyncOperationHandle<TObject>>.Get(handler, op => handler(new AsyncOperationHandle<TObject>(op)));
-        }
-
-        public DownloadStatus GetDownloadStatus() { return Valid.Download; }
-        public TObject WaitForCompletion() { Valid.WaitForCompletion(); return Result; }
-        public void Release() { if (IsValid()) Operation.Release(); }
 
         public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle)
         {
-            return new AsyncOperationHandle(handle.Operation);
+            return handle._handle;
         }
 
         object IEnumerator.Current { get { return Operation?.Result; } }
         bool IEnumerator.MoveNext() { return !IsDone; }
         void IEnumerator.Reset() { }
 
-        public bool Equals(AsyncOperationHandle<TObject> other) { return Operation == other.Operation && _version == other._version; }
+        public bool Equals(AsyncOperationHandle<TObject> other) { return _handle.Equals(other._handle); }
         public override bool Equals(object obj) { return obj is AsyncOperationHandle<TObject> h && Equals(h); }
-        public override int GetHashCode() { return Operation == null ? 0 : Operation.GetHashCode() * 17 + _version; }
+        public override int GetHashCode() { return _handle.GetHashCode(); }
     }
 
     // Keeps the wrapper made for a handler so that removing the same handler removes its wrapper.

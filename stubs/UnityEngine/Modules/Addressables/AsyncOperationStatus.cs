@@ -6,10 +6,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
     public struct DownloadStatus
     {
-        public long TotalBytes;
-        public long DownloadedBytes;
         public bool IsDone;
-
-        public float Percent { get { return TotalBytes > 0 ? (float)DownloadedBytes / TotalBytes : (IsDone ? 1f : 0f); } }
     }
 }

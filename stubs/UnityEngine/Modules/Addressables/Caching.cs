@@ -7,7 +7,6 @@ namespace UnityEngine
     public static class Caching
     {
         public static string defaultCachePath { get { return Path.Combine(Application.persistentDataPath, "UnityCache"); } }
-        public static bool ready { get { return true; } }
 
         public static bool ClearCache()
         {
@@ -15,7 +14,5 @@ namespace UnityEngine
             if (Directory.Exists(path)) Directory.Delete(path, true);
             return true;
         }
-
-        public static bool ClearCache(int expiration) { return ClearCache(); }
     }
 }

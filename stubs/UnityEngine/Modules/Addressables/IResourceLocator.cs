@@ -10,7 +10,6 @@ namespace UnityEngine.AddressableAssets.ResourceLocators
     public interface IResourceLocator
     {
         string LocatorId { get; }
-        IEnumerable<object> Keys { get; }
         bool Locate(object key, Type type, out IList<IResourceLocation> locations);
     }
 }

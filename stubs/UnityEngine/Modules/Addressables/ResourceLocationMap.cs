@@ -17,8 +17,6 @@ namespace UnityEngine.AddressableAssets.ResourceLocators
         }
 
         public string LocatorId { get; }
-        public IEnumerable<object> Keys { get { return _locations.Keys; } }
-        public Dictionary<object, IList<IResourceLocation>> Locations { get { return _locations; } }
 
         public void Add(object key, IResourceLocation location)
         {

@@ -11,11 +11,6 @@ namespace UnityEngine.ResourceManagement
         public Action<UnityWebRequest> WebRequestOverride { get; set; }
         public Func<IResourceLocation, string> InternalIdTransformFunc { get; set; }
 
-        public string TransformInternalId(IResourceLocation location)
-        {
-            return InternalIdTransformFunc == null ? location?.InternalId : InternalIdTransformFunc(location);
-        }
-
         public void Dispose() { }
     }
 }

@@ -61,10 +61,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         }
 
         public void RemoveCompleted(Action<ResourceOperation> handler) { _completed -= handler; }
-        public void AddDestroyed(Action<ResourceOperation> handler) { _destroyed += handler; }
-        public void RemoveDestroyed(Action<ResourceOperation> handler) { _destroyed -= handler; }
-
-        public void Acquire() { ReferenceCount++; }
 
         public void Release()
         {
@@ -74,11 +70,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             var handlers = _destroyed;
             _destroyed = null;
             handlers?.Invoke(this);
-        }
-
-        public void WaitForCompletion()
-        {
-            if (!IsDone && PlayerLoopRunner.IsMainThread) PlayerLoopRunner.RunUntil(() => IsDone, 10);
         }
 
         private static void Defer(Action action)

@@ -6,15 +6,6 @@ namespace UnityEngine.ResourceManagement.ResourceProviders
 {
     public struct SceneInstance
     {
-        internal AsyncOperation Operation;
-
-        public Scene Scene { get; internal set; }
-
-        public AsyncOperation ActivateAsync()
-        {
-            if (Operation != null) Operation.allowSceneActivation = true;
-            return Operation;
-        }
     }
 
     // The resource type of asset bundle locations; no bundle is ever loaded here.

@@ -13,10 +13,6 @@ namespace UnityEngine
         private float _length = 1f;
 
         public float length { get { return _length; } set { _length = value; } }
-        public float frameRate { get; set; } = 60f;
-        public WrapMode wrapMode { get; set; }
         public bool isLooping { get; set; }
-        public bool legacy { get; set; }
-        public bool empty { get { return false; } }
     }
 }

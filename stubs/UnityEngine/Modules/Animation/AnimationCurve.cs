@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AnimationCurve, Keyframe and WrapMode: plain stand-ins written from this
+// Stand-in for UnityEngine.AnimationCurve and Keyframe: plain stand-ins written from this
 // program's callers. Evaluate interpolates linearly between keys and clamps outside them.
 using System;
 using System.Collections.Generic;
@@ -6,7 +6,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
 
     public struct Keyframe
     {
@@ -38,12 +37,6 @@ namespace UnityEngine
 
         public AnimationCurve() : this(new Keyframe[0]) { }
 
-        public Keyframe[] keys { get { return _keys.ToArray(); } set { _keys = (value ?? new Keyframe[0]).OrderBy(k => k.time).ToList(); } }
-        public int length { get { return _keys.Count; } }
-        public Keyframe this[int index] { get { return _keys[index]; } }
-        public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
-        public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
-
         public float Evaluate(float time)
         {
             if (_keys.Count == 0) return 0f;
@@ -60,28 +53,6 @@ namespace UnityEngine
             }
             return last.value;
         }
-
-        public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
-
-        public int AddKey(Keyframe key)
-        {
-            if (_keys.Any(k => k.time == key.time)) return -1;
-            _keys.Add(key);
-            _keys = _keys.OrderBy(k => k.time).ToList();
-            return _keys.IndexOf(key);
-        }
-
-        public int MoveKey(int index, Keyframe key)
-        {
-            _keys.RemoveAt(index);
-            return AddKey(key);
-        }
-
-        public void RemoveKey(int index) { _keys.RemoveAt(index); }
-        public void ClearKeys() { _keys.Clear(); }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) { return Linear(timeStart, value, timeEnd, value); }
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) { return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd)); }
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) { return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd)); }
     }
 }

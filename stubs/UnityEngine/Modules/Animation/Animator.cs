@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Animator and its enums (AnimatorCullingMode, AnimatorUpdateMode,
+// Stand-in for UnityEngine.Animator and its enums (AnimatorCullingMode,
 // AnimatorControllerParameterType): plain stand-ins written from this program's callers. No animation is evaluated here. Parameters keep their values (a trigger stays set until reset),
 // layers are known by name as they are asked for (the base layer is 0), and each layer's current state is
 // the last one played; its normalized time advances on the simulated clock over the length of the
@@ -10,8 +10,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
-
-    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2, Fixed = 1 }
 
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
 
@@ -41,18 +39,6 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
-        public AnimatorUpdateMode updateMode { get; set; }
-        public bool keepAnimatorStateOnDisable { get; set; }
-        public bool isHuman { get { return avatar != null && avatar.isHuman; } }
-        public bool isInitialized { get { return runtimeAnimatorController != null; } }
-        public bool hasBoundPlayables { get { return runtimeAnimatorController != null; } }
-        public int layerCount { get { return _layers.Count; } }
-        public int parameterCount { get { return _parameters.Count; } }
-
-        public AnimatorControllerParameter[] parameters
-        {
-            get { return _parameters.Values.Select(p => new AnimatorControllerParameter { name = p.Name, type = p.Type, defaultFloat = p.Value, defaultInt = (int)p.Value, defaultBool = p.Value != 0f }).ToArray(); }
-        }
 
         // CRC-32 of the name, as Unity hashes state and parameter names.
         public static int StringToHash(string name)
@@ -71,27 +57,10 @@ namespace UnityEngine
             if (!_parameters.TryGetValue(id, out var p)) _parameters[id] = p = new Parameter { Name = name ?? id.ToString(), Type = type };
             return p;
         }
-
-        private float Read(int id) { return _parameters.TryGetValue(id, out var p) ? p.Value : 0f; }
-
-        public void SetFloat(string name, float value) { Param(StringToHash(name), name, AnimatorControllerParameterType.Float).Value = value; }
         public void SetFloat(int id, float value) { Param(id, null, AnimatorControllerParameterType.Float).Value = value; }
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(name, value); }
-        public void SetFloat(int id, float value, float dampTime, float deltaTime) { SetFloat(id, value); }
-        public float GetFloat(string name) { return Read(StringToHash(name)); }
-        public float GetFloat(int id) { return Read(id); }
-        public void SetInteger(string name, int value) { Param(StringToHash(name), name, AnimatorControllerParameterType.Int).Value = value; }
-        public void SetInteger(int id, int value) { Param(id, null, AnimatorControllerParameterType.Int).Value = value; }
-        public int GetInteger(string name) { return (int)Read(StringToHash(name)); }
-        public int GetInteger(int id) { return (int)Read(id); }
-        public void SetBool(string name, bool value) { Param(StringToHash(name), name, AnimatorControllerParameterType.Bool).Value = value ? 1f : 0f; }
-        public void SetBool(int id, bool value) { Param(id, null, AnimatorControllerParameterType.Bool).Value = value ? 1f : 0f; }
-        public bool GetBool(string name) { return Read(StringToHash(name)) != 0f; }
-        public bool GetBool(int id) { return Read(id) != 0f; }
         public void SetTrigger(string name) { Param(StringToHash(name), name, AnimatorControllerParameterType.Trigger).Value = 1f; }
         public void SetTrigger(int id) { Param(id, null, AnimatorControllerParameterType.Trigger).Value = 1f; }
         public void ResetTrigger(string name) { Param(StringToHash(name), name, AnimatorControllerParameterType.Trigger).Value = 0f; }
-        public void ResetTrigger(int id) { Param(id, null, AnimatorControllerParameterType.Trigger).Value = 0f; }
 
         public int GetLayerIndex(string layerName)
         {
@@ -101,8 +70,6 @@ namespace UnityEngine
             _layers.Add(new Layer { Name = layerName, Weight = 0f, State = "" });
             return _layers.Count - 1;
         }
-
-        public string GetLayerName(int layerIndex) { return LayerAt(layerIndex).Name; }
         public float GetLayerWeight(int layerIndex) { return LayerAt(layerIndex).Weight; }
         public void SetLayerWeight(int layerIndex, float weight) { LayerAt(layerIndex).Weight = weight; }
 
@@ -122,26 +89,6 @@ namespace UnityEngine
             target.State = stateName ?? "";
             target.StartedAt = Time.timeAsDouble;
             target.StartNormalized = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
-        }
-
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity)
-        {
-            Play(stateName, layer, float.IsNegativeInfinity(fixedTime) ? fixedTime : fixedTime / Math.Max(0.0001f, ClipLength(stateName)));
-        }
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
-        {
-            Play(stateName, layer, normalizedTimeOffset);
-        }
-
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f)
-        {
-            PlayInFixedTime(stateName, layer, fixedTimeOffset);
-        }
-
-        public bool HasState(int layerIndex, int stateID)
-        {
-            return runtimeAnimatorController != null && runtimeAnimatorController.animationClips.Any(c => StringToHash(c.name) == stateID);
         }
 
         private float ClipLength(string state)
@@ -166,12 +113,6 @@ namespace UnityEngine
             };
         }
 
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
-        {
-            var layer = LayerAt(layerIndex);
-            return new AnimatorStateInfo { Name = "", LayerName = layer.Name };
-        }
-
         public bool IsInTransition(int layerIndex)
         {
             LayerAt(layerIndex);
@@ -180,17 +121,6 @@ namespace UnityEngine
 
         public Transform GetBoneTransform(HumanBodyBones humanBoneId) { return null; }
 
-        public void Rebind()
-        {
-            foreach (var l in _layers)
-            {
-                l.State = "";
-                l.StartedAt = Time.timeAsDouble;
-                l.StartNormalized = 0f;
-            }
-        }
-
         public void Update(float deltaTime) { }
-        public void WriteDefaultValues() { }
     }
 }

@@ -10,11 +10,5 @@ namespace UnityEngine
         private readonly List<AnimationClip> _clips = new List<AnimationClip>();
 
         public virtual AnimationClip[] animationClips { get { return _clips.ToArray(); } }
-
-        // The stand-in's own way to give a controller clips, as an asset would carry them.
-        public void AddClip(AnimationClip clip)
-        {
-            if (clip != null) _clips.Add(clip);
-        }
     }
 }

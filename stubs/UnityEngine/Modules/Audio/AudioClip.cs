@@ -16,11 +16,7 @@ namespace UnityEngine
         public int channels { get; private set; }
         public int frequency { get; private set; }
         public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
-        public bool ambisonic { get { return false; } }
-        public bool preloadAudioData { get { return true; } }
-        public bool loadInBackground { get { return false; } }
         public AudioClipLoadType loadType { get; private set; } = AudioClipLoadType.DecompressOnLoad;
-        public AudioDataLoadState loadState { get { return AudioDataLoadState.Loaded; } }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
@@ -71,14 +67,6 @@ namespace UnityEngine
             return true;
         }
 
-        public bool GetData(Span<float> data, int offsetSamples)
-        {
-            var buffer = new float[data.Length];
-            bool ok = GetData(buffer, offsetSamples);
-            buffer.CopyTo(data);
-            return ok;
-        }
-
         public bool SetData(float[] data, int offsetSamples)
         {
             if (data == null) throw new ArgumentNullException(nameof(data));
@@ -88,10 +76,5 @@ namespace UnityEngine
             for (int i = 0; i < data.Length; i++) _data[(start + i) % _data.Length] = data[i];
             return true;
         }
-
-        public bool SetData(ReadOnlySpan<float> data, int offsetSamples) { return SetData(data.ToArray(), offsetSamples); }
-
-        public bool LoadAudioData() { return true; }
-        public bool UnloadAudioData() { return true; }
     }
 }

@@ -27,24 +27,9 @@ namespace UnityEngine
                 _offset = 0f;
             }
         }
-
-        public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool bypassEffects { get; set; }
-        public bool ignoreListenerPause { get; set; }
-        public bool ignoreListenerVolume { get; set; }
-        public float spatialBlend { get; set; }
-        public float panStereo { get; set; }
-        public float dopplerLevel { get; set; } = 1f;
-        public float spread { get; set; }
-        public int priority { get; set; } = 128;
-        public float minDistance { get; set; } = 1f;
-        public float maxDistance { get; set; } = 500f;
-        public float reverbZoneMix { get; set; } = 1f;
-        public AudioRolloffMode rolloffMode { get; set; }
 
         private static double Now { get { return Time.timeAsDouble; } }
 
@@ -88,12 +73,6 @@ namespace UnityEngine
             }
         }
 
-        public int timeSamples
-        {
-            get { return _clip == null ? 0 : (int)(time * _clip.frequency); }
-            set { time = _clip == null || _clip.frequency == 0 ? 0f : (float)value / _clip.frequency; }
-        }
-
         public void Play()
         {
             if (_clip == null || !isActiveAndEnabled) return;
@@ -101,24 +80,6 @@ namespace UnityEngine
             _playing = true;
             _paused = false;
             _startedAt = _scheduledAt = Now;
-        }
-
-        public void Play(ulong delay) { PlayDelayed(_clip != null && _clip.frequency > 0 ? (float)delay / 44100f : 0f); }
-
-        public void PlayDelayed(float delay)
-        {
-            Play();
-            if (_playing) _startedAt = _scheduledAt = Now + Math.Max(0f, delay);
-        }
-
-        public void PlayScheduled(double time) { PlayDelayed((float)(time - AudioSettings.dspTime)); }
-
-        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            if (clip == null || !isActiveAndEnabled) return;
-            _oneShotEnds.Add(Now + clip.length / Math.Max(0.01f, Math.Abs(pitch)));
         }
 
         public void Stop()
@@ -129,42 +90,11 @@ namespace UnityEngine
             _oneShotEnds.Clear();
         }
 
-        public void Stop(bool stopOneShots)
-        {
-            var shots = new List<double>(_oneShotEnds);
-            Stop();
-            if (!stopOneShots) _oneShotEnds.AddRange(shots);
-        }
-
         public void Pause()
         {
             if (!_playing || _paused) return;
             _offset += Elapsed;
             _paused = true;
         }
-
-        public void UnPause()
-        {
-            if (!_paused) return;
-            _paused = false;
-            _startedAt = Now;
-        }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { PlayClipAtPoint(clip, position, 1f); }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
-        {
-            if (clip == null) return;
-            var go = new GameObject("One shot audio");
-            go.transform.position = position;
-            var source = go.AddComponent<AudioSource>();
-            source.clip = clip;
-            source.volume = volume;
-            source.Play();
-            Destroy(go, clip.length);
-        }
-
-        public void GetOutputData(float[] samples, int channel) { Array.Clear(samples, 0, samples.Length); }
-        public void GetSpectrumData(float[] samples, int channel, FFTWindow window) { Array.Clear(samples, 0, samples.Length); }
     }
 }

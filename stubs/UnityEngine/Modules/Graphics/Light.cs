@@ -1,25 +1,15 @@
-// Stand-in for UnityEngine.Light, LightType and LightShadows: plain stand-ins written from this program's
+// Stand-in for UnityEngine.Light and LightType: plain stand-ins written from this program's
 // callers. A light keeps its settings; nothing is lit.
 namespace UnityEngine
 {
     public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3, Rectangle = 3, Disc = 4 }
 
-    public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
-
     public sealed class Light : Behaviour
     {
         public LightType type { get; set; } = LightType.Point;
-        public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public float spotAngle { get; set; } = 30f;
         public float innerSpotAngle { get; set; } = 21.8f;
-        public float bounceIntensity { get; set; } = 1f;
-        public float colorTemperature { get; set; } = 6570f;
-        public bool useColorTemperature { get; set; }
-        public LightShadows shadows { get; set; }
-        public float shadowStrength { get; set; } = 1f;
-        public int cullingMask { get; set; } = -1;
-        public Texture cookie { get; set; }
     }
 }

@@ -4,27 +4,7 @@ namespace UnityEngine
 {
     public sealed class MeshFilter : Component
     {
-        private Mesh _mesh;
 
         public Mesh sharedMesh { get; set; }
-
-        public Mesh mesh
-        {
-            get
-            {
-                if (_mesh == null)
-                {
-                    _mesh = new Mesh { name = (sharedMesh != null ? sharedMesh.name : "") + " Instance" };
-                    if (sharedMesh != null) _mesh.CopyFrom(sharedMesh);
-                    sharedMesh = _mesh;
-                }
-                return _mesh;
-            }
-            set
-            {
-                _mesh = value;
-                sharedMesh = value;
-            }
-        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Renderer, MeshRenderer and ShadowCastingMode: plain stand-ins written from this
+// Stand-in for UnityEngine.Renderer and MeshRenderer: plain stand-ins written from this
 // program's callers. Nothing is drawn; renderers keep their materials and settings. As in Unity,
 // `material`/`materials` hand out this renderer's own copies of the shared materials.
 using System;
@@ -7,7 +7,6 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
 }
 
 namespace UnityEngine
@@ -18,15 +17,6 @@ namespace UnityEngine
         private bool _instanced;
 
         public bool enabled { get; set; } = true;
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
-        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public uint renderingLayerMask { get; set; } = 1;
-        public bool forceRenderingOff { get; set; }
-        public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
         // A renderer here stands for one from a prefab, which carries a material in its first slot.
         private Material[] Shared
@@ -83,12 +73,5 @@ namespace UnityEngine
                 _instanced = true;
             }
         }
-
-        public void GetSharedMaterials(System.Collections.Generic.List<Material> m) { m.Clear(); m.AddRange(Shared); }
-        public void GetMaterials(System.Collections.Generic.List<Material> m) { m.Clear(); m.AddRange(materials); }
-    }
-
-    public class MeshRenderer : Renderer
-    {
     }
 }

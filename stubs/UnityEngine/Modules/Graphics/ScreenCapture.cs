@@ -8,7 +8,6 @@ namespace UnityEngine
 {
     public static class ScreenCapture
     {
-        public enum StereoScreenCaptureMode { LeftEye = 1, RightEye = 2, BothEyes = 3 }
 
         public static void CaptureScreenshot(string filename) { CaptureScreenshot(filename, 1); }
 
@@ -26,8 +25,6 @@ namespace UnityEngine
             };
             PlayerLoopRunner.EndOfFrame += write;
         }
-
-        public static Texture2D CaptureScreenshotAsTexture() { return CaptureScreenshotAsTexture(1); }
 
         public static Texture2D CaptureScreenshotAsTexture(int superSize)
         {

@@ -7,7 +7,6 @@ namespace UnityEngine
     public sealed class Shader : Object
     {
         private static readonly Dictionary<string, int> Ids = new Dictionary<string, int>();
-        private static readonly Dictionary<string, float> GlobalFloats = new Dictionary<string, float>();
 
         public static Shader Find(string name)
         {
@@ -31,11 +30,5 @@ namespace UnityEngine
             }
             return "#" + id;
         }
-
-        public static void SetGlobalFloat(string name, float value) { GlobalFloats[name] = value; }
-        public static float GetGlobalFloat(string name) { return GlobalFloats.TryGetValue(name, out var v) ? v : 0f; }
-
-        public int renderQueue { get; set; } = 2000;
-        public bool isSupported { get { return true; } }
     }
 }

@@ -10,10 +10,7 @@ namespace UnityEngine
 
         // A placeholder renderer carries an empty mesh, as a blank prefab would.
         public Mesh sharedMesh { get; set; } = new Mesh();
-        public Transform rootBone { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
         public bool updateWhenOffscreen { get; set; }
-        public Bounds localBounds { get; set; }
 
         public float GetBlendShapeWeight(int index)
         {

@@ -12,18 +12,11 @@ namespace UnityEngine
 
         public virtual int width { get { return _width; } set { _width = value; } }
         public virtual int height { get { return _height; } set { _height = value; } }
-        public virtual TextureDimension dimension { get; set; } = TextureDimension.Tex2D;
         public virtual bool isReadable { get { return true; } }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
         public int mipmapCount { get; protected set; } = 1;
         public uint updateCount { get; protected set; }
-        public Vector2 texelSize { get { return new Vector2(width > 0 ? 1f / width : 0f, height > 0 ? 1f / height : 0f); } }
         public Experimental.Rendering.GraphicsFormat graphicsFormat { get; protected set; } = Experimental.Rendering.GraphicsFormat.R8G8B8A8_UNorm;
-
-        public void IncrementUpdateCount() { updateCount++; }
 
         internal void SetSize(int w, int h)
         {

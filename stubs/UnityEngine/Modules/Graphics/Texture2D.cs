@@ -35,18 +35,6 @@ namespace UnityEngine
         }
 
         public TextureFormat format { get; private set; }
-        public bool alphaIsTransparency { get; set; }
-
-        private static Texture2D Solid(Color32 c)
-        {
-            var t = new Texture2D(4, 4, TextureFormat.RGBA32, false);
-            t.SetPixels32(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Repeat(c, 16)));
-            return t;
-        }
-
-        public static Texture2D whiteTexture { get { return Solid(new Color32(255, 255, 255, 255)); } }
-        public static Texture2D blackTexture { get { return Solid(new Color32(0, 0, 0, 255)); } }
-        public static Texture2D grayTexture { get { return Solid(new Color32(128, 128, 128, 255)); } }
 
         private Color32[] Pixels
         {
@@ -81,39 +69,6 @@ namespace UnityEngine
             _modified = false;
             updateCount++;
             return true;
-        }
-
-        public bool LoadRawTextureData(byte[] data)
-        {
-            var px = Pixels;
-            int bpp = format == TextureFormat.RGB24 ? 3 : format == TextureFormat.R8 || format == TextureFormat.Alpha8 ? 1 : 4;
-            if (data == null || data.Length < px.Length * bpp) throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
-            for (int i = 0; i < px.Length; i++)
-            {
-                int o = i * bpp;
-                px[i] = bpp switch
-                {
-                    1 => new Color32(data[o], data[o], data[o], format == TextureFormat.Alpha8 ? data[o] : (byte)255),
-                    3 => new Color32(data[o], data[o + 1], data[o + 2], 255),
-                    _ => format == TextureFormat.ARGB32 ? new Color32(data[o + 1], data[o + 2], data[o + 3], data[o]) : new Color32(data[o], data[o + 1], data[o + 2], data[o + 3]),
-                };
-            }
-            Changed();
-            return true;
-        }
-
-        public byte[] GetRawTextureData()
-        {
-            var px = Pixels;
-            var data = new byte[px.Length * 4];
-            for (int i = 0; i < px.Length; i++)
-            {
-                data[i * 4] = px[i].r;
-                data[i * 4 + 1] = px[i].g;
-                data[i * 4 + 2] = px[i].b;
-                data[i * 4 + 3] = px[i].a;
-            }
-            return data;
         }
 
         public byte[] EncodeToPNG()
@@ -154,13 +109,6 @@ namespace UnityEngine
             return Color.Lerp(bottom, top, fy);
         }
 
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= width || y >= height) return;
-            Pixels[y * width + x] = color;
-            Changed();
-        }
-
         public Color[] GetPixels() { return GetPixels(0, 0, width, height); }
         public Color[] GetPixels(int miplevel) { return GetPixels(); }
 
@@ -173,8 +121,6 @@ namespace UnityEngine
             return result;
         }
 
-        public Color32[] GetPixels32() { return (Color32[])Pixels.Clone(); }
-
         public void SetPixels(Color[] colors) { SetPixels(0, 0, width, height, colors); }
         public void SetPixels(Color[] colors, int miplevel) { SetPixels(colors); }
 
@@ -184,13 +130,6 @@ namespace UnityEngine
             for (int j = 0; j < blockHeight; j++)
                 for (int i = 0; i < blockWidth; i++)
                     Pixels[(y + j) * width + x + i] = colors[j * blockWidth + i];
-            Changed();
-        }
-
-        public void SetPixels32(Color32[] colors)
-        {
-            if (colors == null || colors.Length < width * height) throw new ArgumentException("Array size must be at least width*height");
-            Array.Copy(colors, Pixels, width * height);
             Changed();
         }
 
@@ -210,23 +149,6 @@ namespace UnityEngine
         }
 
         public void Apply() { Apply(true, false); }
-        public void Apply(bool updateMipmaps) { Apply(updateMipmaps, false); }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { updateCount++; }
-
-        public bool Reinitialize(int width, int height) { return Reinitialize(width, height, format, mipmapCount > 1); }
-
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            SetSize(width, height);
-            this.format = format;
-            _pixels = null;
-            Changed();
-            return true;
-        }
-
-        public bool Resize(int width, int height) { return Reinitialize(width, height); }
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { return Reinitialize(width, height, format, hasMipMap); }
-
-        public void Compress(bool highQuality) { }
     }
 }

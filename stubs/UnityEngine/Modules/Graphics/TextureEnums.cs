@@ -1,4 +1,4 @@
-// Stand-ins for UnityEngine's texture enums (TextureFormat, FilterMode, TextureWrapMode, TextureDimension,
+// Stand-ins for UnityEngine's texture enums (TextureFormat, TextureWrapMode,
 // RenderTextureFormat, RenderTextureReadWrite): plain stand-ins written from this program's callers.
 namespace UnityEngine
 {
@@ -9,8 +9,6 @@ namespace UnityEngine
         R8 = 63, RG16 = 62, ETC2_RGBA8 = 47, ASTC_4x4 = 48
     }
 
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-
     public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
 
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, Default = 7, ARGBFloat = 11, R8 = 16, DefaultHDR = 9 }
@@ -20,5 +18,4 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum TextureDimension { Unknown = -1, None = 0, Any = 1, Tex2D = 2, Tex3D = 3, Cube = 4, Tex2DArray = 5, CubeArray = 6 }
 }

@@ -27,8 +27,6 @@ namespace Unity.Collections
         }
 
         public NativeArray(NativeArray<T> array, Allocator allocator) : this(array.ToArray(), allocator) { }
-
-        public bool IsCreated { get { return _items != null; } }
         public int Length { get { return Items.Length; } }
 
         private T[] Items
@@ -48,13 +46,6 @@ namespace Unity.Collections
 
         public void Dispose() { _items = null; }
         public T[] ToArray() { return (T[])Items.Clone(); }
-        public void CopyFrom(T[] array) { Array.Copy(array, Items, Length); }
-        public void CopyFrom(NativeArray<T> array) { CopyFrom(array.Items); }
-        public void CopyTo(T[] array) { Array.Copy(Items, array, Length); }
-        public void CopyTo(NativeArray<T> array) { Array.Copy(Items, array.Items, Length); }
-        public Span<T> AsSpan() { return Items.AsSpan(); }
-        public ReadOnlySpan<T> AsReadOnlySpan() { return Items.AsSpan(); }
-        public NativeArray<T> GetSubArray(int start, int length) { return new NativeArray<T>(Items.AsSpan(start, length).ToArray(), Allocator.Temp); }
 
         public IEnumerator<T> GetEnumerator() { return ((IEnumerable<T>)Items).GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }

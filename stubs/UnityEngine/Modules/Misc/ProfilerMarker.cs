@@ -13,26 +13,7 @@ namespace Unity.Profiling
         {
             _stats = new Stats { Name = name };
         }
-
-        public string Name { get { return _stats?.Name; } }
-        public long Count { get { return _stats?.Count ?? 0; } }
-        public TimeSpan Elapsed { get { return _stats?.Watch.Elapsed ?? TimeSpan.Zero; } }
-
-        public void Begin()
-        {
-            if (_stats == null) return;
-            _stats.Count++;
-            _stats.Watch.Start();
-        }
-
-        public void Begin(UnityEngine.Object contextUnityObject) { Begin(); }
         public void End() { _stats?.Watch.Stop(); }
-
-        public AutoScope Auto()
-        {
-            Begin();
-            return new AutoScope(this);
-        }
 
         public struct AutoScope : IDisposable
         {
@@ -49,7 +30,6 @@ namespace Unity.Profiling
         private sealed class Stats
         {
             public string Name;
-            public long Count;
             public readonly Stopwatch Watch = new Stopwatch();
         }
     }

@@ -5,7 +5,6 @@ namespace UnityEngine.Networking
 {
     public class CertificateHandler : IDisposable
     {
-        protected virtual bool ValidateCertificate(byte[] certificateData) { return false; }
 
         public void Dispose() { }
     }

@@ -18,9 +18,6 @@ namespace UnityEngine.Networking
         }
 
         public DownloadHandlerAudioClip(Uri uri, AudioType audioType) : this(uri?.OriginalString, audioType) { }
-
-        public bool streamAudio { get; set; }
-        public bool compressed { get; set; }
         public AudioClip audioClip { get { return _clip; } }
 
         protected override void CompleteContent()

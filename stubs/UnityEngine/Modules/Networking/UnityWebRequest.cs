@@ -19,8 +19,6 @@ namespace UnityEngine.Networking
         public const string kHttpVerbHEAD = "HEAD";
         public const string kHttpVerbPOST = "POST";
         public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbCREATE = "CREATE";
-        public const string kHttpVerbDELETE = "DELETE";
 
         private static readonly HttpClient Client = new HttpClient(new SocketsHttpHandler { AllowAutoRedirect = true, MaxAutomaticRedirections = 32 })
         {
@@ -64,17 +62,10 @@ namespace UnityEngine.Networking
             set { _url = MakeUrl(value); }
         }
 
-        public Uri uri
-        {
-            get { return Uri.TryCreate(_url, UriKind.Absolute, out var u) ? u : null; }
-            set { url = value?.OriginalString; }
-        }
-
         public string method { get; set; }
         public int timeout { get; set; }
         public int redirectLimit { get; set; }
         public bool useHttpContinue { get; set; }
-        public bool chunkedTransfer { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public CertificateHandler certificateHandler { get; set; }
@@ -86,9 +77,6 @@ namespace UnityEngine.Networking
         public long responseCode { get; private set; }
         public bool isDone { get; private set; }
         public bool isModifiable { get { return _operation == null; } }
-        public bool isNetworkError { get { return result == Result.ConnectionError; } }
-        public bool isHttpError { get { return result == Result.ProtocolError; } }
-        public ulong downloadedBytes { get { return (ulong)Interlocked.Read(ref _received); } }
         public ulong uploadedBytes { get; private set; }
 
         public float downloadProgress
@@ -105,41 +93,6 @@ namespace UnityEngine.Networking
         public float uploadProgress { get { return isDone || uploadedBytes > 0 ? 1f : _operation == null ? -1f : 0f; } }
 
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null); }
-        public static UnityWebRequest Get(Uri uri) { return Get(uri?.OriginalString); }
-        public static UnityWebRequest Delete(string uri) { return new UnityWebRequest(uri, kHttpVerbDELETE); }
-        public static UnityWebRequest Head(string uri) { return new UnityWebRequest(uri, kHttpVerbHEAD); }
-
-        public static UnityWebRequest Put(string uri, byte[] bodyData)
-        {
-            return new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
-        }
-
-        public static UnityWebRequest Put(string uri, string bodyData)
-        {
-            return Put(uri, System.Text.Encoding.UTF8.GetBytes(bodyData ?? ""));
-        }
-
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            return Post(uri, postData, "application/x-www-form-urlencoded");
-        }
-
-        public static UnityWebRequest Post(string uri, string postData, string contentType)
-        {
-            var body = string.IsNullOrEmpty(postData) ? null : new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(postData)) { contentType = contentType };
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), body);
-        }
-
-        public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
-        {
-            var encoded = string.Join("&", formFields.Select(kv => Uri.EscapeDataString(kv.Key) + "=" + Uri.EscapeDataString(kv.Value ?? "")));
-            return Post(uri, encoded, "application/x-www-form-urlencoded");
-        }
-
-        public static UnityWebRequest PostWwwForm(string uri, string form) { return Post(uri, form); }
-
-        public static string EscapeURL(string s) { return s == null ? null : Uri.EscapeDataString(s).Replace("%20", "+"); }
-        public static string UnEscapeURL(string s) { return s == null ? null : Uri.UnescapeDataString(s.Replace('+', ' ')); }
 
         public void SetRequestHeader(string name, string value)
         {
@@ -150,11 +103,6 @@ namespace UnityEngine.Networking
         }
 
         public string GetRequestHeader(string name) { return _requestHeaders.TryGetValue(name, out var v) ? v : null; }
-
-        public string GetResponseHeader(string name)
-        {
-            return _responseHeaders != null && _responseHeaders.TryGetValue(name, out var v) ? v : null;
-        }
 
         public Dictionary<string, string> GetResponseHeaders()
         {

@@ -10,7 +10,5 @@ namespace UnityEngine.Networking
         {
             return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAudioClip(uri, audioType), null);
         }
-
-        public static UnityWebRequest GetAudioClip(Uri uri, AudioType audioType) { return GetAudioClip(uri?.OriginalString, audioType); }
     }
 }

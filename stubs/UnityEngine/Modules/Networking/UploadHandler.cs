@@ -7,7 +7,6 @@ namespace UnityEngine.Networking
     public abstract class UploadHandler : IDisposable
     {
         public string contentType { get; set; }
-        public float progress { get; internal set; }
         public byte[] data { get { return GetData(); } }
 
         protected virtual byte[] GetData() { return null; }

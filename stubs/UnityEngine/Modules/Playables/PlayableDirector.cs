@@ -16,7 +16,6 @@ namespace UnityEngine.Playables
 
     public interface IPlayableAsset
     {
-        double duration { get; }
     }
 
     public class PlayableDirector : Behaviour
@@ -52,18 +51,6 @@ namespace UnityEngine.Playables
             played?.Invoke(this);
         }
 
-        public void Play(PlayableAsset asset)
-        {
-            playableAsset = asset;
-            Play();
-        }
-
-        public void Play(PlayableAsset asset, DirectorWrapMode mode)
-        {
-            extrapolationMode = mode;
-            Play(asset);
-        }
-
         public void Pause()
         {
             bool wasPlaying = _state == PlayState.Playing;
@@ -71,8 +58,6 @@ namespace UnityEngine.Playables
             Playing.Remove(this);
             if (wasPlaying) paused?.Invoke(this);
         }
-
-        public void Resume() { Play(); }
 
         public void Stop()
         {
@@ -83,10 +68,6 @@ namespace UnityEngine.Playables
         }
 
         public void Evaluate() { evaluationCount++; }
-        public void DeferredEvaluate() { evaluationCount++; }
-        public void RebuildGraph() { }
-        public void ClearGenericBinding(Object key) { }
-        public void SetGenericBinding(Object key, Object value) { }
 
         private static void TickAll()
         {

@@ -1,14 +1,11 @@
 // Stand-in for UnityEngine.SceneManagement.Scene and its small companions (LoadSceneMode,
-// LoadSceneParameters, UnloadSceneOptions): plain stand-ins written from this program's callers.
+// LoadSceneParameters): plain stand-ins written from this program's callers.
 // A scene is a name in SceneManager's list of loaded scenes; no scene content exists here.
 using System;
 
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
-
-    [Flags]
-    public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
 
     public enum LocalPhysicsMode { None = 0, Physics2D = 1, Physics3D = 2 }
 
@@ -42,12 +39,7 @@ namespace UnityEngine.SceneManagement
         public int handle { get { return _handle; } }
         public bool IsValid() { return SceneManager.Find(_handle) != null; }
         public string name { get { return SceneManager.Find(_handle)?.Name; } }
-        public string path { get { return SceneManager.Find(_handle)?.Path; } }
-        public int buildIndex { get { return SceneManager.Find(_handle)?.BuildIndex ?? -1; } }
         public bool isLoaded { get { return SceneManager.Find(_handle)?.Loaded ?? false; } }
-        public bool isDirty { get { return false; } }
-        public bool isSubScene { get; set; }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
 
         // Objects are not kept per scene here: the active scene holds every root object.
         public GameObject[] GetRootGameObjects()

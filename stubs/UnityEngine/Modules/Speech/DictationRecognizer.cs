@@ -46,8 +46,6 @@ namespace UnityEngine.Windows.Speech
         public ConfidenceLevel MinimumConfidence { get; }
         public DictationTopicConstraint Topic { get; }
         public SpeechSystemStatus Status { get; private set; } = SpeechSystemStatus.Stopped;
-        public float AutoSilenceTimeoutSeconds { get; set; } = 20f;
-        public float InitialSilenceTimeoutSeconds { get; set; } = 5f;
 
         public void Start()
         {

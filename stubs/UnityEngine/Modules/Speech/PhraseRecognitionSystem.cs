@@ -11,18 +11,7 @@ namespace UnityEngine.Windows.Speech
 
         public static event ErrorDelegate OnError;
         public static event StatusDelegate OnStatusChanged;
-
-        public static bool isSupported { get { return false; } }
         public static SpeechSystemStatus Status { get; private set; } = SpeechSystemStatus.Stopped;
-
-        public static void Restart() { ReportFailure(); }
-
-        public static void Shutdown()
-        {
-            if (Status == SpeechSystemStatus.Stopped) return;
-            Status = SpeechSystemStatus.Stopped;
-            OnStatusChanged?.Invoke(Status);
-        }
 
         internal static void ReportFailure()
         {

@@ -18,8 +18,6 @@ namespace UnityEngine.Windows.Speech
             PhraseRecognitionSystem.ReportFailure();
         }
 
-        public void Stop() { IsRunning = false; }
-
         public void Dispose()
         {
             IsRunning = false;
@@ -29,7 +27,5 @@ namespace UnityEngine.Windows.Speech
 
     public struct PhraseRecognizedEventArgs
     {
-        public readonly ConfidenceLevel confidence;
-        public readonly string text;
     }
 }

@@ -12,7 +12,6 @@ namespace UnityEngine.Video
         public delegate void EventHandler(VideoPlayer source);
         public delegate void ErrorEventHandler(VideoPlayer source, string message);
         public delegate void FrameReadyEventHandler(VideoPlayer source, long frameIdx);
-        public delegate void TimeEventHandler(VideoPlayer source, double seconds);
 
         private static readonly List<VideoPlayer> Active = new List<VideoPlayer>();
 
@@ -32,45 +31,25 @@ namespace UnityEngine.Video
         public event EventHandler started;
         public event EventHandler loopPointReached;
         public event EventHandler seekCompleted;
-        public event EventHandler frameDropped;
         public event ErrorEventHandler errorReceived;
         public event FrameReadyEventHandler frameReady;
-        public event TimeEventHandler clockResyncOccurred;
 
         public VideoSource source { get; set; } = VideoSource.VideoClip;
         public string url { get { return _url; } set { _url = value; Unprepare(); } }
-        public VideoClip clip { get { return _clip; } set { _clip = value; Unprepare(); } }
-        public bool playOnAwake { get; set; } = true;
-        public bool waitForFirstFrame { get; set; } = true;
         public bool isLooping { get; set; }
-        public bool skipOnDrop { get; set; } = true;
         public bool sendFrameReadyEvents { get; set; }
         public float playbackSpeed { get; set; } = 1f;
-        public bool canSetTime { get { return true; } }
-        public bool canSetPlaybackSpeed { get { return true; } }
-        public bool canStep { get { return true; } }
         public bool isPrepared { get; private set; }
         public bool isPlaying { get; private set; }
         public bool isPaused { get; private set; }
-        public VideoRenderMode renderMode { get; set; } = VideoRenderMode.MaterialOverride;
         public RenderTexture targetTexture { get; set; }
-        public Camera targetCamera { get; set; }
-        public float targetCameraAlpha { get; set; } = 1f;
-        public Renderer targetMaterialRenderer { get; set; }
-        public string targetMaterialProperty { get; set; } = "_MainTex";
-        public VideoAspectRatio aspectRatio { get; set; } = VideoAspectRatio.FitHorizontally;
-        public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.Direct;
-        public VideoTimeReference timeReference { get; set; }
         public VideoTimeUpdateMode timeUpdateMode { get; set; } = VideoTimeUpdateMode.GameTime;
-        public ushort controlledAudioTrackCount { get; set; } = 1;
         public ushort audioTrackCount { get; private set; }
-        public Texture texture { get { return isPrepared ? targetTexture : null; } }
         public uint width { get; private set; }
         public uint height { get; private set; }
         public float frameRate { get; private set; }
         public ulong frameCount { get; private set; }
         public double length { get { return frameRate > 0 ? frameCount / (double)frameRate : 0; } }
-        public double clockTime { get { return _time; } }
 
         public double time
         {
@@ -138,21 +117,8 @@ namespace UnityEngine.Video
             _playWhenPrepared = false;
             _startPending = false;
         }
-
-        public void StepForward()
-        {
-            if (!isPrepared) return;
-            Pause();
-            frame = frame + 1;
-        }
-
-        public float GetDirectAudioVolume(ushort trackIndex) { return _volumes.TryGetValue(trackIndex, out var v) ? v : 1f; }
         public void SetDirectAudioVolume(ushort trackIndex, float volume) { _volumes[trackIndex] = Mathf.Clamp01(volume); }
-        public bool GetDirectAudioMute(ushort trackIndex) { return _mutes.TryGetValue(trackIndex, out var m) && m; }
         public void SetDirectAudioMute(ushort trackIndex, bool mute) { _mutes[trackIndex] = mute; }
-        public void SetTargetAudioSource(ushort trackIndex, AudioSource source) { }
-        public void EnableAudioTrack(ushort trackIndex, bool enabled) { }
-        public bool IsAudioTrackEnabled(ushort trackIndex) { return trackIndex < audioTrackCount; }
 
         private static void TickAll()
         {

@@ -9,7 +9,6 @@ namespace UnityEngine
 
         public float alpha { get { return _alpha; } set { _alpha = Mathf.Clamp01(value); } }
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
         public bool ignoreParentGroups { get; set; }
     }
 }

@@ -5,12 +5,6 @@ namespace UnityEngine
     public sealed class CanvasRenderer : Component
     {
         private Color _color = Color.white;
-
-        public bool cull { get; set; }
-        public bool cullTransparentMesh { get; set; }
-        public bool hasMoved { get; internal set; }
-        public int materialCount { get; set; }
-        public int absoluteDepth { get; internal set; }
         public Material material { get; private set; }
         public Texture texture { get; private set; }
         internal int VertexCount { get; set; }
@@ -18,9 +12,7 @@ namespace UnityEngine
         public void SetColor(Color color) { _color = color; }
         public Color GetColor() { return _color; }
         public void SetAlpha(float alpha) { _color.a = alpha; }
-        public float GetAlpha() { return _color.a; }
         public void SetMaterial(Material material, Texture texture) { this.material = material; this.texture = texture; }
-        public void SetTexture(Texture texture) { this.texture = texture; }
         public void Clear() { VertexCount = 0; }
     }
 }

@@ -18,8 +18,6 @@ namespace UnityEngine.EventSystems
 
         public BaseEventData(EventSystem eventSystem) { _eventSystem = eventSystem; }
 
-        public BaseInputModule currentInputModule { get { return _eventSystem != null ? _eventSystem.currentInputModule : null; } }
-
         public GameObject selectedObject
         {
             get { return _eventSystem != null ? _eventSystem.currentSelectedGameObject : null; }

@@ -28,9 +28,6 @@ namespace UnityEngine.EventSystems
         public abstract void Process();
         public virtual void UpdateModule() { }
         public virtual bool IsModuleSupported() { return true; }
-        public virtual bool ShouldActivateModule() { return enabled && gameObject.activeInHierarchy; }
-        public virtual void ActivateModule() { }
-        public virtual void DeactivateModule() { }
         public virtual bool IsPointerOverGameObject(int pointerId) { return false; }
 
         protected virtual BaseEventData GetBaseEventData()

@@ -14,7 +14,6 @@ namespace UnityEngine.EventSystems
 
         private GameObject m_FirstSelected;
         [SerializeField] private bool m_sendNavigationEvents = true;
-        [SerializeField] private int m_DragThreshold = 10;
 
         private GameObject _selected;
         private bool _hasFocus = true;
@@ -60,8 +59,6 @@ namespace UnityEngine.EventSystems
         }
 
         public bool sendNavigationEvents { get { return m_sendNavigationEvents; } set { m_sendNavigationEvents = value; } }
-        public int pixelDragThreshold { get { return m_DragThreshold; } set { m_DragThreshold = value; } }
-        public GameObject firstSelectedGameObject { get { return m_FirstSelected; } set { m_FirstSelected = value; } }
         public GameObject currentSelectedGameObject { get { return _selected; } }
         public bool alreadySelecting { get; private set; }
         public bool isFocused { get { return _hasFocus; } }

@@ -8,21 +8,8 @@ namespace UnityEngine.EventSystems
         public GameObject gameObject { get { return _gameObject; } set { _gameObject = value; } }
         public BaseRaycaster module;
         public float distance;
-        public float index;
         public int depth;
-        public int sortingLayer;
         public int sortingOrder;
-        public Vector3 worldPosition;
-        public Vector3 worldNormal;
-        public Vector2 screenPosition;
-        public int displayIndex;
-
-        public bool isValid { get { return module != null && gameObject != null; } }
-
-        public void Clear()
-        {
-            this = default(RaycastResult);
-        }
 
         public override string ToString()
         {

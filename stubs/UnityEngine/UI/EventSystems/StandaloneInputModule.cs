@@ -15,17 +15,9 @@ namespace UnityEngine.EventSystems
         [SerializeField] private string m_SubmitButton = "Submit";
         [SerializeField] private string m_CancelButton = "Cancel";
         [SerializeField] private float m_InputActionsPerSecond = 10f;
-        [SerializeField] private bool m_ForceModuleActive;
 
         private readonly Dictionary<int, PointerEventData> _pointers = new Dictionary<int, PointerEventData>();
         private float _nextMoveTime;
-
-        public string horizontalAxis { get { return m_HorizontalAxis; } set { m_HorizontalAxis = value; } }
-        public string verticalAxis { get { return m_VerticalAxis; } set { m_VerticalAxis = value; } }
-        public string submitButton { get { return m_SubmitButton; } set { m_SubmitButton = value; } }
-        public string cancelButton { get { return m_CancelButton; } set { m_CancelButton = value; } }
-        public float inputActionsPerSecond { get { return m_InputActionsPerSecond; } set { m_InputActionsPerSecond = value; } }
-        public bool forceModuleActive { get { return m_ForceModuleActive; } set { m_ForceModuleActive = value; } }
 
         public override void Process()
         {

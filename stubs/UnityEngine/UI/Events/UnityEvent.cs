@@ -23,8 +23,6 @@ namespace UnityEngine.Events
         }
 
         public void RemoveAllListeners() { _listeners.Clear(); }
-        public int GetPersistentEventCount() { return 0; }
-        public int ListenerCount { get { return _listeners.Count; } }
 
         // A snapshot, so listeners added or removed while invoking take effect next time.
         protected Delegate[] Snapshot() { return _listeners.ToArray(); }
@@ -51,30 +49,6 @@ namespace UnityEngine.Events
         public void Invoke(T0 arg0)
         {
             foreach (var d in Snapshot()) ((UnityAction<T0>)d)(arg0);
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) { AddDelegate(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { RemoveDelegate(call); }
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (var d in Snapshot()) ((UnityAction<T0, T1>)d)(arg0, arg1);
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1, T2> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1, T2> call) { AddDelegate(call); }
-        public void RemoveListener(UnityAction<T0, T1, T2> call) { RemoveDelegate(call); }
-
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2)
-        {
-            foreach (var d in Snapshot()) ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2);
         }
     }
 }

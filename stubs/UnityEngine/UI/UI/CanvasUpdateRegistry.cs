@@ -12,7 +12,6 @@ namespace UnityEngine.UI
     public interface ICanvasElement
     {
         void Rebuild(CanvasUpdate executing);
-        Transform transform { get; }
         void LayoutComplete();
         void GraphicUpdateComplete();
         bool IsDestroyed();
@@ -29,21 +28,13 @@ namespace UnityEngine.UI
         {
             PlayerLoopRunner.LateUpdate += PerformUpdate;
         }
-
-        public static CanvasUpdateRegistry instance { get { return Instance; } }
-
-        public static bool RegisterCanvasElementForLayoutRebuild(ICanvasElement element) { return Add(Instance._layout, element); }
         public static bool TryRegisterCanvasElementForLayoutRebuild(ICanvasElement element) { return Add(Instance._layout, element); }
         public static bool RegisterCanvasElementForGraphicRebuild(ICanvasElement element) { return Add(Instance._graphic, element); }
-        public static bool TryRegisterCanvasElementForGraphicRebuild(ICanvasElement element) { return Add(Instance._graphic, element); }
         public static void UnRegisterCanvasElementForRebuild(ICanvasElement element)
         {
             Instance._layout.Remove(element);
             Instance._graphic.Remove(element);
         }
-
-        public static bool IsRebuildingLayout() { return Instance._performing; }
-        public static bool IsRebuildingGraphics() { return Instance._performing; }
 
         private static bool Add(List<ICanvasElement> list, ICanvasElement element)
         {

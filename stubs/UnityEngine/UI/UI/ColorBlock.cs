@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.ColorBlock, SpriteState, Navigation and AnimationTriggers (the settings of a
+// Stand-in for UnityEngine.UI.ColorBlock, SpriteState and Navigation (the settings of a
 // Selectable): a plain stand-in written from this program's callers.
 using System;
 
@@ -61,22 +61,11 @@ namespace UnityEngine.UI
         public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
 
         public Mode mode { get; set; }
-        public bool wrapAround { get; set; }
         public Selectable selectOnUp { get; set; }
         public Selectable selectOnDown { get; set; }
         public Selectable selectOnLeft { get; set; }
         public Selectable selectOnRight { get; set; }
 
         public static Navigation defaultNavigation { get { return new Navigation { mode = Mode.Automatic }; } }
-    }
-
-    [Serializable]
-    public class AnimationTriggers
-    {
-        public string normalTrigger { get; set; } = "Normal";
-        public string highlightedTrigger { get; set; } = "Highlighted";
-        public string pressedTrigger { get; set; } = "Pressed";
-        public string selectedTrigger { get; set; } = "Selected";
-        public string disabledTrigger { get; set; } = "Disabled";
     }
 }

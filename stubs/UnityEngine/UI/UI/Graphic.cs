@@ -12,7 +12,6 @@ namespace UnityEngine.UI
     {
         private Material _material;
         private Color _color = Color.white;
-        private bool _raycastTarget = true;
         private bool _verticesDirty;
         private bool _materialDirty;
         private CanvasRenderer _canvasRenderer;
@@ -27,12 +26,7 @@ namespace UnityEngine.UI
                 SetVerticesDirty();
             }
         }
-
-        public virtual bool raycastTarget { get { return _raycastTarget; } set { _raycastTarget = value; } }
-        public Vector4 raycastPadding { get; set; }
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
-        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
-        public int depth { get { return transform.GetSiblingIndex(); } }
 
         public CanvasRenderer canvasRenderer
         {
@@ -128,14 +122,8 @@ namespace UnityEngine.UI
         }
 
         public Rect GetPixelAdjustedRect() { return rectTransform.rect; }
-        public Vector2 PixelAdjustPoint(Vector2 point) { return point; }
 
         public virtual void SetNativeSize() { }
-
-        public virtual bool Raycast(Vector2 sp, Camera eventCamera)
-        {
-            return isActiveAndEnabled;
-        }
 
         // No tween runs here: the target colour or alpha is applied at once.
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)

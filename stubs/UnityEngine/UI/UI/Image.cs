@@ -7,15 +7,12 @@ namespace UnityEngine.UI
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-        public enum OriginHorizontal { Left, Right }
-        public enum OriginVertical { Bottom, Top }
 
         private Sprite _sprite;
         private Sprite _overrideSprite;
         private Type _type = Type.Simple;
         private FillMethod _fillMethod = FillMethod.Radial360;
         private float _fillAmount = 1f;
-        private bool _preserveAspect;
 
         public Sprite sprite
         {
@@ -38,18 +35,9 @@ namespace UnityEngine.UI
                 SetAllDirty();
             }
         }
-
-        public Type type { get { return _type; } set { _type = value; SetVerticesDirty(); } }
-        public FillMethod fillMethod { get { return _fillMethod; } set { _fillMethod = value; SetVerticesDirty(); } }
         public float fillAmount { get { return _fillAmount; } set { _fillAmount = Mathf.Clamp01(value); SetVerticesDirty(); } }
-        public bool preserveAspect { get { return _preserveAspect; } set { _preserveAspect = value; SetVerticesDirty(); } }
-        public bool fillCenter { get; set; } = true;
-        public bool fillClockwise { get; set; } = true;
         public int fillOrigin { get; set; }
-        public bool useSpriteMesh { get; set; }
         public float pixelsPerUnitMultiplier { get; set; } = 1f;
-        public float alphaHitTestMinimumThreshold { get; set; }
-        public bool hasBorder { get { return overrideSprite != null && overrideSprite.border.sqrMagnitude > 0f; } }
 
         public override Texture mainTexture { get { return overrideSprite != null ? overrideSprite.texture : null; } }
 
@@ -86,11 +74,8 @@ namespace UnityEngine.UI
 
         public virtual float minWidth { get { return 0f; } }
         public virtual float preferredWidth { get { return overrideSprite != null ? overrideSprite.rect.width / pixelsPerUnitMultiplier : 0f; } }
-        public virtual float flexibleWidth { get { return -1f; } }
         public virtual float minHeight { get { return 0f; } }
         public virtual float preferredHeight { get { return overrideSprite != null ? overrideSprite.rect.height / pixelsPerUnitMultiplier : 0f; } }
-        public virtual float flexibleHeight { get { return -1f; } }
-        public virtual int layoutPriority { get { return 0; } }
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
     }

@@ -12,8 +12,6 @@ namespace UnityEngine.UI
         public virtual float preferredWidth { get; set; } = -1f;
         public virtual float preferredHeight { get; set; } = -1f;
         public virtual float flexibleWidth { get; set; } = -1f;
-        public virtual float flexibleHeight { get; set; } = -1f;
-        public virtual int layoutPriority { get; set; } = 1;
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
     }
@@ -21,10 +19,6 @@ namespace UnityEngine.UI
     [DisallowMultipleComponent]
     public class ContentSizeFitter : UIBehaviour, ILayoutSelfController
     {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
-
-        public FitMode horizontalFit { get; set; }
-        public FitMode verticalFit { get; set; }
         public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
     }
@@ -32,10 +26,6 @@ namespace UnityEngine.UI
     [DisallowMultipleComponent]
     public class AspectRatioFitter : UIBehaviour, ILayoutSelfController
     {
-        public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
-
-        public AspectMode aspectMode { get; set; }
-        public float aspectRatio { get; set; } = 1f;
         public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
     }

@@ -48,11 +48,8 @@ namespace UnityEngine.UI
         public virtual void CalculateLayoutInputVertical() { }
         public virtual float minWidth { get { return padding.horizontal + Sum(0, false); } }
         public virtual float preferredWidth { get { return padding.horizontal + Sum(0, true); } }
-        public virtual float flexibleWidth { get { return -1f; } }
         public virtual float minHeight { get { return padding.vertical + Sum(1, false); } }
         public virtual float preferredHeight { get { return padding.vertical + Sum(1, true); } }
-        public virtual float flexibleHeight { get { return -1f; } }
-        public virtual int layoutPriority { get { return 0; } }
         public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
 
@@ -67,10 +64,7 @@ namespace UnityEngine.UI
         public float spacing { get; set; }
         public bool childForceExpandWidth { get; set; } = true;
         public bool childForceExpandHeight { get; set; } = true;
-        public bool childControlWidth { get; set; } = true;
         public bool childControlHeight { get; set; } = true;
-        public bool childScaleWidth { get; set; }
-        public bool childScaleHeight { get; set; }
         public bool reverseArrangement { get; set; }
     }
 
@@ -112,14 +106,7 @@ namespace UnityEngine.UI
     public class GridLayoutGroup : LayoutGroup
     {
         public enum Corner { UpperLeft = 0, UpperRight = 1, LowerLeft = 2, LowerRight = 3 }
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
 
         public Corner startCorner { get; set; }
-        public Axis startAxis { get; set; }
-        public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
-        public Vector2 spacing { get; set; }
-        public Constraint constraint { get; set; }
-        public int constraintCount { get; set; } = 2;
     }
 }

@@ -7,11 +7,8 @@ namespace UnityEngine.UI
         void CalculateLayoutInputVertical();
         float minWidth { get; }
         float preferredWidth { get; }
-        float flexibleWidth { get; }
         float minHeight { get; }
         float preferredHeight { get; }
-        float flexibleHeight { get; }
-        int layoutPriority { get; }
     }
 
     public interface ILayoutController

@@ -13,8 +13,6 @@ namespace UnityEngine.UI
 
         private LayoutRebuilder(RectTransform root) { _root = root; }
 
-        public Transform transform { get { return _root; } }
-
         public static void MarkLayoutForRebuild(RectTransform rect)
         {
             if (rect == null || Pending.ContainsKey(rect)) return;

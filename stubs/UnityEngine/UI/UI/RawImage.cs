@@ -18,17 +18,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public Rect uvRect
-        {
-            get { return _uvRect; }
-            set
-            {
-                if (_uvRect == value) return;
-                _uvRect = value;
-                SetVerticesDirty();
-            }
-        }
-
         public override Texture mainTexture { get { return _texture; } }
 
         public override void SetNativeSize()

@@ -12,7 +12,6 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
 
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }
@@ -28,30 +27,11 @@ namespace UnityEngine.UI
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
         public MovementType movementType { get; set; } = MovementType.Elastic;
-        public float elasticity { get; set; } = 0.1f;
-        public bool inertia { get; set; } = true;
-        public float decelerationRate { get; set; } = 0.135f;
         public float scrollSensitivity { get; set; } = 1f;
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
-        public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
-        public float horizontalScrollbarSpacing { get; set; }
-        public float verticalScrollbarSpacing { get; set; }
         public Vector2 velocity { get; set; }
         public ScrollRectEvent onValueChanged { get { return _onValueChanged; } set { _onValueChanged = value; } }
 
         protected RectTransform viewRect { get { return m_Viewport != null ? m_Viewport : (RectTransform)transform; } }
-
-        public Vector2 normalizedPosition
-        {
-            get { return _normalized; }
-            set
-            {
-                SetNormalizedPosition(value.x, 0);
-                SetNormalizedPosition(value.y, 1);
-            }
-        }
-
-        public float horizontalNormalizedPosition { get { return _normalized.x; } set { SetNormalizedPosition(value, 0); } }
         public float verticalNormalizedPosition { get { return _normalized.y; } set { SetNormalizedPosition(value, 1); } }
 
         // How much of the content lies outside the viewport along an axis (0 when it fits).
@@ -77,8 +57,6 @@ namespace UnityEngine.UI
             }
             _onValueChanged.Invoke(_normalized);
         }
-
-        public virtual void StopMovement() { velocity = Vector2.zero; }
 
         private void MoveBy(Vector2 delta)
         {

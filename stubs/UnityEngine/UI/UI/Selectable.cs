@@ -20,22 +20,13 @@ namespace UnityEngine.UI
         private Transition _transition = Transition.ColorTint;
         private ColorBlock _colors = ColorBlock.defaultColorBlock;
         private SpriteState _spriteState;
-        private AnimationTriggers _animationTriggers = new AnimationTriggers();
         private bool _interactable = true;
         private Graphic _targetGraphic;
 
         protected bool isPointerInside { get; set; }
         protected bool isPointerDown { get; set; }
         protected bool hasSelection { get; set; }
-
-        public static Selectable[] allSelectablesArray { get { return Selectables.ToArray(); } }
-        public static int allSelectableCount { get { return Selectables.Count; } }
-
-        public Navigation navigation { get { return _navigation; } set { _navigation = value; } }
-        public Transition transition { get { return _transition; } set { _transition = value; OnSetProperty(); } }
         public ColorBlock colors { get { return _colors; } set { _colors = value; OnSetProperty(); } }
-        public SpriteState spriteState { get { return _spriteState; } set { _spriteState = value; OnSetProperty(); } }
-        public AnimationTriggers animationTriggers { get { return _animationTriggers; } set { _animationTriggers = value; } }
 
         public Graphic targetGraphic
         {
@@ -139,13 +130,6 @@ namespace UnityEngine.UI
             isPointerDown = false;
             hasSelection = false;
             DoStateTransition(SelectionState.Normal, true);
-        }
-
-        public virtual void Select()
-        {
-            var es = EventSystem.current;
-            if (es == null || es.alreadySelecting) return;
-            es.SetSelectedGameObject(gameObject);
         }
 
         public Selectable FindSelectableOnLeft() { return _navigation.mode == Navigation.Mode.Explicit ? _navigation.selectOnLeft : null; }

@@ -13,22 +13,14 @@ namespace UnityEngine.UI
 
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
-
-        private RectTransform _fillRect;
-        private RectTransform _handleRect;
         private Direction _direction = Direction.LeftToRight;
         private float _minValue;
         private float _maxValue = 1f;
         private bool _wholeNumbers;
         private float _value;
         private SliderEvent _onValueChanged = new SliderEvent();
-
-        public RectTransform fillRect { get { return _fillRect; } set { _fillRect = value; } }
-        public RectTransform handleRect { get { return _handleRect; } set { _handleRect = value; } }
-        public Direction direction { get { return _direction; } set { _direction = value; } }
         public float minValue { get { return _minValue; } set { _minValue = value; Set(_value, true); } }
         public float maxValue { get { return _maxValue; } set { _maxValue = value; Set(_value, true); } }
-        public bool wholeNumbers { get { return _wholeNumbers; } set { _wholeNumbers = value; Set(_value, true); } }
         public SliderEvent onValueChanged { get { return _onValueChanged; } set { _onValueChanged = value; } }
 
         public virtual float value
@@ -58,8 +50,6 @@ namespace UnityEngine.UI
             _value = newValue;
             if (sendCallback) _onValueChanged.Invoke(newValue);
         }
-
-        public void SetDirection(Direction direction, bool includeRectLayouts) { _direction = direction; }
 
         private bool Vertical { get { return _direction == Direction.BottomToTop || _direction == Direction.TopToBottom; } }
         private bool Reversed { get { return _direction == Direction.RightToLeft || _direction == Direction.TopToBottom; } }

@@ -11,7 +11,6 @@ namespace UnityEngine.UI
         private readonly List<int> _indices = new List<int>();
 
         public int currentVertCount { get { return _verts.Count; } }
-        public int currentIndexCount { get { return _indices.Count; } }
 
         public void Clear()
         {
@@ -46,13 +45,6 @@ namespace UnityEngine.UI
             for (int i = 0; i < 4; i++) AddVert(verts[i]);
             AddTriangle(start, start + 1, start + 2);
             AddTriangle(start + 2, start + 3, start);
-        }
-
-        public void AddUIVertexStream(List<UIVertex> verts, List<int> indices)
-        {
-            int start = currentVertCount;
-            _verts.AddRange(verts);
-            if (indices != null) foreach (var i in indices) _indices.Add(start + i);
         }
 
         public void AddUIVertexTriangleStream(List<UIVertex> verts)
