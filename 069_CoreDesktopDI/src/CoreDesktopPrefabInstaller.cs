@@ -91,6 +91,7 @@ namespace CoreDesktop.DI {
 		private void InstallSpeechRecognition() {
 			// NonLazy so the recognizer provider exists from startup rather than on first use.
 			Container.Bind<ISpeechRecognizerProvider>().To<SpeechRecognizerProvider>().AsSingle().NonLazy();
+			Container.Bind<IWakeWordRecognizer>().To<CoreDesktop.SpeechRecognition.Vosk.VoskWakeWordRecognizer>().AsSingle();
 		}
 
 		private void InstallLoadingModule() {

@@ -12,11 +12,10 @@ namespace Supyrb
         private readonly List<Delegate> _listeners = new List<Delegate>();
         private readonly List<int> _orders = new List<int>();
         private int _currentIndex = -1;
-        private bool _paused;
         private bool _consumed;
         private int _depth;
 
-        private bool InDispatch => _depth > 0 || _paused;
+        private bool InDispatch => _depth > 0;
 
         protected Delegate ListenerAt(int index) => _listeners[index];
 
@@ -63,20 +62,17 @@ namespace Supyrb
         protected void RunDispatch(Action storeArguments, Action restoreArguments)
         {
             var outerIndex = _currentIndex;
-            var outerPaused = _paused;
             var outerConsumed = _consumed;
             var nested = _depth > 0;
             storeArguments();
             _currentIndex = 0;
-            _paused = false;
             _consumed = false;
             RunListeners();
-            if (nested && !_paused)
+            if (nested)
             {
                 // A dispatch from inside a listener: the outer dispatch goes on where it was.
                 restoreArguments();
                 _currentIndex = outerIndex;
-                _paused = outerPaused;
                 _consumed = outerConsumed;
             }
         }
@@ -86,13 +82,10 @@ namespace Supyrb
             _depth++;
             try
             {
-                while (!_paused && !_consumed && _currentIndex >= 0 && _currentIndex < _listeners.Count)
+                while (!_consumed && _currentIndex >= 0 && _currentIndex < _listeners.Count)
                 {
                     Invoke(_currentIndex);
-                    if (!_paused)
-                    {
-                        _currentIndex++;
-                    }
+                    _currentIndex++;
                 }
             }
             finally
@@ -104,10 +97,9 @@ namespace Supyrb
         /// <summary>Ends the running dispatch: the listeners after the current one are not called.</summary>
         public void Consume()
         {
-            if (_depth > 0 || _paused)
+            if (_depth > 0)
             {
                 _consumed = true;
-                _paused = false;
             }
         }
     }

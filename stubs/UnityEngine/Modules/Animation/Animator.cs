@@ -121,6 +121,5 @@ namespace UnityEngine
 
         public Transform GetBoneTransform(HumanBodyBones humanBoneId) { return null; }
 
-        public void Update(float deltaTime) { }
     }
 }
