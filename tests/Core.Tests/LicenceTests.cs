@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Core.License;
+using Core.Signals;
+using Platform.Web;
+using UnityEngine;
+using Xunit;
+
+namespace Core.Tests
+{
+    // The licence check asks the server named by the app's settings; nothing is granted without its approval.
+    [Collection(PlayerLoop.Name)]
+    public class LicenceTests : IDisposable
+    {
+        private readonly HttpListener _server = new HttpListener();
+        private readonly ConcurrentQueue<string> _calls = new ConcurrentQueue<string>();
+        private readonly string _previousUrl = Application.absoluteURL;
+        private int _status;
+        private string _body = "";
+        private ActivationService _service;
+
+        public LicenceTests()
+        {
+            PlayerLoopRunner.InstallMainThreadContext();
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var address = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+            probe.Stop();
+            _server.Prefixes.Add(address);
+            _server.Start();
+            Task.Run(Serve);
+            // The backend's address, key and session ticket as the app's settings carry them.
+            Application.absoluteURL = $"http://localhost/?api={Uri.EscapeDataString(address + "licence")}&key=k1&ticket=t1";
+        }
+
+        public void Dispose()
+        {
+            _service?.Dispose();
+            _server.Close();
+            Application.absoluteURL = _previousUrl;
+        }
+
+        private async Task Serve()
+        {
+            while (_server.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = await _server.GetContextAsync(); }
+                catch (Exception) { return; }
+                _calls.Enqueue($"{context.Request.HttpMethod} {context.Request.Url.AbsolutePath} {context.Request.Headers["x-functions-key"]}");
+                context.Response.StatusCode = _status;
+                var bytes = Encoding.UTF8.GetBytes(_body);
+                context.Response.OutputStream.Write(bytes);
+                context.Response.Close();
+            }
+        }
+
+        private ActivationService Start(int status, string body)
+        {
+            _status = status;
+            _body = body;
+            return _service = new ActivationService(new WebApiAccessProvider());
+        }
+
+        [Fact]
+        public void RefusingServerGrantsNoPacks()
+        {
+            var service = Start(403, "{\"error\":\"forbidden\"}");
+            IReadOnlyCollection<object> update = null;
+            service.OnAvailableCallarixPacksUpdate += packs => update = packs;
+
+            Supyrb.Signals.Get<ApplicationInitializedSignal>().Dispatch();
+
+            Assert.True(PlayerLoop.RunUntil(() => update != null));
+            Assert.Empty(update);
+            Assert.Empty(service.AvailableCallarixPacks);
+            Assert.Null(service.Key);
+            Assert.Equal(new[] { "POST /licence/packs k1" }, _calls.ToArray());
+        }
+
+        [Fact]
+        public void ActivationTheServerDoesNotApproveFailsAndGrantsNothing()
+        {
+            var service = Start(200, "{\"Output\":{\"Success\":false,\"Message\":\"Unknown key\"}}");
+
+            var res = PlayerLoop.Await(service.Activate("not-a-key"));
+
+            Assert.True(res.IsErr(out var error));
+            Assert.Equal("Unknown key", error.Message);
+            Assert.Empty(service.AvailableCallarixPacks);
+            Assert.Equal(new[] { "POST /licence/activate k1" }, _calls.ToArray());
+        }
+    }
+}

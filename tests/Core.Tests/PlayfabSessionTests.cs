@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using Core.Common;
+using Core.PF;
+using Core.PF.TitleData;
+using PlayFab;
+using PlayFab.Internal;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Core.Tests
+{
+    // The sign-in service against the local backend, wired as the core installer wires it.
+    [Collection(PlayerLoop.Name)]
+    public class PlayfabSessionTests : IDisposable
+    {
+        private readonly string _previousData = Environment.GetEnvironmentVariable(LocalBackend.DataFolderVariable);
+        private readonly PlayfabService _service;
+
+        public PlayfabSessionTests()
+        {
+            PlayerLoopRunner.InstallMainThreadContext();
+            Environment.SetEnvironmentVariable(LocalBackend.DataFolderVariable,
+                Directory.CreateTempSubdirectory("backend-").FullName);
+            var container = new DiContainer();
+            container.Bind<Language>().AsSingle();
+            container.Bind<PlayfabTitleData>().AsSingle();
+            container.Bind<PlayfabService>().AsSingle();
+            _service = container.Resolve<PlayfabService>();
+
+            PlayerLoop.Await(Ok(_service.BootstrapAsync()));
+            Assert.True(_service.AuthData.IsAnonymous);
+            Assert.True(PlayerLoop.Await(_service.Register("trainee", "trainee@example.org", "secret1", "secret1")).IsOk());
+        }
+
+        public void Dispose()
+        {
+            _service.Dispose();
+            Environment.SetEnvironmentVariable(LocalBackend.DataFolderVariable, _previousData);
+        }
+
+        private static async Cysharp.Threading.Tasks.UniTask<bool> Ok(Cysharp.Threading.Tasks.UniTask task)
+        {
+            await task;
+            return true;
+        }
+
+        [Fact]
+        public void RegisteredUserKeepsDataAcrossLogoutAndLogin()
+        {
+            Assert.Equal("trainee", _service.UserName);
+            Assert.True(PlayerLoop.Await(_service.SetUserData("progress", "case-7")).IsOk());
+
+            Assert.True(PlayerLoop.Await(_service.Logout()).IsOk());
+            Assert.True(_service.AuthData.IsAnonymous);
+            Assert.True(PlayerLoop.Await(_service.GetUserData("progress")).IsOk(out var anonymous));
+            Assert.True(anonymous.IsNone());
+
+            Assert.True(PlayerLoop.Await(_service.Login("trainee@example.org", "secret1")).IsOk());
+            Assert.True(PlayerLoop.Await(_service.GetUserData("progress")).IsOk(out var kept));
+            Assert.True(kept.IsSome(out var value));
+            Assert.Equal("case-7", value);
+        }
+
+        [Fact]
+        public void WrongPasswordIsRefusedAndKeepsTheSession()
+        {
+            var before = _service.AuthData;
+
+            var res = PlayerLoop.Await(_service.Login("trainee", "wrong-password"));
+
+            Assert.True(res.IsErr(out var error));
+            Assert.Equal(PlayFabErrorCode.InvalidUsernameOrPassword, error.Error);
+            Assert.Same(before, _service.AuthData);
+        }
+    }
+}
