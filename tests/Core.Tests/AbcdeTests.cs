@@ -1,0 +1,105 @@
+using System.Collections.Generic;
+using System.Linq;
+using Core.Abcde.Grading;
+using Core.Abcde.Models.ActionModels;
+using Core.Abcde.Models.Grades;
+using Core.Physiology.Internal;
+using Newtonsoft.Json;
+using Pulse.Unity;
+using UnityEngine;
+using Xunit;
+
+namespace Core.Tests
+{
+    // The assessment's physiology actions graded as the grading manager sets them up: a bolus
+    // expecting adrenaline (weight 2) at 1 mg (nested, weight 1) within the first minute (weight 1);
+    // atropine is listed as a critical error of commission.
+    [Collection(PlayerLoop.Name)]
+    public class AbcdeTests
+    {
+        private const string ActionsJson = @"[{""Id"":""Bolus"",""Name"":""Bolus"",""PulseActions"":[""SESubstanceBolus""],""Selections"":[
+            {""Id"":""Drugs"",""Name"":""Drug"",""Options"":[
+                {""Id"":""Adrenaline"",""Name"":""Adrenaline"",""Selections"":[{""Id"":""Dose"",""Name"":""Dose"",""Options"":[
+                    {""Id"":""1mg"",""Name"":""1 mg""},{""Id"":""2mg"",""Name"":""2 mg""}]}]},
+                {""Id"":""Atropine"",""Name"":""Atropine""}]}]}]";
+
+        private const string GradeJson = @"[{""ActionId"":""Bolus"",""Time"":0,""Duration"":60,""TimeWeight"":1,""Hint"":""Give adrenaline"",""Matchers"":[
+            {""Id"":""Drugs"",""Weight"":2,""SelectedOptionId"":""Adrenaline"",""SelectedOptionMatchers"":[
+                {""Id"":""Dose"",""Weight"":1,""SelectedOptionId"":""1mg""}]}]}]";
+
+        private const string CommissionJson = @"[{""ActionId"":""Bolus"",""CriticalError"":""Atropine is contraindicated"",""Matchers"":[
+            {""Id"":""Drugs"",""SelectedOptionId"":""Atropine""}]}]";
+
+        private static readonly ActionModel Bolus = JsonConvert.DeserializeObject<List<ActionModel>>(ActionsJson)[0];
+
+        // What GradingManager.New does with the scenario's grading models before the cooker gets them.
+        private static PhysiologyReportDataCooker NewCooker()
+        {
+            var grades = JsonConvert.DeserializeObject<List<ActionGrade>>(GradeJson);
+            grades.ForEach(g => g.SetReferenceActionModelAndCalculateWeightSum(Bolus));
+            return new PhysiologyReportDataCooker(grades, JsonConvert.DeserializeObject<List<CommissionCriticalError>>(CommissionJson));
+        }
+
+        private static ActionModel Choose(string drug, string dose = null)
+        {
+            var action = Bolus.CopyWithChangedOption("Drugs", drug).Unwrap();
+            return dose == null ? action : action.CopyWithChangedOption("Dose", dose).Unwrap();
+        }
+
+        private static PulseData Monitor()
+        {
+            var data = ScriptableObject.CreateInstance<PulseData>();
+            data.fields = new StringList();
+            data.timeStampList = new DoubleList { list = { 0, 1 } };
+            data.valuesTable = new List<DoubleList>();
+            foreach (var name in new[] { VSMViewController.ECGIIIDataFieldName, VSMViewController.ABPDataFieldName, VSMViewController.CO2DataFieldName,
+                         VSMViewController.HeartRateDataFieldName, VSMViewController.SystolicArterialPressureDataFieldName,
+                         VSMViewController.DiastolicArterialPressureDataFieldName, VSMViewController.SaturationDataFieldName,
+                         VSMViewController.EndTidalCarbonDioxidePressureDataFieldName, VSMViewController.RespirationRateDataFieldName,
+                         VSMViewController.SkinTemperatureDataFieldName })
+            {
+                data.fields.Add(name.Replace("/", "∕"));
+                data.valuesTable.Add(new DoubleList { list = { 60, 62 } });
+            }
+            return data;
+        }
+
+        // A wrong drug never takes the expected slot: it is kept as an extra action, and the
+        // contraindicated one carries its critical error into the report.
+        [Fact]
+        public void WrongDrugStaysOutOfTheSlotAndContraindicatedOneIsCritical()
+        {
+            var cooker = NewCooker();
+
+            var atropine = cooker.RegisterUserPulseAction(Choose("Atropine"), Monitor(), 10, null, "student").Unwrap();
+            Assert.False(atropine.Gradable);
+            Assert.True(cooker.ReportActions[0].NotDone());
+            Assert.Equal("Atropine is contraindicated", cooker.GetFirstCriticalErrorMessage().Unwrap());
+
+            var adrenaline = cooker.RegisterUserPulseAction(Choose("Adrenaline", "1mg"), Monitor(), 30, null, "student").Unwrap();
+
+            Assert.Same(cooker.ReportActions[0], adrenaline);
+            Assert.True(adrenaline.Done());
+            Assert.Equal(1, cooker.CompleteActions());
+            Assert.Equal(1, cooker.ErrorActions());
+            Assert.Equal(0.95, cooker.CalculateTotalPercent(), 6);
+            Assert.True(cooker.GetFirstIncompleteGradingModel().IsNone());
+        }
+
+        // The right drug at the wrong dose fills the slot as an error: the nested weight is lost,
+        // not merely withheld (1/4 time + 2/4 drug - 1/4 dose).
+        [Fact]
+        public void RightDrugWrongDoseIsAnErrorThatCostsTheNestedShare()
+        {
+            var cooker = NewCooker();
+
+            var line = cooker.RegisterUserPulseAction(Choose("Adrenaline", "2mg"), Monitor(), 30, null, "student").Unwrap();
+
+            Assert.True(line.Error());
+            Assert.False(line.Done());
+            Assert.Equal(0.5, line.GetCompleteScore(), 6);
+            Assert.Equal("Give adrenaline", cooker.GetFirstIncompleteGradingModel().Unwrap().Hint);
+            Assert.True(cooker.GetFirstCriticalErrorMessage().IsNone());
+        }
+    }
+}

@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using Core.Common;
+using Core.Olympiad;
+using Core.PF;
+using Core.PF.TitleData;
+using Core.Signals;
+using Cysharp.Threading.Tasks;
+using Newtonsoft.Json;
+using PlayFab.Internal;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Core.Tests
+{
+    // An olympiad from the title data runs on server-corrected time: standby until its start,
+    // started until its end, then ended.
+    [Collection(PlayerLoop.Name)]
+    public class OlympiadTests : IDisposable
+    {
+        private readonly List<(OlympiadStateChangedSignal.Status Status, DateTime At)> _states = new();
+        private readonly PlayfabService _playfab;
+        private readonly PlayfabTitleData _titleData;
+        private readonly TimeChecker _timeChecker;
+
+        public OlympiadTests()
+        {
+            var root = Directory.CreateTempSubdirectory("olympiad-").FullName;
+            Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", root);
+            Environment.SetEnvironmentVariable(LocalBackend.DataFolderVariable, Path.Combine(root, "backend"));
+            Directory.CreateDirectory(LocalBackend.DataFolder);
+            PlayerLoopRunner.InstallMainThreadContext();
+
+            // Olympiad times are written year-day-month in UTC, to the second.
+            var start = DateTime.UtcNow.AddSeconds(3);
+            File.WriteAllText(LocalBackend.TitleDataPath, JsonConvert.SerializeObject(new Dictionary<string, string>
+            {
+                ["Language_V3"] = @"[{""LanguageCode"":""en""}]",
+                ["S3Config_V2"] = @"{""Books"":{""Files"":{},""Sources"":{""main"":""""},""DefaultSource"":""main""},
+                    ""Addressables"":{""Catalogs"":[],""Versions"":[{""Name"":""any"",""Match"":"".*"",""DefaultSource"":""main"",""Sources"":{""main"":""""}}]}}",
+                ["Api"] = @"{""Endpoint"":""http://127.0.0.1:9/""}",
+                ["Olympiads"] = JsonConvert.SerializeObject(new[]
+                {
+                    new { id = "o1", start = start.ToString("yyyy-dd-MM HH:mm:ss"), end = start.AddSeconds(2).ToString("yyyy-dd-MM HH:mm:ss"), cases = new[] { "s1" } }
+                })
+            }));
+
+            var container = new DiContainer();
+            container.Bind<Language>().AsSingle();
+            container.Bind<PlayfabTitleData>().AsSingle();
+            container.Bind<PlayfabService>().AsSingle();
+            _playfab = container.Resolve<PlayfabService>();
+            _titleData = container.Resolve<PlayfabTitleData>();
+            _timeChecker = container.InstantiateComponentOnNewGameObject<TimeChecker>();
+            Supyrb.Signals.Get<OlympiadStateChangedSignal>().AddListener(Record);
+        }
+
+        public void Dispose()
+        {
+            Supyrb.Signals.Get<OlympiadStateChangedSignal>().RemoveListener(Record);
+            UnityEngine.Object.Destroy(_timeChecker.gameObject);
+            _playfab.Dispose();
+        }
+
+        private void Record(OlympiadStateChangedSignal.Status status) => _states.Add((status, _timeChecker.GetCorrectedTime()));
+
+        [Fact]
+        public void OlympiadStartsAndEndsOnCorrectedTime()
+        {
+            var bootstrap = _playfab.BootstrapAsync();
+            Assert.True(PlayerLoop.RunUntil(() => bootstrap.Status != UniTaskStatus.Pending && _timeChecker.IsTimeCorrected));
+            Assert.Equal(LoadSource.Net, _titleData.Source);
+            var olympiad = Assert.Single(_titleData.Olympiads);
+            var events = new OlympiadEvents();
+            new OlympiadStateManager(_timeChecker, events);
+
+            events.InvokeStateManagerReset(olympiad);
+            var clock = Stopwatch.StartNew();
+            PlayerLoop.RunUntil(() => _states.Count >= 4 || clock.Elapsed.TotalSeconds > 8);
+
+            Assert.Equal(new[]
+            {
+                OlympiadStateChangedSignal.Status.Pending, OlympiadStateChangedSignal.Status.Standby,
+                OlympiadStateChangedSignal.Status.Started, OlympiadStateChangedSignal.Status.Ended
+            }, _states.ConvertAll(s => s.Status));
+            Assert.True(_states[1].At < olympiad.Start);
+            Assert.True(_states[2].At >= olympiad.Start && _states[2].At < olympiad.End);
+            Assert.True(_states[3].At >= olympiad.End);
+        }
+    }
+}

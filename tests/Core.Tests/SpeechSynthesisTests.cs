@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using System.Text;
+using Core.Api.Tts;
+using Core.Common;
+using Core.SpeechKit;
+using Cysharp.Threading.Tasks;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Core.Tests
+{
+    // Lines are voiced from files cached under the local audio folder, named after the text and
+    // the voice that the speaker's character, gender and language choose.
+    [Collection(PlayerLoop.Name)]
+    public class SpeechSynthesisTests : IDisposable
+    {
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "tests-speech-" + Path.GetRandomFileName());
+        private readonly Language _language;
+        private readonly AudioSource _source = new GameObject("voice").AddComponent<AudioSource>();
+        private readonly Speaker _speaker;
+
+        public SpeechSynthesisTests()
+        {
+            Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", _root);
+            PlayerLoopRunner.InstallMainThreadContext();
+            var container = new DiContainer();
+            container.Bind<Language>().AsSingle();
+            _language = container.Resolve<Language>();
+            _language.SetLanguagesData(@"[{""LanguageCode"":""en"",""Speech"":{
+                ""DoctorFemale"":{""Voice"":""df"",""LanguageCode"":""en-US""},""DoctorMale"":{""Voice"":""dm"",""LanguageCode"":""en-US""},
+                ""PatientFemale"":{""Voice"":""pf"",""LanguageCode"":""en-US""},""PatientMale"":{""Voice"":""pm"",""LanguageCode"":""en-US""}}}]");
+            _speaker = new Speaker(_source, _language, null, new DefaultLocalSpeechProcessor(new DefaultMediaLoader()));
+        }
+
+        public void Dispose() => _speaker.Dispose();
+
+        // A half-second 8 kHz mono PCM file.
+        internal static byte[] Wav(double seconds)
+        {
+            var samples = (int)(8000 * seconds);
+            using var stream = new MemoryStream();
+            using var w = new BinaryWriter(stream);
+            w.Write(Encoding.ASCII.GetBytes("RIFF"));
+            w.Write(36 + samples * 2);
+            w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+            w.Write(16);
+            w.Write((short)1);
+            w.Write((short)1);
+            w.Write(8000);
+            w.Write(16000);
+            w.Write((short)2);
+            w.Write((short)16);
+            w.Write(Encoding.ASCII.GetBytes("data"));
+            w.Write(samples * 2);
+            for (var i = 0; i < samples; i++)
+                w.Write((short)(i % 20 * 1000));
+            w.Flush();
+            return stream.ToArray();
+        }
+
+        private static void Run(UniTask task)
+        {
+            Assert.True(PlayerLoop.RunUntil(() => task.Status != UniTaskStatus.Pending));
+            task.GetAwaiter().GetResult();
+        }
+
+        [Fact]
+        public void PatientLinePlaysTheFileOfThePatientsVoice()
+        {
+            _speaker.SetCharacterTypeGender(CharacterType.Patient, CharacterGender.Male);
+            var key = SpeechLoadRequest.GetKey("It hurts here", _language.CurrentLanguage.Speech.PatientMale);
+            File.WriteAllBytes(DirectoryPath.LocalAudioDir + key, Wav(0.5));
+
+            var speaking = _speaker.SpeakPreloaded("It hurts here", CharacterType.Patient, _source);
+            Assert.True(_speaker.IsSpeaking);
+            Run(speaking);
+
+            Assert.Equal(Path.GetFileNameWithoutExtension(key), _source.clip.name);
+            Assert.Equal(0.5f, _source.clip.length, 3);
+            Assert.False(_speaker.IsSpeaking);
+        }
+
+        // A line with no cached file is timed instead of played, and stopping ends it at once.
+        [Fact]
+        public void MissingLineIsSimulatedUntilStopped()
+        {
+            var speaking = _speaker.SpeakPreloaded("one two three four five six seven eight nine ten", CharacterType.Doctor, _source);
+            PlayerLoopRunner.RunFrames(10);
+            Assert.True(_speaker.IsSpeaking);
+            Assert.Null(_source.clip);
+
+            _speaker.StopSpeaking();
+            PlayerLoopRunner.RunFrames(3);
+
+            Assert.Equal(UniTaskStatus.Succeeded, speaking.Status);
+            Assert.False(_speaker.IsSpeaking);
+        }
+    }
+}
