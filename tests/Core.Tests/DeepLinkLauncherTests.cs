@@ -7,7 +7,9 @@ using Xunit;
 
 namespace Core.Tests
 {
-    // The launcher is run as it is in use: a program with a link on its command line.
+    // The launcher is run as it is in use: a program with a link on its command line. The app's pipe is
+    // one per machine, so these run apart from the other tests that listen on it.
+    [Collection(PlayerLoop.Name)]
     public class DeepLinkLauncherTests
     {
         private const string PipeName = "DalbelioDeepLinkPipe";

@@ -71,13 +71,15 @@ namespace Core.DeepLinking
             while (_pending.Count > 0) HandleLink(_pending.Dequeue());
         }
 
+        private NamedPipeServerStream _server;
+
         private async Task ListenPipe(CancellationToken token)
         {
             while (!token.IsCancellationRequested)
             {
                 try
                 {
-                    using var server = new NamedPipeServerStream(PipeName, PipeDirection.In, 1,
+                    using var server = _server = new NamedPipeServerStream(PipeName, PipeDirection.In, 1,
                         PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                     await server.WaitForConnectionAsync(token);
                     using var reader = new StreamReader(server);
@@ -124,6 +126,8 @@ namespace Core.DeepLinking
         public void Dispose()
         {
             _cts.Cancel();
+            // Frees the pipe now, so that a new listener can take it at once.
+            _server?.Dispose();
             _internalSignal?.RemoveListener(HandleLink);
             _loadedSignal?.RemoveListener(OnApplicationLoaded);
         }
