@@ -41,6 +41,7 @@ namespace Zenject
             Initialized = true;
             Container = container;
             container.DefaultParent = defaultParent;
+            gameObject.Injector = container.InjectAdded;
             container.Bind(typeof(Context), GetType()).FromInstance(this);
 
             foreach (var installer in _monoInstallers) MarkPrefabAssets(installer);

@@ -315,10 +315,25 @@ namespace Zenject
                 if (concrete != null) go.AddComponent(concrete);
             }
 
+            go.Injector = InjectAdded;
             created?.Invoke(go);
             InjectGameObjectCore(go, argsTarget, args);
             go.SetActive(true);
             return go;
+        }
+
+        // A component that a placeholder adds on demand: a binding it lacks is logged, as the scene would
+        // have failed to load, and the component still runs.
+        internal void InjectAdded(Component component)
+        {
+            try
+            {
+                QueueForInject(component);
+            }
+            catch (ZenjectException e)
+            {
+                Debug.LogException(e);
+            }
         }
 
         private Transform DefaultParentOrNull()

@@ -18,6 +18,9 @@ namespace UnityEngine
         // A blank placeholder for a scene or prefab object: a component that the program asks it for and
         // that it lacks is added blank, as the prefab would have held it.
         internal bool IsPlaceholder;
+        // Set by a DI container on the objects it creates: a component that a placeholder under them adds on
+        // demand is injected before its Awake, as the prefab's own components would have been.
+        internal Action<Component> Injector;
 
         public GameObject() : this("New Game Object") { }
 
@@ -78,7 +81,7 @@ namespace UnityEngine
             if (before != after) LifeCycle.HierarchyActiveChanged(this, after);
         }
 
-        internal Component AddComponentCore(Type type, bool fill)
+        internal Component AddComponentCore(Type type, bool fill, bool inject = false)
         {
             if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface) return null;
             if (typeof(Transform).IsAssignableFrom(type))
@@ -116,6 +119,7 @@ namespace UnityEngine
             if (fill) Placeholders.Fill(c);
             if (c is MonoBehaviour mb)
             {
+                if (inject) SelfAndAncestors(true).Select(g => g.Injector).FirstOrDefault(i => i != null)?.Invoke(c);
                 LifeCycle.Register(mb);
                 if (activeInHierarchy) LifeCycle.Activate(mb);
             }
@@ -133,7 +137,7 @@ namespace UnityEngine
             {
                 if (!c.IsDead && type.IsInstanceOfType(c)) return c;
             }
-            if (IsPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) return AddComponentCore(type, true);
+            if (IsPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) return AddComponentCore(type, true, true);
             return null;
         }
 

@@ -28,6 +28,8 @@ namespace UnityEngine
                     if (f.DeclaringType.Assembly == typeof(Object).Assembly && !f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
                     if (f.GetValue(owner) != null) continue;
                     if (Attribute.IsDefined(f, typeof(Zenject.InjectAttribute))) continue;
+                    // The inspector can't set a hidden reference, so a scene holds none there: the program sets it.
+                    if (Attribute.IsDefined(f, typeof(HideInInspector)) && typeof(Object).IsAssignableFrom(f.FieldType)) continue;
                     var value = Make(f.FieldType, f.Name, owner, 0);
                     if (value != null) f.SetValue(owner, value);
                 }
