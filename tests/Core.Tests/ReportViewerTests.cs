@@ -1,44 +1,22 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using Core.ReportViewer.Document;
 using Xunit;
 
 namespace Core.Tests
 {
-    // The printable report: the templates under Resources/HTML_Parts are filled with the section
-    // headers, the action rows and the summary bars, and written as one page.
+    // The printable report: the templates that ship in 027's Resources/HTML_Parts are filled with the
+    // section headers, the action rows and the summary bars, and written as one page.
     [Collection(PlayerLoop.Name)]
     public class ReportViewerTests : IDisposable
     {
         private readonly string _root = Path.Combine(Path.GetTempPath(), "tests-report-" + Path.GetRandomFileName());
 
-        private static readonly Dictionary<string, string> Templates = new Dictionary<string, string>
-        {
-            ["01_MAIN_PAGE"] = "<html |dir|>\nPAST_HERE\n</html>",
-            ["RowHeader"] = "<h2 color=6C757D>|rowTitle| 100%</h2>",
-            ["RowText"] = "<p pad=|padding| icon=|icon| late=|icon_NotInTime|>|subrow|</p>",
-            ["RowLine"] = "<hr>",
-            ["05_2_RowHeader_Summary"] = "<s>|rowTitle| |%| |icon_bar|</s>",
-        };
-
-        private static readonly string[] Blank =
-        {
-            "02_StaticRow_MainTitle", "03_StaticRow_CurrentUser_1", "03_StaticRow_CurrentUser_2",
-            "03_StaticRow_CurrentUser_3", "04_StaticRow_TotalScore", "05_1_StaticRow_Title", "06_StaticRow_Title2",
-            "07_StaticRow_Action", "AiSummary", "AiDebriefingMain", "AiDebriefingLine", "CycleInfo", "LivePalpInfo",
-            "LivePalpCombined",
-        };
-
         public ReportViewerTests()
         {
             Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", _root);
-            var parts = Directory.CreateDirectory(Path.Combine(_root, "Resources", "HTML_Parts")).FullName;
-            foreach (var (name, text) in Templates)
-                File.WriteAllText(Path.Combine(parts, name + ".txt"), text);
-            foreach (var name in Blank)
-                File.WriteAllText(Path.Combine(parts, name + ".txt"), "");
+            Directory.CreateDirectory(_root);
         }
 
         public void Dispose() => Directory.Delete(_root, true);
@@ -63,18 +41,14 @@ namespace Core.Tests
             var path = Path.Combine(_root, "report.html");
             creator.Finish(path);
 
-            var page = File.ReadAllLines(path).Where(l => l.Length > 0).ToArray();
-            Assert.Equal(new[]
-            {
-                "<html >",
-                "<s>Exam 75% icon_Bar4</s>",
-                "<s>Talk 29% icon_Bar1</s>",
-                "<hr>",
-                "<h2 color=6C757D>Exam 75%</h2>",
-                "<p pad=20 icon=icon_Pass late=icon_NotInTime>1.2.3. Pulse</p>",
-                "<p pad=|padding| icon=icon_None late=icon_None>Note<br>later</p>",
-                "</html>",
-            }, page);
+            var page = File.ReadAllText(path);
+            Assert.Contains("<p><span class=\"icon icon_Bar4\"></span> Exam 75%</p>", page);
+            Assert.Contains("<p><span class=\"icon icon_Bar1\"></span> Talk 29%</p>", page);
+            Assert.Contains("<h3>Exam <font color=\"6C757D\">75%</font></h3>", page);
+            Assert.Contains("padding-left: 20px; color: #COLOR_TAG\"><span class=\"icon icon_Pass\"></span> 1.2.3. Pulse <span class=\"icon icon_NotInTime\">", page);
+            Assert.Contains("<span class=\"icon icon_None\"></span> Note<br>later <span class=\"icon icon_None\">", page);
+            // The blank icons are embedded in the page's style.
+            Assert.DoesNotContain("_tag)", page);
         }
     }
 }

@@ -137,7 +137,9 @@ namespace UnityEngine
             {
                 if (!c.IsDead && type.IsInstanceOfType(c)) return c;
             }
-            if (IsPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) return AddComponentCore(type, true, true);
+            if (!IsPlaceholder || !typeof(Component).IsAssignableFrom(type)) return null;
+            var concrete = Placeholders.ConcreteFor(type);
+            if (!concrete.IsAbstract) return AddComponentCore(concrete, true, true);
             return null;
         }
 

@@ -1,10 +1,12 @@
 // Part of the Unity stand-in (written from this program's callers). No scene or prefab exists, so a
 // serialized reference left null gets what Unity would have loaded at least in shape: a blank child
 // GameObject carrying a component of the declared type, a blank asset, "" for strings, empty
-// collections and new [Serializable] values. Abstract and interface types stay null, but for the few
-// abstract engine types in Concrete; fields that Zenject injects are left to it.
+// collections and new [Serializable] values. Interface types stay null, and abstract ones but for the few
+// engine types in Concrete and the program's abstract classes that one concrete class derives from;
+// fields that Zenject injects are left to it.
 using System;
 using System.Collections;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -93,9 +95,25 @@ namespace UnityEngine
             { typeof(UI.Selectable), typeof(UI.Button) },
         };
 
+        private static readonly System.Collections.Generic.Dictionary<Type, Type> SoleConcrete = new();
+
+        // The type a scene would hold for t: the mapped engine type, or the one concrete class that derives
+        // from an abstract class of the program; otherwise t itself.
+        internal static Type ConcreteFor(Type t)
+        {
+            if (Concrete.TryGetValue(t, out var concrete)) return concrete;
+            if (!t.IsAbstract || t.IsInterface) return t;
+            lock (SoleConcrete)
+            {
+                if (SoleConcrete.TryGetValue(t, out concrete)) return concrete;
+                var found = t.Assembly.GetTypes().Where(x => !x.IsAbstract && !x.ContainsGenericParameters && t.IsAssignableFrom(x)).Take(2).ToList();
+                return SoleConcrete[t] = found.Count == 1 ? found[0] : t;
+            }
+        }
+
         private static object MakeObject(Type t, string fieldName, Component owner)
         {
-            if (Concrete.TryGetValue(t, out var concrete)) t = concrete;
+            t = ConcreteFor(t);
             if (t.IsAbstract || t.IsInterface || t == typeof(Object)) return null;
             if (t == typeof(GameObject)) return BlankChild(fieldName, owner.transform);
             if (typeof(Component).IsAssignableFrom(t))

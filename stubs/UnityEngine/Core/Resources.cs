@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Resources: a plain stand-in written from this program's callers.
-// Assets come from files under <UNITY_STANDIN_DATA>/Resources (any extension; text/bytes become
+// Assets come from files under <UNITY_STANDIN_DATA>/Resources, else under Resources/ beside the program,
+// where the build copies the program's own Resources folders (any extension; text/bytes become
 // TextAssets). Nothing found gives null, as in Unity.
 using System;
 using System.Collections.Generic;
@@ -30,7 +31,12 @@ namespace UnityEngine
 
         private static string FindFile(string path)
         {
-            var full = Path.Combine(Folder, path.Replace('/', Path.DirectorySeparatorChar));
+            return FindFile(Folder, path) ?? FindFile(Path.Combine(AppContext.BaseDirectory, "Resources"), path);
+        }
+
+        private static string FindFile(string folder, string path)
+        {
+            var full = Path.Combine(folder, path.Replace('/', Path.DirectorySeparatorChar));
             var dir = Path.GetDirectoryName(full);
             if (!Directory.Exists(dir)) return null;
             var name = Path.GetFileName(full);
