@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Resources: a plain stand-in written from this program's callers.
 // Assets come from files under <UNITY_STANDIN_DATA>/Resources, else under Resources/ beside the program,
 // where the build copies the program's own Resources folders (any extension; text/bytes become
-// TextAssets). Nothing found gives null, as in Unity.
+// TextAssets, PNG/JPEG files Texture2Ds). Nothing found gives null, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,9 +22,14 @@ namespace UnityEngine
             {
                 if (Registered.TryGetValue(path, out var o) && o != null && systemTypeInstance.IsInstanceOfType(o)) return o;
             }
-            if (!typeof(TextAsset).IsAssignableFrom(systemTypeInstance) && systemTypeInstance != typeof(Object)) return null;
+            var image = systemTypeInstance == typeof(Texture2D);
+            if (!image && !typeof(TextAsset).IsAssignableFrom(systemTypeInstance) && systemTypeInstance != typeof(Object)) return null;
             var file = FindFile(path);
-            return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
+            if (file == null) return null;
+            if (!image) return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
+            var texture = new Texture2D(2, 2) { name = Path.GetFileName(path) };
+            texture.LoadImage(File.ReadAllBytes(file));
+            return texture;
         }
 
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
