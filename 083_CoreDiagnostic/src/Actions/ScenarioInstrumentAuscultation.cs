@@ -111,6 +111,7 @@ namespace Core.Diagnostic.Actions
 
             _systemsWindow.SetVisibility(true);
             ActivateLastSystem();
+            Supyrb.Signals.Get<DiagnosticSignals.ToggleLivepalpAuscultationSignal>().Dispatch(true);
         }
 
         /// <summary>
@@ -141,6 +142,7 @@ namespace Core.Diagnostic.Actions
             InstrumentButton.ButtonUI.SetChosenStatus(status);
             SetLeftWindowsElementsUiStatus(status);
             _systemsWindow.SetVisibility(status);
+            Supyrb.Signals.Get<DiagnosticSignals.ToggleLivepalpAuscultationSignal>().Dispatch(status);
             if (status)
             {
                 ActivateLastSystem();
@@ -331,6 +333,7 @@ namespace Core.Diagnostic.Actions
             DiagnosticController.physicalExamController.StopAudio();
             await DiagnosticController.physicalExamController.OnModeExit(forcedExit: true);
             SetStethoscopeObjectStatus(true);
+            Supyrb.Signals.Get<DiagnosticSignals.ToggleLivepalpAuscultationSignal>().Dispatch(false);
             DiagnosticController.ResetLastExamination();
             InstrumentButton.ButtonUI.SetChosenStatus(false);
         }
