@@ -1,8 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Core.Books.V2;
+using Core.Books.V2.Source;
+using Core.Common;
 using Core.Physiology.Internal;
 using Core.Physiology.Internal.Grading;
 using Core.Physiology.Internal.Models.Action;
 using Core.Physiology.Internal.Models.Questions;
+using Core.Physiology.Internal.Report;
+using Newtonsoft.Json;
 using Pulse.Unity;
 using UnityEngine;
 using Xunit;
@@ -110,6 +118,49 @@ namespace Core.Tests
             monitor.fields.list.RemoveAt(3);
             Assert.True(grader.RegisterUserAction(UserAction("SimpleMask", 8), monitor, 30, null).IsErr());
             Assert.Null(grader.ReportActions[0].ActionModel);
+        }
+
+        // The printable report on the templates that ship with the program: the full page carries the
+        // score circle and the action with its parameters; the algorithm page drops the score block.
+        [Fact]
+        public void ReportAndAlgorithmPagesAreWrittenFromTheShippedTemplates()
+        {
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            var scenario = ScenarioSelectorData.From(
+                JsonConvert.DeserializeObject<ScenarioSelectorDataRaw>(@"{""id"":7,""name"":""Shock"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""sources"":[]}"),
+                JsonConvert.DeserializeObject<List<DevelopmentStatus>>(@"[{""id"":1,""status"":1}]"),
+                JsonConvert.DeserializeObject<List<Location>>(@"[{""id"":1,""location"":""Ward""}]"),
+                new List<ScenarioType> { new ScenarioType { Id = 1, Type = 3 } }, new List<ScenarioFilter>());
+            PhysiologyReportHtmlCreator Creator(string name)
+            {
+                var grader = NewGrader();
+                grader.RegisterUserAction(UserAction("SimpleMask", 8), Monitor(), 30, null).Unwrap();
+                return new PhysiologyReportHtmlCreator
+                {
+                    userName = "Student", launchTime = DateTime.Now, caseMode = CaseMode.Exam, scenario = scenario, grader = grader,
+                    imageBytes = new List<(byte[], byte[])> { (new byte[] { 1 }, new byte[] { 2 }) },
+                    reportPathNoFileExtension = Path.Combine(dir, name),
+                };
+            }
+
+            try
+            {
+                Creator("report").CreateReport();
+                Creator("algo").CreateAlgo();
+                var report = File.ReadAllText(Path.Combine(dir, "report.html"));
+                var algo = File.ReadAllText(Path.Combine(dir, "algo.html"));
+
+                Assert.Contains("Shock", report);
+                Assert.Contains("Oxygen", report);
+                Assert.Contains(">100%</text>", report);
+                Assert.Contains("Shock", algo);
+                Assert.Contains("Oxygen", algo);
+                Assert.DoesNotContain("<svg", algo);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
     }
 }
