@@ -174,7 +174,8 @@ namespace UnityEngine
 
         public Component GetComponentInChildren(Type type, bool includeInactive = false)
         {
-            return SelfAndDescendants(includeInactive).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
+            // A placeholder shared by type may sit under a hidden owner; it is searched as the scene object it stands for.
+            return SelfAndDescendants(includeInactive || IsPlaceholder).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
         }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }

@@ -83,6 +83,8 @@ namespace UnityEngine
 
         public Transform GetChild(int index)
         {
+            // A placeholder holds the children that the program asks it for, blank.
+            while (gameObject.IsPlaceholder && index >= Children.Count) Placeholders.BlankChild("Child" + Children.Count, this);
             if (index < 0 || index >= Children.Count) throw new UnityException("Transform child out of bounds");
             return Children[index];
         }
