@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Text;
 using System.Threading;
 using Core.Api.Tts;
 using Core.Common;
-using Core.Signals;
 using Cysharp.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using UnityEngine.Networking;
 
 namespace Core.ArtificialIntelligence
 {
@@ -60,38 +56,14 @@ namespace Core.ArtificialIntelligence
             var body = JsonConvert.SerializeObject(new { Model = ModelName, Messages = outgoing });
 
             using var linked = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _lifetime);
-            using var req = new UnityWebRequest($"{access.Endpoint}llm", "POST")
-            {
-                uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(body)),
-                downloadHandler = new DownloadHandlerBuffer(),
-                timeout = TimeoutSeconds
-            };
-            req.SetRequestHeader("Content-Type", "application/json");
-            req.SetRequestHeader("x-functions-key", access.ApiKey);
-            if (!string.IsNullOrWhiteSpace(access.SessionTicket)) req.SetRequestHeader("x-session-ticket", access.SessionTicket);
+            var res = await BackendFunction.Post(access, "llm", body, TimeoutSeconds, nameof(ApiLargeLanguageModel),
+                text => JObject.Parse(text)["Output"]?.ToString(), linked.Token);
+            if (res.IsErr(out Exception error, out var answer)) return Res<string>.Err(error);
+            if (answer == null) return Res<string>.Err("[LLM] Response has no output");
 
-            try
-            {
-                var res = await req.SendWebRequest().ToUniTask(cancellationToken: linked.Token);
-                if (res.result == UnityWebRequest.Result.ConnectionError) throw new WebException("Connection Error", WebExceptionStatus.ConnectFailure);
-                if (res.result != UnityWebRequest.Result.Success) return Res<string>.Err($"[LLM] Request failed: {res.error} {res.downloadHandler.text}");
-
-                var answer = JObject.Parse(res.downloadHandler.text)["Output"]?.ToString();
-                if (answer == null) return Res<string>.Err("[LLM] Response has no output");
-
-                _messages.Add(outgoing.Last());
-                _messages.Add(new Message { Role = "assistant", Content = answer });
-                return Res<string>.Ok(answer);
-            }
-            catch (OperationCanceledException)
-            {
-                throw;
-            }
-            catch (Exception ex)
-            {
-                if (ex is UnityWebRequestException or WebException) Supyrb.Signals.Get<ExceptionInNetworkModulesSignal>().Dispatch(nameof(ApiLargeLanguageModel), ex);
-                return ex;
-            }
+            _messages.Add(outgoing.Last());
+            _messages.Add(new Message { Role = "assistant", Content = answer });
+            return Res<string>.Ok(answer);
         }
 
         /// <summary>Sends the question and wraps the answer with the voice it is to be spoken in.</summary>

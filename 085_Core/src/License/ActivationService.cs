@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Text;
 using System.Threading;
 using Core.Books;
 using Core.Common;
@@ -11,7 +9,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Supyrb;
 using UnityEngine;
-using UnityEngine.Networking;
 
 namespace Core.License
 {
@@ -86,32 +83,8 @@ namespace Core.License
             var accessOpt = _apiAccessProvider?.GetApiAccess() ?? Opt<ApiAccess>.None();
             if (!accessOpt.IsSome(out var access)) return Res<JToken>.Err("Licence server is not reachable: no access");
 
-            using var req = new UnityWebRequest($"{access.Endpoint}{function}", "POST")
-            {
-                uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(payload))),
-                downloadHandler = new DownloadHandlerBuffer(),
-                timeout = 60
-            };
-            req.SetRequestHeader("Content-Type", "application/json");
-            req.SetRequestHeader("x-functions-key", access.ApiKey);
-            if (!string.IsNullOrWhiteSpace(access.SessionTicket)) req.SetRequestHeader("x-session-ticket", access.SessionTicket);
-
-            try
-            {
-                var res = await req.SendWebRequest().ToUniTask(cancellationToken: _cts.Token);
-                if (res.result == UnityWebRequest.Result.ConnectionError) throw new WebException("Connection Error", WebExceptionStatus.ConnectFailure);
-                if (res.result != UnityWebRequest.Result.Success) return Res<JToken>.Err($"Licence server refused: {res.error}");
-                return Res<JToken>.Ok(JObject.Parse(res.downloadHandler.text)["Output"]);
-            }
-            catch (OperationCanceledException)
-            {
-                throw;
-            }
-            catch (Exception ex)
-            {
-                if (ex is UnityWebRequestException or WebException) Supyrb.Signals.Get<ExceptionInNetworkModulesSignal>().Dispatch(nameof(ActivationService), ex);
-                return Res<JToken>.Err(ex);
-            }
+            return await BackendFunction.Post(access, function, JsonConvert.SerializeObject(payload), 60, nameof(ActivationService),
+                text => JObject.Parse(text)["Output"], _cts.Token);
         }
 
         public void Dispose()

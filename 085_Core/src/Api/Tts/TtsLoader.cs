@@ -1,16 +1,11 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Text;
 using System.Threading;
 using Core.Common;
-using Core.Signals;
 using Cysharp.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using UnityEngine.Networking;
 
 namespace Core.Api.Tts
 {
@@ -46,35 +41,10 @@ namespace Core.Api.Tts
                 }),
             });
 
-            using var req = new UnityWebRequest($"{access.Endpoint}tts", "POST")
-            {
-                uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(body)),
-                downloadHandler = new DownloadHandlerBuffer(),
-                timeout = 300
-            };
-            req.SetRequestHeader("Content-Type", "application/json");
-            req.SetRequestHeader("x-functions-key", access.ApiKey);
-            if (!string.IsNullOrWhiteSpace(access.SessionTicket)) req.SetRequestHeader("x-session-ticket", access.SessionTicket);
-
-            try
-            {
-                var res = await req.SendWebRequest().ToUniTask(cancellationToken: cancellationToken);
-                if (res.result == UnityWebRequest.Result.ConnectionError) throw new WebException("Connection Error", WebExceptionStatus.ConnectFailure);
-                if (res.result != UnityWebRequest.Result.Success) return Res<SpeechLoadResponse>.Err($"[TtsLoader] Synthesis failed: {res.error} {res.downloadHandler.text}");
-
-                var output = JObject.Parse(res.downloadHandler.text)["Output"];
-                var batch = output?.ToObject<Dictionary<string, string>>() ?? new Dictionary<string, string>();
-                return new SpeechLoadResponse(batch);
-            }
-            catch (OperationCanceledException)
-            {
-                throw;
-            }
-            catch (Exception ex)
-            {
-                if (ex is UnityWebRequestException or WebException) Supyrb.Signals.Get<ExceptionInNetworkModulesSignal>().Dispatch(nameof(TtsLoader), ex);
-                return ex;
-            }
+            return await BackendFunction.Post(access, "tts", body, 300, nameof(TtsLoader),
+                text => new SpeechLoadResponse(JObject.Parse(text)["Output"]?.ToObject<Dictionary<string, string>>()
+                                               ?? new Dictionary<string, string>()),
+                cancellationToken);
         }
     }
 }

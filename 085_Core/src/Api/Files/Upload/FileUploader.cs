@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Text;
 using System.Threading;
 using Core.Common;
 using Core.Signals;
@@ -88,25 +87,9 @@ namespace Core.Api.Files.Upload
 
         private static async UniTask<Res<string>> GetUploadUrl(ApiAccess access, string remotePath, CancellationToken cancellationToken)
         {
-            var body = Encoding.UTF8.GetBytes(JObject.FromObject(new { remotePath }).ToString());
-            var request = new UnityWebRequest(access.Endpoint + "upload", UnityWebRequest.kHttpVerbPOST)
-            {
-                uploadHandler = new UploadHandlerRaw(body),
-                downloadHandler = new DownloadHandlerBuffer(),
-                timeout = SignTimeoutSeconds
-            };
-            request.SetRequestHeader("Content-Type", "application/json");
-            request.SetRequestHeader("x-functions-key", access.ApiKey);
-            request.SetRequestHeader("x-session-ticket", access.SessionTicket);
-
-            var r = await request.SendWebRequest().ToUniTask(cancellationToken: cancellationToken);
-            if (r.result == UnityWebRequest.Result.ConnectionError)
-                throw new WebException("Connection Error", WebExceptionStatus.ConnectFailure);
-
-            if (r.result != UnityWebRequest.Result.Success)
-                return Res<string>.Err("[FileUploader] Failed to get upload address: " + r.downloadHandler.text);
-
-            var url = JsonConvert.DeserializeObject<JObject>(r.downloadHandler.text)?.Value<string>("Url");
+            var res = await BackendFunction.Post(access, "upload", JObject.FromObject(new { remotePath }).ToString(), SignTimeoutSeconds,
+                nameof(FileUploader), text => JsonConvert.DeserializeObject<JObject>(text)?.Value<string>("Url"), cancellationToken);
+            if (res.IsErr(out Exception error, out var url)) return Res<string>.Err(error);
             return string.IsNullOrWhiteSpace(url)
                 ? Res<string>.Err("[FileUploader] The backend answered no upload address")
                 : Res<string>.Ok(url);
