@@ -3,10 +3,7 @@ using System.Linq;
 using Core.Abcde.Grading;
 using Core.Abcde.Models.ActionModels;
 using Core.Abcde.Models.Grades;
-using Core.Physiology.Internal;
 using Newtonsoft.Json;
-using Pulse.Unity;
-using UnityEngine;
 using Xunit;
 
 namespace Core.Tests
@@ -46,24 +43,6 @@ namespace Core.Tests
             return dose == null ? action : action.CopyWithChangedOption("Dose", dose).Unwrap();
         }
 
-        private static PulseData Monitor()
-        {
-            var data = ScriptableObject.CreateInstance<PulseData>();
-            data.fields = new StringList();
-            data.timeStampList = new DoubleList { list = { 0, 1 } };
-            data.valuesTable = new List<DoubleList>();
-            foreach (var name in new[] { VSMViewController.ECGIIIDataFieldName, VSMViewController.ABPDataFieldName, VSMViewController.CO2DataFieldName,
-                         VSMViewController.HeartRateDataFieldName, VSMViewController.SystolicArterialPressureDataFieldName,
-                         VSMViewController.DiastolicArterialPressureDataFieldName, VSMViewController.SaturationDataFieldName,
-                         VSMViewController.EndTidalCarbonDioxidePressureDataFieldName, VSMViewController.RespirationRateDataFieldName,
-                         VSMViewController.SkinTemperatureDataFieldName })
-            {
-                data.fields.Add(name.Replace("/", "∕"));
-                data.valuesTable.Add(new DoubleList { list = { 60, 62 } });
-            }
-            return data;
-        }
-
         // A wrong drug never takes the expected slot: it is kept as an extra action, and the
         // contraindicated one carries its critical error into the report.
         [Fact]
@@ -71,12 +50,12 @@ namespace Core.Tests
         {
             var cooker = NewCooker();
 
-            var atropine = cooker.RegisterUserPulseAction(Choose("Atropine"), Monitor(), 10, null, "student").Unwrap();
+            var atropine = cooker.RegisterUserPulseAction(Choose("Atropine"), PhysiologyGradingTests.Monitor(), 10, null, "student").Unwrap();
             Assert.False(atropine.Gradable);
             Assert.True(cooker.ReportActions[0].NotDone());
             Assert.Equal("Atropine is contraindicated", cooker.GetFirstCriticalErrorMessage().Unwrap());
 
-            var adrenaline = cooker.RegisterUserPulseAction(Choose("Adrenaline", "1mg"), Monitor(), 30, null, "student").Unwrap();
+            var adrenaline = cooker.RegisterUserPulseAction(Choose("Adrenaline", "1mg"), PhysiologyGradingTests.Monitor(), 30, null, "student").Unwrap();
 
             Assert.Same(cooker.ReportActions[0], adrenaline);
             Assert.True(adrenaline.Done());
@@ -93,7 +72,7 @@ namespace Core.Tests
         {
             var cooker = NewCooker();
 
-            var line = cooker.RegisterUserPulseAction(Choose("Adrenaline", "2mg"), Monitor(), 30, null, "student").Unwrap();
+            var line = cooker.RegisterUserPulseAction(Choose("Adrenaline", "2mg"), PhysiologyGradingTests.Monitor(), 30, null, "student").Unwrap();
 
             Assert.True(line.Error());
             Assert.False(line.Done());

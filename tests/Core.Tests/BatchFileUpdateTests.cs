@@ -20,7 +20,7 @@ namespace Core.Tests
     [Collection(PlayerLoop.Name)]
     public class BatchFileUpdateTests : IDisposable
     {
-        private readonly HttpListener _server = new HttpListener();
+        private readonly LocalServer _server;
         private readonly string _url;
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "tests-batch-" + Path.GetRandomFileName()) + "/";
         private readonly List<JObject> _asked = new List<JObject>();
@@ -34,60 +34,39 @@ namespace Core.Tests
         {
             Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", _dir + "data");
             PlayerLoopRunner.InstallMainThreadContext();
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            _url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-            probe.Stop();
-            _server.Prefixes.Add(_url);
-            _server.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
+            _server = new LocalServer(Answer);
+            _url = _server.Url;
         }
 
-        public void Dispose() => _server.Close();
+        public void Dispose() => _server.Dispose();
 
         // The file API answers with a download link and time for each known file; files it does
         // not know come back empty.
-        private void Serve()
+        private void Answer(HttpListenerContext context)
         {
-            while (_server.IsListening)
+            var path = context.Request.Url.AbsolutePath;
+            string body = null;
+            if (path == "/file")
             {
-                HttpListenerContext context;
-                try
+                var asked = JObject.Parse(new StreamReader(context.Request.InputStream).ReadToEnd());
+                lock (_asked)
+                    _asked.Add(asked);
+                var batch = new JObject();
+                foreach (var entry in asked["data"])
                 {
-                    context = _server.GetContext();
+                    var remote = (string)entry["remotePath"];
+                    batch[remote] = remote == "gone.json"
+                        ? new JObject { ["Url"] = null, ["LastModified"] = null }
+                        : new JObject { ["Url"] = _url + remote, ["LastModified"] = "t-" + remote };
                 }
-                catch (Exception)
-                {
-                    return;
-                }
-
-                var path = context.Request.Url.AbsolutePath;
-                string body = null;
-                if (path == "/file")
-                {
-                    var asked = JObject.Parse(new StreamReader(context.Request.InputStream).ReadToEnd());
-                    lock (_asked)
-                        _asked.Add(asked);
-                    var batch = new JObject();
-                    foreach (var entry in asked["data"])
-                    {
-                        var remote = (string)entry["remotePath"];
-                        batch[remote] = remote == "gone.json"
-                            ? new JObject { ["Url"] = null, ["LastModified"] = null }
-                            : new JObject { ["Url"] = _url + remote, ["LastModified"] = "t-" + remote };
-                    }
-                    body = new JObject { ["Batch"] = batch }.ToString();
-                }
-                else
-                {
-                    _files.TryGetValue(path, out body);
-                }
-
-                context.Response.StatusCode = body == null ? 404 : 200;
-                var bytes = Encoding.UTF8.GetBytes(body ?? "not found");
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
+                body = new JObject { ["Batch"] = batch }.ToString();
             }
+            else
+            {
+                _files.TryGetValue(path, out body);
+            }
+
+            LocalServer.Reply(context, body == null ? 404 : 200, Encoding.UTF8.GetBytes(body ?? "not found"));
         }
 
         private JsonFileUpdateConfig Config(string name) => JsonFileUpdateConfig.ForGs(name, _dir);

@@ -1,19 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Core.Books;
 using Core.Books.V2;
 using Core.Common;
 using Core.PF;
-using Core.PF.TitleData;
 using Core.Statistics;
 using CoreNonVr.ComplexCourses;
 using Cysharp.Threading.Tasks;
-using PlayFab.Internal;
-using UnityEngine;
 using Xunit;
-using Zenject;
 
 namespace Core.Tests
 {
@@ -29,20 +24,12 @@ namespace Core.Tests
 
         public CoursesTests()
         {
-            var root = Directory.CreateTempSubdirectory("courses-").FullName;
-            Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", root);
-            Environment.SetEnvironmentVariable(LocalBackend.DataFolderVariable, Path.Combine(root, "backend"));
-            PlayerLoopRunner.InstallMainThreadContext();
-            var container = new DiContainer();
-            container.Bind<Language>().AsSingle();
-            container.Bind<PlayfabTitleData>().AsSingle();
-            container.Bind<PlayfabService>().AsSingle();
+            var container = LocalSession.Container("courses");
             container.Bind<StatisticsManager>().AsSingle();
             container.Resolve<Language>().SetLanguagesData(@"[{""LanguageCode"":""en""}]");
             _playfab = container.Resolve<PlayfabService>();
             _statistics = container.Resolve<StatisticsManager>();
-            var bootstrap = _playfab.BootstrapAsync();
-            Assert.True(PlayerLoop.RunUntil(() => bootstrap.Status != UniTaskStatus.Pending));
+            PlayerLoop.Await(_playfab.BootstrapAsync());
             _view = container.InstantiateComponentOnNewGameObject<ComplexCoursesSelectorView>();
         }
 
@@ -54,9 +41,7 @@ namespace Core.Tests
 
         private void Run(string caseId, CaseMode mode, double score)
         {
-            var task = _statistics.AddReport(caseId, new[] { "1" }, new StatisticsData.Item(DateTime.Now) { mode = (int)mode, score = score });
-            Assert.True(PlayerLoop.RunUntil(() => task.Status != UniTaskStatus.Pending));
-            task.GetAwaiter().GetResult();
+            PlayerLoop.Await(_statistics.AddReport(caseId, new[] { "1" }, new StatisticsData.Item(DateTime.Now) { mode = (int)mode, score = score }));
         }
 
         [Fact]

@@ -20,7 +20,7 @@ namespace Core.Tests
     public class ExpoTests : IDisposable
     {
         private readonly string _root = Path.Combine(Path.GetTempPath(), "tests-expo-" + Path.GetRandomFileName());
-        private readonly HttpListener _server = new HttpListener();
+        private readonly LocalServer _server;
         private readonly string _url;
         private JObject _asked;
         private string _auth;
@@ -30,38 +30,17 @@ namespace Core.Tests
         {
             Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", _root);
             PlayerLoopRunner.InstallMainThreadContext();
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            _url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-            probe.Stop();
-            _server.Prefixes.Add(_url);
-            _server.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
+            _server = new LocalServer(Answer);
+            _url = _server.Url;
         }
 
-        public void Dispose() => _server.Close();
+        public void Dispose() => _server.Dispose();
 
-        private void Serve()
+        private void Answer(HttpListenerContext context)
         {
-            while (_server.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _server.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-
-                _asked = JObject.Parse(new StreamReader(context.Request.InputStream).ReadToEnd());
-                _auth = context.Request.Headers["Authorization"];
-                context.Response.StatusCode = _status;
-                var body = _status == 200 ? SpeechSynthesisTests.Wav(0.5) : new byte[0];
-                context.Response.OutputStream.Write(body, 0, body.Length);
-                context.Response.Close();
-            }
+            _asked = JObject.Parse(new StreamReader(context.Request.InputStream).ReadToEnd());
+            _auth = context.Request.Headers["Authorization"];
+            LocalServer.Reply(context, _status, _status == 200 ? SpeechSynthesisTests.Wav(0.5) : new byte[0]);
         }
 
         private ExpoSpeaker Speaker(AudioSource source) =>
@@ -71,19 +50,13 @@ namespace Core.Tests
                 AudioSource = source,
             };
 
-        private static Res Run(UniTask<Res> task)
-        {
-            Assert.True(PlayerLoop.RunUntil(() => task.Status != UniTaskStatus.Pending));
-            return task.GetAwaiter().GetResult();
-        }
-
         [Fact]
         public void AnswerIsSynthesizedThenPlayedToTheEnd()
         {
             var source = new GameObject("expo").AddComponent<AudioSource>();
             TimeSpan? length = null;
 
-            var res = Run(Speaker(source).Speak("\r\n Welcome to the stand \r\n", t => length = t));
+            var res = PlayerLoop.Await(Speaker(source).Speak("\r\n Welcome to the stand \r\n", t => length = t));
 
             Assert.True(res.IsOk());
             Assert.Equal("Welcome to the stand", (string)_asked["input"]);
@@ -102,7 +75,7 @@ namespace Core.Tests
             var source = new GameObject("expo").AddComponent<AudioSource>();
             var started = false;
 
-            var res = Run(Speaker(source).Speak("Hello", _ => started = true));
+            var res = PlayerLoop.Await(Speaker(source).Speak("Hello", _ => started = true));
 
             Assert.True(res.IsErr(out var error));
             Assert.Contains("503", error.Message);

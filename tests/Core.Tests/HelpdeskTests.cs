@@ -3,17 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Core.Api.Helpdesk;
-using Core.Common;
 using Core.Communicator.Chat;
 using Core.PF;
-using Core.PF.TitleData;
 using Core.Signals;
 using Cysharp.Threading.Tasks;
 using Newtonsoft.Json;
-using PlayFab.Internal;
 using UnityEngine;
 using Xunit;
-using Zenject;
 
 namespace Core.Tests
 {
@@ -28,15 +24,7 @@ namespace Core.Tests
 
         public HelpdeskTests()
         {
-            var root = Directory.CreateTempSubdirectory("helpdesk-").FullName;
-            Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", root);
-            Environment.SetEnvironmentVariable(LocalBackend.DataFolderVariable, Path.Combine(root, "backend"));
-            PlayerLoopRunner.InstallMainThreadContext();
-            var container = new DiContainer();
-            container.Bind<Language>().AsSingle();
-            container.Bind<PlayfabTitleData>().AsSingle();
-            container.Bind<PlayfabService>().AsSingle();
-            _playfab = container.Resolve<PlayfabService>();
+            _playfab = LocalSession.Container("helpdesk").Resolve<PlayfabService>();
             _chat = new ChatMessageService(_playfab);
             _chat.OnMessagesReceived += messages => _shown = messages.ToList();
         }
@@ -70,14 +58,12 @@ namespace Core.Tests
         [Fact]
         public void MessageWrittenOfflineIsSentWhenTheConnectionReturns()
         {
-            var send = _chat.SendMessage("The case does not load");
-            Assert.True(PlayerLoop.RunUntil(() => send.Status != UniTaskStatus.Pending));
+            PlayerLoop.Await(_chat.SendMessage("The case does not load"));
             var written = Assert.Single(Pending());
             Assert.Equal("The case does not load", written.Message);
             Assert.Equal(new[] { written }, _shown);
 
-            var bootstrap = _playfab.BootstrapAsync();
-            Assert.True(PlayerLoop.RunUntil(() => bootstrap.Status != UniTaskStatus.Pending));
+            PlayerLoop.Await(_playfab.BootstrapAsync());
             Assert.Empty(Remote());
             Supyrb.Signals.Get<ConnectionSignal>().Dispatch(true);
 

@@ -17,7 +17,7 @@ namespace Core.Tests
     [Collection(PlayerLoop.Name)]
     public class LicenceTests : IDisposable
     {
-        private readonly HttpListener _server = new HttpListener();
+        private readonly LocalServer _server;
         private readonly ConcurrentQueue<string> _calls = new ConcurrentQueue<string>();
         private readonly string _previousUrl = Application.absoluteURL;
         private int _status;
@@ -27,37 +27,20 @@ namespace Core.Tests
         public LicenceTests()
         {
             PlayerLoopRunner.InstallMainThreadContext();
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var address = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-            probe.Stop();
-            _server.Prefixes.Add(address);
-            _server.Start();
-            Task.Run(Serve);
+            _server = new LocalServer(context =>
+            {
+                _calls.Enqueue($"{context.Request.HttpMethod} {context.Request.Url.AbsolutePath} {context.Request.Headers["x-functions-key"]}");
+                LocalServer.Reply(context, _status, Encoding.UTF8.GetBytes(_body));
+            });
             // The backend's address, key and session ticket as the app's settings carry them.
-            Application.absoluteURL = $"http://localhost/?api={Uri.EscapeDataString(address + "licence")}&key=k1&ticket=t1";
+            Application.absoluteURL = $"http://localhost/?api={Uri.EscapeDataString(_server.Url + "licence")}&key=k1&ticket=t1";
         }
 
         public void Dispose()
         {
             _service?.Dispose();
-            _server.Close();
+            _server.Dispose();
             Application.absoluteURL = _previousUrl;
-        }
-
-        private async Task Serve()
-        {
-            while (_server.IsListening)
-            {
-                HttpListenerContext context;
-                try { context = await _server.GetContextAsync(); }
-                catch (Exception) { return; }
-                _calls.Enqueue($"{context.Request.HttpMethod} {context.Request.Url.AbsolutePath} {context.Request.Headers["x-functions-key"]}");
-                context.Response.StatusCode = _status;
-                var bytes = Encoding.UTF8.GetBytes(_body);
-                context.Response.OutputStream.Write(bytes);
-                context.Response.Close();
-            }
         }
 
         private ActivationService Start(int status, string body)

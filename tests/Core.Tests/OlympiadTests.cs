@@ -10,9 +10,7 @@ using Core.Signals;
 using Cysharp.Threading.Tasks;
 using Newtonsoft.Json;
 using PlayFab.Internal;
-using UnityEngine;
 using Xunit;
-using Zenject;
 
 namespace Core.Tests
 {
@@ -28,11 +26,8 @@ namespace Core.Tests
 
         public OlympiadTests()
         {
-            var root = Directory.CreateTempSubdirectory("olympiad-").FullName;
-            Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", root);
-            Environment.SetEnvironmentVariable(LocalBackend.DataFolderVariable, Path.Combine(root, "backend"));
+            var container = LocalSession.Container("olympiad");
             Directory.CreateDirectory(LocalBackend.DataFolder);
-            PlayerLoopRunner.InstallMainThreadContext();
 
             // Olympiad times are written year-day-month in UTC, to the second.
             var start = DateTime.UtcNow.AddSeconds(3);
@@ -48,10 +43,6 @@ namespace Core.Tests
                 })
             }));
 
-            var container = new DiContainer();
-            container.Bind<Language>().AsSingle();
-            container.Bind<PlayfabTitleData>().AsSingle();
-            container.Bind<PlayfabService>().AsSingle();
             _playfab = container.Resolve<PlayfabService>();
             _titleData = container.Resolve<PlayfabTitleData>();
             _timeChecker = container.InstantiateComponentOnNewGameObject<TimeChecker>();

@@ -46,7 +46,8 @@ namespace Core.Tests
             return action.ToImmut().Unwrap();
         }
 
-        private static PulseData Monitor()
+        // The vital-signs monitor's recording that every registered action carries.
+        internal static PulseData Monitor()
         {
             var data = ScriptableObject.CreateInstance<PulseData>();
             data.fields = new StringList();

@@ -21,6 +21,12 @@ namespace Core.Tests
             return done();
         }
 
+        public static void Await(UniTask task)
+        {
+            Assert.True(RunUntil(() => task.Status != UniTaskStatus.Pending));
+            task.GetAwaiter().GetResult();
+        }
+
         public static T Await<T>(UniTask<T> task)
         {
             Assert.True(RunUntil(() => task.Status != UniTaskStatus.Pending));

@@ -1,13 +1,7 @@
 using System;
-using System.IO;
-using Core.Common;
 using Core.PF;
-using Core.PF.TitleData;
 using PlayFab;
-using PlayFab.Internal;
-using UnityEngine;
 using Xunit;
-using Zenject;
 
 namespace Core.Tests
 {
@@ -15,21 +9,13 @@ namespace Core.Tests
     [Collection(PlayerLoop.Name)]
     public class PlayfabSessionTests : IDisposable
     {
-        private readonly string _previousData = Environment.GetEnvironmentVariable(LocalBackend.DataFolderVariable);
         private readonly PlayfabService _service;
 
         public PlayfabSessionTests()
         {
-            PlayerLoopRunner.InstallMainThreadContext();
-            Environment.SetEnvironmentVariable(LocalBackend.DataFolderVariable,
-                Directory.CreateTempSubdirectory("backend-").FullName);
-            var container = new DiContainer();
-            container.Bind<Language>().AsSingle();
-            container.Bind<PlayfabTitleData>().AsSingle();
-            container.Bind<PlayfabService>().AsSingle();
-            _service = container.Resolve<PlayfabService>();
+            _service = LocalSession.Container("session").Resolve<PlayfabService>();
 
-            PlayerLoop.Await(Ok(_service.BootstrapAsync()));
+            PlayerLoop.Await(_service.BootstrapAsync());
             Assert.True(_service.AuthData.IsAnonymous);
             Assert.True(PlayerLoop.Await(_service.Register("trainee", "trainee@example.org", "secret1", "secret1")).IsOk());
         }
@@ -37,13 +23,6 @@ namespace Core.Tests
         public void Dispose()
         {
             _service.Dispose();
-            Environment.SetEnvironmentVariable(LocalBackend.DataFolderVariable, _previousData);
-        }
-
-        private static async Cysharp.Threading.Tasks.UniTask<bool> Ok(Cysharp.Threading.Tasks.UniTask task)
-        {
-            await task;
-            return true;
         }
 
         [Fact]

@@ -60,12 +60,6 @@ namespace Core.Tests
             return stream.ToArray();
         }
 
-        private static void Run(UniTask task)
-        {
-            Assert.True(PlayerLoop.RunUntil(() => task.Status != UniTaskStatus.Pending));
-            task.GetAwaiter().GetResult();
-        }
-
         [Fact]
         public void PatientLinePlaysTheFileOfThePatientsVoice()
         {
@@ -75,7 +69,7 @@ namespace Core.Tests
 
             var speaking = _speaker.SpeakPreloaded("It hurts here", CharacterType.Patient, _source);
             Assert.True(_speaker.IsSpeaking);
-            Run(speaking);
+            PlayerLoop.Await(speaking);
 
             Assert.Equal(Path.GetFileNameWithoutExtension(key), _source.clip.name);
             Assert.Equal(0.5f, _source.clip.length, 3);

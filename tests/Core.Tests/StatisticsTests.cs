@@ -4,13 +4,10 @@ using System.IO;
 using System.Linq;
 using Core.Common;
 using Core.PF;
-using Core.PF.TitleData;
 using Core.Statistics;
 using Cysharp.Threading.Tasks;
 using Newtonsoft.Json;
-using UnityEngine;
 using Xunit;
-using Zenject;
 
 namespace Core.Tests
 {
@@ -23,36 +20,23 @@ namespace Core.Tests
         private static readonly DateTime T2 = new DateTime(2024, 3, 2, 10, 0, 0);
         private static readonly DateTime T3 = new DateTime(2024, 3, 3, 11, 0, 0);
 
-        private readonly string _root = Path.Combine(Path.GetTempPath(), "tests-stats-" + Path.GetRandomFileName());
         private readonly Language _language;
         private readonly PlayfabService _playfab;
         private readonly StatisticsManager _statistics;
 
         public StatisticsTests()
         {
-            Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", _root);
-            Environment.SetEnvironmentVariable("PLAYFAB_STANDIN_DATA", Path.Combine(_root, "backend"));
-            PlayerLoopRunner.InstallMainThreadContext();
-            var container = new DiContainer();
-            container.Bind<Language>().AsSingle();
-            container.Bind<PlayfabTitleData>().AsSingle();
-            container.Bind<PlayfabService>().AsSingle();
+            var container = LocalSession.Container("stats");
             container.Bind<StatisticsManager>().AsSingle();
             _language = container.Resolve<Language>();
             _language.SetLanguagesData(@"[{""LanguageCode"":""en""}]");
             _playfab = container.Resolve<PlayfabService>();
             _statistics = container.Resolve<StatisticsManager>();
-            Run(_playfab.BootstrapAsync());
+            PlayerLoop.Await(_playfab.BootstrapAsync());
             Assert.True(_playfab.AuthData.IsAnonymous);
         }
 
         public void Dispose() => _playfab.Dispose();
-
-        private static void Run(UniTask task)
-        {
-            Assert.True(PlayerLoop.RunUntil(() => task.Status != UniTaskStatus.Pending));
-            task.GetAwaiter().GetResult();
-        }
 
         // Frames pass while the user reads the merge prompt (the sign-in's own sync settles).
         private static void Wait(double seconds)
@@ -62,7 +46,7 @@ namespace Core.Tests
         }
 
         private void Report(string id, DateTime launch, bool course = false) =>
-            Run(_statistics.AddReport(id, new[] { "1" }, new StatisticsData.Item(launch), course));
+            PlayerLoop.Await(_statistics.AddReport(id, new[] { "1" }, new StatisticsData.Item(launch), course));
 
         private StatisticsData Local(string userId)
         {
