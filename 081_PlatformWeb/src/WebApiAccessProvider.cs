@@ -27,6 +27,7 @@ namespace Platform.Web
             }
         }
 
+        // The page's URL carries the access, so it is known as soon as this is made.
         public bool Ready => true;
         public bool LoggedIn => _access.IsSomeAnd(a => !string.IsNullOrWhiteSpace(a.SessionTicket));
         public Opt<ApiAccess> GetApiAccess() => _access;
