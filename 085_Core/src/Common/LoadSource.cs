@@ -1,23 +1,24 @@
 namespace Core.Common
 {
     /// <summary>
-    /// Where a loader's data came from, or that it is still waiting for it.
+    /// Where a loader's data came from, or that it is still waiting for it. The loaders name one state
+    /// under several names: those are aliases of one value.
     /// </summary>
     public enum LoadSource
     {
         None,
-        Undefined,
-        Default,
-        Waiting,
+        Undefined = None,
+        Default = None,
+        Waiting = None,
         Cache,
-        Local,
+        Local = Cache,
         Net,
-        Server,
-        PF,
-        REMOTE,
-        NetworkCache,
+        Server = Net,
+        PF = Net,
+        REMOTE = Net,
+        NetworkCache = Net,
         S3,
-        EmbeddedClient,
+        EmbeddedClient = None,
         EmbeddedAddressables,
         StreamingAssets,
     }

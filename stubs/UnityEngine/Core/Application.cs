@@ -43,7 +43,7 @@ namespace UnityEngine
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static string version { get; set; } = "1.0.0";
-        public static string unityVersion { get { return "2022.3.0f1"; } }
+        public static string unityVersion { get { return "6000.0.58f2"; } }
         public static string absoluteURL { get; set; } = "";
         public static bool isEditor { get { return false; } }
         public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
