@@ -5,6 +5,7 @@ namespace CoreDesktop.DI {
 	using Core.Debriefing;
 	using Core.DevelopersMode;
 	using Core.DownloadConfirmer;
+	using Core.Expo;
 	using Core.Loading;
 	using Core.Profile;
 	using Core.ScenarioSelector;
@@ -74,6 +75,7 @@ namespace CoreDesktop.DI {
 			InstallLibrary();
 			InstallAppControls();
 			InstallScreenshotGenerator();
+			InstallExpo();
 			InstallScenarioSelector();
 			InstallFlashCardsSelector();
 			InstallProfileModule();
@@ -129,6 +131,10 @@ namespace CoreDesktop.DI {
 			// Builds a fresh GameObject holding only the generator; it is created during install
 			// and not registered for resolution.
 			Container.InstantiateComponentOnNewGameObject<ScreenshotGenerator>();
+		}
+
+		private void InstallExpo() {
+			Container.InstantiateComponentOnNewGameObject<ExpoManager>();
 		}
 
 		private void InstallScenarioSelector() {
