@@ -266,7 +266,7 @@ namespace Core.Expo
             _assistantService?.Dispose();
 
             _assistantService =
-                new RemoteAssistantServiceBase(choiceButtonPrefab, MuteAssistant);
+                new RemoteAssistantServiceBase(choiceButtonPrefab, MuteAssistant, _titleData.ExpoSettings.OrDefault()?.AssistantUrl);
 
             // On this and later early returns, the new service exists but Init was never called on
             // it. OnStartWordRecognized could still reach it.

@@ -38,11 +38,11 @@ namespace Core.Expo
         private CancellationTokenSource _cts;
 
         public TestVadAssistantService(Core.UI.ChatAi.AiChatUiView view,
-                           Core.UI.MessageHint.MessageHintController hintController)
+                           Core.UI.MessageHint.MessageHintController hintController, string wsUrl = null)
     : base(view, hintController)
         {
             // расширяем существующий конструктор
-            _ws = CreateWebSocket(WsUrl + "?session_id=" + Guid.NewGuid());
+            _ws = CreateWebSocket((wsUrl ?? WsUrl) + "?session_id=" + Guid.NewGuid());
             _ws.OnMessage += HandleMessage;
             _ws.OnError += HandleError;
             _ws.OnOpen += HandleOpen;
@@ -84,15 +84,13 @@ namespace Core.Expo
 
         private static WebSocket CreateWebSocket(string url)
         {
-            return new WebSocket(url)
-            {
-                SslConfiguration =
-                    {
-                        EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12
+            var ws = new WebSocket(url);
+            // Only a wss:// address has TLS settings; a plain ws:// one refuses them.
+            if (ws.IsSecure)
+                ws.SslConfiguration.EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12
                                  | System.Security.Authentication.SslProtocols.Tls11
-                                 | System.Security.Authentication.SslProtocols.Tls
-                    }
-            };
+                                 | System.Security.Authentication.SslProtocols.Tls;
+            return ws;
         }
 
         public override void Init(ExpoSettings settings, AudioSource audioSource, Func<CancellationToken, UniTask<Res>> callHumanAction, Expo.ExpoVideoPlayer videoPlayer)

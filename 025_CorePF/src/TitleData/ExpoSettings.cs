@@ -59,6 +59,11 @@ namespace Core.PF.TitleData
         public readonly TelegramSettings Tg;
         [JsonProperty(PropertyName = "StartWord")]
         public readonly string StartWord;
+        // The web socket addresses of the remote assistant and of the voice gateway; absent, their services' own.
+        [JsonProperty(PropertyName = "AssistantUrl")]
+        public readonly string AssistantUrl;
+        [JsonProperty(PropertyName = "VoiceGatewayUrl")]
+        public readonly string VoiceGatewayUrl;
 
         public static Opt<ExpoSettings> FromTitleData(System.Collections.Generic.Dictionary<string, string> titleData)
         {

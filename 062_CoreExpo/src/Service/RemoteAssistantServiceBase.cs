@@ -33,13 +33,13 @@ namespace Core.Expo.Service
     private MessageHintController _hintController;
     private Func<bool> _muteAssistant;
 
-    public RemoteAssistantServiceBase(ChoiceButton choiceButtonPrefab, Func<bool> muteAssistant)
+    public RemoteAssistantServiceBase(ChoiceButton choiceButtonPrefab, Func<bool> muteAssistant, string wsUrl = null)
     {
       _muteAssistant = muteAssistant;
       _choiceButtonPrefab = choiceButtonPrefab;
       // Each instance opens a fresh session id, so the server sees every new service as a new
       // conversation.
-      _ws = CreateWebSocket($"{WsUrl}?session_id={Guid.NewGuid()}");
+      _ws = CreateWebSocket($"{wsUrl ?? WsUrl}?session_id={Guid.NewGuid()}");
       _vadService = new VadService(_ws);
       Debug.Log($">>>>>> CREATE WS");
       _ws.OnMessage += HandleMessage;
@@ -60,7 +60,9 @@ namespace Core.Expo.Service
     private static WebSocket CreateWebSocket(string url)
     {
       var ws = new WebSocket(url);
-      ws.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12;
+      // Only a wss:// address has TLS settings; a plain ws:// one refuses them.
+      if (ws.IsSecure)
+        ws.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12;
       return ws;
     }
 
