@@ -36,6 +36,12 @@ namespace UnityEngine
 
         public int GetBlendShapeIndex(string blendShapeName) { return _blendShapes.IndexOf(blendShapeName); }
 
+        // Names the shape (a model's importer adds them so); its deltas are not kept, since nothing is drawn.
+        public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
+        {
+            if (!_blendShapes.Contains(shapeName)) _blendShapes.Add(shapeName);
+        }
+
         public void Clear() { Clear(true); }
 
         public void Clear(bool keepVertexLayout)
