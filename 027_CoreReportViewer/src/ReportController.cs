@@ -235,7 +235,7 @@ namespace Core.ReportViewer
         {
             // Removes only the ` translate="no"` attribute, so the tag name survives. For example,
             // `<b translate="no">` becomes `<b>`.
-            return Regex.Replace(input, @"<(.*?) translate=\""no\"">", "$1");
+            return Regex.Replace(input, @"<(.*?) translate=\""no\"">", "<$1>");
         }
 
         public void FillTopHeader(string title, string header)

@@ -246,7 +246,7 @@ namespace Core.Diagnostic.Report
             // This strips the translate="no" wrapper: "<b translate=\"no\">" becomes "<b>". The
             // tag is kept so the model sees plain markup, and then the report data is inserted at
             // {reportData}.
-            var systemPrompt = Regex.Replace(prompt.PromptText, @"<(.*?) translate=""no"">", "$1")
+            var systemPrompt = Regex.Replace(prompt.PromptText, @"<(.*?) translate=""no"">", "<$1>")
                 .Replace("{reportData}", promptStringData);
             summaryModel.AddSystemMessage(systemPrompt);
 
