@@ -31,7 +31,6 @@ namespace Core.Bluetooth.CodeBase.Managers
                 {
                     _fallback = new BraydenSettingsBook();
                     _fallback.InitHardcoded();
-                    _fallback.CreateDictionaries();
                 }
 
                 return _fallback;
