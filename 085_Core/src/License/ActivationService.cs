@@ -38,7 +38,9 @@ namespace Core.License
             _applicationInitializedSignal.AddListener(OnApplicationInitialized);
         }
 
-        private void OnApplicationInitialized() => UpdateAvailableCallarixPacks().Forget();
+        // The sign-in may end after the books, so the request waits for the API access.
+        private void OnApplicationInitialized() => UniTask.WaitUntil(() => _apiAccessProvider.Ready, cancellationToken: _cts.Token)
+            .ContinueWith(() => UpdateAvailableCallarixPacks().Forget()).Forget();
 
         public async UniTask<Res> Activate(string key)
         {
