@@ -113,13 +113,15 @@ namespace Core.Common
         }
 
         /// <summary>
-        /// The value under the key, or defaultValue when none of type T is set.
+        /// The value under the key, or defaultValue when none of type T is set. An unset Connected
+        /// reads as online, the meaning ConnectionController gives it.
         /// </summary>
         public static T Get<T>(Key key, T defaultValue = default)
         {
             lock (Sync)
             {
-                return Values.TryGetValue(key, out var value) && value is T typed ? typed : defaultValue;
+                if (!Values.TryGetValue(key, out var value) && key == Key.Connected) value = true;
+                return value is T typed ? typed : defaultValue;
             }
         }
 
