@@ -45,8 +45,8 @@ namespace Core.Tests
             Assert.Contains("<p><span class=\"icon icon_Bar4\"></span> Exam 75%</p>", page);
             Assert.Contains("<p><span class=\"icon icon_Bar1\"></span> Talk 29%</p>", page);
             Assert.Contains("<h3>Exam <font color=\"6C757D\">75%</font></h3>", page);
-            Assert.Contains("padding-left: 20px; color: #COLOR_TAG\"><span class=\"icon icon_Pass\"></span> 1.2.3. Pulse <span class=\"icon icon_NotInTime\">", page);
-            Assert.Contains("<span class=\"icon icon_None\"></span> Note<br>later <span class=\"icon icon_None\">", page);
+            Assert.Contains("padding-left: 20px; color: #000000\"><span class=\"icon icon_Pass\"></span> 1.2.3. Pulse <span class=\"icon icon_NotInTime\">", page);
+            Assert.Contains("padding-left: 0px; color: #000000\"><span class=\"icon icon_None\"></span> Note<br>later <span class=\"icon icon_None\">", page);
             // The blank icons are embedded in the page's style.
             Assert.DoesNotContain("_tag)", page);
         }

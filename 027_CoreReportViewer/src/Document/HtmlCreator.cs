@@ -215,6 +215,8 @@ namespace Core.ReportViewer.Document
 								temp[i] = temp[i].Replace("|padding|", (20 * d).ToString());
 							}
 						}
+						// Rows with fewer levels get no indent, and the text its plain colour.
+						temp[i] = temp[i].Replace("|padding|", "0").Replace("COLOR_TAG", "000000");
 
 						// Rows without an icon never show the not-in-time marker, whatever their
 						// NotInTime flag says.
@@ -601,7 +603,7 @@ namespace Core.ReportViewer.Document
 				var temp = (string[])_resourcesCopy.HtmlTemplateRowText.Clone();
 				for (int i = 0; i < temp.Length; i++)
 				{
-					temp[i] = temp[i].Replace("COLOR_TAG", "727272");
+					temp[i] = temp[i].Replace("COLOR_TAG", "727272").Replace("|padding|", "0");
 
 					var cleanText_2 = WebUtility.HtmlEncode(text);
 					// Leading spaces before a numbered line such as "  1.2 text" become
