@@ -11,7 +11,7 @@ using Supyrb;
 namespace Core.Olympiad
 {
     /// <summary>
-    /// Drives the status signal Pending, Standby, Started, Ended, or NotStarted when disabled; each
+    /// Drives the status signal Pending, Standby, Running, Ended, or NotStarted when disabled; each
     /// new request cancels the monitor started before it.
     /// </summary>
     public class OlympiadStateManager
@@ -69,7 +69,7 @@ namespace Core.Olympiad
             // Polled every frame; stays blocked while server time is uncorrected, even after the
             // start has passed.
             await UniTask.WaitUntil(() => PassedDateTime(olympiadInfo.Start), PlayerLoopTiming.Update, token);
-            StateChanged(OlympiadStateChangedSignal.Status.Started);
+            StateChanged(OlympiadStateChangedSignal.Status.Running);
             await WaitUntilOlympiadEnds(olympiadInfo, token);
         }
 

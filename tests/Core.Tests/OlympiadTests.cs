@@ -75,11 +75,40 @@ namespace Core.Tests
             Assert.Equal(new[]
             {
                 OlympiadStateChangedSignal.Status.Pending, OlympiadStateChangedSignal.Status.Standby,
-                OlympiadStateChangedSignal.Status.Started, OlympiadStateChangedSignal.Status.Ended
+                OlympiadStateChangedSignal.Status.Running, OlympiadStateChangedSignal.Status.Ended
             }, _states.ConvertAll(s => s.Status));
             Assert.True(_states[1].At < olympiad.Start);
             Assert.True(_states[2].At >= olympiad.Start && _states[2].At < olympiad.End);
             Assert.True(_states[3].At >= olympiad.End);
+        }
+
+        // A participant registered on this device is offered the olympiad's scenarios while it runs.
+        [Fact]
+        public void RunningOlympiadOffersItsScenarios()
+        {
+            var bootstrap = _playfab.BootstrapAsync();
+            Assert.True(PlayerLoop.RunUntil(() => bootstrap.Status != UniTaskStatus.Pending && _timeChecker.IsTimeCorrected));
+            var olympiad = Assert.Single(_titleData.Olympiads);
+            OlympiadDataSyncService.SetLocalData(OlympiadSystem.UserInfoKey,
+                OlympiadUserInfo.GenerateNew("participant@example.org", olympiad.Id, olympiad.Organization, olympiad.Cases));
+            var events = new OlympiadEvents();
+            new OlympiadStateManager(_timeChecker, events);
+            new OlympiadDataSyncService(_playfab, events);
+            List<string> offered = null;
+            var offeredAt = DateTime.MinValue;
+            events.AvailableScenariosChanged += scenarios =>
+            {
+                if (scenarios.Count == 0) return;
+                offered = scenarios;
+                offeredAt = _timeChecker.GetCorrectedTime();
+            };
+
+            events.InvokeStateManagerReset(olympiad);
+            PlayerLoop.RunUntil(() => offered != null);
+            events.InvokeStateManagerDisable();
+
+            Assert.Equal(new[] { "s1" }, offered);
+            Assert.True(offeredAt >= olympiad.Start && offeredAt < olympiad.End);
         }
     }
 }
