@@ -17,7 +17,9 @@ namespace Core.Livepalp
     {
         [Inject] private IMediaLoader _mediaLoader;
         [Inject] private IApiAccessProvider _apiAccessProvider;
+        // The pad's default address; the LIVEPALP_URI player pref may name another.
         private const string WsUri = "ws://livepalp.local:8765";
+        private const string WsUriPrefKey = "LIVEPALP_URI";
         private const int MatrixSize = 256;
         public const int GridRows = 16;
         public const int GridCols = 16;
@@ -147,7 +149,7 @@ namespace Core.Livepalp
 
             _lastCallback = onSuccess;
             _failCallback = onFail;
-            _network.Connect(WsUri);
+            _network.Connect(PlayerPrefs.GetString(WsUriPrefKey, WsUri));
         }
 
         public void Disconnect() => _network.Disconnect();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using UnityEngine;
 using WebSocketSharp;
 
@@ -50,19 +51,22 @@ namespace Core.Livepalp
             _ws.OnClose += (_, e) =>
                 Enqueue(() => OnDisconnected?.Invoke(e.Code == 1005 ? null : e.Reason ?? e.Code.ToString()));
 
-            _ws.ConnectAsync();
+            // The package's Async calls use delegate BeginInvoke, which .NET lacks: its blocking
+            // calls run off the main thread instead.
+            Task.Run(_ws.Connect);
         }
 
         public void Disconnect()
         {
-            _ws?.CloseAsync();
+            if (_ws != null) Task.Run(_ws.Close);
             _ws = null;
         }
 
         public void Send(string json)
         {
+            var ws = _ws;
             if (IsConnected)
-                _ws.SendAsync(json, null);
+                Task.Run(() => ws.Send(json));
         }
 
         /// <summary>Drain queued actions on the Unity main thread. Call from MonoBehaviour.Update().</summary>

@@ -1,11 +1,19 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using Core.Livepalp;
 using UnityEngine;
+using WebSocketSharp;
+using WebSocketSharp.Server;
 using Xunit;
 
 namespace Core.Tests
 {
-    // The palpation pad's heat map: the controller's mode picks how a cell's pressure excess is
-    // coloured, and the cell map tells which organ zone a pad cell lies over.
+    // The palpation pad: its connection, and the heat map: the controller's mode picks how a cell's
+    // pressure excess is coloured, and the cell map tells which organ zone a pad cell lies over.
     [Collection(PlayerLoop.Name)]
     public class LivepalpTests
     {
@@ -35,6 +43,69 @@ namespace Core.Tests
             Assert.False(controller.Processor.ShouldShowCross(true, true));
             Assert.False(controller.Processor.SavesPeakExcess);
             Assert.False(controller.Processor.SavesPainFlash);
+        }
+
+        // A pad on this machine: it answers the motor command with 60 frames at rest, then one frame
+        // pressing a liver cell.
+        private sealed class Pad : WebSocketBehavior
+        {
+            private readonly ConcurrentQueue<string> _received;
+
+            public Pad(ConcurrentQueue<string> received) => _received = received;
+
+            private static string Frame(int[] values) => "{\"type\":\"matrix\",\"data\":[" + string.Join(",", values) + "]}";
+
+            protected override void OnMessage(MessageEventArgs e)
+            {
+                _received.Enqueue(e.Data);
+                var rest = Enumerable.Repeat(10, LivePalpController.GridCells).ToArray();
+                for (var i = 0; i < 60; i++) Send(Frame(rest));
+                var liverCell = Enumerable.Range(0, LivePalpController.GridCells)
+                    .First(cell => LivePalpController.GetZone(cell) == "Liver" && LivePalpController.SRemap[cell] >= 0);
+                rest[LivePalpController.SRemap[liverCell]] = 400;
+                Send(Frame(rest));
+            }
+        }
+
+        // The pad's address comes from the settings. Once connected the controller sends its scenario's
+        // motors, calibrates on the frames at rest and reads the press: the liver, tender in that
+        // scenario, hurts.
+        [Fact]
+        public void ConnectsToThePadSendsItsMotorsAndReadsAPalpation()
+        {
+            Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Directory.CreateTempSubdirectory("livepalp-").FullName);
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var received = new ConcurrentQueue<string>();
+            var server = new WebSocketServer(IPAddress.Loopback, port);
+            server.AddWebSocketService("/", () => new Pad(received));
+            server.Start();
+            PlayerPrefs.SetString("LIVEPALP_URI", $"ws://127.0.0.1:{port}/");
+            var controller = new GameObject("LivePalp").AddComponent<LivePalpController>();
+            PlayerLoopRunner.RunFrame();
+            var connected = false;
+            var palpated = false;
+            string pain = null;
+            controller.OnPalpationPerformed += () => palpated = true;
+            controller.OnPain += zone => pain = zone;
+            try
+            {
+                controller.Connect(() => connected = true);
+
+                Assert.True(PlayerLoop.RunUntil(() => palpated));
+                Assert.True(connected);
+                Assert.Equal(new[] { "{\"type\":\"motors\",\"data\":[" + string.Join(",", LivePalpScenarioSelector.All[2].Motors) + "]}" }, received.ToArray());
+                Assert.Equal(390f, controller.ZonePressure["Liver"]);
+                Assert.Equal("H", pain);
+            }
+            finally
+            {
+                UnityEngine.Object.Destroy(controller.gameObject);
+                PlayerLoopRunner.RunFrame();
+                server.Stop();
+            }
         }
 
         // A cell listed under two zones belongs to the first; cells off the pad have none.
