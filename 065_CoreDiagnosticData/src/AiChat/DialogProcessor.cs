@@ -161,7 +161,7 @@ namespace Core.Diagnostic.Data.AiChat
         {
             // Strips the translate="no" attribute from tags, e.g. <name translate="no"> becomes
             // <name>.
-            return Regex.Replace(input, "<(.*?) translate=\"no\">", "$1");
+            return Regex.Replace(input, "<(.*?) translate=\"no\">", "<$1>");
         }
 
         /// <summary>

@@ -164,7 +164,7 @@ namespace Core.Abcde.Report.ReportGenerator
 
             // Strips the translate="no" markers from opening tags, keeping the tag name, so for
             // example <b translate="no"> becomes <b> before the text reaches the model.
-            var preparedPrompt = Regex.Replace(promptBase.PromptText, @"<(.*?) translate=\""no\"">", "$1");
+            var preparedPrompt = Regex.Replace(promptBase.PromptText, @"<(.*?) translate=\""no\"">", "<$1>");
             // The {reportData} placeholder in the stored prompt is replaced by the session data
             // gathered for the prompt.
             var prompt = preparedPrompt.Replace("{reportData}", promptStringData);
