@@ -29,6 +29,8 @@ namespace Host
 
             PlayerLoopRunner.InstallMainThreadContext();
             ProjectContext.Install(DesktopInstallers);
+            // The end of the start is told by a signal, which Unity's log doesn't show: the host logs it.
+            Supyrb.Signals.Get<Core.Signals.ApplicationLoadedSignal>().AddListener(() => Debug.Log("[Host] Application loaded"));
 
             // A restart destroys the project context and loads a scene; Unity rebuilds the context then.
             SceneManager.sceneLoaded += (_, _) =>

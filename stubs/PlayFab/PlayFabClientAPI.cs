@@ -224,8 +224,8 @@ namespace PlayFab
         {
             var lastLogin = account.LastLogin;
             account.LastLogin = DateTime.UtcNow;
-            B.Save(account);
             var ticket = B.StartSession(account);
+            B.Save(account);
             var payload = new GetPlayerCombinedInfoResultPayload();
             if (info?.GetUserAccountInfo == true)
             {

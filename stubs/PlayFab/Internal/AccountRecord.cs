@@ -15,6 +15,7 @@ namespace PlayFab.Internal
         public string EntityType = "title_player_account";
         public DateTime Created;
         public DateTime? LastLogin;
+        public string SessionTicket; // the last sign-in's, which the backend stand-in checks callers against
         public string Username;
         public string Email;
         public string PasswordSalt;

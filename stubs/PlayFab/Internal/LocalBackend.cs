@@ -118,6 +118,7 @@ namespace PlayFab.Internal
         {
             _sessionPlayFabId = account.PlayFabId;
             _sessionTicket = $"{account.PlayFabId}-{NewId(8)}";
+            account.SessionTicket = _sessionTicket;
             return _sessionTicket;
         }
 

@@ -1,13 +1,15 @@
 // Stand-in for UnityEngine.AddressableAssets.Addressables: a plain stand-in written from this program's
-// callers. There is no content catalog here: a catalog file that exists loads as a locator with no keys,
-// so every key is unknown, and a load of an unknown key fails as Addressables' does (Status Failed with an
-// InvalidKeyException). Locations are found only in locators that callers add. Results arrive on the
-// main thread on the next frame.
+// callers. No asset bundle exists here: a content catalog is a JSON file listing its entries,
+// {"Entries":[{"Key":"vl66","Type":"Scene"},{"Key":"...","Type":"Prefab"}]}, and each entry becomes a key of
+// the catalog's locator. A located scene loads as a blank scene of that name, a located prefab instantiates
+// as a blank placeholder, and nothing is left to download; a load of an unknown key fails as Addressables'
+// does (Status Failed with an InvalidKeyException). Results arrive on the main thread on a later frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine.AddressableAssets.ResourceLocators;
 using UnityEngine.ResourceManagement;
 using UnityEngine.ResourceManagement.AsyncOperations;
@@ -38,8 +40,8 @@ namespace UnityEngine.AddressableAssets
             return new AsyncOperationHandle<T>(ResourceOperation.Finish(name, result, error, autoRelease));
         }
 
-        // A catalog that can be read becomes a locator (with no keys: no content exists here); a missing
-        // one fails the operation.
+        // A catalog that can be read becomes a locator of its entries; a missing or unreadable one fails the
+        // operation.
         public static AsyncOperationHandle<IResourceLocator> LoadContentCatalogAsync(string catalogPath, bool autoReleaseHandle, string providerSuffix = null)
         {
             _initialized = true;
@@ -51,6 +53,19 @@ namespace UnityEngine.AddressableAssets
                 return Done<IResourceLocator>("ContentCatalogProvider", null, error, autoReleaseHandle);
             }
             var locator = new ResourceLocationMap(catalogPath + (providerSuffix ?? ""));
+            try
+            {
+                foreach (var entry in JObject.Parse(File.ReadAllText(path))["Entries"] ?? new JArray())
+                {
+                    var key = (string)entry["Key"];
+                    var type = (string)entry["Type"] == "Scene" ? typeof(SceneInstance) : typeof(GameObject);
+                    locator.Add(key, new ResourceLocationBase(key, key, type));
+                }
+            }
+            catch (Exception e)
+            {
+                return Done<IResourceLocator>("ContentCatalogProvider", null, new Exception($"Unable to read ContentCatalogData from location {catalogPath}: {e.Message}"), autoReleaseHandle);
+            }
             RemoveResourceLocator(Locators.FirstOrDefault(l => l.LocatorId == locator.LocatorId));
             Locators.Add(locator);
             return Done<IResourceLocator>("ContentCatalogProvider", locator, null, autoReleaseHandle);
@@ -96,21 +111,25 @@ namespace UnityEngine.AddressableAssets
             return Done("LoadResourceLocationsAsync", found);
         }
 
-        // No provider exists to read a located asset, so a known key fails too, with the reason.
-        private static Exception LoadError(object key, Type type)
-        {
-            if (!TryLocate(key, type, MergeMode.Union, out var found)) return new InvalidKeyException(key, type);
-            return new Exception($"Unable to load asset of type {type} from location {found[0].InternalId}: no provider can read it");
-        }
-
+        // A located prefab becomes a blank placeholder under the parent.
         public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Transform parent = null, bool instantiateInWorldSpace = false, bool trackHandle = true)
         {
-            return Done<GameObject>($"InstantiateAsync({key})", null, LoadError(key, typeof(GameObject)));
+            if (!TryLocate(key, typeof(GameObject), MergeMode.Union, out _))
+                return Done<GameObject>($"InstantiateAsync({key})", null, new InvalidKeyException(key, typeof(GameObject)));
+            return Done($"InstantiateAsync({key})", Placeholders.BlankChild(key.ToString(), parent));
         }
 
+        // A located scene loads as a blank scene of the key's name; the operation ends once it is loaded.
         public static AsyncOperationHandle<SceneInstance> LoadSceneAsync(object key, LoadSceneMode loadMode = LoadSceneMode.Single, bool activateOnLoad = true, int priority = 100)
         {
-            return Done<SceneInstance>($"LoadSceneAsync({key})", default, LoadError(key, typeof(SceneInstance)));
+            var name = $"LoadSceneAsync({key})";
+            if (!TryLocate(key, typeof(SceneInstance), MergeMode.Union, out _))
+                return Done<SceneInstance>(name, default, new InvalidKeyException(key, typeof(SceneInstance)));
+            var scene = SceneManager.Load(key.ToString(), -1, loadMode);
+            var operation = new ResourceOperation(name);
+            PlayerLoopRunner.Schedule(() => true, () => operation.Complete(default(SceneInstance),
+                scene.Loaded ? null : new Exception($"Scene {key} was unloaded before it finished loading")));
+            return new AsyncOperationHandle<SceneInstance>(operation);
         }
 
         public static AsyncOperationHandle<long> GetDownloadSizeAsync(object key)
@@ -121,9 +140,11 @@ namespace UnityEngine.AddressableAssets
 
         public static AsyncOperationHandle<long> GetDownloadSizeAsync(IEnumerable keys) { return GetDownloadSizeAsync((object)keys); }
 
+        // A located key has nothing to download.
         public static AsyncOperationHandle DownloadDependenciesAsync(object key, bool autoReleaseHandle = false)
         {
-            return Done<object>($"DownloadDependenciesAsync({key})", null, LoadError(key, typeof(object)), autoReleaseHandle);
+            var error = TryLocate(key, typeof(object), MergeMode.Union, out _) ? null : new InvalidKeyException(key);
+            return Done<object>($"DownloadDependenciesAsync({key})", null, error, autoReleaseHandle);
         }
 
         public static AsyncOperationHandle<bool> ClearDependencyCacheAsync(object key, bool autoReleaseHandle = true)
@@ -138,7 +159,12 @@ namespace UnityEngine.AddressableAssets
 
         public static void Release(AsyncOperationHandle handle) { ReleaseHandle(handle); }
 
-        public static bool ReleaseInstance(GameObject instance) { return false; }
+        public static bool ReleaseInstance(GameObject instance)
+        {
+            if (!instance) return false;
+            Object.Destroy(instance);
+            return true;
+        }
 
         public static bool ReleaseInstance(AsyncOperationHandle handle)
         {

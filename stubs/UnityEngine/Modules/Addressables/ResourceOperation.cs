@@ -35,22 +35,24 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public static ResourceOperation Finish(string debugName, object result, Exception error, bool autoRelease = false)
         {
             var op = new ResourceOperation(debugName);
-            Defer(() =>
-            {
-                op.Result = result;
-                op.OperationException = error;
-                op.PercentComplete = 1f;
-                op.Download.IsDone = true;
-                op.Status = error == null ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
-                if (error != null) Debug.LogError($"{nameof(ResourceOperation)} failed: {debugName}: {error.Message}");
-                if (error == null) op._task.TrySetResult(result);
-                else op._task.TrySetException(error);
-                var handlers = op._completed;
-                op._completed = null;
-                handlers?.Invoke(op);
-                if (autoRelease) op.Release();
-            });
+            Defer(() => op.Complete(result, error, autoRelease));
             return op;
+        }
+
+        public void Complete(object result, Exception error, bool autoRelease = false)
+        {
+            Result = result;
+            OperationException = error;
+            PercentComplete = 1f;
+            Download.IsDone = true;
+            Status = error == null ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
+            if (error != null) Debug.LogError($"{nameof(ResourceOperation)} failed: {DebugName}: {error.Message}");
+            if (error == null) _task.TrySetResult(result);
+            else _task.TrySetException(error);
+            var handlers = _completed;
+            _completed = null;
+            handlers?.Invoke(this);
+            if (autoRelease) Release();
         }
 
         public void AddCompleted(Action<ResourceOperation> handler)

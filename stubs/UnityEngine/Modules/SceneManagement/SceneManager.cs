@@ -68,7 +68,7 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { Load(NameOf(sceneBuildIndex), sceneBuildIndex, mode); }
 
-        private static Entry Load(string name, int buildIndex, LoadSceneMode mode)
+        internal static Entry Load(string name, int buildIndex, LoadSceneMode mode)
         {
             var entry = Add(name, buildIndex);
             Timers.Schedule(() => true, () => Activate(entry, mode));
