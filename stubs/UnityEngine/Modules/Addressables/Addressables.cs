@@ -119,7 +119,8 @@ namespace UnityEngine.AddressableAssets
             return Done($"InstantiateAsync({key})", Placeholders.BlankChild(key.ToString(), parent));
         }
 
-        // A located scene loads as a blank scene of the key's name; the operation ends once it is loaded.
+        // A located scene loads as a blank scene of the key's name. The scene manager activates it on the next
+        // timer pass, and the operation ends right after it in that pass.
         public static AsyncOperationHandle<SceneInstance> LoadSceneAsync(object key, LoadSceneMode loadMode = LoadSceneMode.Single, bool activateOnLoad = true, int priority = 100)
         {
             var name = $"LoadSceneAsync({key})";
