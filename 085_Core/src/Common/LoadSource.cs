@@ -10,6 +10,7 @@ namespace Core.Common
         Undefined = None,
         Default = None,
         Waiting = None,
+        EmbeddedClient = None,
         Cache,
         Local = Cache,
         Net,
@@ -18,7 +19,6 @@ namespace Core.Common
         REMOTE = Net,
         NetworkCache = Net,
         S3,
-        EmbeddedClient = None,
         EmbeddedAddressables,
         StreamingAssets,
     }
