@@ -16,6 +16,7 @@ using Core.Debriefing;
 using Core.Diagnostic;
 using Core.DownloadConfirmer;
 using Core.License;
+using Core.Livepalp;
 using Core.Loading;
 using Core.Microphone;
 using Core.Miscellaneous;
@@ -93,6 +94,10 @@ namespace Platform.Web
 		[SerializeField]
 		private GameObject abcdePrefab;
 
+		[Header("Livepalp")]
+		[SerializeField]
+		private LivePalpController livePalpControllerPrefab;
+
 		/// <summary>
 		/// Binds every service of the web build. The menu, the warning window and the bootstrap are
 		/// created on the spot, so they come last, after everything they inject is bound.
@@ -104,7 +109,9 @@ namespace Platform.Web
 			InstallLanguage();
 			InstallAppConfig();
 			InstallS3ConfigProvider();
+			InstallPlayfabTitleData();
 			InstallMediaLoader();
+			InstallMediaWarmupService();
 			InstallLocalSpeechProcessor();
 			InstallSingleTextFileLoader();
 			InstallMicrophoneService();
@@ -130,6 +137,7 @@ namespace Platform.Web
 			InstallAssetRegistry();
 			InstallDiagnosticMediaPreloader();
 			InstallScenarioControllerAggregator();
+			InstallLivePalp();
 			InstallDiagnostic();
 			InstallAbcde();
 			InstallAppControls();
@@ -180,6 +188,11 @@ namespace Platform.Web
 				.To<EmbeddedMediaLoader>()
 				.AsSingle()
 				.NonLazy();
+		}
+
+		private void InstallMediaWarmupService()
+		{
+			Container.BindInterfacesAndSelfTo<MediaWarmupService>().AsSingle().NonLazy();
 		}
 
 		/// <summary>
@@ -250,13 +263,22 @@ namespace Platform.Web
 		}
 
 		/// <summary>
+		/// The web build's config comes with it (above); the title data is bound for the app
+		/// controls' manual links, which stay unset here.
+		/// </summary>
+		private void InstallPlayfabTitleData()
+		{
+			Container.Bind<PlayfabTitleData>().AsSingle();
+		}
+
+		/// <summary>
 		/// The repository, the loader and DbRef are bound together; each is a single instance,
 		/// built at container start.
 		/// </summary>
 		private void InstallDbRef()
 		{
 			Container.Bind<IDbSourceLoaderRepository>().To<EmbeddedDbSourceLoaderRepository>().AsSingle().NonLazy();
-			Container.Bind<DbSourceLoader>().To<DbSourceLoader>().AsSingle().NonLazy();
+			Container.BindInterfacesAndSelfTo<DbSourceLoader>().AsSingle().NonLazy();
 			Container.Bind<DbRef>().To<DbRef>().AsSingle().NonLazy();
 		}
 
@@ -385,6 +407,11 @@ namespace Platform.Web
 				.To<AssetRegistry>()
 				.AsSingle()
 				.NonLazy();
+
+		private void InstallLivePalp()
+		{
+			Container.Bind<LivePalpController>().FromComponentInNewPrefab(livePalpControllerPrefab).AsSingle();
+		}
 
 		private void InstallDiagnostic()
 		{
