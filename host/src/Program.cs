@@ -7,9 +7,9 @@ using Zenject;
 namespace Host
 {
     /// <summary>
-    /// Does Unity's part for the desktop build: creates the project context with the desktop build's
-    /// installers and runs the player loop, a frame every FrameDuration of real time, until the program
-    /// quits (or for the number of frames given by --frames N).
+    /// Does Unity's part for the desktop build (or, with --web, the web build): creates the project
+    /// context with the build's installers and runs the player loop, a frame every FrameDuration of
+    /// real time, until the program quits (or for the number of frames given by --frames N).
     /// </summary>
     internal static class Program
     {
@@ -21,19 +21,31 @@ namespace Host
             typeof(Platform.DI.PlatformPrefabInstaller),
         };
 
+        // The web build's start: its own installer binds everything, alone.
+        private static readonly Type[] WebInstallers = { typeof(Platform.Web.WebPrefabInstaller) };
+
         private static int Main(string[] args)
         {
             var frames = -1;
             var index = Array.IndexOf(args, "--frames");
             if (index >= 0 && index + 1 < args.Length) frames = int.Parse(args[index + 1]);
+            var web = Array.IndexOf(args, "--web") >= 0;
+            var installers = web ? WebInstallers : DesktopInstallers;
+            if (web) Application.platform = RuntimePlatform.WebGLPlayer;
+
+            // The web build reads the backend's address and session from its page's URL.
+            var url = Array.IndexOf(args, "--url");
+            if (url >= 0 && url + 1 < args.Length) Application.absoluteURL = args[url + 1];
 
             PlayerLoopRunner.InstallMainThreadContext();
-            ProjectContext.Install(DesktopInstallers);
+            ProjectContext.Install(installers);
+            // The end of the start is told by a signal, which Unity's log doesn't show: the host logs it.
+            Supyrb.Signals.Get<Core.Signals.ApplicationLoadedSignal>().AddListener(() => Debug.Log("[Host] Application loaded"));
 
             // A restart destroys the project context and loads a scene; Unity rebuilds the context then.
             SceneManager.sceneLoaded += (_, _) =>
             {
-                if (!ProjectContext.HasInstance) ProjectContext.Install(DesktopInstallers);
+                if (!ProjectContext.HasInstance) ProjectContext.Install(installers);
             };
 
             for (var frame = 0; !PlayerLoopRunner.QuitRequested && (frames < 0 || frame < frames); frame++)
