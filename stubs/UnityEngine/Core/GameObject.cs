@@ -94,7 +94,8 @@ namespace UnityEngine
                 {
                     foreach (var need in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
                     {
-                        if (need != null && GetComponent(need) == null) AddComponentCore(need, true);
+                        // An interface or abstract type asked for gets its one concrete class (Placeholders.ConcreteFor).
+                        if (need != null && GetComponent(need) == null) AddComponentCore(Placeholders.ConcreteFor(need), true, inject);
                     }
                 }
             }
@@ -174,7 +175,7 @@ namespace UnityEngine
 
         public Component GetComponentInChildren(Type type, bool includeInactive = false)
         {
-            // A placeholder shared by type may sit under a hidden owner; it is searched as the scene object it stands for.
+            // A placeholder sits under the owner that points at it, even a hidden one; it is searched as the scene object it stands for.
             return SelfAndDescendants(includeInactive || IsPlaceholder).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
         }
 

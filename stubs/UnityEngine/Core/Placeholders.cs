@@ -1,9 +1,8 @@
 // Part of the Unity stand-in (written from this program's callers). No scene or prefab exists, so a
 // serialized reference left null gets what Unity would have loaded at least in shape: a blank child
 // GameObject carrying a component of the declared type, a blank asset, "" for strings, empty
-// collections and new [Serializable] values. Interface types stay null, and abstract ones but for the few
-// engine types in Concrete and the program's abstract classes that one concrete class derives from;
-// fields that Zenject injects are left to it.
+// collections and new [Serializable] values. Interface types stay null, and abstract ones that ConcreteFor
+// finds no class for; fields that Zenject injects are left to it.
 using System;
 using System.Collections;
 using System.Linq;
@@ -13,16 +12,18 @@ namespace UnityEngine
 {
     internal static class Placeholders
     {
-        // Component placeholders are shared by type while they live, as a scene holds one object that many
-        // others point at; this also ends reference cycles. MaxDepth is a last guard.
+        // Each field of each owner gets its own placeholder, as each serialized field of a scene object points
+        // at an object of its own. A field whose type is that of an owner being filled points back at that
+        // owner (the nearest), as a scene's child points back at its controller; this ends reference cycles.
+        // MaxDepth is a last guard.
         private const int MaxDepth = 16;
-        [ThreadStatic] private static int _depth;
-        private static readonly System.Collections.Generic.Dictionary<Type, Component> Made = new();
+        [ThreadStatic] private static System.Collections.Generic.List<Component> _filling;
 
         internal static void Fill(Component owner)
         {
-            if (_depth > MaxDepth) return;
-            _depth++;
+            var filling = _filling ??= new System.Collections.Generic.List<Component>();
+            if (filling.Count > MaxDepth) return;
+            filling.Add(owner);
             try
             {
                 foreach (var f in SerializedFields.Of(owner.GetType()))
@@ -38,7 +39,7 @@ namespace UnityEngine
             }
             finally
             {
-                _depth--;
+                filling.RemoveAt(filling.Count - 1);
             }
         }
 
@@ -98,17 +99,29 @@ namespace UnityEngine
         private static readonly System.Collections.Generic.Dictionary<Type, Type> SoleConcrete = new();
 
         // The type a scene would hold for t: the mapped engine type, or the one concrete class that derives
-        // from an abstract class of the program; otherwise t itself.
+        // from an abstract class of the program (for an interface, the one component class implementing it);
+        // otherwise t itself. Of several concrete classes, the one that needs no other scene object (no
+        // serialized reference of its own; what its [RequireComponent] asks is added to its object) is the
+        // one a blank object holds whole and working, so a field gets it: a monitor's DataConsumer fields
+        // get UINumberDataConsumer, not the line renderer that needs a renderer and a rect of the scene.
+        // With none or several such classes (the diagnostic Carriable instruments), the field stays null.
         internal static Type ConcreteFor(Type t)
         {
             if (Concrete.TryGetValue(t, out var concrete)) return concrete;
-            if (!t.IsAbstract || t.IsInterface) return t;
+            if (!t.IsAbstract) return t;
             lock (SoleConcrete)
             {
                 if (SoleConcrete.TryGetValue(t, out concrete)) return concrete;
-                var found = t.Assembly.GetTypes().Where(x => !x.IsAbstract && !x.ContainsGenericParameters && t.IsAssignableFrom(x)).Take(2).ToList();
+                var found = t.Assembly.GetTypes().Where(x => !x.IsAbstract && !x.ContainsGenericParameters && t.IsAssignableFrom(x) &&
+                    (!t.IsInterface || typeof(Component).IsAssignableFrom(x))).ToList();
+                if (found.Count > 1) found = found.Where(NeedsNoOtherObject).ToList();
                 return SoleConcrete[t] = found.Count == 1 ? found[0] : t;
             }
+        }
+
+        private static bool NeedsNoOtherObject(Type t)
+        {
+            return !SerializedFields.Of(t).Any(f => typeof(Object).IsAssignableFrom(f.FieldType) && !Attribute.IsDefined(f, typeof(HideInInspector)));
         }
 
         private static object MakeObject(Type t, string fieldName, Component owner)
@@ -118,13 +131,13 @@ namespace UnityEngine
             if (t == typeof(GameObject)) return BlankChild(fieldName, owner.transform);
             if (typeof(Component).IsAssignableFrom(t))
             {
-                if (Made.TryGetValue(t, out var made) && made != null) return made;
+                var filling = _filling;
+                var ancestor = filling == null ? null : filling.LastOrDefault(c => c.GetType() == t);
+                if (ancestor != null) return ancestor;
                 var go = new GameObject(fieldName, false) { IsPlaceholder = true };
                 go.transform.SetParentRaw(owner.transform);
                 if (typeof(Transform).IsAssignableFrom(t)) { go.SetActive(true); return go.transform; }
-                var c = go.AddComponentCore(t, false);
-                Made[t] = c;
-                Fill(c);
+                var c = go.AddComponentCore(t, true);
                 go.SetActive(true);
                 return c;
             }
