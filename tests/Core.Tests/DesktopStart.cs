@@ -7,7 +7,8 @@ using Zenject;
 namespace Core.Tests
 {
     // The desktop start in this process, as the host does Unity's part: the project context with the
-    // desktop build's installers, over a fresh data folder for the Unity stand-in and the local backend.
+    // desktop build's installers and the desktop scene's own objects, over a fresh data folder for the
+    // Unity stand-in and the local backend.
     public sealed class DesktopStart : IDisposable
     {
         private static readonly Type[] Installers =
@@ -27,6 +28,7 @@ namespace Core.Tests
             Environment.SetEnvironmentVariable(LocalBackend.DataFolderVariable, Path.Combine(root, "backend"));
             PlayerLoopRunner.InstallMainThreadContext();
             Container = ProjectContext.Install(Installers).Container;
+            Host.DesktopScene.Open();
             PlayerLoopRunner.RunFrames(5);
         }
 

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+namespace Host
+{
+    /// <summary>
+    /// The desktop scene's own objects that neither an installer nor a prefab field of the program
+    /// creates, put in by whoever does Unity's part: the platform cursor, which locks the system cursor
+    /// for mouse look on a click in the room and frees it on Escape or a middle click.
+    /// </summary>
+    public static class DesktopScene
+    {
+        public static void Open()
+        {
+            new GameObject("Cursor").AddComponent<Platform.PlayerManager.Peripheral.Controller.Cursor>();
+        }
+    }
+}
