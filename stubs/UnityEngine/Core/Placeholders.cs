@@ -87,6 +87,19 @@ namespace UnityEngine
             return go;
         }
 
+        // A prefab is an asset, not a scene object: a field named as one gets its placeholder under a hidden
+        // child of its owner, so the template itself never runs (Awake, OnDestroy) while its instances do.
+        private const string PrefabAssetsName = "Prefab assets";
+
+        private static Transform PrefabAssets(Transform owner)
+        {
+            var holder = owner.Children.FirstOrDefault(c => c.name == PrefabAssetsName);
+            if (holder != null) return holder;
+            holder = new GameObject(PrefabAssetsName, false).transform;
+            holder.SetParentRaw(owner);
+            return holder;
+        }
+
         // Abstract engine types that the program declares fields of, and the concrete type a scene would hold.
         private static readonly System.Collections.Generic.Dictionary<Type, Type> Concrete = new()
         {
@@ -128,14 +141,15 @@ namespace UnityEngine
         {
             t = ConcreteFor(t);
             if (t.IsAbstract || t.IsInterface || t == typeof(Object)) return null;
-            if (t == typeof(GameObject)) return BlankChild(fieldName, owner.transform);
+            var parent = fieldName.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 ? PrefabAssets(owner.transform) : owner.transform;
+            if (t == typeof(GameObject)) return BlankChild(fieldName, parent);
             if (typeof(Component).IsAssignableFrom(t))
             {
                 var filling = _filling;
                 var ancestor = filling == null ? null : filling.LastOrDefault(c => c.GetType() == t);
                 if (ancestor != null) return ancestor;
                 var go = new GameObject(fieldName, false) { IsPlaceholder = true };
-                go.transform.SetParentRaw(owner.transform);
+                go.transform.SetParentRaw(parent);
                 if (typeof(Transform).IsAssignableFrom(t)) { go.SetActive(true); return go.transform; }
                 var c = go.AddComponentCore(t, true);
                 go.SetActive(true);
