@@ -3,11 +3,13 @@ using Core.Common;
 using Core.Diagnostic;
 using Core.PlayerManager;
 using Core.Settings;
+using Modules.Type3.View;
 using CoreDesktop.Settings;
 using CoreNonVr.AppUpdateLink;
 using Platform.Assets.Mouse;
 using Platform.OpenWorld;
 using Platform.PlayerManager.Peripheral;
+using Platform.Type3;
 using Zenject;
 using UnityEngine;
 
@@ -93,9 +95,13 @@ namespace Platform.DI
 
         private void InstallType3()
         {
-            // Instantiated with injection and never bound, the peripheral prefab only runs its own
-            // components.
-            Container.InstantiatePrefab(type3PeripheralPrefab);
+            // The controller and its view come from one prefab instance; NonLazy creates it during
+            // install, so the controller registers itself with the scenario selector.
+            Container
+                .Bind(typeof(Type3ControllerPeripheral), typeof(IType3View))
+                .FromComponentsInNewPrefab(type3PeripheralPrefab)
+                .AsSingle()
+                .NonLazy();
         }
 
         private void InstallDiagnostic()

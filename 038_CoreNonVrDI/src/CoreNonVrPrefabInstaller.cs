@@ -6,6 +6,7 @@ using Core.Books.V2;
 using Core.Communication.Installer;
 using Core.CorrectnessIndicator;
 using Core.FPS;
+using Core.Physiology;
 using Core.ReportViewer;
 using CoreNonVr.RensaVo;
 using CoreNonVr.FlashCards;
@@ -42,6 +43,7 @@ namespace CoreNonVr.DI
         private ReportController reportControllerNvPrefab;
 
         [Header("Abcde")] [SerializeField] private GameObject abcdePrefab;
+        [Header("Physiology")] [SerializeField] private GameObject physiologyPrefab;
         [Header("OlympiadSelector")] [SerializeField] private GameObject olympiadSelector;
 
         [Header("MainMenu")] [SerializeField] private GameObject mainMenuPrefab;
@@ -58,6 +60,7 @@ namespace CoreNonVr.DI
             InstallFlashCards();
             InstallReportViewer();
             InstallAbcde();
+            InstallPhysiology();
             InstallOlympiadViewController();
             InstallMainMenuModule();
         }
@@ -123,6 +126,11 @@ namespace CoreNonVr.DI
         private void InstallAbcde()
         {
             Container.Bind<AbcdeController>().FromComponentInNewPrefab(abcdePrefab).AsSingle().NonLazy();
+        }
+
+        private void InstallPhysiology()
+        {
+            Container.Bind<PhysiologyController>().FromComponentInNewPrefab(physiologyPrefab).AsSingle().NonLazy();
         }
 
         private void InstallOlympiadViewController() =>

@@ -95,6 +95,7 @@ namespace Core.Physiology
 
         private void Awake()
         {
+            _scenarioSelectorController.AddScenarioController(this);
             // A patient death finishes the case with debriefing.
             _deathWatcher.Died += () => Finish(true).Forget();
 
