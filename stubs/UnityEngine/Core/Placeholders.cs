@@ -146,7 +146,7 @@ namespace UnityEngine
             if (typeof(Component).IsAssignableFrom(t))
             {
                 var filling = _filling;
-                var ancestor = filling == null ? null : filling.LastOrDefault(c => c.GetType() == t);
+                var ancestor = filling == null ? null : filling.LastOrDefault(c => c.GetType() == t && owner.transform.IsChildOf(c.transform));
                 if (ancestor != null) return ancestor;
                 var go = new GameObject(fieldName, false) { IsPlaceholder = true };
                 go.transform.SetParentRaw(parent);
