@@ -39,6 +39,7 @@ namespace Host
 
             PlayerLoopRunner.InstallMainThreadContext();
             ProjectContext.Install(installers);
+            if (!web) DesktopScene.Open();
             // The end of the start is told by a signal, which Unity's log doesn't show: the host logs it.
             Supyrb.Signals.Get<Core.Signals.ApplicationLoadedSignal>().AddListener(() => Debug.Log("[Host] Application loaded"));
 
