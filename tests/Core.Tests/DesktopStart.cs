@@ -8,7 +8,9 @@ namespace Core.Tests
 {
     // The desktop start in this process, as the host does Unity's part: the project context with the
     // desktop build's installers and the desktop scene's own objects, over a fresh data folder for the
-    // Unity stand-in and the local backend.
+    // Unity stand-in and the local backend. With a backend, the backend stand-in serves the shipped title
+    // data, books and catalog (prepare may change its data folder first), and the start runs until
+    // ApplicationLoadedSignal.
     public sealed class DesktopStart : IDisposable
     {
         private static readonly Type[] Installers =
@@ -20,18 +22,42 @@ namespace Core.Tests
         };
 
         public DiContainer Container { get; }
+        public BackendProcess Backend { get; }
 
-        public DesktopStart()
+        public DesktopStart(bool withBackend = false, Action<string> prepare = null)
         {
             var root = Directory.CreateTempSubdirectory("desktop-").FullName;
             Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", root);
             Environment.SetEnvironmentVariable(LocalBackend.DataFolderVariable, Path.Combine(root, "backend"));
             PlayerLoopRunner.InstallMainThreadContext();
-            Container = ProjectContext.Install(Installers).Container;
-            Host.DesktopScene.Open();
-            PlayerLoopRunner.RunFrames(5);
+            if (withBackend)
+            {
+                Backend = new BackendProcess(Path.Combine(root, "backend"));
+                prepare?.Invoke(Backend.Data);
+            }
+
+            var loaded = false;
+            void Loaded() => loaded = true;
+            var signal = Supyrb.Signals.Get<Core.Signals.ApplicationLoadedSignal>();
+            signal.AddListener(Loaded);
+            try
+            {
+                Container = ProjectContext.Install(Installers).Container;
+                Host.DesktopScene.Open();
+                PlayerLoopRunner.RunFrames(5);
+                if (withBackend && !PlayerLoop.RunUntil(() => loaded))
+                    throw new InvalidOperationException("The desktop start did not reach ApplicationLoadedSignal");
+            }
+            finally
+            {
+                signal.RemoveListener(Loaded);
+            }
         }
 
-        public void Dispose() => ProjectContext.DestroyInstance();
+        public void Dispose()
+        {
+            ProjectContext.DestroyInstance();
+            Backend?.Dispose();
+        }
     }
 }

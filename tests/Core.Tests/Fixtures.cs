@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Core.Common;
 using Core.PF;
@@ -72,5 +75,77 @@ namespace Core.Tests
         }
 
         public void Dispose() => _listener.Close();
+    }
+
+    // A program beside the tests (the host, the backend stand-in) as a process whose output is collected.
+    public static class Processes
+    {
+        public static Process Start(string dll, IDictionary<string, string> environment, StringBuilder output, params string[] args)
+        {
+            var info = new ProcessStartInfo("dotnet")
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
+                WorkingDirectory = AppContext.BaseDirectory
+            };
+            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, dll));
+            foreach (var arg in args) info.ArgumentList.Add(arg);
+            foreach (var (name, value) in environment) info.Environment[name] = value;
+            var process = Process.Start(info);
+            process.OutputDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
+            process.ErrorDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            return process;
+        }
+
+        public static bool WaitFor(StringBuilder output, string line, int seconds)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (DateTime.UtcNow < until)
+            {
+                lock (output)
+                    if (output.ToString().Contains(line)) return true;
+                Thread.Sleep(100);
+            }
+            return false;
+        }
+
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+    }
+
+    // The backend stand-in as a process on a free port over a data folder, which is also the PlayFab
+    // stand-in's folder: on start it writes the title data with its own address and serves the shipped
+    // books and catalog (and any file a test puts under the folder's storage/).
+    public sealed class BackendProcess : IDisposable
+    {
+        private readonly Process _process;
+
+        public StringBuilder Log { get; } = new StringBuilder();
+        public string Data { get; }
+        public string Url { get; }
+
+        public BackendProcess(string data)
+        {
+            Data = data;
+            var port = Processes.FreePort();
+            Url = $"http://127.0.0.1:{port}/";
+            _process = Processes.Start("Backend.dll", new Dictionary<string, string>(), Log, "--port", port.ToString(), "--data", data);
+            if (!Processes.WaitFor(Log, "[Backend] Serving", 60))
+                throw new InvalidOperationException("The backend stand-in did not start: " + Log);
+        }
+
+        public void Dispose()
+        {
+            _process.Kill(true);
+            _process.WaitForExit();
+            _process.Dispose();
+        }
     }
 }

@@ -15,65 +15,26 @@ namespace Core.Tests
     [Collection(PlayerLoop.Name)]
     public class StartupTests
     {
-        private static Process Start(string dll, IDictionary<string, string> environment, StringBuilder output, params string[] args)
-        {
-            var info = new ProcessStartInfo("dotnet")
-            {
-                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
-                WorkingDirectory = AppContext.BaseDirectory
-            };
-            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, dll));
-            foreach (var arg in args) info.ArgumentList.Add(arg);
-            foreach (var (name, value) in environment) info.Environment[name] = value;
-            var process = Process.Start(info);
-            process.OutputDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
-            process.ErrorDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
-            process.BeginOutputReadLine();
-            process.BeginErrorReadLine();
-            return process;
-        }
-
-        private static bool WaitFor(StringBuilder output, string line, int seconds)
-        {
-            var until = DateTime.UtcNow.AddSeconds(seconds);
-            while (DateTime.UtcNow < until)
-            {
-                lock (output)
-                    if (output.ToString().Contains(line)) return true;
-                Thread.Sleep(100);
-            }
-            return false;
-        }
-
         [Fact]
         public void HostStartsOnTheBackendsContentUntilApplicationLoaded()
         {
             var data = Directory.CreateTempSubdirectory("start-").FullName;
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port.ToString();
-            probe.Stop();
-
-            var backendLog = new StringBuilder();
             var hostLog = new StringBuilder();
-            using var backend = Start("Backend.dll", new Dictionary<string, string>(), backendLog,
-                "--port", port, "--data", Path.Combine(data, "backend"));
+            using var backend = new BackendProcess(Path.Combine(data, "backend"));
             Process host = null;
             try
             {
-                Assert.True(WaitFor(backendLog, "[Backend] Serving", 60), backendLog.ToString());
-                host = Start("Host.dll", new Dictionary<string, string>
+                host = Processes.Start("Host.dll", new Dictionary<string, string>
                 {
                     ["UNITY_STANDIN_DATA"] = Path.Combine(data, "unity"),
-                    ["PLAYFAB_STANDIN_DATA"] = Path.Combine(data, "backend"),
+                    ["PLAYFAB_STANDIN_DATA"] = backend.Data,
                     ["TMPDIR"] = data // keeps the host's deep-link pipe apart from the tests'
                 }, hostLog);
-                Assert.True(WaitFor(hostLog, "[Host] Application loaded", 120), hostLog.ToString());
+                Assert.True(Processes.WaitFor(hostLog, "[Host] Application loaded", 120), hostLog.ToString());
             }
             finally
             {
                 host?.Kill(true);
-                backend.Kill(true);
             }
 
             // The title data came with the sign-in; the books, the db and the catalog were fetched from the
@@ -85,7 +46,7 @@ namespace Core.Tests
             foreach (var fetched in new[] { "2025/Bundles/StandaloneLinux/catalog_bundles.json",
                          "CallarixBase/Common/catalog/translated/UnitType/en.json", "CallarixBase/Common/catalog/translated/Interface/en.json",
                          "CallarixBase/InteractiveCourses/translated/en.json" })
-                Assert.Contains($"GET /storage/{fetched} -> 200", backendLog.ToString());
+                Assert.Contains($"GET /storage/{fetched} -> 200", backend.Log.ToString());
         }
     }
 }

@@ -1,8 +1,9 @@
 // Part of the Unity stand-in (written from this program's callers). No scene or prefab exists, so a
 // serialized reference left null gets what Unity would have loaded at least in shape: a blank child
-// GameObject carrying a component of the declared type, a blank asset, "" for strings, empty
-// collections and new [Serializable] values. Interface types stay null, and abstract ones that ConcreteFor
-// finds no class for; fields that Zenject injects are left to it.
+// GameObject carrying a component of the declared type, a blank asset, "" for strings, arrays of scene
+// objects with the elements the program reads at fixed positions, other collections empty, and new
+// [Serializable] values. Interface types stay null, and abstract ones that ConcreteFor finds no class for;
+// fields that Zenject injects are left to it.
 using System;
 using System.Collections;
 using System.Linq;
@@ -33,7 +34,7 @@ namespace UnityEngine
                     if (Attribute.IsDefined(f, typeof(Zenject.InjectAttribute))) continue;
                     // The inspector can't set a hidden reference, so a scene holds none there: the program sets it.
                     if (Attribute.IsDefined(f, typeof(HideInInspector)) && typeof(Object).IsAssignableFrom(f.FieldType)) continue;
-                    var value = Make(f.FieldType, f.Name, owner, 0);
+                    var value = Make(f.FieldType, f, owner, 0);
                     if (value != null) f.SetValue(owner, value);
                 }
             }
@@ -52,15 +53,24 @@ namespace UnityEngine
                 if (f.GetValue(target) != null) continue;
                 var t = f.FieldType;
                 if (typeof(Object).IsAssignableFrom(t)) continue;
-                var value = Make(t, f.Name, null, level + 1);
+                var value = Make(t, f, null, level + 1);
                 if (value != null) f.SetValue(target, value);
             }
         }
 
-        private static object Make(Type t, string fieldName, Component owner, int level)
+        private static object Make(Type t, FieldInfo field, Component owner, int level)
         {
+            var fieldName = field.Name;
             if (t == typeof(string)) return "";
-            if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+            if (t.IsArray)
+            {
+                // An array of scene objects gets the elements the program reads at fixed positions (FixedPositions).
+                var element = t.GetElementType();
+                var sceneObjects = owner != null && (element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element));
+                var array = Array.CreateInstance(element, sceneObjects ? FixedPositions.Count(field) : 0);
+                for (var i = 0; i < array.Length; i++) array.SetValue(MakeObject(element, fieldName, owner), i);
+                return array;
+            }
             if (SerializedFields.IsList(t)) return Activator.CreateInstance(t);
             if (typeof(Object).IsAssignableFrom(t)) return owner == null ? null : MakeObject(t, fieldName, owner);
             if (SerializedFields.IsSerializableClass(t) && level < 4)
