@@ -54,6 +54,7 @@ namespace Core.Tests
         public BookDatabaseLoadingTests()
         {
             Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", _root);
+            Directory.CreateDirectory(Path.Combine(_root, "StreamingAssets"));
             PlayerLoopRunner.InstallMainThreadContext();
             _language.SetLanguagesData(@"[{""LanguageCode"":""en""}]");
         }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Application: a plain stand-in written from this program's callers.
-// Data folders live under the directory named by UNITY_STANDIN_DATA (default <temp>/unity-standin).
+// Data folders live under the directory named by UNITY_STANDIN_DATA (default <temp>/unity-standin);
+// StreamingAssets there if it exists, else the build's StreamingAssets beside the program.
 using System;
 using System.IO;
 
@@ -38,7 +39,14 @@ namespace UnityEngine
         }
 
         public static string persistentDataPath { get { return Folder("persistent"); } }
-        public static string streamingAssetsPath { get { return Folder("StreamingAssets"); } }
+        public static string streamingAssetsPath
+        {
+            get
+            {
+                var path = Path.Combine(Root, "StreamingAssets");
+                return Directory.Exists(path) ? path : Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+            }
+        }
         public static string dataPath { get { return Folder("data"); } }
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
