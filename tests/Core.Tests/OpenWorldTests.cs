@@ -1,13 +1,29 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Core.Books;
+using Core.Books.V2;
+using Core.Books.V2.Source;
+using Core.Common;
 using Core.OpenWorld;
+using Core.ReportViewer;
+using Core.ScenarioSelector;
+using CoreNonVr.OpenWorld.InteractableObject;
+using Core.UI;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Platform.OpenWorld;
+using UnityEngine;
+using UnityEngine.Playables;
 using Xunit;
 
 namespace Core.Tests
 {
     // An open-world scenario step from the books: a timed step is an animation; an untimed one is a
-    // question whose answer buttons are placed at the scene points that its snap lines name.
+    // question whose answer buttons are placed at the scene points that its snap lines name. A case of
+    // the test's own book is launched, answered and scored in the desktop start.
+    [Collection(PlayerLoop.Name)]
     public class OpenWorldTests
     {
         private static ManipulationScenario Step(string json) => JsonConvert.DeserializeObject<ManipulationScenario>(json);
@@ -27,6 +43,74 @@ namespace Core.Tests
             Assert.Throws<ArgumentException>(() => new OpenWorldScenarioStep(Step(@"{""manipulationId"":""12"",""timeEnd"":0,
                 ""buttons"":[""Arm"",""Leg""],""Buttons_Snap"":""<1,ArmPoint,y>""}"), 0));
             Assert.Throws<ArgumentException>(() => new OpenWorldScenarioStep(Step(@"{""manipulationId"":""12"",""timeEnd"":0,""buttons"":[""Arm""]}"), 0));
+        }
+
+        // The book's two question steps of manipulation 12, both answered at the scene point "Table".
+        private const string Course = @"{""ManipulationScenarios2"":[
+            {""manipulationId"":""12"",""heading"":""Where is the pulse taken?"",""timeEnd"":0,""buttons"":[""Wrist"",""Knee""],""Buttons_Snap"":""<1,Table,a>\n<0,Table,b>""},
+            {""manipulationId"":""12"",""heading"":""Which hand is washed first?"",""timeEnd"":0,""buttons"":[""Left"",""Right""],""Buttons_Snap"":""<1,Table,a>\n<0,Table,b>""}]}";
+
+        // The book's course file named in the title data, and the case's model in the content catalog.
+        private static void Prepare(string data)
+        {
+            var titleData = JObject.Parse(File.ReadAllText(Path.Combine(data, "titledata.json")));
+            var s3 = JObject.Parse((string)titleData["S3Config_V2"]);
+            s3["Books"]["Files"]["CoursesCallarix5"] = "CallarixBase/Courses/Courses_LangTag.json";
+            titleData["S3Config_V2"] = s3.ToString();
+            File.WriteAllText(Path.Combine(data, "titledata.json"), titleData.ToString());
+            Directory.CreateDirectory(Path.Combine(data, "storage/CallarixBase/Courses"));
+            File.WriteAllText(Path.Combine(data, "storage/CallarixBase/Courses/Courses_en.json"), Course);
+            File.WriteAllText(Path.Combine(data, "storage/2025/Bundles/StandaloneLinux/catalog_bundles.json"),
+                @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""DM12"",""Type"":""Prefab""}]}");
+        }
+
+        private static ScenarioSelectorData Case() => ScenarioSelectorData.From(
+            JsonConvert.DeserializeObject<ScenarioSelectorDataRaw>(@"{""id"":21,""name"":""Pulse"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""dm_patient_id"":""DM12"",""sources"":[]}"),
+            JsonConvert.DeserializeObject<List<DevelopmentStatus>>(@"[{""id"":1,""status"":1}]"),
+            JsonConvert.DeserializeObject<List<Location>>(@"[{""id"":1,""location"":""vl66""}]"),
+            new List<ScenarioType> { new ScenarioType { Id = 1, Type = 2 } }, new List<ScenarioFilter>());
+
+        private static UnityEngine.UI.Button Answer(string text) =>
+            UnityEngine.Object.FindObjectsByType<TextButton>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single(b => b.tmp.text == text).btn;
+
+        // The answers of the step on screen, as a click on their scene point opens them.
+        private static void OpenAnswers()
+        {
+            Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<InteractableObjectPeripheral>() != null));
+            UnityEngine.Object.FindObjectOfType<InteractableObjectPeripheral>().ShowMultipleAnswers();
+        }
+
+        // Launched from the scenario selector, the first step is answered wrong, then right, and the
+        // second right: the finished case's saved report scores 50 %, the first step a mistake.
+        [Fact]
+        public void AStepAnsweredWrongThenRightIsAMistakeInTheReport()
+        {
+            using var start = new DesktopStart(withBackend: true, prepare: Prepare);
+            var controller = start.Container.Resolve<OpenWorldControllerPeripheral>();
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            // The scene point that the answers name, and the view's answer colours (plain, right, wrong) as its prefab holds them.
+            new GameObject("Table");
+            controller.view.colors = new[] { Color.white, Color.green, Color.red };
+            selector.SelectedScenario = Case();
+            selector.PrepareAndLaunchCase(CaseMode.Study);
+            // The model's timeline and camera, as the case's prefab holds them.
+            Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("DM12") != null));
+            var model = GameObject.Find("DM12");
+            model.AddComponent<PlayableDirector>();
+            new GameObject("Camera").AddComponent<Camera>().transform.SetParent(model.transform);
+
+            OpenAnswers();
+            Answer("Knee").onClick.Invoke();
+            Answer("Wrist").onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => controller.view.actionTitle.text == "Which hand is washed first?"));
+            OpenAnswers();
+            Answer("Left").onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => !controller.IsRunning()));
+
+            var report = File.ReadAllText(start.Container.Resolve<ReportController>().LastFilePath + ".html");
+            Assert.Contains(">50%</text>", report);
+            Assert.Contains("icon_Error\"></span> <color=#727272>1. </color>", report);
+            Assert.Contains("icon_Pass\"></span> <color=#727272>2. </color>", report);
         }
     }
 }
