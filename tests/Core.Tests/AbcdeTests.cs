@@ -3,6 +3,8 @@ using System.Linq;
 using Core.Abcde.Grading;
 using Core.Abcde.Models.ActionModels;
 using Core.Abcde.Models.Grades;
+using Core.Abcde.Report.Html;
+using Core.ReportViewer.Document;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -43,8 +45,12 @@ namespace Core.Tests
             return dose == null ? action : action.CopyWithChangedOption("Dose", dose).Unwrap();
         }
 
+        // One report row as 058's template builders write it from the printable report's templates.
+        private static string Row(List<string> template) => string.Join("\n", template);
+
         // A wrong drug never takes the expected slot: it is kept as an extra action, and the
-        // contraindicated one carries its critical error into the report.
+        // contraindicated one carries its critical error into the report: the report lists it among
+        // the unnecessary actions with its critical error, and the right one as done in full.
         [Fact]
         public void WrongDrugStaysOutOfTheSlotAndContraindicatedOneIsCritical()
         {
@@ -63,6 +69,16 @@ namespace Core.Tests
             Assert.Equal(1, cooker.ErrorActions());
             Assert.Equal(0.95, cooker.CalculateTotalPercent(), 6);
             Assert.True(cooker.GetFirstIncompleteGradingModel().IsNone());
+
+            var templates = new HtmlAbcdeCreatorResources();
+            var complete = Row(TemplateBuilderForComplete.GenerateCompleteAction(1, adrenaline, new List<(byte[], byte[])> { (new byte[1], new byte[1]) }, templates));
+            Assert.Contains("<th colspan=\"27\">Bolus</th><th><span class=\"icon icon_Pass\"></span>100%</th>", complete);
+            Assert.Contains("Drug: Adrenaline", complete);
+            Assert.Contains("Dose: 1 mg", complete);
+            var unnecessary = Row(TemplateBuilderForUnnecessary.GenerateUnnecessaryAction(1, atropine, templates));
+            Assert.Contains("Atropine is contraindicated", unnecessary);
+            Assert.Contains("icon_Error", unnecessary);
+            Assert.Contains("Drug: Atropine", unnecessary);
         }
 
         // The right drug at the wrong dose fills the slot as an error: the nested weight is lost,

@@ -115,7 +115,8 @@ namespace Core.Abcde.Report.Html
                 newPath.Add(matcher);
                 // subIndex is passed by ref, so nested lines continue the same flat numbering
                 // instead of restarting.
-                ShowParameters(actionTemplate, actionModel, matcher.SelectedOptionMatchers, newPath, ref index, ref subIndex, r);
+                if (matcher.SelectedOptionMatchers != null)
+                    ShowParameters(actionTemplate, actionModel, matcher.SelectedOptionMatchers, newPath, ref index, ref subIndex, r);
             }
         }
     }
