@@ -1,0 +1,87 @@
+using System.IO;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using Core.Books;
+using Core.Common;
+using Core.Debriefing;
+using Core.ReportViewer;
+using Core.ReportViewer.AiDebriefing;
+using Core.ReportViewer.Document;
+using Core.UI.ChatAi;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Core.Tests
+{
+    // The AI debriefing of a saved report, against the backend stand-in's language-model function at the
+    // address the title data gives: the debriefing popup opens the report with the book's debriefing
+    // prompt, a question typed into the chat goes with the chat's history, and on closing, the dialog is
+    // written into the saved report.
+    [Collection(PlayerLoop.Name)]
+    public class AiDebriefingTests
+    {
+        // Adds a book of the test's own to the title data's S3Config_V2 and puts its file in the storage.
+        internal static void AddBook(string data, string name, string path, string json)
+        {
+            var titleDataPath = Path.Combine(data, "titledata.json");
+            var titleData = JsonNode.Parse(File.ReadAllText(titleDataPath)).AsObject();
+            var s3Config = JsonNode.Parse((string)titleData["S3Config_V2"]).AsObject();
+            s3Config["Books"]["Files"][name] = path;
+            titleData["S3Config_V2"] = s3Config.ToJsonString();
+            File.WriteAllText(titleDataPath, titleData.ToJsonString());
+            var file = Path.Combine(data, "storage", path.Replace("LangTag", "en"));
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, json);
+        }
+
+        [Fact]
+        public void AQuestionGoesWithItsHistoryAndTheAnswerIsWrittenIntoTheSavedReport()
+        {
+            using var start = new DesktopStart(withBackend: true, prepare: data => AddBook(data, "Prompt", "Test/Prompt/LangTag.json",
+                @"{""Items"":[{""id"":1,""type"":""debriefing"",""name"":""Tutor"",""prompt"":""Discuss: {reportData}""},
+                              {""id"":2,""type"":""scroll"",""name"":""Scroll"",""prompt"":""Rows: {reportData}""}]}"));
+            // The location scene's assistant, whom the debriefing chat shows: her head, eyes and blinking face.
+            var assistant = new GameObject("DA1-F");
+            assistant.AddComponent<Animator>();
+            foreach (var bone in new[] { "Head", "L_Eye", "R_Eye" })
+                new GameObject(bone).transform.SetParent(assistant.transform);
+            var face = new GameObject("Face");
+            face.transform.SetParent(assistant.transform);
+            var mesh = new Mesh();
+            mesh.AddBlendShapeFrame("Eye_Blink", 100, null, null, null);
+            face.AddComponent<SkinnedMeshRenderer>().sharedMesh = mesh;
+            var report = start.Container.Resolve<ReportController>();
+            var debriefing = Object.FindObjectOfType<DebriefingController>();
+            PlayerLoopRunner.RunFrames(2);
+
+            // A finished case leaves its report and score with the debriefing popup.
+            var path = Path.Combine(Application.persistentDataPath, "report");
+            new HtmlCreator(report.HtmlResources.GetCopy()).Finish(path + ".html");
+            debriefing.SetScoreAndPath(80, path);
+            debriefing.Init(CaseMode.Exam);
+            Field<UnityEngine.UI.Button>(debriefing, "openReportButton").onClick.Invoke();
+
+            var aiChat = Field<ReportAiChatController>(report, "reportAiChatController");
+            var chat = Field<AiChatUiView>(aiChat, "view");
+            Assert.True(PlayerLoop.RunUntil(() => chat.IsVisible));
+            var input = Field<TMP_InputField>(chat, "inputField");
+            input.text = "Why was the pulse late?";
+            input.onSubmit.Invoke(input.text);
+            var history = Field<AiChatUiDebriefingAvatarAndHistoryView>(aiChat, "avatarAndHistoryView").History;
+            Assert.True(PlayerLoop.RunUntil(() => history.Count == 3));
+
+            // The greeting went with the system prompt; the question goes with both and the greeting's answer.
+            Assert.Equal("Why was the pulse late?", history[1]);
+            Assert.Equal("report-debriefing: you asked \"Why was the pulse late?\" (5 words, after 3 earlier messages).", history[2]);
+            report.GetComponent<ReportView>().closeButton.onClick.Invoke();
+            var saved = File.ReadAllText(path + ".html");
+            Assert.Contains("Tutor", saved);
+            Assert.Contains(": Why was the pulse late?", saved);
+            Assert.Contains(": report-debriefing: you asked &quot;Why was the pulse late?&quot; (5 words, after 3 earlier messages).", saved);
+        }
+
+        private static T Field<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+    }
+}
