@@ -269,8 +269,7 @@ namespace Core.Diagnostic
 			_requiredTrackedCheckTableAction = _diagnosticController.CurrentScenarioModel.GetRequiredAction();
 			_alternativeTrackedCheckTableAction = _diagnosticController.CurrentScenarioModel.GetAlternativeAction();
 			_unorderedActions = _diagnosticController.CurrentScenarioModel.GetUnorderedTriggersInSection();
-			// Throws if no handler is subscribed.
-			OnTriggerChange();
+			OnTriggerChange?.Invoke();
 		}
 
 		private async UniTask WaitChangeStep(bool announceAction)
