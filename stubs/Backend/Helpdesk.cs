@@ -69,7 +69,7 @@ namespace Backend
         public void Delete(string playFabId)
         {
             lock (_gate)
-                File.Delete(PathOf(playFabId));
+                if (File.Exists(PathOf(playFabId))) File.Delete(PathOf(playFabId));
         }
 
         // The message as the user sent it, dated by the client's time ("yyyy-MM-dd-HH-mm-ss-fff").

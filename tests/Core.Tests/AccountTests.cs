@@ -1,0 +1,76 @@
+using System.IO;
+using Core.PF;
+using Core.Profile;
+using Core.Warning;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Core.Tests
+{
+    // The account forms of the desktop profile panel that the installers create, against the backend
+    // stand-in: a user registers, signs out, signs in again and deletes the account, which then can't sign in.
+    [Collection(PlayerLoop.Name)]
+    public class AccountTests
+    {
+        private static void Confirm(WarningView warning)
+        {
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf));
+            warning.warningButton1.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        }
+
+        [Fact]
+        public void RegisteredAccountSignsOutAndInAndOnceDeletedCannotSignIn()
+        {
+            // The interface text that the sign-in form shows for an unknown account (40).
+            using var start = new DesktopStart(withBackend: true, prepare: data => File.WriteAllText(
+                Path.Combine(data, "storage/CallarixBase/Common/catalog/translated/Interface/en.json"),
+                @"{""Items"":[{""id"":40,""name"":""No account has this e-mail""}]}"));
+            var playfab = start.Container.Resolve<PlayfabService>();
+            var profile = start.Container.Resolve<ProfileController>();
+            var panel = profile.GetComponent<ProfileView>();
+            var form = profile.GetComponent<AccountView>();
+            var warning = Object.FindObjectOfType<WarningView>();
+            Assert.True(playfab.AuthData.IsAnonymous);
+
+            panel.registerButton.onClick.Invoke();
+            Assert.True(form.registerRoot.activeSelf);
+            form.usernameRegisterInput.text = "trainee";
+            form.emailRegisterInput.text = "trainee@example.org";
+            form.passwordRegisterInput.text = "secret1";
+            form.repeatPasswordRegisterInput.text = "secret1";
+            form.registerSubmit.onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => playfab.AuthData is { IsAnonymous: false }));
+            var account = playfab.AuthData.PlayFabId;
+            Assert.Equal("trainee", playfab.UserName);
+            Assert.False(form.registerRoot.activeSelf);
+            Assert.True(panel.logoutButton.gameObject.activeSelf);
+
+            panel.logoutButton.onClick.Invoke();
+            Confirm(warning);
+            Assert.True(PlayerLoop.RunUntil(() => playfab.AuthData is { IsAnonymous: true }));
+            Assert.True(panel.loginButton.gameObject.activeSelf);
+
+            panel.loginButton.onClick.Invoke();
+            form.emailLoginInput.text = "trainee@example.org";
+            form.passwordLoginInput.text = "secret1";
+            form.loginSubmit.onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => playfab.AuthData is { IsAnonymous: false }));
+            Assert.Equal(account, playfab.AuthData.PlayFabId);
+
+            panel.deleteButton.onClick.Invoke();
+            Confirm(warning);
+            Assert.True(PlayerLoop.RunUntil(() => playfab.AuthData is { IsAnonymous: true }));
+            Assert.False(File.Exists(Path.Combine(start.Backend.Data, "accounts", account + ".json")));
+
+            panel.loginButton.onClick.Invoke();
+            form.emailLoginInput.text = "trainee@example.org";
+            form.passwordLoginInput.text = "secret1";
+            form.loginSubmit.onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf));
+            Assert.Equal("No account has this e-mail", warning.warningText.text);
+            Assert.True(playfab.AuthData.IsAnonymous);
+            Assert.True(form.loginRoot.activeSelf);
+        }
+    }
+}
