@@ -2,27 +2,32 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Core.Api.Helpdesk;
 using Core.Communicator.Chat;
+using Core.Communicator.Helpdesk;
 using Core.PF;
 using Core.Signals;
 using Cysharp.Threading.Tasks;
 using Newtonsoft.Json;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Core.Tests
 {
     // The support chat: a message written while the backend can't be reached is shown at once, kept
-    // as pending, and sent once the connection is back.
+    // as pending, and sent once the connection is back. The helpdesk: a ticket opened and answered in
+    // the desktop start's helpdesk panel reaches the backend stand-in and is listed.
     [Collection(PlayerLoop.Name)]
     public class HelpdeskTests : IDisposable
     {
-        private readonly PlayfabService _playfab;
-        private readonly ChatMessageService _chat;
+        private PlayfabService _playfab;
+        private ChatMessageService _chat;
         private IReadOnlyList<SupportChatMessageData> _shown = Array.Empty<SupportChatMessageData>();
 
-        public HelpdeskTests()
+        private void StartChat()
         {
             _playfab = LocalSession.Container("helpdesk").Resolve<PlayfabService>();
             _chat = new ChatMessageService(_playfab);
@@ -31,8 +36,8 @@ namespace Core.Tests
 
         public void Dispose()
         {
-            _chat.Dispose();
-            _playfab.Dispose();
+            _chat?.Dispose();
+            _playfab?.Dispose();
         }
 
         // The file may be mid-write while polled.
@@ -58,6 +63,7 @@ namespace Core.Tests
         [Fact]
         public void MessageWrittenOfflineIsSentWhenTheConnectionReturns()
         {
+            StartChat();
             PlayerLoop.Await(_chat.SendMessage("The case does not load"));
             var written = Assert.Single(Pending());
             Assert.Equal("The case does not load", written.Message);
@@ -72,6 +78,45 @@ namespace Core.Tests
             Assert.Equal(written, sent);
             Assert.True(sent.FromUser);
             Assert.Equal(new[] { written }, _shown);
+        }
+    
+        private static T Field<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+
+        private static string[] Shown<T>(Transform list, string text) where T : Component =>
+            list.GetComponentsInChildren<T>().Select(item => Field<TMP_Text>(item, text).text).ToArray();
+
+        [Fact]
+        public void TicketOpenedAndAnsweredInThePanelReachesTheBackendAndIsListed()
+        {
+            using var start = new DesktopStart(withBackend: true);
+            var helpdesk = UnityEngine.Object.FindObjectOfType<HelpdeskViewController>();
+            var all = Field<AllTicketsView>(helpdesk, "allTicketsView");
+            var create = Field<NewTicketView>(helpdesk, "newTicketView");
+            var ticket = Field<TicketView>(helpdesk, "ticketView");
+            Assert.True(PlayerLoop.RunUntil(() => all.Visible));
+            var list = Field<Transform>(all, "contentRoot");
+            Assert.Empty(Shown<TicketItemButton>(list, "infoTmp"));
+
+            Field<Button>(all, "newTicketButton").onClick.Invoke();
+            Field<TMP_InputField>(create, "subjectInputField").text = "Case won't start";
+            Field<TMP_InputField>(create, "messageInputField").text = "The ward case stays on its loading screen.";
+            Field<Button>(create, "sendButton").onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => Shown<TicketItemButton>(list, "infoTmp").SequenceEqual(new[] { "#1 | Case won't start" })));
+
+            Field<Button>(list.GetComponentsInChildren<TicketItemButton>().Single(), "button").onClick.Invoke();
+            Assert.True(ticket.Visible);
+            Field<TMP_InputField>(ticket, "messageInputField").text = "It happens in every case.";
+            Field<Button>(ticket, "messageSendButton").onClick.Invoke();
+            var messages = Field<Transform>(ticket, "contentRoot");
+            Assert.True(PlayerLoop.RunUntil(() => ticket.CurrentTicket.Messages.Count == 2 && ticket.CurrentTicket.Messages.All(m => m.Id > 0)));
+            Assert.Equal(new[] { "The ward case stays on its loading screen.", "It happens in every case." }, Shown<MessageItemView>(messages, "messageTmp"));
+
+            var account = start.Container.Resolve<PlayfabService>().AuthData.PlayFabId;
+            var kept = JsonConvert.DeserializeObject<List<TicketDto>>(File.ReadAllText(Path.Combine(start.Backend.Data, "helpdesk", account + ".json")));
+            var saved = Assert.Single(kept);
+            Assert.Equal("Case won't start", saved.Subject);
+            Assert.Equal(new[] { "The ward case stays on its loading screen.", "It happens in every case." }, saved.Messages.Select(m => m.Text));
         }
     }
 }
