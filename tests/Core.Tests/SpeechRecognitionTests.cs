@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Core.Common;
 using Core.Microphone;
+using CoreDesktop.SpeechRecognition;
 using CoreDesktop.SpeechRecognition.Vosk;
 using UnityEngine;
 using Xunit;
@@ -10,7 +11,8 @@ using Xunit;
 namespace Core.Tests
 {
     // The offline recognizer runs on the language pack downloaded for the chosen language and
-    // shows the loudness of every frame the microphone captures while recording.
+    // shows the loudness of every frame the microphone captures while recording; the online one that
+    // the desktop provider gives has the backend transcribe the recorded phrase.
     [Collection(PlayerLoop.Name)]
     public class SpeechRecognitionTests : IDisposable
     {
@@ -70,6 +72,30 @@ namespace Core.Tests
             Assert.True(_recognizer.Initialize(new LanguageModel { LanguageCode = "de" }).IsErr(out var error));
             Assert.Contains("vosk-de", error.Message);
             Assert.False(_recognizer.Initialized);
+        }
+    
+        // The desktop provider as the installers join it (the sign-in service gives the backend's
+        // access), on the test's microphone: the stand-in's engine has no device.
+        [Fact]
+        public void OnlineRecognizerHasTheBackendTranscribeTheRecordedPhrase()
+        {
+            using var start = new DesktopStart(withBackend: true);
+            var provider = start.Container.Instantiate<SpeechRecognizerProvider>(new object[] { _mic });
+            Assert.True(provider.GetSpeechRecognizer(useOpenAi: true).IsSome(out var recognizer));
+            using var online = recognizer;
+            var heard = new List<string>();
+            online.OnSpeechRecognized += heard.Add;
+            Assert.True(online.Initialize(start.Container.Resolve<Language>().CurrentLanguage).IsOk());
+
+            online.StartRecording();
+            var halfSecond = new float[8000];
+            Array.Fill(halfSecond, 0.5f);
+            _mic.Capture(halfSecond);
+            online.StopRecording();
+
+            Assert.True(PlayerLoop.RunUntil(() => heard.Count > 0));
+            Assert.Equal("Audio of 0.50 s, loudness -6.0 dBFS", Assert.Single(heard));
+            Assert.False(_mic.Recording);
         }
     }
 }

@@ -12,7 +12,8 @@ using Zenject;
 namespace Core.Tests
 {
     // Lines are voiced from files cached under the local audio folder, named after the text and
-    // the voice that the speaker's character, gender and language choose.
+    // the voice that the speaker's character, gender and language choose; a line not cached yet is
+    // synthesized by the backend and downloaded there first.
     [Collection(PlayerLoop.Name)]
     public class SpeechSynthesisTests : IDisposable
     {
@@ -90,6 +91,23 @@ namespace Core.Tests
 
             Assert.Equal(UniTaskStatus.Succeeded, speaking.Status);
             Assert.False(_speaker.IsSpeaking);
+        }
+    
+        [Fact]
+        public void UncachedLineIsSynthesizedByTheBackendThenPlayed()
+        {
+            using var start = new DesktopStart(withBackend: true);
+            var speaker = start.Container.Resolve<Speaker>();
+            var source = start.Container.Resolve<AudioSource>();
+
+            var speaking = speaker.PreloadAndSpeak("Where does it hurt most", CharacterType.Doctor);
+            Assert.True(PlayerLoop.RunUntil(() => source.isPlaying));
+
+            // Five words at the backend's two and a half words a second.
+            Assert.Equal(2f, source.clip.length, 3);
+            Assert.True(File.Exists(DirectoryPath.LocalAudioDir + source.clip.name + ".mp3"));
+            PlayerLoop.Await(speaking);
+            Assert.False(speaker.IsSpeaking);
         }
     }
 }
