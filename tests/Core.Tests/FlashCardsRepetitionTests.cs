@@ -1,15 +1,26 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Core.Books.V2;
 using Core.Books.V2.Source;
 using Core.FlashCards.Internal.RepetitionData;
+using CoreNonVr.FlashCards.Internal;
+using CoreNonVr.FlashCards.Selector;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
+using FlashCardsAnswer = CoreNonVr.FlashCards.Internal.FlashCardsAnswer;
+using Object = UnityEngine.Object;
 
 namespace Core.Tests
 {
     // A flash-card session as the session controller runs it: due repetitions are taken out of the
-    // record, answered, and the unanswered ones are put back at the end.
+    // record, answered, and the unanswered ones are put back at the end. In the desktop start, a bundle
+    // of the test's books opened from the selector is answered and its repetition data saved.
+    [Collection(PlayerLoop.Name)]
     public class FlashCardsRepetitionTests
     {
         private static readonly List<FlashCardsQuestion> Questions =
@@ -71,6 +82,73 @@ namespace Core.Tests
             Assert.Equal(1, unanswered.Flawless);
             Assert.Equal(2, unanswered.RepeatDays);
             Assert.Equal(4, record.AllRepetitions.Count);
+        }
+
+        // The test's books: one bundle of one question, listed in the title data's book files.
+        internal static void AddBooks(string data, IDictionary<string, string> books)
+        {
+            var titleDataFile = Path.Combine(data, "titledata.json");
+            var titleData = JObject.Parse(File.ReadAllText(titleDataFile));
+            var s3 = JObject.Parse((string)titleData["S3Config_V2"]);
+            foreach (var (name, content) in books)
+            {
+                s3["Books"]["Files"][name] = $"Test/{name}/LangTag.json";
+                var file = Path.Combine(data, "storage", "Test", name, "en.json");
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllText(file, content);
+            }
+            titleData["S3Config_V2"] = s3.ToString();
+            File.WriteAllText(titleDataFile, titleData.ToString());
+        }
+
+        private static void BundleOfOneQuestion(string data)
+        {
+            AddBooks(data, new Dictionary<string, string>
+            {
+                ["FlashCardsSelector"] = @"{""Items"":[{""id"":1,""name"":""Heart"",""development_status_id"":1,""questions_per_session"":5}]}",
+                ["DevelopmentStatus"] = @"{""Items"":[{""id"":1,""status"":1}]}",
+            });
+            var questions = Path.Combine(data, "storage", "CallarixBase", "FlashCards", "runtime", "translated", "000000000001", "en.json");
+            Directory.CreateDirectory(Path.GetDirectoryName(questions));
+            File.WriteAllText(questions, @"{""Items"":[{""id"":7,""is_active"":1,""question"":""Which chamber pumps blood to the body?"",
+                ""explanation"":""The left ventricle."",""answers"":[{""is_correct"":false,""answer"":""Right atrium""},{""is_correct"":true,""answer"":""Left ventricle""}]}]}");
+        }
+
+        private static T Child<T>(Component owner, string name) where T : Component => owner.transform.Find(name).GetComponent<T>();
+
+        [Fact]
+        public void ABundleOpenedFromTheSelectorIsAnsweredAndItsRepetitionSaved()
+        {
+            using var start = new DesktopStart(withBackend: true, prepare: BundleOfOneQuestion);
+            var cards = start.Container.Resolve<FlashCardsRef>();
+            Assert.True(PlayerLoop.RunUntil(() => cards.Ready));
+            var selector = Object.FindObjectOfType<FlashCardsSelectorController>();
+            var view = selector.GetComponent<FlashCardsSelectorView>();
+
+            selector.OpenPreviewPopup(Assert.Single(cards.FlashCardsBundles));
+            Assert.Equal("Heart", view.bundleName.text);
+            view.launchButton.onClick.Invoke();
+            // The card's answers are ready once their contents are laid out.
+            Assert.True(PlayerLoop.RunUntil(() => Object.FindObjectsOfType<FlashCardsAnswer>().Count(a => a.Correct) == 1));
+            Assert.Equal(2, Object.FindObjectsOfType<FlashCardsAnswer>().Length);
+
+            // The right answer, given as sure: the card is done for the session and its repetition is saved.
+            var right = Object.FindObjectsOfType<FlashCardsAnswer>().Single(a => a.Correct);
+            Child<Toggle>(right, "toggle").isOn = true;
+            var session = Object.FindObjectOfType<SessionView>();
+            Child<Button>(session, "sureButton").onClick.Invoke();
+            var statistics = Object.FindObjectOfType<StatisticsView>();
+            Assert.True(PlayerLoop.RunUntil(() => Child<Transform>(statistics, "panelRoot").gameObject.activeSelf));
+            Assert.Equal("1", Child<TMPro.TextMeshProUGUI>(statistics, "correctAnsweredQuestionsCountTmp").text);
+            Child<Button>(statistics, "endSessionButton").onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => !selector.IsRunning() && !selector.IsLoading()));
+
+            // The bundle's statistics, read again from the saved data: one question to repeat, none new.
+            view.statisticsButton.onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => view.statisticsPanel.activeSelf));
+            Assert.Equal("0", view.newQuestionsCounterTmp.text);
+            Assert.Equal("1", view.repeatQuestionsCounterTmp.text);
+            Assert.Contains("FlashCards.json", Directory.EnumerateFiles(Path.Combine(start.Backend.Data, "files"), "*", SearchOption.AllDirectories).Select(Path.GetFileName));
         }
     }
 }
