@@ -10,7 +10,7 @@ namespace Core.Tests
     // desktop build's installers and the desktop scene's own objects, over a fresh data folder for the
     // Unity stand-in and the local backend. With a backend, the backend stand-in serves the shipped title
     // data, books and catalog (prepare may change its data folder first), and the start runs until
-    // ApplicationLoadedSignal.
+    // ApplicationLoadedSignal. A start over the data folder of an earlier one (Root) is its restart.
     public sealed class DesktopStart : IDisposable
     {
         private static readonly Type[] Installers =
@@ -23,10 +23,11 @@ namespace Core.Tests
 
         public DiContainer Container { get; }
         public BackendProcess Backend { get; }
+        public string Root { get; }
 
-        public DesktopStart(bool withBackend = false, Action<string> prepare = null)
+        public DesktopStart(bool withBackend = false, Action<string> prepare = null, string root = null)
         {
-            var root = Directory.CreateTempSubdirectory("desktop-").FullName;
+            Root = root ??= Directory.CreateTempSubdirectory("desktop-").FullName;
             Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", root);
             Environment.SetEnvironmentVariable(LocalBackend.DataFolderVariable, Path.Combine(root, "backend"));
             PlayerLoopRunner.InstallMainThreadContext();
