@@ -85,7 +85,7 @@ namespace Core.Tests
         }
 
         // The test's books: one bundle of one question, listed in the title data's book files.
-        internal static void AddBooks(string data, IDictionary<string, string> books)
+        private static void AddBooks(string data, IDictionary<string, string> books)
         {
             var titleDataFile = Path.Combine(data, "titledata.json");
             var titleData = JObject.Parse(File.ReadAllText(titleDataFile));
