@@ -2,8 +2,11 @@
 // serialized reference left null gets what Unity would have loaded at least in shape: a blank child
 // GameObject carrying a component of the declared type, a blank asset, "" for strings, arrays of scene
 // objects with the elements the program reads at fixed positions, other collections empty, and new
-// [Serializable] values. Interface types stay null, and abstract ones that ConcreteFor finds no class for;
-// fields that Zenject injects are left to it.
+// [Serializable] values. A scene object's list or array of [Serializable] entries keyed by an enum field
+// (the selector's filters: a type and its dropdown, looked up by type) holds one entry per value of the
+// key, as a designer sets one up for each kind the program looks up; each entry's scene objects are
+// placeholders of their own under the owner. Interface types stay null, and abstract ones that
+// ConcreteFor finds no class for; fields that Zenject injects are left to it.
 using System;
 using System.Collections;
 using System.Linq;
@@ -62,6 +65,8 @@ namespace UnityEngine
         {
             var fieldName = field.Name;
             if (t == typeof(string)) return "";
+            var entry = t.IsArray ? t.GetElementType() : SerializedFields.IsList(t) ? t.GetGenericArguments()[0] : null;
+            if (owner != null && entry != null && KeyOf(entry) is { } key) return KeyedEntries(t, entry, key, owner, level);
             if (t.IsArray)
             {
                 // An array of scene objects gets the elements the program reads at fixed positions (FixedPositions).
@@ -87,6 +92,32 @@ namespace UnityEngine
                 }
             }
             return null;
+        }
+
+        // The first serialized enum field of a [Serializable] entry: the key that the program looks entries up by.
+        private static FieldInfo KeyOf(Type entry)
+        {
+            return SerializedFields.IsSerializableClass(entry) ? SerializedFields.Of(entry).FirstOrDefault(f => f.FieldType.IsEnum) : null;
+        }
+
+        // One entry per distinct value of the key (aliases share a value); each entry's other fields get
+        // their own placeholders, its scene objects under the owner.
+        private static IList KeyedEntries(Type t, Type entry, FieldInfo key, Component owner, int level)
+        {
+            var values = Enum.GetValues(key.FieldType).Cast<object>().Distinct().ToArray();
+            var list = t.IsArray ? (IList)Array.CreateInstance(entry, values.Length) : (IList)Activator.CreateInstance(t);
+            for (var i = 0; i < values.Length; i++)
+            {
+                var value = Activator.CreateInstance(entry, true);
+                key.SetValue(value, values[i]);
+                foreach (var f in SerializedFields.Of(entry))
+                {
+                    if (f != key && f.GetValue(value) == null) f.SetValue(value, Make(f.FieldType, f, owner, level + 1));
+                }
+                if (t.IsArray) list[i] = value;
+                else list.Add(value);
+            }
+            return list;
         }
 
         internal static GameObject BlankChild(string name, Transform parent)
