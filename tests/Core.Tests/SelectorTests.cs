@@ -1,16 +1,26 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
 using Core.Common;
+using Core.Physiology;
+using Core.ScenarioSelector;
 using Core.Selector;
 using Core.Signals;
+using Newtonsoft.Json.Linq;
+using Platform.Type3;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Core.Tests
 {
     // The selectors offer offline the cases already downloaded: the cache keeps their ids per
     // language, and the selectors' environment filter reads them once a language is known.
+    // In the desktop start, the scenario selector lists the cases of the book that the licence grants,
+    // filters them by the dropdowns and launches the chosen one into the controller of its type.
     [Collection(PlayerLoop.Name)]
     public class SelectorTests : IDisposable
     {
@@ -54,6 +64,93 @@ namespace Core.Tests
             Assert.Null(filter.CachedScenarioIds);
             filter.SetCachedCaseIds();
             Assert.Equal(new[] { "s1", "s2" }, filter.CachedScenarioIds);
+        }
+
+        // The test's book: a type 3 case and a type 6 case that its pack grants, and one it doesn't.
+        private static readonly Dictionary<string, string> Book = new()
+        {
+            ["ScenarioSelector"] = @"{""Items"":[
+                {""id"":31,""name"":""Bleeding"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":3,""skill_ids"":[1],""sources"":[]},
+                {""id"":61,""name"":""Shock"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":6,""skill_ids"":[2],""sources"":[]},
+                {""id"":62,""name"":""Sepsis"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":6,""skill_ids"":[2],""sources"":[]}]}",
+            ["ScenarioType"] = @"{""Items"":[{""id"":3,""scenario_type"":3},{""id"":6,""scenario_type"":6}]}",
+            ["Skill"] = @"{""Items"":[{""id"":1,""name"":""Haemostasis""},{""id"":2,""name"":""Resuscitation""}]}",
+            ["DevelopmentStatus"] = @"{""Items"":[{""id"":1,""status"":1}]}",
+            ["Location"] = @"{""Items"":[{""id"":1,""location"":""Ward""}]}",
+        };
+
+        private const string Pack = @"{""Output"":{""Success"":true,""Packs"":[{""name"":""Test pack"",""scenarios_ids"":[""31"",""61""]}]}}";
+
+        [Fact]
+        public void TheSelectorListsLicensedCasesFiltersThemAndLaunchesTheChosenOneIntoItsController()
+        {
+            var log = new List<string>();
+            void Record(string message, string stackTrace, LogType type) => log.Add(message);
+            Application.logMessageReceived += Record;
+            // The test's licence server grants its pack; the other functions are the backend's.
+            string backend = null;
+            using var http = new HttpClient();
+            using var licence = new LocalServer(context =>
+            {
+                var path = context.Request.Url.AbsolutePath.TrimStart('/');
+                if (path == "packs")
+                {
+                    LocalServer.Reply(context, 200, Encoding.UTF8.GetBytes(Pack));
+                    return;
+                }
+                var call = new HttpRequestMessage(HttpMethod.Post, backend + path) { Content = new StreamContent(context.Request.InputStream) };
+                foreach (var header in new[] { "x-functions-key", "x-session-ticket" })
+                    call.Headers.TryAddWithoutValidation(header, context.Request.Headers[header]);
+                using var answer = http.Send(call);
+                LocalServer.Reply(context, (int)answer.StatusCode, answer.Content.ReadAsByteArrayAsync().Result);
+            });
+            try
+            {
+                using var start = new DesktopStart(withBackend: true, prepare: data =>
+                {
+                    var titleFile = Path.Combine(data, "titledata.json");
+                    var title = JObject.Parse(File.ReadAllText(titleFile));
+                    var api = JObject.Parse((string)title["Api"]);
+                    backend = (string)api["Endpoint"];
+                    api["Endpoint"] = licence.Url;
+                    title["Api"] = api.ToString();
+                    var s3 = JObject.Parse((string)title["S3Config_V2"]);
+                    foreach (var (name, json) in Book)
+                    {
+                        s3["Books"]["Files"][name] = $"Selector/{name}.json";
+                        Directory.CreateDirectory(Path.Combine(data, "storage", "Selector"));
+                        File.WriteAllText(Path.Combine(data, "storage", "Selector", name + ".json"), json);
+                    }
+                    title["S3Config_V2"] = s3.ToString();
+                    File.WriteAllText(titleFile, title.ToString());
+                });
+                var selector = start.Container.Resolve<IScenarioSelectorController>();
+                var view = Object.FindObjectOfType<ScenarioSelectorView>();
+
+                ScenarioPreview[] Rows() => Object.FindObjectsOfType<ScenarioPreview>().OrderBy(r => r.scenarioName.text).ToArray();
+                string[] Names() => Rows().Select(r => r.scenarioName.text).ToArray();
+                Assert.True(PlayerLoop.RunUntil(() => Names().SequenceEqual(new[] { "Bleeding", "Shock" })), string.Join(", ", Names()));
+
+                Rows()[0].button.onClick.Invoke();
+                Assert.Equal("Bleeding", view.caseName.text);
+                view.launchButton[1].onClick.Invoke();
+                Assert.True(PlayerLoop.RunUntil(() => log.Contains("[Launcher] Started Type3 scenario -> ID: 31 Name: Bleeding.")));
+                Assert.IsType<Type3ControllerPeripheral>(selector.CurrentScenarioController);
+
+                var skills = view.filterDropdowns.Single(f => f.type == Filter.Type.Skills).dropdown;
+                Assert.Equal(new[] { "Haemostasis", "Resuscitation" }, skills.options.Skip(1).Select(o => o.text));
+                skills.value = 2;
+                Assert.True(PlayerLoop.RunUntil(() => Names().SequenceEqual(new[] { "Shock" })), string.Join(", ", Names()));
+
+                Rows()[0].button.onClick.Invoke();
+                view.launchButton[1].onClick.Invoke();
+                Assert.True(PlayerLoop.RunUntil(() => log.Contains("[Launcher] Started Physiology scenario -> ID: 61 Name: Shock.")));
+                Assert.IsType<PhysiologyController>(selector.CurrentScenarioController);
+            }
+            finally
+            {
+                Application.logMessageReceived -= Record;
+            }
         }
     }
 }

@@ -117,7 +117,7 @@ namespace UnityEngine
             }
             c.AttachTo(this);
             Components.Add(c);
-            if (fill) Placeholders.Fill(c);
+            if (fill) Placeholders.Fill(c, inject);
             if (c is MonoBehaviour mb)
             {
                 if (inject) SelfAndAncestors(true).Select(g => g.Injector).FirstOrDefault(i => i != null)?.Invoke(c);

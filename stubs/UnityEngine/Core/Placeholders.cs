@@ -23,7 +23,9 @@ namespace UnityEngine
         private const int MaxDepth = 16;
         [ThreadStatic] private static System.Collections.Generic.List<Component> _filling;
 
-        internal static void Fill(Component owner)
+        // A component that is injected as it is added (one a placeholder adds on demand) has its
+        // placeholders injected too, as a scene object's children are injected with it.
+        internal static void Fill(Component owner, bool inject = false)
         {
             var filling = _filling ??= new System.Collections.Generic.List<Component>();
             if (filling.Count > MaxDepth) return;
@@ -37,7 +39,7 @@ namespace UnityEngine
                     if (Attribute.IsDefined(f, typeof(Zenject.InjectAttribute))) continue;
                     // The inspector can't set a hidden reference, so a scene holds none there: the program sets it.
                     if (Attribute.IsDefined(f, typeof(HideInInspector)) && typeof(Object).IsAssignableFrom(f.FieldType)) continue;
-                    var value = Make(f.FieldType, f, owner, 0);
+                    var value = Make(f.FieldType, f, owner, 0, inject);
                     if (value != null) f.SetValue(owner, value);
                 }
             }
@@ -56,28 +58,28 @@ namespace UnityEngine
                 if (f.GetValue(target) != null) continue;
                 var t = f.FieldType;
                 if (typeof(Object).IsAssignableFrom(t)) continue;
-                var value = Make(t, f, null, level + 1);
+                var value = Make(t, f, null, level + 1, false);
                 if (value != null) f.SetValue(target, value);
             }
         }
 
-        private static object Make(Type t, FieldInfo field, Component owner, int level)
+        private static object Make(Type t, FieldInfo field, Component owner, int level, bool inject)
         {
             var fieldName = field.Name;
             if (t == typeof(string)) return "";
             var entry = t.IsArray ? t.GetElementType() : SerializedFields.IsList(t) ? t.GetGenericArguments()[0] : null;
-            if (owner != null && entry != null && KeyOf(entry) is { } key) return KeyedEntries(t, entry, key, owner, level);
+            if (owner != null && entry != null && KeyOf(entry) is { } key) return KeyedEntries(t, entry, key, owner, level, inject);
             if (t.IsArray)
             {
                 // An array of scene objects gets the elements the program reads at fixed positions (FixedPositions).
                 var element = t.GetElementType();
                 var sceneObjects = owner != null && (element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element));
                 var array = Array.CreateInstance(element, sceneObjects ? FixedPositions.Count(field) : 0);
-                for (var i = 0; i < array.Length; i++) array.SetValue(MakeObject(element, fieldName, owner), i);
+                for (var i = 0; i < array.Length; i++) array.SetValue(MakeObject(element, fieldName, owner, inject), i);
                 return array;
             }
             if (SerializedFields.IsList(t)) return Activator.CreateInstance(t);
-            if (typeof(Object).IsAssignableFrom(t)) return owner == null ? null : MakeObject(t, fieldName, owner);
+            if (typeof(Object).IsAssignableFrom(t)) return owner == null ? null : MakeObject(t, fieldName, owner, inject);
             if (SerializedFields.IsSerializableClass(t) && level < 4)
             {
                 try
@@ -102,7 +104,7 @@ namespace UnityEngine
 
         // One entry per distinct value of the key (aliases share a value); each entry's other fields get
         // their own placeholders, its scene objects under the owner.
-        private static IList KeyedEntries(Type t, Type entry, FieldInfo key, Component owner, int level)
+        private static IList KeyedEntries(Type t, Type entry, FieldInfo key, Component owner, int level, bool inject)
         {
             var values = Enum.GetValues(key.FieldType).Cast<object>().Distinct().ToArray();
             var list = t.IsArray ? (IList)Array.CreateInstance(entry, values.Length) : (IList)Activator.CreateInstance(t);
@@ -112,7 +114,7 @@ namespace UnityEngine
                 key.SetValue(value, values[i]);
                 foreach (var f in SerializedFields.Of(entry))
                 {
-                    if (f != key && f.GetValue(value) == null) f.SetValue(value, Make(f.FieldType, f, owner, level + 1));
+                    if (f != key && f.GetValue(value) == null) f.SetValue(value, Make(f.FieldType, f, owner, level + 1, inject));
                 }
                 if (t.IsArray) list[i] = value;
                 else list.Add(value);
@@ -178,7 +180,7 @@ namespace UnityEngine
             return !SerializedFields.Of(t).Any(f => typeof(Object).IsAssignableFrom(f.FieldType) && !Attribute.IsDefined(f, typeof(HideInInspector)));
         }
 
-        private static object MakeObject(Type t, string fieldName, Component owner)
+        private static object MakeObject(Type t, string fieldName, Component owner, bool inject)
         {
             t = ConcreteFor(t);
             if (t.IsAbstract || t.IsInterface || t == typeof(Object)) return null;
@@ -192,7 +194,7 @@ namespace UnityEngine
                 var go = new GameObject(fieldName, false) { IsPlaceholder = true };
                 go.transform.SetParentRaw(parent);
                 if (typeof(Transform).IsAssignableFrom(t)) { go.SetActive(true); return go.transform; }
-                var c = go.AddComponentCore(t, true);
+                var c = go.AddComponentCore(t, true, inject);
                 go.SetActive(true);
                 return c;
             }
