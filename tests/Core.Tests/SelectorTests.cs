@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using Core.Common;
 using Core.Physiology;
 using Core.ScenarioSelector;
 using Core.Selector;
 using Core.Signals;
-using Newtonsoft.Json.Linq;
 using Platform.Type3;
 using UnityEngine;
 using Xunit;
@@ -66,7 +63,7 @@ namespace Core.Tests
             Assert.Equal(new[] { "s1", "s2" }, filter.CachedScenarioIds);
         }
 
-        // The test's book: a type 3 case and a type 6 case that its pack grants, and one it doesn't.
+        // The test's book: a type 3 case and a type 6 case that its pack grants, and one that it doesn't.
         private static readonly Dictionary<string, string> Book = new()
         {
             ["ScenarioSelector"] = @"{""Items"":[
@@ -79,51 +76,16 @@ namespace Core.Tests
             ["Location"] = @"{""Items"":[{""id"":1,""location"":""Ward""}]}",
         };
 
-        private const string Pack = @"{""Output"":{""Success"":true,""Packs"":[{""name"":""Test pack"",""scenarios_ids"":[""31"",""61""]}]}}";
-
         [Fact]
         public void TheSelectorListsLicensedCasesFiltersThemAndLaunchesTheChosenOneIntoItsController()
         {
             var log = new List<string>();
             void Record(string message, string stackTrace, LogType type) => log.Add(message);
             Application.logMessageReceived += Record;
-            // The test's licence server grants its pack; the other functions are the backend's.
-            string backend = null;
-            using var http = new HttpClient();
-            using var licence = new LocalServer(context =>
-            {
-                var path = context.Request.Url.AbsolutePath.TrimStart('/');
-                if (path == "packs")
-                {
-                    LocalServer.Reply(context, 200, Encoding.UTF8.GetBytes(Pack));
-                    return;
-                }
-                var call = new HttpRequestMessage(HttpMethod.Post, backend + path) { Content = new StreamContent(context.Request.InputStream) };
-                foreach (var header in new[] { "x-functions-key", "x-session-ticket" })
-                    call.Headers.TryAddWithoutValidation(header, context.Request.Headers[header]);
-                using var answer = http.Send(call);
-                LocalServer.Reply(context, (int)answer.StatusCode, answer.Content.ReadAsByteArrayAsync().Result);
-            });
+            using var book = new LicensedBook(@"[{""name"":""Test pack"",""scenarios_ids"":[""31"",""61""]}]", Book);
             try
             {
-                using var start = new DesktopStart(withBackend: true, prepare: data =>
-                {
-                    var titleFile = Path.Combine(data, "titledata.json");
-                    var title = JObject.Parse(File.ReadAllText(titleFile));
-                    var api = JObject.Parse((string)title["Api"]);
-                    backend = (string)api["Endpoint"];
-                    api["Endpoint"] = licence.Url;
-                    title["Api"] = api.ToString();
-                    var s3 = JObject.Parse((string)title["S3Config_V2"]);
-                    foreach (var (name, json) in Book)
-                    {
-                        s3["Books"]["Files"][name] = $"Selector/{name}.json";
-                        Directory.CreateDirectory(Path.Combine(data, "storage", "Selector"));
-                        File.WriteAllText(Path.Combine(data, "storage", "Selector", name + ".json"), json);
-                    }
-                    title["S3Config_V2"] = s3.ToString();
-                    File.WriteAllText(titleFile, title.ToString());
-                });
+                using var start = new DesktopStart(withBackend: true, prepare: book.Prepare);
                 var selector = start.Container.Resolve<IScenarioSelectorController>();
                 var view = Object.FindObjectOfType<ScenarioSelectorView>();
 
