@@ -121,9 +121,8 @@ namespace Core.Selector
         public string GetFilterOptionText(Filter.Type filterType)
         {
             var dropdown = filterDropdowns.FirstOrDefault((caseFilter) => caseFilter.type == filterType)?.dropdown;
-            // Returns null when no dropdown has this type or it has no option yet (InitFilter fills one
-            // dropdown and runs the filter before the others are filled).
-            return dropdown?.options.ElementAtOrDefault(dropdown.value)?.text;
+            // Returns null when no dropdown has this type; an out-of-range value still throws.
+            return dropdown?.options[dropdown.value]?.text;
         }
 
         public void SetActivePopUp(bool val)

@@ -195,6 +195,10 @@ namespace UnityEngine
                 go.transform.SetParentRaw(parent);
                 if (typeof(Transform).IsAssignableFrom(t)) { go.SetActive(true); return go.transform; }
                 var c = go.AddComponentCore(t, true, inject);
+                // A dropdown made in the editor comes with its default options, which a scene keeps until the program sets its own.
+                if (c is TMPro.TMP_Dropdown dropdown && dropdown.options.Count == 0)
+                    dropdown.options = new System.Collections.Generic.List<TMPro.TMP_Dropdown.OptionData>
+                        { new("Option A"), new("Option B"), new("Option C") };
                 go.SetActive(true);
                 return c;
             }
