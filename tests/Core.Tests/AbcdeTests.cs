@@ -1,11 +1,20 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Core.Abcde;
 using Core.Abcde.Grading;
 using Core.Abcde.Models.ActionModels;
 using Core.Abcde.Models.Grades;
 using Core.Abcde.Report.Html;
+using Core.Books.V2;
+using Core.Books.V2.Source;
+using Core.Common;
+using Core.ReportViewer;
 using Core.ReportViewer.Document;
+using Core.ScenarioSelector;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace Core.Tests
@@ -79,6 +88,82 @@ namespace Core.Tests
             Assert.Contains("Atropine is contraindicated", unnecessary);
             Assert.Contains("icon_Error", unnecessary);
             Assert.Contains("Drug: Atropine", unnecessary);
+        }
+
+        // The case's books (a patient, its age period, gender and race, and check table 1) and the
+        // files the launch downloads: the runtime data with no check-ups, the base actions (the
+        // bolus and the oxygen every case holds), the monitor's data requests, the scenario with
+        // its grading, a Pulse state and the status.
+        private static void Prepare(string data)
+        {
+            var titleData = JObject.Parse(File.ReadAllText(Path.Combine(data, "titledata.json")));
+            var s3 = JObject.Parse((string)titleData["S3Config_V2"]);
+            var books = new Dictionary<string, string>
+            {
+                ["Patient"] = @"{""Items"":[{""id"":1,""age"":40,""age_period_id"":1,""race_id"":1,""first_name"":""Ann"",""last_name"":""Lee""}]}",
+                ["AgePeriod"] = @"{""Items"":[{""id"":1,""name"":""Adult"",""gender_id"":1}]}",
+                ["Gender"] = @"{""Items"":[{""id"":1,""value"":2,""name"":""Female""}]}",
+                ["Race"] = @"{""Items"":[{""id"":1,""value"":1,""name"":""Any""}]}",
+                ["CheckTables"] = @"{""Items"":[{""id"":1,""actions"":[]}]}",
+            };
+            foreach (var (id, json) in books)
+            {
+                s3["Books"]["Files"][id] = $"Test/{id}.json";
+                Write(data, $"Test/{id}.json", json);
+            }
+            s3["Books"]["Files"]["DiagnosticRuntime"] = "Test/Runtime";
+            titleData["S3Config_V2"] = s3.ToString();
+            File.WriteAllText(Path.Combine(data, "titledata.json"), titleData.ToString());
+            Write(data, "Test/Runtime/000000000081.json", @"{""checkups"":[]}");
+
+            var actions = JArray.Parse(ActionsJson);
+            actions.Add(JObject.Parse(@"{""Id"":""SupplementalOxygen"",""Name"":""Oxygen"",""PulseActions"":[],""Selections"":[]}"));
+            Write(data, "IxnobexBooks/PhysiologyV2/en/AbcdeBaseActionModels.json", actions.ToString());
+            Write(data, "IxnobexBooks/PhysiologyV2/en/DataRequestModels.json", DataRequests);
+            Write(data, "IxnobexBooks/PhysiologyV2/en/data81.json", $@"{{""Grade"":{GradeJson},""CommissionCriticalActions"":{CommissionJson},
+                ""Actions"":{{""InfusionsBase"":[],""Infusions"":[],""SubstancesBase"":[""Bolus""],""Substances"":[],""ManipulationsBase"":[],""Manipulations"":[]}},
+                ""Diagnose"":[],""Questions"":[],""ResearchDataRequests"":[],""Events"":[]}}");
+            Write(data, "IxnobexBooks/PhysiologyV2/state81.json", @"{""HeartRate"":{""Value"":72}}");
+            Write(data, "IxnobexBooks/PhysiologyV2/status.json", "{}");
+            Write(data, "2025/Bundles/StandaloneLinux/catalog_bundles.json", @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""DP1"",""Type"":""Prefab""}]}");
+        }
+
+        // The monitor's ten readings that every case shows.
+        private const string DataRequests = @"[
+            {""RequestType"":""ECG"",""Property"":""Lead3ElectricPotential"",""Additional"":{""Unit"":""ElectricPotentialUnit.mV""}},
+            {""RequestType"":""Physiology"",""Property"":""ArterialPressure"",""Additional"":{""Unit"":""PressureUnit.mmHg""}},
+            {""RequestType"":""GasCompartment"",""Property"":""PartialPressure"",""Additional"":{""Unit"":""PressureUnit.mmHg"",""Compartment"":""Carina"",""Substance"":""CarbonDioxide""}},
+            {""RequestType"":""Physiology"",""Property"":""HeartRate"",""Additional"":{""Unit"":""FrequencyUnit.1/min""}},
+            {""RequestType"":""Physiology"",""Property"":""SystolicArterialPressure"",""Additional"":{""Unit"":""PressureUnit.mmHg""}},
+            {""RequestType"":""Physiology"",""Property"":""DiastolicArterialPressure"",""Additional"":{""Unit"":""PressureUnit.mmHg""}},
+            {""RequestType"":""Physiology"",""Property"":""OxygenSaturation""},
+            {""RequestType"":""Physiology"",""Property"":""EndTidalCarbonDioxidePressure"",""Additional"":{""Unit"":""PressureUnit.mmHg""}},
+            {""RequestType"":""Physiology"",""Property"":""RespirationRate"",""Additional"":{""Unit"":""FrequencyUnit.1/min""}},
+            {""RequestType"":""Physiology"",""Property"":""SkinTemperature"",""Additional"":{""Unit"":""TemperatureUnit.degC""}}]";
+
+        private static void Write(string data, string path, string text)
+        {
+            var file = Path.Combine(data, "storage", path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, text);
+        }
+
+        private static ScenarioSelectorData Case() => ScenarioSelectorData.From(
+            JsonConvert.DeserializeObject<ScenarioSelectorDataRaw>(@"{""id"":81,""name"":""Shock"",""check_table_id"":1,""patient_id"":1,""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""sources"":[]}"),
+            JsonConvert.DeserializeObject<List<DevelopmentStatus>>(@"[{""id"":1,""status"":1}]"),
+            JsonConvert.DeserializeObject<List<Location>>(@"[{""id"":1,""location"":""vl66""}]"),
+            new List<ScenarioType> { new ScenarioType { Id = 1, Type = 8 } }, new List<ScenarioFilter>());
+
+        [Fact]
+        public void LaunchedCaseGradesAnActionIntoItsReport()
+        {
+            using var start = new DesktopStart(withBackend: true, prepare: Prepare);
+            var controller = start.Container.Resolve<AbcdeController>();
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            new GameObject("LayDownPoint");
+            selector.SelectedScenario = Case();
+            selector.PrepareAndLaunchCase(CaseMode.Exam);
+            Assert.True(PlayerLoop.RunUntil(() => controller.IsRunning() && !controller.IsLoading));
         }
 
         // The right drug at the wrong dose fills the slot as an error: the nested weight is lost,
