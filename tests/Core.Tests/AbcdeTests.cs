@@ -7,14 +7,19 @@ using Core.Abcde.Models.ActionModels;
 using Core.Abcde.Models.Grades;
 using Core.Abcde.Report.Html;
 using Core.Books.V2;
+using Core.Debriefing;
 using Core.Books.V2.Source;
 using Core.Common;
-using Core.ReportViewer;
 using Core.ReportViewer.Document;
 using Core.ScenarioSelector;
+using Core.UI;
+using Core.Warning;
+using Core.Abcde.ActionUI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
 using Xunit;
 
 namespace Core.Tests
@@ -154,16 +159,54 @@ namespace Core.Tests
             JsonConvert.DeserializeObject<List<Location>>(@"[{""id"":1,""location"":""vl66""}]"),
             new List<ScenarioType> { new ScenarioType { Id = 1, Type = 8 } }, new List<ScenarioFilter>());
 
+        // A button of the case's view, as its prefab holds it (a toggle's is its own button).
+        private static Button ViewButton(AbcdeController controller, string name, bool toggle = false)
+        {
+            var holder = controller.transform.Find(name);
+            return toggle ? holder.Find("button").GetComponent<Button>() : holder.GetComponent<Button>();
+        }
+
+        // An option of the action panel on screen, clicked once the panel's previous content is gone.
+        private static void Option(string name)
+        {
+            IEnumerable<ActionParameterOptionButton> Shown() => Object.FindObjectsByType<ActionParameterOptionButton>(FindObjectsInactive.Include, FindObjectsSortMode.None)
+                .Where(b => b.tmp.text == name);
+            Assert.True(PlayerLoop.RunUntil(() => Shown().Count() == 1));
+            Shown().Single().btn.onClick.Invoke();
+        }
+
+        // Launched from the scenario selector, the case's clock runs; atropine, then adrenaline at
+        // 1 mg are given from the substance panel; the finished case's saved report holds the
+        // rows that 058's template builders write for them.
         [Fact]
-        public void LaunchedCaseGradesAnActionIntoItsReport()
+        public void LaunchedCaseGradesItsActionsIntoTheSavedReport()
         {
             using var start = new DesktopStart(withBackend: true, prepare: Prepare);
             var controller = start.Container.Resolve<AbcdeController>();
             var selector = start.Container.Resolve<IScenarioSelectorController>();
+            // The patient's place in the location, as its scene holds it.
             new GameObject("LayDownPoint");
             selector.SelectedScenario = Case();
             selector.PrepareAndLaunchCase(CaseMode.Exam);
             Assert.True(PlayerLoop.RunUntil(() => controller.IsRunning() && !controller.IsLoading));
+            var view = controller.GetComponent<AbcdeView>();
+            Assert.True(PlayerLoop.RunUntil(() => view.timerTmp.text == "00:02"));
+
+            ViewButton(controller, "substanceButton", toggle: true).onClick.Invoke();
+            Option("Atropine");
+            ViewButton(controller, "substanceButton", toggle: true).onClick.Invoke();
+            Option("Adrenaline");
+            Option("1 mg");
+            Assert.Equal(1, controller.GradingManager.CalculateCompleteActions());
+
+            ViewButton(controller, "finishScenarioButton").onClick.Invoke();
+            Object.FindObjectOfType<WarningView>().warningButton1.btn.onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => !controller.IsRunning()));
+            // The saved report that the finished case's debriefing opens.
+            var report = File.ReadAllText(start.Container.Resolve<DebriefingController>().ReportPath + ".html");
+            Assert.Contains("<th colspan=\"27\">Bolus</th><th><span class=\"icon icon_Pass\"></span>100%</th>", report);
+            Assert.Contains("Dose: 1 mg", report);
+            Assert.Contains("Atropine is contraindicated", report);
         }
 
         // The right drug at the wrong dose fills the slot as an error: the nested weight is lost,

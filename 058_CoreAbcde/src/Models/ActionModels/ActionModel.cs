@@ -227,9 +227,9 @@ namespace Core.Abcde.Models.ActionModels
 
                 var newPath = new List<ParameterMatcher>(path);
                 newPath.Add(matcher);
-                // Recurses even when SelectedOptionMatchers is null. The incomplete-action report
-                // guards against this, but this one does not.
-                ReportParameterForCompleteAction(matcher.SelectedOptionMatchers, newPath, index, ref subIndex, handler);
+                // A matcher without nested matchers ends its branch, as in the incomplete-action report.
+                if (matcher.SelectedOptionMatchers != null)
+                    ReportParameterForCompleteAction(matcher.SelectedOptionMatchers, newPath, index, ref subIndex, handler);
             }
         }
 
