@@ -2,31 +2,28 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Core.Abcde;
+using Core.Abcde.ActionUI;
 using Core.Abcde.Grading;
 using Core.Abcde.Models.ActionModels;
 using Core.Abcde.Models.Grades;
-using Core.Abcde.Report.Html;
 using Core.Books.V2;
-using Core.Debriefing;
 using Core.Books.V2.Source;
 using Core.Common;
-using Core.ReportViewer.Document;
+using Core.Debriefing;
 using Core.ScenarioSelector;
-using Core.UI;
 using Core.Warning;
-using Core.Abcde.ActionUI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Object = UnityEngine.Object;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Core.Tests
 {
-    // The assessment's physiology actions graded as the grading manager sets them up: a bolus
-    // expecting adrenaline (weight 2) at 1 mg (nested, weight 1) within the first minute (weight 1);
-    // atropine is listed as a critical error of commission.
+    // The assessment's physiology actions: a bolus expecting adrenaline (weight 2) at 1 mg (nested,
+    // weight 1) within the first minute (weight 1); atropine is listed as a critical error of
+    // commission. A case of the test's own content is launched, played and reported in the desktop start.
     [Collection(PlayerLoop.Name)]
     public class AbcdeTests
     {
@@ -57,42 +54,6 @@ namespace Core.Tests
         {
             var action = Bolus.CopyWithChangedOption("Drugs", drug).Unwrap();
             return dose == null ? action : action.CopyWithChangedOption("Dose", dose).Unwrap();
-        }
-
-        // One report row as 058's template builders write it from the printable report's templates.
-        private static string Row(List<string> template) => string.Join("\n", template);
-
-        // A wrong drug never takes the expected slot: it is kept as an extra action, and the
-        // contraindicated one carries its critical error into the report: the report lists it among
-        // the unnecessary actions with its critical error, and the right one as done in full.
-        [Fact]
-        public void WrongDrugStaysOutOfTheSlotAndContraindicatedOneIsCritical()
-        {
-            var cooker = NewCooker();
-
-            var atropine = cooker.RegisterUserPulseAction(Choose("Atropine"), PhysiologyGradingTests.Monitor(), 10, null, "student").Unwrap();
-            Assert.False(atropine.Gradable);
-            Assert.True(cooker.ReportActions[0].NotDone());
-            Assert.Equal("Atropine is contraindicated", cooker.GetFirstCriticalErrorMessage().Unwrap());
-
-            var adrenaline = cooker.RegisterUserPulseAction(Choose("Adrenaline", "1mg"), PhysiologyGradingTests.Monitor(), 30, null, "student").Unwrap();
-
-            Assert.Same(cooker.ReportActions[0], adrenaline);
-            Assert.True(adrenaline.Done());
-            Assert.Equal(1, cooker.CompleteActions());
-            Assert.Equal(1, cooker.ErrorActions());
-            Assert.Equal(0.95, cooker.CalculateTotalPercent(), 6);
-            Assert.True(cooker.GetFirstIncompleteGradingModel().IsNone());
-
-            var templates = new HtmlAbcdeCreatorResources();
-            var complete = Row(TemplateBuilderForComplete.GenerateCompleteAction(1, adrenaline, new List<(byte[], byte[])> { (new byte[1], new byte[1]) }, templates));
-            Assert.Contains("<th colspan=\"27\">Bolus</th><th><span class=\"icon icon_Pass\"></span>100%</th>", complete);
-            Assert.Contains("Drug: Adrenaline", complete);
-            Assert.Contains("Dose: 1 mg", complete);
-            var unnecessary = Row(TemplateBuilderForUnnecessary.GenerateUnnecessaryAction(1, atropine, templates));
-            Assert.Contains("Atropine is contraindicated", unnecessary);
-            Assert.Contains("icon_Error", unnecessary);
-            Assert.Contains("Drug: Atropine", unnecessary);
         }
 
         // The case's books (a patient, its age period, gender and race, and check table 1) and the
@@ -205,8 +166,11 @@ namespace Core.Tests
             // The saved report that the finished case's debriefing opens.
             var report = File.ReadAllText(start.Container.Resolve<DebriefingController>().ReportPath + ".html");
             Assert.Contains("<th colspan=\"27\">Bolus</th><th><span class=\"icon icon_Pass\"></span>100%</th>", report);
-            Assert.Contains("Dose: 1 mg", report);
-            Assert.Contains("Atropine is contraindicated", report);
+            Assert.Contains("Drug: Adrenaline </td><td>+50%", report);
+            Assert.Contains("Dose: 1 mg </td><td>+25%", report);
+            Assert.Contains(": 00:00:02</td><td>+25%", report);
+            Assert.Contains("<th colspan=\"27\">Bolus (: Atropine is contraindicated)</th><th><span class=\"icon icon_Error\"></span>-5%</th>", report);
+            Assert.Contains("Drug: Atropine</td>", report);
         }
 
         // The right drug at the wrong dose fills the slot as an error: the nested weight is lost,
