@@ -1,18 +1,29 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Core.Abcde;
+using Core.Abcde.ActionUI;
 using Core.Abcde.Grading;
 using Core.Abcde.Models.ActionModels;
 using Core.Abcde.Models.Grades;
-using Core.Abcde.Report.Html;
-using Core.ReportViewer.Document;
+using Core.Books.V2;
+using Core.Books.V2.Source;
+using Core.Common;
+using Core.Debriefing;
+using Core.ScenarioSelector;
+using Core.Warning;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Core.Tests
 {
-    // The assessment's physiology actions graded as the grading manager sets them up: a bolus
-    // expecting adrenaline (weight 2) at 1 mg (nested, weight 1) within the first minute (weight 1);
-    // atropine is listed as a critical error of commission.
+    // The assessment's physiology actions: a bolus expecting adrenaline (weight 2) at 1 mg (nested,
+    // weight 1) within the first minute (weight 1); atropine is listed as a critical error of
+    // commission. A case of the test's own content is launched, played and reported in the desktop start.
     [Collection(PlayerLoop.Name)]
     public class AbcdeTests
     {
@@ -45,40 +56,121 @@ namespace Core.Tests
             return dose == null ? action : action.CopyWithChangedOption("Dose", dose).Unwrap();
         }
 
-        // One report row as 058's template builders write it from the printable report's templates.
-        private static string Row(List<string> template) => string.Join("\n", template);
-
-        // A wrong drug never takes the expected slot: it is kept as an extra action, and the
-        // contraindicated one carries its critical error into the report: the report lists it among
-        // the unnecessary actions with its critical error, and the right one as done in full.
-        [Fact]
-        public void WrongDrugStaysOutOfTheSlotAndContraindicatedOneIsCritical()
+        // The case's books (a patient, its age period, gender and race, and check table 1) and the
+        // files the launch downloads: the runtime data with no check-ups, the base actions (the
+        // bolus and the oxygen every case holds), the monitor's data requests, the scenario with
+        // its grading, a Pulse state and the status.
+        private static void Prepare(string data)
         {
-            var cooker = NewCooker();
+            var titleData = JObject.Parse(File.ReadAllText(Path.Combine(data, "titledata.json")));
+            var s3 = JObject.Parse((string)titleData["S3Config_V2"]);
+            var books = new Dictionary<string, string>
+            {
+                ["Patient"] = @"{""Items"":[{""id"":1,""age"":40,""age_period_id"":1,""race_id"":1,""first_name"":""Ann"",""last_name"":""Lee""}]}",
+                ["AgePeriod"] = @"{""Items"":[{""id"":1,""name"":""Adult"",""gender_id"":1}]}",
+                ["Gender"] = @"{""Items"":[{""id"":1,""value"":2,""name"":""Female""}]}",
+                ["Race"] = @"{""Items"":[{""id"":1,""value"":1,""name"":""Any""}]}",
+                ["CheckTables"] = @"{""Items"":[{""id"":1,""actions"":[]}]}",
+            };
+            foreach (var (id, json) in books)
+            {
+                s3["Books"]["Files"][id] = $"Test/{id}.json";
+                Write(data, $"Test/{id}.json", json);
+            }
+            s3["Books"]["Files"]["DiagnosticRuntime"] = "Test/Runtime";
+            titleData["S3Config_V2"] = s3.ToString();
+            File.WriteAllText(Path.Combine(data, "titledata.json"), titleData.ToString());
+            Write(data, "Test/Runtime/000000000081.json", @"{""checkups"":[]}");
 
-            var atropine = cooker.RegisterUserPulseAction(Choose("Atropine"), PhysiologyGradingTests.Monitor(), 10, null, "student").Unwrap();
-            Assert.False(atropine.Gradable);
-            Assert.True(cooker.ReportActions[0].NotDone());
-            Assert.Equal("Atropine is contraindicated", cooker.GetFirstCriticalErrorMessage().Unwrap());
+            var actions = JArray.Parse(ActionsJson);
+            actions.Add(JObject.Parse(@"{""Id"":""SupplementalOxygen"",""Name"":""Oxygen"",""PulseActions"":[],""Selections"":[]}"));
+            Write(data, "IxnobexBooks/PhysiologyV2/en/AbcdeBaseActionModels.json", actions.ToString());
+            Write(data, "IxnobexBooks/PhysiologyV2/en/DataRequestModels.json", DataRequests);
+            Write(data, "IxnobexBooks/PhysiologyV2/en/data81.json", $@"{{""Grade"":{GradeJson},""CommissionCriticalActions"":{CommissionJson},
+                ""Actions"":{{""InfusionsBase"":[],""Infusions"":[],""SubstancesBase"":[""Bolus""],""Substances"":[],""ManipulationsBase"":[],""Manipulations"":[]}},
+                ""Diagnose"":[],""Questions"":[],""ResearchDataRequests"":[],""Events"":[]}}");
+            Write(data, "IxnobexBooks/PhysiologyV2/state81.json", @"{""HeartRate"":{""Value"":72}}");
+            Write(data, "IxnobexBooks/PhysiologyV2/status.json", "{}");
+            Write(data, "2025/Bundles/StandaloneLinux/catalog_bundles.json", @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""DP1"",""Type"":""Prefab""}]}");
+        }
 
-            var adrenaline = cooker.RegisterUserPulseAction(Choose("Adrenaline", "1mg"), PhysiologyGradingTests.Monitor(), 30, null, "student").Unwrap();
+        // The monitor's ten readings that every case shows.
+        private const string DataRequests = @"[
+            {""RequestType"":""ECG"",""Property"":""Lead3ElectricPotential"",""Additional"":{""Unit"":""ElectricPotentialUnit.mV""}},
+            {""RequestType"":""Physiology"",""Property"":""ArterialPressure"",""Additional"":{""Unit"":""PressureUnit.mmHg""}},
+            {""RequestType"":""GasCompartment"",""Property"":""PartialPressure"",""Additional"":{""Unit"":""PressureUnit.mmHg"",""Compartment"":""Carina"",""Substance"":""CarbonDioxide""}},
+            {""RequestType"":""Physiology"",""Property"":""HeartRate"",""Additional"":{""Unit"":""FrequencyUnit.1/min""}},
+            {""RequestType"":""Physiology"",""Property"":""SystolicArterialPressure"",""Additional"":{""Unit"":""PressureUnit.mmHg""}},
+            {""RequestType"":""Physiology"",""Property"":""DiastolicArterialPressure"",""Additional"":{""Unit"":""PressureUnit.mmHg""}},
+            {""RequestType"":""Physiology"",""Property"":""OxygenSaturation""},
+            {""RequestType"":""Physiology"",""Property"":""EndTidalCarbonDioxidePressure"",""Additional"":{""Unit"":""PressureUnit.mmHg""}},
+            {""RequestType"":""Physiology"",""Property"":""RespirationRate"",""Additional"":{""Unit"":""FrequencyUnit.1/min""}},
+            {""RequestType"":""Physiology"",""Property"":""SkinTemperature"",""Additional"":{""Unit"":""TemperatureUnit.degC""}}]";
 
-            Assert.Same(cooker.ReportActions[0], adrenaline);
-            Assert.True(adrenaline.Done());
-            Assert.Equal(1, cooker.CompleteActions());
-            Assert.Equal(1, cooker.ErrorActions());
-            Assert.Equal(0.95, cooker.CalculateTotalPercent(), 6);
-            Assert.True(cooker.GetFirstIncompleteGradingModel().IsNone());
+        private static void Write(string data, string path, string text)
+        {
+            var file = Path.Combine(data, "storage", path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, text);
+        }
 
-            var templates = new HtmlAbcdeCreatorResources();
-            var complete = Row(TemplateBuilderForComplete.GenerateCompleteAction(1, adrenaline, new List<(byte[], byte[])> { (new byte[1], new byte[1]) }, templates));
-            Assert.Contains("<th colspan=\"27\">Bolus</th><th><span class=\"icon icon_Pass\"></span>100%</th>", complete);
-            Assert.Contains("Drug: Adrenaline", complete);
-            Assert.Contains("Dose: 1 mg", complete);
-            var unnecessary = Row(TemplateBuilderForUnnecessary.GenerateUnnecessaryAction(1, atropine, templates));
-            Assert.Contains("Atropine is contraindicated", unnecessary);
-            Assert.Contains("icon_Error", unnecessary);
-            Assert.Contains("Drug: Atropine", unnecessary);
+        private static ScenarioSelectorData Case() => ScenarioSelectorData.From(
+            JsonConvert.DeserializeObject<ScenarioSelectorDataRaw>(@"{""id"":81,""name"":""Shock"",""check_table_id"":1,""patient_id"":1,""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""sources"":[]}"),
+            JsonConvert.DeserializeObject<List<DevelopmentStatus>>(@"[{""id"":1,""status"":1}]"),
+            JsonConvert.DeserializeObject<List<Location>>(@"[{""id"":1,""location"":""vl66""}]"),
+            new List<ScenarioType> { new ScenarioType { Id = 1, Type = 8 } }, new List<ScenarioFilter>());
+
+        // A button of the case's view, as its prefab holds it (a toggle's is its own button).
+        private static Button ViewButton(AbcdeController controller, string name, bool toggle = false)
+        {
+            var holder = controller.transform.Find(name);
+            return toggle ? holder.Find("button").GetComponent<Button>() : holder.GetComponent<Button>();
+        }
+
+        // An option of the action panel on screen, clicked once the panel's previous content is gone.
+        private static void Option(string name)
+        {
+            IEnumerable<ActionParameterOptionButton> Shown() => Object.FindObjectsByType<ActionParameterOptionButton>(FindObjectsInactive.Include, FindObjectsSortMode.None)
+                .Where(b => b.tmp.text == name);
+            Assert.True(PlayerLoop.RunUntil(() => Shown().Count() == 1));
+            Shown().Single().btn.onClick.Invoke();
+        }
+
+        // Launched from the scenario selector, the case's clock runs; atropine, then adrenaline at
+        // 1 mg are given from the substance panel; the finished case's saved report holds the
+        // rows that 058's template builders write for them.
+        [Fact]
+        public void LaunchedCaseGradesItsActionsIntoTheSavedReport()
+        {
+            using var start = new DesktopStart(withBackend: true, prepare: Prepare);
+            var controller = start.Container.Resolve<AbcdeController>();
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            // The patient's place in the location, as its scene holds it.
+            new GameObject("LayDownPoint");
+            selector.SelectedScenario = Case();
+            selector.PrepareAndLaunchCase(CaseMode.Exam);
+            Assert.True(PlayerLoop.RunUntil(() => controller.IsRunning() && !controller.IsLoading));
+            var view = controller.GetComponent<AbcdeView>();
+            Assert.True(PlayerLoop.RunUntil(() => view.timerTmp.text == "00:02"));
+
+            ViewButton(controller, "substanceButton", toggle: true).onClick.Invoke();
+            Option("Atropine");
+            ViewButton(controller, "substanceButton", toggle: true).onClick.Invoke();
+            Option("Adrenaline");
+            Option("1 mg");
+            Assert.Equal(1, controller.GradingManager.CalculateCompleteActions());
+
+            ViewButton(controller, "finishScenarioButton").onClick.Invoke();
+            Object.FindObjectOfType<WarningView>().warningButton1.btn.onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => !controller.IsRunning()));
+            // The saved report that the finished case's debriefing opens.
+            var report = File.ReadAllText(start.Container.Resolve<DebriefingController>().ReportPath + ".html");
+            Assert.Contains("<th colspan=\"27\">Bolus</th><th><span class=\"icon icon_Pass\"></span>100%</th>", report);
+            Assert.Contains("Drug: Adrenaline </td><td>+50%", report);
+            Assert.Contains("Dose: 1 mg </td><td>+25%", report);
+            Assert.Contains(": 00:00:02</td><td>+25%", report);
+            Assert.Contains("<th colspan=\"27\">Bolus (: Atropine is contraindicated)</th><th><span class=\"icon icon_Error\"></span>-5%</th>", report);
+            Assert.Contains("Drug: Atropine</td>", report);
         }
 
         // The right drug at the wrong dose fills the slot as an error: the nested weight is lost,
