@@ -140,6 +140,6 @@ namespace CoreNonVr.DI
         /// The main menu is instantiated last, after all bindings above are registered.
         /// </summary>
         private void InstallMainMenuModule() =>
-            Container.InstantiatePrefab(mainMenuPrefab);
+            Container.InstantiatePrefabForComponent<Core.MainMenu.MainMenuView>(mainMenuPrefab);
     }
 }

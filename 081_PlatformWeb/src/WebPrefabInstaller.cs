@@ -201,7 +201,7 @@ namespace Platform.Web
 		/// </summary>
 		private void InstallMainMenuModule()
 		{
-			Container.InstantiatePrefab(mainMenuPrefab);
+			Container.InstantiatePrefabForComponent<WebMainMenuViewController>(mainMenuPrefab);
 		}
 
 		private void InstallWarningModule()

@@ -48,5 +48,13 @@ namespace Core.Tests
                          "CallarixBase/InteractiveCourses/translated/en.json" })
                 Assert.Contains($"GET /storage/{fetched} -> 200", backend.Log.ToString());
         }
+
+        // The same start in this process: the main-menu prefab brings its view, which the start shows.
+        [Fact]
+        public void StartShowsTheMainMenu()
+        {
+            using var start = new DesktopStart(withBackend: true);
+            Assert.True(Assert.Single(UnityEngine.Object.FindObjectsOfType<Core.MainMenu.MainMenuView>()).Visible);
+        }
     }
 }
