@@ -31,8 +31,9 @@ namespace Core.Tests
             titleData["S3Config_V2"] = s3Config.ToJsonString();
             File.WriteAllText(titleDataPath, titleData.ToJsonString());
             var file = Path.Combine(data, "storage", path.Replace("LangTag", "en"));
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, json);
+            // A book without content (null) is a folder of files the test puts there itself.
+            Directory.CreateDirectory(json == null ? file : Path.GetDirectoryName(file));
+            if (json != null) File.WriteAllText(file, json);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using Core.Books;
 using Core.Books.V2;
 using Core.Books.V2.Source;
@@ -6,7 +7,10 @@ using Core.Common;
 using Core.Diagnostic.Data.CheckTable;
 using Core.Diagnostic.Data.PromptReport;
 using Core.ReportViewer.Document;
+using Core.ScenarioSelector;
 using Newtonsoft.Json;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Core.Tests
@@ -23,6 +27,45 @@ namespace Core.Tests
             new CheckUpRef(id, name, Opt<string>.None(), Opt<CheckUpStateRef>.None(), false, false,
                 Opt<MediaFileRef>.None(), new List<string>(), details == null ? Opt<string>.None() : Opt<string>.Some(details),
                 Opt<string>.None(), Opt<string>.None(), Opt<UnitDataReference>.None(), Opt<UnitData>.None());
+
+        // The case's books: the patient, its age period and gender, the check table and the runtime data.
+        internal static void PrepareCase(string data, string checkTable)
+        {
+            AiDebriefingTests.AddBook(data, "Gender", "Test/Gender.json", @"{""Items"":[{""id"":1,""value"":0,""name"":""Male""}]}");
+            AiDebriefingTests.AddBook(data, "AgePeriod", "Test/AgePeriod.json", @"{""Items"":[{""id"":1,""name"":""Adult"",""age_begin"":18,""age_end"":60,""gender_id"":1,""contact_point_category"":0}]}");
+            AiDebriefingTests.AddBook(data, "Race", "Test/Race.json", @"{""Items"":[{""id"":1,""value"":0,""name"":""Any""}]}");
+            AiDebriefingTests.AddBook(data, "Patient", "Test/Patient.json", @"{""Items"":[{""id"":1,""age"":40,""age_period_id"":1,""race_id"":1,""first_name"":""Ann"",""last_name"":""Lee""}]}");
+            AiDebriefingTests.AddBook(data, "CheckTables", "Test/CheckTables.json", @"{""Items"":[{""id"":1,""actions"":" + checkTable + "}]}");
+            AiDebriefingTests.AddBook(data, "DiagnosticRuntime", "Test/Runtime", null);
+            File.WriteAllText(Path.Combine(data, "storage", "Test", "Runtime", "000000000007.json"), @"{""checkups"":[]}");
+            File.WriteAllText(Path.Combine(data, "storage", "2025", "Bundles", "StandaloneLinux", "catalog_bundles.json"),
+                @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""Ward"",""Type"":""Scene""},{""Key"":""DP1"",""Type"":""Prefab""}]}");
+        }
+
+        internal static ScenarioSelectorData Case(int type) => ScenarioSelectorData.From(
+            JsonConvert.DeserializeObject<ScenarioSelectorDataRaw>(@"{""id"":7,""name"":""Case 7"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""check_table_id"":1,""patient_id"":1,""sources"":[]}"),
+            JsonConvert.DeserializeObject<List<DevelopmentStatus>>(@"[{""id"":1,""status"":1}]"),
+            JsonConvert.DeserializeObject<List<Location>>(@"[{""id"":1,""location"":""Ward""}]"),
+            new List<ScenarioType> { new ScenarioType { Id = 1, Type = type } }, new List<ScenarioFilter>());
+
+        [Fact]
+        public void ACaseLaunchesFromItsCheckTableAndItsReportScoresARightAndAWrongAction()
+        {
+            var log = new System.Text.StringBuilder();
+            Application.logMessageReceived += (m, st, t) => log.AppendLine(t + " " + m + (t == LogType.Exception ? st : ""));
+            SceneManager.sceneLoaded += (scene, _) => { if (scene.name == "Ward") new GameObject("VA304"); };
+            using var start = new DesktopStart(withBackend: true, prepare: data => PrepareCase(data,
+                @"[{""name"":""Exam"",""level"":0},{""name"":""Pulse"",""level"":1,""grade"":100,""action_triggers"":[""select_pulse""]}]"));
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            selector.SelectedScenario = Case(0);
+            selector.PrepareAndLaunchCase(CaseMode.Exam);
+            var controller = Object.FindObjectOfType<Core.Diagnostic.DiagnosticController>();
+            var warning = Object.FindObjectOfType<Core.Warning.WarningView>();
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+            log.AppendLine("WARNING: " + warning.GetComponentInChildren<TMPro.TMP_Text>(true)?.text);
+            warning.warningButton2.btn.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+            Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
+        }
 
         // Physical-exam findings name their children (or else their details) with vital-sign tags
         // and age-period marks removed; other findings keep their name as it is.

@@ -5,7 +5,9 @@
 // [Serializable] values. A scene object's list or array of [Serializable] entries keyed by an enum field
 // (the selector's filters: a type and its dropdown, looked up by type) holds one entry per value of the
 // key, as a designer sets one up for each kind the program looks up; each entry's scene objects are
-// placeholders of their own under the owner. Interface types stay null, and abstract ones that
+// placeholders of their own under the owner. So does a list or array of the program's components whose
+// type has one serialized enum field (the diagnostic case's stage buttons, looked up by their stage): one
+// component per value, on a blank child of the owner, with that value set. Interface types stay null, and abstract ones that
 // ConcreteFor finds no class for; fields that Zenject injects are left to it.
 using System;
 using System.Collections;
@@ -96,9 +98,15 @@ namespace UnityEngine
             return null;
         }
 
-        // The first serialized enum field of a [Serializable] entry: the key that the program looks entries up by.
+        // The first serialized enum field of a [Serializable] entry, or the one of a program's component:
+        // the key that the program looks entries up by.
         private static FieldInfo KeyOf(Type entry)
         {
+            if (typeof(Component).IsAssignableFrom(entry) && entry.Assembly != typeof(Object).Assembly)
+            {
+                var keys = SerializedFields.Of(entry).Where(f => f.FieldType.IsEnum).ToArray();
+                return keys.Length == 1 ? keys[0] : null;
+            }
             return SerializedFields.IsSerializableClass(entry) ? SerializedFields.Of(entry).FirstOrDefault(f => f.FieldType.IsEnum) : null;
         }
 
@@ -110,9 +118,10 @@ namespace UnityEngine
             var list = t.IsArray ? (IList)Array.CreateInstance(entry, values.Length) : (IList)Activator.CreateInstance(t);
             for (var i = 0; i < values.Length; i++)
             {
-                var value = Activator.CreateInstance(entry, true);
+                var component = typeof(Component).IsAssignableFrom(entry);
+                var value = component ? MakeObject(entry, key.FieldType.Name, owner, inject) : Activator.CreateInstance(entry, true);
                 key.SetValue(value, values[i]);
-                foreach (var f in SerializedFields.Of(entry))
+                foreach (var f in component ? Array.Empty<FieldInfo>() : SerializedFields.Of(entry))
                 {
                     if (f != key && f.GetValue(value) == null) f.SetValue(value, Make(f.FieldType, f, owner, level + 1, inject));
                 }

@@ -612,7 +612,7 @@ namespace Core.Diagnostic.ScenarioUI.Components.View
 				{
 					var characterType = initPayload.IsPatientWithParent
 						? CharacterType.ChildAndMother
-						: CharacterType.Child;
+						: CharacterType.Patient;
 					var characterGender = _speaker.GetCharacterTypeGender(characterType);
 					var tableVoice = Speaker.GetVoiceConfigFromLanguage(characterType, characterGender, _language.CurrentLanguage);
 
