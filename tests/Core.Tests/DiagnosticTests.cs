@@ -6,6 +6,7 @@ using Core.Books.V2.Source;
 using Core.Common;
 using Core.Diagnostic.Data.CheckTable;
 using Core.Diagnostic.Data.PromptReport;
+using Core.Diagnostic.ScenarioUI.Components.View;
 using Core.ReportViewer.Document;
 using Core.ScenarioSelector;
 using Newtonsoft.Json;
@@ -36,6 +37,7 @@ namespace Core.Tests
             AiDebriefingTests.AddBook(data, "Race", "Test/Race.json", @"{""Items"":[{""id"":1,""value"":0,""name"":""Any""}]}");
             AiDebriefingTests.AddBook(data, "Patient", "Test/Patient.json", @"{""Items"":[{""id"":1,""age"":40,""age_period_id"":1,""race_id"":1,""first_name"":""Ann"",""last_name"":""Lee""}]}");
             AiDebriefingTests.AddBook(data, "CheckTables", "Test/CheckTables.json", @"{""Items"":[{""id"":1,""actions"":" + checkTable + "}]}");
+            AiDebriefingTests.AddBook(data, "CheckupsV2", "Test/Checkups.json", @"{""Items"":[{""id"":5787,""name"":""Palpation""},{""id"":6067,""name"":""Percussion""},{""id"":7765,""name"":""Defaults""},{""id"":11497,""name"":""Abdomen""}]}");
             AiDebriefingTests.AddBook(data, "DiagnosticRuntime", "Test/Runtime", null);
             File.WriteAllText(Path.Combine(data, "storage", "Test", "Runtime", "000000000007.json"), @"{""checkups"":[]}");
             File.WriteAllText(Path.Combine(data, "storage", "2025", "Bundles", "StandaloneLinux", "catalog_bundles.json"),
@@ -56,6 +58,16 @@ namespace Core.Tests
             SceneManager.sceneLoaded += (scene, _) => { if (scene.name == "Ward") new GameObject("VA304"); };
             using var start = new DesktopStart(withBackend: true, prepare: data => PrepareCase(data,
                 @"[{""name"":""Exam"",""level"":0},{""name"":""Pulse"",""level"":1,""grade"":100,""action_triggers"":[""select_pulse""]}]"));
+            // The scene's instruments panel holds its buttons five levels down.
+            var view = Object.FindObjectOfType<ScenarioUIView>();
+            var holder = view.transform;
+            foreach (var level in new[] { "Panel_Instruments", "Frame", "Scroll", "Content", "Row" })
+            {
+                var child = new GameObject(level).transform;
+                child.SetParent(holder);
+                holder = child;
+            }
+            view.InstrumentsButtons.ForEach(b => b.transform.SetParent(holder));
             var selector = start.Container.Resolve<IScenarioSelectorController>();
             selector.SelectedScenario = Case(0);
             selector.PrepareAndLaunchCase(CaseMode.Exam);
