@@ -82,7 +82,7 @@ namespace Core.Tests
             Assert.Contains(": report-debriefing: you asked &quot;Why was the pulse late?&quot; (5 words, after 3 earlier messages).", saved);
         }
 
-        private static T Field<T>(object owner, string name) =>
+        internal static T Field<T>(object owner, string name) =>
             (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Core.Books;
 using Core.Books.V2;
 using Core.Books.V2.Source;
@@ -7,10 +8,14 @@ using Core.Common;
 using Core.Diagnostic.Data.CheckTable;
 using Core.Diagnostic.Data.PromptReport;
 using Core.Diagnostic.ScenarioUI.Components.View;
+using Core.Diagnostic.ScenarioUI.Components.PanelOnlyButtons;
+using Core.Diagnostic.ScenarioUI.Components.PanelScenarioSteps;
+using Core.Diagnostic;
 using Core.ReportViewer.Document;
 using Core.ScenarioSelector;
 using Newtonsoft.Json;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -50,14 +55,26 @@ namespace Core.Tests
             JsonConvert.DeserializeObject<List<Location>>(@"[{""id"":1,""location"":""Ward""}]"),
             new List<ScenarioType> { new ScenarioType { Id = 1, Type = type } }, new List<ScenarioFilter>());
 
+        private static PanelButton[] Shown(DiagnosticController controller) =>
+            controller.GetPanelButtons_Left().GetComponentsInChildren<PanelButton>();
+
+        // A case of the asepsis section (wash hands, then gloves): the gloves put on first are out of
+        // order (wrong), the hands washed then are right; the finished case's report scores both.
         [Fact]
         public void ACaseLaunchesFromItsCheckTableAndItsReportScoresARightAndAWrongAction()
         {
             var log = new System.Text.StringBuilder();
             Application.logMessageReceived += (m, st, t) => log.AppendLine(t + " " + m + (t == LogType.Exception ? st : ""));
-            SceneManager.sceneLoaded += (scene, _) => { if (scene.name == "Ward") new GameObject("VA304"); };
+            // The location scene holds the patient's place and the box of gloves (asset 408).
+            SceneManager.sceneLoaded += (scene, _) =>
+            {
+                if (scene.name != "Ward") return;
+                new GameObject("VA304");
+                new GameObject("408").AddComponent<Core.Assets.Asset>();
+            };
             using var start = new DesktopStart(withBackend: true, prepare: data => PrepareCase(data,
-                @"[{""name"":""Exam"",""level"":0},{""name"":""Pulse"",""level"":1,""grade"":100,""action_triggers"":[""select_pulse""]}]"));
+                @"[{""name"":""Asepsis"",""level"":0},{""name"":""Wash hands"",""level"":1,""grade"":100,""action_triggers"":[""HandsWashing""]},
+                   {""name"":""Gloves"",""level"":1,""grade"":100,""action_triggers"":[""PutOnGloves""]}]"));
             // The scene's instruments panel holds its buttons five levels down.
             var view = Object.FindObjectOfType<ScenarioUIView>();
             var holder = view.transform;
@@ -68,15 +85,35 @@ namespace Core.Tests
                 holder = child;
             }
             view.InstrumentsButtons.ForEach(b => b.transform.SetParent(holder));
+            // The player's hands have their gloves' two materials.
+            var hands = Object.FindObjectOfType<Platform.PlayerManager.Peripheral.Controller.PlayerControllerViewPeripheral>();
+            AiDebriefingTests.Field<List<Material>>(hands, "glovesMaterials").AddRange(new[] { new Material(), new Material() });
             var selector = start.Container.Resolve<IScenarioSelectorController>();
             selector.SelectedScenario = Case(0);
             selector.PrepareAndLaunchCase(CaseMode.Exam);
-            var controller = Object.FindObjectOfType<Core.Diagnostic.DiagnosticController>();
+            var controller = Object.FindObjectOfType<DiagnosticController>();
             var warning = Object.FindObjectOfType<Core.Warning.WarningView>();
+            // No speech recognition model is served: the trainee goes on without it.
             Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
-            log.AppendLine("WARNING: " + warning.GetComponentInChildren<TMPro.TMP_Text>(true)?.text);
-            warning.warningButton2.btn.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+            warning.warningButton2.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
             Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
+
+            var asepsis = view.ScenarioStepButtons.First(b => b.GetStageType() == ScenarioStep.Asepsis);
+            asepsis.Button.Press();
+            log.AppendLine("SHOWN: " + string.Join(",", Shown(controller).Select(b => b.name)));
+            Shown(controller)[1].Press();
+            Assert.True(PlayerLoop.RunUntil(() => controller.checkTableController.CompletedTriggerIDs.Contains("PutOnGloves")), log.ToString());
+            asepsis.Button.Press();
+            Shown(controller)[0].Press();
+            Assert.True(PlayerLoop.RunUntil(() => controller.checkTableController.CompletedTriggerIDs.Contains("HandsWashing")), log.ToString());
+
+            view.btn_FinishScenario.Press();
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+            warning.warningButton1.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            var debriefing = Object.FindObjectOfType<Core.Debriefing.DebriefingController>();
+            Assert.True(PlayerLoop.RunUntil(() => debriefing.isInit), log.ToString());
+            var report = AiDebriefingTests.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
+            Assert.Equal("", report + "\n" + debriefing.Score);
         }
 
         // Physical-exam findings name their children (or else their details) with vital-sign tags
