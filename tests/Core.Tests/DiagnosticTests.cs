@@ -88,6 +88,9 @@ namespace Core.Tests
             // The player's hands have their gloves' two materials.
             var hands = Object.FindObjectOfType<Platform.PlayerManager.Peripheral.Controller.PlayerControllerViewPeripheral>();
             AiDebriefingTests.Field<List<Material>>(hands, "glovesMaterials").AddRange(new[] { new Material(), new Material() });
+            // The Livepalp prefab carries its visualizer.
+            var livePalp = start.Container.Resolve<Core.Livepalp.LivePalpController>();
+            livePalp.SetVisualizer(livePalp.gameObject.AddComponent<Core.Livepalp.LivePalpDecalVisualizer>());
             var selector = start.Container.Resolve<IScenarioSelectorController>();
             selector.SelectedScenario = Case(0);
             selector.PrepareAndLaunchCase(CaseMode.Exam);
