@@ -31,8 +31,9 @@ namespace Core.Tests
             titleData["S3Config_V2"] = s3Config.ToJsonString();
             File.WriteAllText(titleDataPath, titleData.ToJsonString());
             var file = Path.Combine(data, "storage", path.Replace("LangTag", "en"));
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, json);
+            // A book without content (null) is a folder of files the test puts there itself.
+            Directory.CreateDirectory(json == null ? file : Path.GetDirectoryName(file));
+            if (json != null) File.WriteAllText(file, json);
         }
 
         [Fact]
@@ -81,7 +82,7 @@ namespace Core.Tests
             Assert.Contains(": report-debriefing: you asked &quot;Why was the pulse late?&quot; (5 words, after 3 earlier messages).", saved);
         }
 
-        private static T Field<T>(object owner, string name) =>
+        internal static T Field<T>(object owner, string name) =>
             (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
     }
 }

@@ -1,12 +1,22 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Core.Books;
 using Core.Books.V2;
 using Core.Books.V2.Source;
 using Core.Common;
 using Core.Diagnostic.Data.CheckTable;
 using Core.Diagnostic.Data.PromptReport;
+using Core.Diagnostic.ScenarioUI.Components.View;
+using Core.Diagnostic.ScenarioUI.Components.PanelOnlyButtons;
+using Core.Diagnostic.ScenarioUI.Components.PanelScenarioSteps;
+using Core.Diagnostic;
 using Core.ReportViewer.Document;
+using Core.ScenarioSelector;
 using Newtonsoft.Json;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Core.Tests
@@ -23,6 +33,91 @@ namespace Core.Tests
             new CheckUpRef(id, name, Opt<string>.None(), Opt<CheckUpStateRef>.None(), false, false,
                 Opt<MediaFileRef>.None(), new List<string>(), details == null ? Opt<string>.None() : Opt<string>.Some(details),
                 Opt<string>.None(), Opt<string>.None(), Opt<UnitDataReference>.None(), Opt<UnitData>.None());
+
+        // The case's books: the patient, its age period and gender, the check table and the runtime data.
+        internal static void PrepareCase(string data, string checkTable)
+        {
+            AiDebriefingTests.AddBook(data, "Gender", "Test/Gender.json", @"{""Items"":[{""id"":1,""value"":0,""name"":""Male""}]}");
+            AiDebriefingTests.AddBook(data, "AgePeriod", "Test/AgePeriod.json", @"{""Items"":[{""id"":1,""name"":""Adult"",""age_begin"":18,""age_end"":60,""gender_id"":1,""contact_point_category"":0}]}");
+            AiDebriefingTests.AddBook(data, "Race", "Test/Race.json", @"{""Items"":[{""id"":1,""value"":0,""name"":""Any""}]}");
+            AiDebriefingTests.AddBook(data, "Patient", "Test/Patient.json", @"{""Items"":[{""id"":1,""age"":40,""age_period_id"":1,""race_id"":1,""first_name"":""Ann"",""last_name"":""Lee""}]}");
+            AiDebriefingTests.AddBook(data, "CheckTables", "Test/CheckTables.json", @"{""Items"":[{""id"":1,""actions"":" + checkTable + "}]}");
+            AiDebriefingTests.AddBook(data, "CheckupsV2", "Test/Checkups.json", @"{""Items"":[{""id"":5787,""name"":""Palpation""},{""id"":6067,""name"":""Percussion""},{""id"":7765,""name"":""Defaults""},{""id"":11497,""name"":""Abdomen""}]}");
+            AiDebriefingTests.AddBook(data, "DiagnosticRuntime", "Test/Runtime", null);
+            File.WriteAllText(Path.Combine(data, "storage", "Test", "Runtime", "000000000007.json"), @"{""checkups"":[]}");
+            File.WriteAllText(Path.Combine(data, "storage", "2025", "Bundles", "StandaloneLinux", "catalog_bundles.json"),
+                @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""Ward"",""Type"":""Scene""},{""Key"":""DP1"",""Type"":""Prefab""}]}");
+        }
+
+        internal static ScenarioSelectorData Case(int type) => ScenarioSelectorData.From(
+            JsonConvert.DeserializeObject<ScenarioSelectorDataRaw>(@"{""id"":7,""name"":""Case 7"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""check_table_id"":1,""patient_id"":1,""sources"":[]}"),
+            JsonConvert.DeserializeObject<List<DevelopmentStatus>>(@"[{""id"":1,""status"":1}]"),
+            JsonConvert.DeserializeObject<List<Location>>(@"[{""id"":1,""location"":""Ward""}]"),
+            new List<ScenarioType> { new ScenarioType { Id = 1, Type = type } }, new List<ScenarioFilter>());
+
+        private static PanelButton[] Shown(DiagnosticController controller) =>
+            controller.GetPanelButtons_Left().GetComponentsInChildren<PanelButton>();
+
+        // A case of the asepsis section (wash hands, then gloves): the gloves put on first are out of
+        // order (wrong), the hands washed then are right; the finished case's report scores both.
+        [Fact(Skip = "In progress: the finish stops at 083 DiagnosticReportGenerator.cs:432, ReportUiResources.bars (a List<Sprite> read at indexes 1-5) is empty in the Unity stand-in")]
+        public void ACaseLaunchesFromItsCheckTableAndItsReportScoresARightAndAWrongAction()
+        {
+            var log = new System.Text.StringBuilder();
+            Application.logMessageReceived += (m, st, t) => log.AppendLine(t + " " + m + (t == LogType.Exception ? st : ""));
+            // The location scene holds the patient's place and the box of gloves (asset 408).
+            SceneManager.sceneLoaded += (scene, _) =>
+            {
+                if (scene.name != "Ward") return;
+                new GameObject("VA304");
+                new GameObject("408").AddComponent<Core.Assets.Asset>();
+            };
+            using var start = new DesktopStart(withBackend: true, prepare: data => PrepareCase(data,
+                @"[{""name"":""Asepsis"",""level"":0},{""name"":""Wash hands"",""level"":1,""grade"":100,""action_triggers"":[""HandsWashing""]},
+                   {""name"":""Gloves"",""level"":1,""grade"":100,""action_triggers"":[""PutOnGloves""]}]"));
+            // The scene's instruments panel holds its buttons five levels down.
+            var view = Object.FindObjectOfType<ScenarioUIView>();
+            var holder = view.transform;
+            foreach (var level in new[] { "Panel_Instruments", "Frame", "Scroll", "Content", "Row" })
+            {
+                var child = new GameObject(level).transform;
+                child.SetParent(holder);
+                holder = child;
+            }
+            view.InstrumentsButtons.ForEach(b => b.transform.SetParent(holder));
+            // The player's hands have their gloves' two materials.
+            var hands = Object.FindObjectOfType<Platform.PlayerManager.Peripheral.Controller.PlayerControllerViewPeripheral>();
+            AiDebriefingTests.Field<List<Material>>(hands, "glovesMaterials").AddRange(new[] { new Material(), new Material() });
+            // The Livepalp prefab carries its visualizer.
+            var livePalp = start.Container.Resolve<Core.Livepalp.LivePalpController>();
+            livePalp.SetVisualizer(livePalp.gameObject.AddComponent<Core.Livepalp.LivePalpDecalVisualizer>());
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            selector.SelectedScenario = Case(0);
+            selector.PrepareAndLaunchCase(CaseMode.Exam);
+            var controller = Object.FindObjectOfType<DiagnosticController>();
+            var warning = Object.FindObjectOfType<Core.Warning.WarningView>();
+            // No speech recognition model is served: the trainee goes on without it.
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+            warning.warningButton2.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
+
+            var asepsis = view.ScenarioStepButtons.First(b => b.GetStageType() == ScenarioStep.Asepsis);
+            asepsis.Button.Press();
+            log.AppendLine("SHOWN: " + string.Join(",", Shown(controller).Select(b => b.name)));
+            Shown(controller)[1].Press();
+            Assert.True(PlayerLoop.RunUntil(() => controller.checkTableController.CompletedTriggerIDs.Contains("PutOnGloves")), log.ToString());
+            asepsis.Button.Press();
+            Shown(controller)[0].Press();
+            Assert.True(PlayerLoop.RunUntil(() => controller.checkTableController.CompletedTriggerIDs.Contains("HandsWashing")), log.ToString());
+
+            view.btn_FinishScenario.Press();
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+            warning.warningButton1.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            var debriefing = Object.FindObjectOfType<Core.Debriefing.DebriefingController>();
+            Assert.True(PlayerLoop.RunUntil(() => debriefing.isInit), log.ToString());
+            var report = AiDebriefingTests.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
+            Assert.Equal("", report + "\n" + debriefing.Score);
+        }
 
         // Physical-exam findings name their children (or else their details) with vital-sign tags
         // and age-period marks removed; other findings keep their name as it is.
