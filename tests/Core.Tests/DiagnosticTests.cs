@@ -60,7 +60,7 @@ namespace Core.Tests
 
         // A case of the asepsis section (wash hands, then gloves): the gloves put on first are out of
         // order (wrong), the hands washed then are right; the finished case's report scores both.
-        [Fact(Skip = "In progress: the finish stops at 083 DiagnosticReportGenerator.cs:432, ReportUiResources.bars (a List<Sprite> read at indexes 1-5) is empty in the Unity stand-in")]
+        [Fact]
         public void ACaseLaunchesFromItsCheckTableAndItsReportScoresARightAndAWrongAction()
         {
             var log = new System.Text.StringBuilder();
@@ -91,6 +91,9 @@ namespace Core.Tests
             // The Livepalp prefab carries its visualizer.
             var livePalp = start.Container.Resolve<Core.Livepalp.LivePalpController>();
             livePalp.SetVisualizer(livePalp.gameObject.AddComponent<Core.Livepalp.LivePalpDecalVisualizer>());
+            // The report's resources hold the score bars, none to five stars.
+            start.Container.Resolve<Core.ReportViewer.ReportController>().reportUiResources.bars
+                .AddRange(Enumerable.Range(0, 6).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)));
             var selector = start.Container.Resolve<IScenarioSelectorController>();
             selector.SelectedScenario = Case(0);
             selector.PrepareAndLaunchCase(CaseMode.Exam);
@@ -103,7 +106,6 @@ namespace Core.Tests
 
             var asepsis = view.ScenarioStepButtons.First(b => b.GetStageType() == ScenarioStep.Asepsis);
             asepsis.Button.Press();
-            log.AppendLine("SHOWN: " + string.Join(",", Shown(controller).Select(b => b.name)));
             Shown(controller)[1].Press();
             Assert.True(PlayerLoop.RunUntil(() => controller.checkTableController.CompletedTriggerIDs.Contains("PutOnGloves")), log.ToString());
             asepsis.Button.Press();
@@ -116,7 +118,11 @@ namespace Core.Tests
             var debriefing = Object.FindObjectOfType<Core.Debriefing.DebriefingController>();
             Assert.True(PlayerLoop.RunUntil(() => debriefing.isInit), log.ToString());
             var report = AiDebriefingTests.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
-            Assert.Equal("", report + "\n" + debriefing.Score);
+            // One of the section's two actions is right: the section and the case score half.
+            Assert.Contains("## 1. Asepsis (50%)", report);
+            Assert.Contains("1.1. Wash hands", report);
+            Assert.Contains("1.2. Gloves", report);
+            Assert.Equal(50, debriefing.Score);
         }
 
         // Physical-exam findings name their children (or else their details) with vital-sign tags
