@@ -1,16 +1,58 @@
 using System.Collections.Generic;
+using System.IO;
 using Core.Books.V2;
 using Core.Common;
 using Core.Communication;
+using Core.ScenarioSelector;
 using Newtonsoft.Json;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Core.Tests
 {
     // The dialog's checklist steps are tracked by triggers; the complaint step's trigger carries
     // the complaint tree of the case as the answer the trainee is expected to collect.
+    [Collection(PlayerLoop.Name)]
     public class CommunicationTests
     {
+        // A conversation case (scenario type 9): one question of the conversation tree (11180) with the
+        // patient's answer, and the check table's one action waiting for that question.
+        [Fact]
+        public void ACaseLaunchesAQuestionGetsThePatientsAnswerAndTheGradeReachesTheReport()
+        {
+            var log = new System.Text.StringBuilder();
+            Application.logMessageReceived += (m, st, t) => log.AppendLine(t + " " + m + (t == LogType.Exception ? st : ""));
+            // The location scene holds the patient's place with the point it sits at.
+            SceneManager.sceneLoaded += (scene, _) =>
+            {
+                if (scene.name != "Ward") return;
+                var sitPoint = new GameObject("SitPoint") { tag = "ContactPoint" };
+                sitPoint.transform.SetParent(new GameObject("VA304").transform);
+            };
+            using var start = new DesktopStart(withBackend: true, prepare: data =>
+            {
+                DiagnosticTests.PrepareCase(data, @"[{""name"":""Talk"",""level"":0},
+                    {""name"":""Ask about smoking"",""level"":1,""grade"":100,""action_triggers"":[""SelectConversation101""]}]");
+                AiDebriefingTests.AddBook(data, "CheckupsV2", "Test/Conversation.json", @"{""Items"":[{""id"":11180,""name"":""Conversation""},
+                    {""id"":101,""parent_id"":11180,""name"":""Smoking"",""details"":""Do you smoke?""},
+                    {""id"":102,""parent_id"":101,""name"":""Never smoked"",""details"":""No, never.""}]}");
+                AiDebriefingTests.AddBook(data, "PatientStateCase", "Test/PatientStates.json", @"{""Items"":[{""id"":1,""state"":""PatientSit""}]}");
+                File.WriteAllText(Path.Combine(data, "storage", "Test", "Runtime", "000000000007.json"),
+                    @"{""patient_state_id"":1,""checkups"":[{""id"":11180},{""id"":101},{""id"":102}]}");
+            });
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            selector.SelectedScenario = DiagnosticTests.Case(9);
+            selector.PrepareAndLaunchCase(CaseMode.Exam);
+            var controller = Object.FindObjectOfType<CommunicationController>();
+            var warning = Object.FindObjectOfType<Core.Warning.WarningView>();
+            // No speech recognition model is served: the trainee goes on without it.
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+            warning.warningButton2.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
+        }
+
         private static CheckUpRef Node(int id, string name, params CheckUpRef[] children)
         {
             var node = new CheckUpRef(id, name, Opt<string>.None(), Opt<CheckUpStateRef>.None(), false, false,

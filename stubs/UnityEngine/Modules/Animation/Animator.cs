@@ -35,7 +35,23 @@ namespace UnityEngine
         private readonly List<Layer> _layers = new List<Layer> { new Layer { Name = "Base Layer", Weight = 1f, State = "" } };
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public Avatar avatar { get; set; } = new Avatar();
+        private Avatar _avatar;
+        // A blank placeholder model stands for a humanoid one: its avatar maps each humanoid bone to a blank
+        // child of the model named after the bone, made when the avatar is first read, as a placeholder
+        // holds the children asked of it. Any other animator's avatar is blank.
+        public Avatar avatar
+        {
+            get
+            {
+                if (_avatar != null) return _avatar;
+                if (!gameObject.IsPlaceholder) return _avatar = new Avatar();
+                return _avatar = new Avatar(Enum.GetValues(typeof(HumanBodyBones)).Cast<HumanBodyBones>()
+                    .Where(b => b != HumanBodyBones.LastBone).Select(b => b.ToString())
+                    .Select(n => new HumanBone { humanName = n, boneName = (transform.Find(n) ?? Placeholders.BlankChild(n, transform).transform).name })
+                    .ToArray());
+            }
+            set { _avatar = value; }
+        }
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Avatar and its description (HumanDescription, HumanBone, SkeletonBone,
-// HumanLimit): plain stand-ins written from this program's callers. A blank avatar maps no bones.
+// HumanLimit): plain stand-ins written from this program's callers. A blank avatar maps no bones; a
+// humanoid one (a placeholder model's, see Animator.avatar) maps each humanoid bone it is given.
 using System;
 
 namespace UnityEngine
@@ -25,5 +26,8 @@ namespace UnityEngine
     {
         private HumanDescription _description = new HumanDescription { human = Array.Empty<HumanBone>(), skeleton = Array.Empty<SkeletonBone>() };
         public HumanDescription humanDescription { get { return _description; } }
+
+        public Avatar() { }
+        internal Avatar(HumanBone[] human) { _description.human = human; }
     }
 }
