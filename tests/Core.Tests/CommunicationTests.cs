@@ -1,5 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using Core.Books;
+using Core.UI;
+using Core.UI.MessageHint;
 using Core.Books.V2;
 using Core.Common;
 using Core.Communication;
@@ -8,6 +12,7 @@ using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Core.Tests
@@ -51,6 +56,20 @@ namespace Core.Tests
             Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
             warning.warningButton2.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
             Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
+
+            // The dialog panel lists the case's one dialog, the conversation; its question is chosen and
+            // asked (the footer's left button).
+            var panel = Object.FindObjectOfType<CommunicationUniversalPanelViewController>();
+            Assert.True(PlayerLoop.RunUntil(() => panel.GetComponentsInChildren<TextButton>().Length == 1), log.ToString());
+            panel.GetComponentsInChildren<TextButton>().Single().btn.onClick.Invoke();
+            var question = panel.GetComponentsInChildren<ToggleTextButton>().Single();
+            question.GetComponentsInChildren<Button>().Single().onClick.Invoke();
+            var hint = AiDebriefingTests.Field<MessageHintController>(controller, "messageHintController");
+            var answered = false;
+            AiDebriefingTests.Field<TextButton>(panel, "footerLeftButton").btn.onClick.Invoke();
+            // The patient answers what the case's conversation holds.
+            Assert.True(PlayerLoop.RunUntil(() => answered |= hint.GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.text == "No, never.")), log.ToString());
+            Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched && !hint.IsActive), log.ToString());
         }
 
         private static CheckUpRef Node(int id, string name, params CheckUpRef[] children)
