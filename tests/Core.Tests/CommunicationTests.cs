@@ -47,6 +47,9 @@ namespace Core.Tests
                 File.WriteAllText(Path.Combine(data, "storage", "Test", "Runtime", "000000000007.json"),
                     @"{""patient_state_id"":1,""checkups"":[{""id"":11180},{""id"":101},{""id"":102}]}");
             });
+            // The report's resources hold the score bars, none to five stars.
+            start.Container.Resolve<Core.ReportViewer.ReportController>().reportUiResources.bars
+                .AddRange(Enumerable.Range(0, 6).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)));
             var selector = start.Container.Resolve<IScenarioSelectorController>();
             selector.SelectedScenario = DiagnosticTests.Case(9);
             selector.PrepareAndLaunchCase(CaseMode.Exam);
@@ -69,7 +72,19 @@ namespace Core.Tests
             AiDebriefingTests.Field<TextButton>(panel, "footerLeftButton").btn.onClick.Invoke();
             // The patient answers what the case's conversation holds.
             Assert.True(PlayerLoop.RunUntil(() => answered |= hint.GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.text == "No, never.")), log.ToString());
-            Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched && !hint.IsActive), log.ToString());
+            Assert.True(PlayerLoop.RunUntil(() => !hint.IsActive), log.ToString());
+
+            // The case's last step done, it offers to finish with the debriefing: the report grades the
+            // question asked.
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+            warning.warningButton1.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            var debriefing = Object.FindObjectOfType<Core.Debriefing.DebriefingController>();
+            Assert.True(PlayerLoop.RunUntil(() => debriefing.isInit), log.ToString());
+            var report = AiDebriefingTests.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
+            // The conversation's section scores its one answer collected.
+            Assert.Contains("## 1. Talk (100%)", report);
+            Assert.Contains("1.1. Never smoked", report);
+            Assert.Equal(100, debriefing.Score);
         }
 
         private static CheckUpRef Node(int id, string name, params CheckUpRef[] children)

@@ -9,8 +9,9 @@ namespace Core.Communication.Report
     public static class ReportModelBuilder
     {
         /// <summary>
-        /// A level 0 action opens a new section. A deeper action with no grade, or a grade of 0, is
-        /// skipped. Any action is evaluated only if a tracked action with a matching ID exists.
+        /// A level 0 action opens a new section and is not evaluated itself. A deeper action with no
+        /// grade, or a grade of 0, is skipped. An action is evaluated only if a tracked action with a
+        /// matching ID exists.
         /// </summary>
         public static List<ReportSection> GenerateReportModelSections(CommunicationModules modules)
         {
@@ -26,6 +27,7 @@ namespace Core.Communication.Report
                     RemoveLastEmptySection();
 
                     result.Add(new(action.Name, result.Count + 1));
+                    continue;
                 }
                 else if (action.Grade.OrElse(0) == 0)
                 {
