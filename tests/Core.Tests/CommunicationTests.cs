@@ -1,16 +1,102 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Core.Books;
+using Core.UI;
+using Core.UI.MessageHint;
 using Core.Books.V2;
 using Core.Common;
 using Core.Communication;
+using Core.ScenarioSelector;
 using Newtonsoft.Json;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Core.Tests
 {
     // The dialog's checklist steps are tracked by triggers; the complaint step's trigger carries
     // the complaint tree of the case as the answer the trainee is expected to collect.
+    [Collection(PlayerLoop.Name)]
     public class CommunicationTests
     {
+        // A conversation case (scenario type 9): one question of the conversation tree (11180) with the
+        // patient's answer, and the check table's one action waiting for that question.
+        [Fact]
+        public void ACaseLaunchesAQuestionGetsThePatientsAnswerAndTheGradeReachesTheReport()
+        {
+            var log = new System.Text.StringBuilder();
+            void Record(string m, string st, LogType t) => log.AppendLine(t + " " + m + (t == LogType.Exception ? st : ""));
+            // The location scene holds the patient's place with the point it sits at.
+            void Ward(Scene scene, LoadSceneMode _)
+            {
+                if (scene.name != "Ward") return;
+                var sitPoint = new GameObject("SitPoint") { tag = "ContactPoint" };
+                sitPoint.transform.SetParent(new GameObject("VA304").transform);
+            }
+            Application.logMessageReceived += Record;
+            SceneManager.sceneLoaded += Ward;
+            try
+            {
+                using var start = new DesktopStart(withBackend: true, prepare: data =>
+                {
+                    DiagnosticTests.PrepareCase(data, @"[{""name"":""Talk"",""level"":0},
+                        {""name"":""Ask about smoking"",""level"":1,""grade"":100,""action_triggers"":[""SelectConversation101""]}]");
+                    AiDebriefingTests.AddBook(data, "CheckupsV2", "Test/Conversation.json", @"{""Items"":[{""id"":11180,""name"":""Conversation""},
+                        {""id"":101,""parent_id"":11180,""name"":""Smoking"",""details"":""Do you smoke?""},
+                        {""id"":102,""parent_id"":101,""name"":""Never smoked"",""details"":""No, never.""}]}");
+                    AiDebriefingTests.AddBook(data, "PatientStateCase", "Test/PatientStates.json", @"{""Items"":[{""id"":1,""state"":""PatientSit""}]}");
+                    File.WriteAllText(Path.Combine(data, "storage", "Test", "Runtime", "000000000007.json"),
+                        @"{""patient_state_id"":1,""checkups"":[{""id"":11180},{""id"":101},{""id"":102}]}");
+                });
+                // The report's resources hold the score bars, none to five stars.
+                start.Container.Resolve<Core.ReportViewer.ReportController>().reportUiResources.bars
+                    .AddRange(Enumerable.Range(0, 6).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)));
+                var selector = start.Container.Resolve<IScenarioSelectorController>();
+                selector.SelectedScenario = DiagnosticTests.Case(9);
+                selector.PrepareAndLaunchCase(CaseMode.Exam);
+                var controller = Object.FindObjectOfType<CommunicationController>();
+                var warning = Object.FindObjectOfType<Core.Warning.WarningView>();
+                // The speech recognizer offers to download its language pack: the trainee declines.
+                Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+                warning.warningButton2.btn.onClick.Invoke();
+                Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
+
+                // The dialog panel lists the case's one dialog, the conversation; its question is chosen and
+                // asked (the footer's left button).
+                var panel = Object.FindObjectOfType<CommunicationUniversalPanelViewController>();
+                Assert.True(PlayerLoop.RunUntil(() => panel.GetComponentsInChildren<TextButton>().Length == 1), log.ToString());
+                panel.GetComponentsInChildren<TextButton>().Single().btn.onClick.Invoke();
+                var question = panel.GetComponentsInChildren<ToggleTextButton>().Single();
+                question.GetComponentsInChildren<Button>().Single().onClick.Invoke();
+                var hint = AiDebriefingTests.Field<MessageHintController>(controller, "messageHintController");
+                var answered = false;
+                AiDebriefingTests.Field<TextButton>(panel, "footerLeftButton").btn.onClick.Invoke();
+                // The patient answers what the case's conversation holds.
+                Assert.True(PlayerLoop.RunUntil(() => answered |= hint.GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.text == "No, never.")), log.ToString());
+                Assert.True(PlayerLoop.RunUntil(() => !hint.IsActive), log.ToString());
+
+                // The case's last step done, it offers to finish with the debriefing: the report grades the
+                // question asked.
+                Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+                warning.warningButton1.btn.onClick.Invoke();
+                var debriefing = Object.FindObjectOfType<Core.Debriefing.DebriefingController>();
+                Assert.True(PlayerLoop.RunUntil(() => debriefing.isInit), log.ToString());
+                var report = AiDebriefingTests.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
+                // The conversation's section scores its one answer collected.
+                Assert.Contains("## 1. Talk (100%)", report);
+                Assert.Contains("1.1. Never smoked", report);
+                Assert.Equal(100, debriefing.Score);
+            }
+            finally
+            {
+                Application.logMessageReceived -= Record;
+                SceneManager.sceneLoaded -= Ward;
+            }
+        }
+
         private static CheckUpRef Node(int id, string name, params CheckUpRef[] children)
         {
             var node = new CheckUpRef(id, name, Opt<string>.None(), Opt<CheckUpStateRef>.None(), false, false,

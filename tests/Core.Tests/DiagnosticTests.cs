@@ -64,65 +64,75 @@ namespace Core.Tests
         public void ACaseLaunchesFromItsCheckTableAndItsReportScoresARightAndAWrongAction()
         {
             var log = new System.Text.StringBuilder();
-            Application.logMessageReceived += (m, st, t) => log.AppendLine(t + " " + m + (t == LogType.Exception ? st : ""));
+            void Record(string m, string st, LogType t) => log.AppendLine(t + " " + m + (t == LogType.Exception ? st : ""));
             // The location scene holds the patient's place and the box of gloves (asset 408).
-            SceneManager.sceneLoaded += (scene, _) =>
+            void Ward(Scene scene, LoadSceneMode _)
             {
                 if (scene.name != "Ward") return;
                 new GameObject("VA304");
                 new GameObject("408").AddComponent<Core.Assets.Asset>();
-            };
-            using var start = new DesktopStart(withBackend: true, prepare: data => PrepareCase(data,
-                @"[{""name"":""Asepsis"",""level"":0},{""name"":""Wash hands"",""level"":1,""grade"":100,""action_triggers"":[""HandsWashing""]},
-                   {""name"":""Gloves"",""level"":1,""grade"":100,""action_triggers"":[""PutOnGloves""]}]"));
-            // The scene's instruments panel holds its buttons five levels down.
-            var view = Object.FindObjectOfType<ScenarioUIView>();
-            var holder = view.transform;
-            foreach (var level in new[] { "Panel_Instruments", "Frame", "Scroll", "Content", "Row" })
-            {
-                var child = new GameObject(level).transform;
-                child.SetParent(holder);
-                holder = child;
             }
-            view.InstrumentsButtons.ForEach(b => b.transform.SetParent(holder));
-            // The player's hands have their gloves' two materials.
-            var hands = Object.FindObjectOfType<Platform.PlayerManager.Peripheral.Controller.PlayerControllerViewPeripheral>();
-            AiDebriefingTests.Field<List<Material>>(hands, "glovesMaterials").AddRange(new[] { new Material(), new Material() });
-            // The Livepalp prefab carries its visualizer.
-            var livePalp = start.Container.Resolve<Core.Livepalp.LivePalpController>();
-            livePalp.SetVisualizer(livePalp.gameObject.AddComponent<Core.Livepalp.LivePalpDecalVisualizer>());
-            // The report's resources hold the score bars, none to five stars.
-            start.Container.Resolve<Core.ReportViewer.ReportController>().reportUiResources.bars
-                .AddRange(Enumerable.Range(0, 6).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)));
-            var selector = start.Container.Resolve<IScenarioSelectorController>();
-            selector.SelectedScenario = Case(0);
-            selector.PrepareAndLaunchCase(CaseMode.Exam);
-            var controller = Object.FindObjectOfType<DiagnosticController>();
-            var warning = Object.FindObjectOfType<Core.Warning.WarningView>();
-            // No speech recognition model is served: the trainee goes on without it.
-            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
-            warning.warningButton2.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
-            Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
+            Application.logMessageReceived += Record;
+            SceneManager.sceneLoaded += Ward;
+            try
+            {
+                using var start = new DesktopStart(withBackend: true, prepare: data => PrepareCase(data,
+                    @"[{""name"":""Asepsis"",""level"":0},{""name"":""Wash hands"",""level"":1,""grade"":100,""action_triggers"":[""HandsWashing""]},
+                       {""name"":""Gloves"",""level"":1,""grade"":100,""action_triggers"":[""PutOnGloves""]}]"));
+                // The scene's instruments panel holds its buttons five levels down.
+                var view = Object.FindObjectOfType<ScenarioUIView>();
+                var holder = view.transform;
+                foreach (var level in new[] { "Panel_Instruments", "Frame", "Scroll", "Content", "Row" })
+                {
+                    var child = new GameObject(level).transform;
+                    child.SetParent(holder);
+                    holder = child;
+                }
+                view.InstrumentsButtons.ForEach(b => b.transform.SetParent(holder));
+                // The player's hands have their gloves' two materials.
+                var hands = Object.FindObjectOfType<Platform.PlayerManager.Peripheral.Controller.PlayerControllerViewPeripheral>();
+                AiDebriefingTests.Field<List<Material>>(hands, "glovesMaterials").AddRange(new[] { new Material(), new Material() });
+                // The Livepalp prefab carries its visualizer.
+                var livePalp = start.Container.Resolve<Core.Livepalp.LivePalpController>();
+                livePalp.SetVisualizer(livePalp.gameObject.AddComponent<Core.Livepalp.LivePalpDecalVisualizer>());
+                // The report's resources hold the score bars, none to five stars.
+                start.Container.Resolve<Core.ReportViewer.ReportController>().reportUiResources.bars
+                    .AddRange(Enumerable.Range(0, 6).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)));
+                var selector = start.Container.Resolve<IScenarioSelectorController>();
+                selector.SelectedScenario = Case(0);
+                selector.PrepareAndLaunchCase(CaseMode.Exam);
+                var controller = Object.FindObjectOfType<DiagnosticController>();
+                var warning = Object.FindObjectOfType<Core.Warning.WarningView>();
+                // No speech recognition model is served: the trainee goes on without it.
+                Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+                warning.warningButton2.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+                Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
 
-            var asepsis = view.ScenarioStepButtons.First(b => b.GetStageType() == ScenarioStep.Asepsis);
-            asepsis.Button.Press();
-            Shown(controller)[1].Press();
-            Assert.True(PlayerLoop.RunUntil(() => controller.checkTableController.CompletedTriggerIDs.Contains("PutOnGloves")), log.ToString());
-            asepsis.Button.Press();
-            Shown(controller)[0].Press();
-            Assert.True(PlayerLoop.RunUntil(() => controller.checkTableController.CompletedTriggerIDs.Contains("HandsWashing")), log.ToString());
+                var asepsis = view.ScenarioStepButtons.First(b => b.GetStageType() == ScenarioStep.Asepsis);
+                asepsis.Button.Press();
+                Shown(controller)[1].Press();
+                Assert.True(PlayerLoop.RunUntil(() => controller.checkTableController.CompletedTriggerIDs.Contains("PutOnGloves")), log.ToString());
+                asepsis.Button.Press();
+                Shown(controller)[0].Press();
+                Assert.True(PlayerLoop.RunUntil(() => controller.checkTableController.CompletedTriggerIDs.Contains("HandsWashing")), log.ToString());
 
-            view.btn_FinishScenario.Press();
-            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
-            warning.warningButton1.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
-            var debriefing = Object.FindObjectOfType<Core.Debriefing.DebriefingController>();
-            Assert.True(PlayerLoop.RunUntil(() => debriefing.isInit), log.ToString());
-            var report = AiDebriefingTests.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
-            // One of the section's two actions is right: the section and the case score half.
-            Assert.Contains("## 1. Asepsis (50%)", report);
-            Assert.Contains("1.1. Wash hands", report);
-            Assert.Contains("1.2. Gloves", report);
-            Assert.Equal(50, debriefing.Score);
+                view.btn_FinishScenario.Press();
+                Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+                warning.warningButton1.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+                var debriefing = Object.FindObjectOfType<Core.Debriefing.DebriefingController>();
+                Assert.True(PlayerLoop.RunUntil(() => debriefing.isInit), log.ToString());
+                var report = AiDebriefingTests.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
+                // One of the section's two actions is right: the section and the case score half.
+                Assert.Contains("## 1. Asepsis (50%)", report);
+                Assert.Contains("1.1. Wash hands", report);
+                Assert.Contains("1.2. Gloves", report);
+                Assert.Equal(50, debriefing.Score);
+            }
+            finally
+            {
+                Application.logMessageReceived -= Record;
+                SceneManager.sceneLoaded -= Ward;
+            }
         }
 
         // Physical-exam findings name their children (or else their details) with vital-sign tags
