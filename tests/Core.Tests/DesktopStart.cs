@@ -34,7 +34,15 @@ namespace Core.Tests
             if (withBackend)
             {
                 Backend = new BackendProcess(Path.Combine(root, "backend"));
-                prepare?.Invoke(Backend.Data);
+                try
+                {
+                    prepare?.Invoke(Backend.Data);
+                }
+                catch
+                {
+                    Backend.Dispose();
+                    throw;
+                }
             }
 
             var loaded = false;
@@ -48,6 +56,11 @@ namespace Core.Tests
                 PlayerLoopRunner.RunFrames(5);
                 if (withBackend && !PlayerLoop.RunUntil(() => loaded))
                     throw new InvalidOperationException("The desktop start did not reach ApplicationLoadedSignal");
+            }
+            catch
+            {
+                Dispose();
+                throw;
             }
             finally
             {
