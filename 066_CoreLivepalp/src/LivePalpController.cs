@@ -74,7 +74,7 @@ namespace Core.Livepalp
             "K", "H", "A", "N", "C", "B", "M", "E", "D", "G", "N", "R", "K", "F"
         };
 
-        private static readonly string[] TendernessOrgan =
+        internal static readonly string[] TendernessOrgan =
         {
             "Gallbladder", "Liver", "Caecum", "UrinaryBladder", "SigmoidColon", "DescendingColon", "Appendix",
             "TransverseColon", "Spleen", "Pancreas", "RightOvaries", "LeftOvaries", "EnlargedLiver", "AscendingColon"

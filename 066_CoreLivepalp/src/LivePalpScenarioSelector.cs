@@ -3,10 +3,8 @@ using System.Collections.Generic;
 namespace Core.Livepalp
 {
     /// <summary>
-    /// The pad's built-in scenarios. Tenderness has 14 entries in the organ order the controller
-    /// uses (Gallbladder, Liver, Caecum, UrinaryBladder, SigmoidColon, DescendingColon, Appendix,
-    /// TransverseColon, Spleen, Pancreas, RightOvaries, LeftOvaries, EnlargedLiver, AscendingColon);
-    /// 1 is not tender, 2 tender. Entry 0 is the healthy abdomen, then one scenario per organ with
+    /// The pad's built-in scenarios. Tenderness has one entry per organ, in the controller's
+    /// TendernessOrgan order; 1 is not tender, 2 tender. Entry 0 is the healthy abdomen, then one scenario per organ with
     /// that organ tender. No motor is raised (empty motor list).
     /// </summary>
     public static class LivePalpScenarioSelector
@@ -25,11 +23,7 @@ namespace Core.Livepalp
             }
         }
 
-        private static readonly string[] Organs =
-        {
-            "Gallbladder", "Liver", "Caecum", "UrinaryBladder", "SigmoidColon", "DescendingColon", "Appendix",
-            "TransverseColon", "Spleen", "Pancreas", "RightOvaries", "LeftOvaries", "EnlargedLiver", "AscendingColon"
-        };
+        private static readonly string[] Organs = LivePalpController.TendernessOrgan;
 
         public static readonly IReadOnlyList<Scenario> All = Build();
 
