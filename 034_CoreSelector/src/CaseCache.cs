@@ -86,7 +86,7 @@ namespace Core.Selector
             }
         }
 
-        private static string GetPath(LanguageModel language)
+        internal static string GetPath(LanguageModel language)
         {
             return DirectoryPath.Statuses + $"CachedCases_{language?.LanguageCode ?? "none"}.json";
         }

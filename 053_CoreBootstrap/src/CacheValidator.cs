@@ -94,7 +94,7 @@ namespace Core.Bootstrap
                 if (valid.Count != cached.Count)
                 {
                     Debug.Log($"[{nameof(CacheValidator)}] {cached.Count - valid.Count} cached case(s) are no longer complete");
-                    var listPath = DirectoryPath.Statuses + $"CachedCases_{language.LanguageCode}.json";
+                    var listPath = CaseCache.GetPath(language);
                     var courses = CaseCache.GetCachedCourses(language);
                     if (File.Exists(listPath)) File.Delete(listPath);
                     foreach (var id in valid) CaseCache.AddCachedScenario(id, language, false);
