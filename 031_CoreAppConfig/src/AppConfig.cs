@@ -67,7 +67,7 @@ namespace Core.AppConfig
                     return "IsMobile";
             }
 
-            // Reached only for a value outside the four enum members, such as a cast integer.
+            // Reached only for a value outside the enum's members, such as a cast integer.
             throw new ArgumentOutOfRangeException(nameof(type), type, null);
         }
     }

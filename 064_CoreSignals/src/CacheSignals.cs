@@ -14,7 +14,7 @@ namespace Core.Signals
     /// </summary>
     public class CacheValidationRequestSignal : Signal
     {
-        /// <summary>The caller's name is only for the log; listeners get a plain dispatch.</summary>
+        /// <summary>The caller's name is not passed on; listeners get a plain dispatch.</summary>
         public void Dispatch(string caller) => Dispatch();
     }
 
