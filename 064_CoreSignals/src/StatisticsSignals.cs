@@ -10,7 +10,7 @@ namespace Core.Signals
     {
         public static UpdateStatisticsSignal Get() => Supyrb.Signals.Get<UpdateStatisticsSignal>();
         public static void Send() => Get().Dispatch();
-        /// <summary>The caller's name is only for the log; listeners get a plain dispatch.</summary>
+        /// <summary>The caller's name is not passed on; listeners get a plain dispatch.</summary>
         public void Dispatch(string caller) => Dispatch();
     }
     
