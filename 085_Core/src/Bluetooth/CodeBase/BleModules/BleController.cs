@@ -13,6 +13,7 @@ using Core.Bluetooth.CodeBase.Models.MonitorDataModels;
 using Core.Bluetooth.CodeBase.Models.Report.Visualizers;
 using Core.Bluetooth.Common;
 using Core.Books;
+using Core.Common;
 using Core.Signals;
 using Cysharp.Threading.Tasks;
 using Supyrb;
@@ -30,6 +31,7 @@ namespace Core.Bluetooth.CodeBase.BleModules
     {
         [SerializeField] private GameObject monitorRoot;
         [SerializeField] private Transform captureRoot;
+        [SerializeField] private Camera captureCamera;
         [SerializeField] private BraydenCycleVisualizer cycleVisualizerPrefab;
 
         [Inject] private IBluetoothCommandsController _commands;
@@ -198,8 +200,36 @@ namespace Core.Bluetooth.CodeBase.BleModules
                 _capturedScreens.Add(visualizer);
             }
 
-            // The pictures are laid out on the next frame, as the report expects.
-            await UniTask.Yield();
+            // Each cycle's block is rendered alone and saved where the report reads it by cycle index.
+            foreach (var screen in _capturedScreens) screen.gameObject.SetActive(false);
+            foreach (var screen in _capturedScreens)
+            {
+                screen.gameObject.SetActive(true);
+                var png = await CapturePng();
+                screen.gameObject.SetActive(false);
+                var res = await MightyFileHandler.WriteBytesFileAsync(DirectoryPath.GetBraydenCycleVisualizerPathByIndex(screen.Index), png);
+                if (res.IsErr(out var error)) Debug.LogError($"[{nameof(BleController)}] Cycle {screen.Index} picture not saved: {error.Message}");
+            }
+        }
+
+        private async UniTask<byte[]> CapturePng()
+        {
+            var target = new RenderTexture(1024, 768, 24);
+            captureCamera.targetTexture = target;
+            // The camera renders into the target by the end of the frame.
+            await UniTask.WaitForEndOfFrame(this);
+            var previous = RenderTexture.active;
+            RenderTexture.active = target;
+            var texture = new Texture2D(target.width, target.height, TextureFormat.RGBA32, false);
+            texture.ReadPixels(new Rect(0, 0, target.width, target.height), 0, 0);
+            texture.Apply();
+            RenderTexture.active = previous;
+            captureCamera.targetTexture = null;
+            var png = texture.EncodeToPNG();
+            target.Release();
+            Destroy(target);
+            Destroy(texture);
+            return png;
         }
 
         private void StartCycle(int index, int total)
