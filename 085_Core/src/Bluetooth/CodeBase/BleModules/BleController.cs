@@ -37,7 +37,6 @@ namespace Core.Bluetooth.CodeBase.BleModules
         [Inject] private IBluetoothCommandsController _commands;
         [Inject] private IBrydenSettingsProvider _settingsProvider;
 
-        private readonly List<BraydenCycle> _recordedCycles = new List<BraydenCycle>();
         private readonly List<BraydenCycleVisualizer> _capturedScreens = new List<BraydenCycleVisualizer>();
         private readonly MonitorData _monitorData = new MonitorData();
         private CancellationTokenSource _monitorCts;
@@ -47,8 +46,6 @@ namespace Core.Bluetooth.CodeBase.BleModules
         public SettingsManager SettingsManager { get; private set; }
         public bool IsConnected => _commands != null && _commands.State == BleConnectionState.Connected;
         public bool IsMonitorActive => _monitorCts != null;
-        public IReadOnlyList<BraydenCycle> RecordedCycles => _recordedCycles;
-        public IReadOnlyList<BraydenCycleVisualizer> CapturedScreens => _capturedScreens;
         public event Action<MonitorData> OnMonitorDataChanged;
 
         private event Action<BraydenCycle> CycleCompleted;
@@ -117,7 +114,6 @@ namespace Core.Bluetooth.CodeBase.BleModules
 
         public void ResetData()
         {
-            _recordedCycles.Clear();
             _currentCycle = null;
             foreach (var screen in _capturedScreens.Where(s => s != null)) Destroy(screen.gameObject);
             _capturedScreens.Clear();
@@ -277,7 +273,6 @@ namespace Core.Bluetooth.CodeBase.BleModules
             {
                 var cycle = _currentCycle;
                 _currentCycle = null;
-                _recordedCycles.Add(cycle);
                 CycleCompleted?.Invoke(cycle);
                 if (IsMonitorActive) SetMannequinState(MannequinState.Compressions).Forget();
             }
