@@ -84,24 +84,7 @@ namespace Core.SpeechRecognition
         }
 
         /// <summary>
-        /// Root mean square of the frame's samples; 0 for an empty frame.
-        /// </summary>
-        public static float CalculateRms(float[] frame)
-        {
-            if (frame == null || frame.Length == 0)
-            {
-                return 0f;
-            }
-            var sum = 0.0;
-            foreach (var sample in frame)
-            {
-                sum += sample * sample;
-            }
-            return (float)Math.Sqrt(sum / frame.Length);
-        }
-
-        /// <summary>
-        /// The same for 16-bit samples, scaled to -1..1.
+        /// Root mean square of the frame's 16-bit samples, scaled to -1..1; 0 for an empty frame.
         /// </summary>
         public static float CalculateRms(short[] frame)
         {
