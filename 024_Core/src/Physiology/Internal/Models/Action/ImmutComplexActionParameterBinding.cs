@@ -27,10 +27,5 @@ namespace Core.Physiology.Internal.Models.Action
         {
             return $"{Action}.{Parameter}";
         }
-
-        public bool MatchesWith(ImmutComplexActionParameterBinding other)
-        {
-            return Action == other.Action && Parameter == other.Parameter;
-        }
     }
 }
