@@ -73,8 +73,6 @@ namespace Core.Diagnostic.Data.Report
             Attributes.Add(attribute);
         }
 
-        public bool HasAttribute(string attribute) => Attributes.Contains(attribute);
-
         public int CountItems(Func<AssessmentItem, bool> predicate) => Items.Count(predicate);
 
         /// <summary>

@@ -14,11 +14,8 @@ namespace Core.Diagnostic.InteractableAssets
         [SerializeField] private Vector3 _flatEulerAngles = Vector3.zero;
         [SerializeField] private float _duration = 1f;
 
-        public bool IsRaised { get; private set; }
-
         public async UniTask Set(bool raised, CancellationToken token = default)
         {
-            IsRaised = raised;
             if (_backrest == null)
             {
                 return;

@@ -8,11 +8,8 @@ namespace Core.Diagnostic.InteractableAssets
     /// </summary>
     public class Gloves : ControllerDependent
     {
-        public bool IsLocked { get; private set; }
-
         public void SetLocked(bool locked)
         {
-            IsLocked = locked;
             foreach (var collider in GetComponentsInChildren<Collider>(true))
             {
                 collider.enabled = !locked;

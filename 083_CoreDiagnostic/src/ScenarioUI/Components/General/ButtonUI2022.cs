@@ -34,7 +34,6 @@ namespace Core.Diagnostic.ScenarioUI.Components.General
 
         public bool IsChosen { get; private set; }
         public bool IsEnabled { get; private set; } = true;
-        public bool IsVisited { get; private set; }
         public bool IsDisabled => !IsEnabled;
 
         private void Awake()
@@ -189,7 +188,6 @@ namespace Core.Diagnostic.ScenarioUI.Components.General
 
         public void SetVisitedState(bool visited)
         {
-            IsVisited = visited;
             if (_visitedMark != null)
             {
                 _visitedMark.SetActive(visited);
