@@ -34,7 +34,7 @@ namespace Core.Communication
             if (command == "sit")
             {
                 var blackoutSignals = await _blackout.ShowAndGetHideTask(0f, 0f);
-                await _patientController.ActivateAnimCommand(PatientAnimCommands.SitDown, doctorSpeak: false);
+                await _patientController.ActivateAnimCommand(PatientAnimCommands.Sit, doctorSpeak: false);
                 return (blackoutSignals, false);
             }
             else if (command == "user_introduction")
