@@ -27,8 +27,7 @@ namespace Core.Tests
         [Fact]
         public void ACaseLaunchesAQuestionGetsThePatientsAnswerAndTheGradeReachesTheReport()
         {
-            var log = new System.Text.StringBuilder();
-            void Record(string m, string st, LogType t) => log.AppendLine(t + " " + m + (t == LogType.Exception ? st : ""));
+            using var log = new LogRecorder();
             // The location scene holds the patient's place with the point it sits at.
             void Ward(Scene scene, LoadSceneMode _)
             {
@@ -36,7 +35,6 @@ namespace Core.Tests
                 var sitPoint = new GameObject("SitPoint") { tag = "ContactPoint" };
                 sitPoint.transform.SetParent(new GameObject("VA304").transform);
             }
-            Application.logMessageReceived += Record;
             SceneManager.sceneLoaded += Ward;
             try
             {
@@ -92,7 +90,6 @@ namespace Core.Tests
             }
             finally
             {
-                Application.logMessageReceived -= Record;
                 SceneManager.sceneLoaded -= Ward;
             }
         }

@@ -85,43 +85,34 @@ namespace Core.Tests
         [Fact]
         public void TheLibraryAndTheComplexCoursesListTheLicensedCoursesAndOpenTheChosenLesson()
         {
-            var log = new List<string>();
-            void Record(string message, string stackTrace, LogType type) => log.Add(message);
-            Application.logMessageReceived += Record;
+            using var log = new LogRecorder();
             using var book = new LicensedBook(@"[{""name"":""Test pack"",""courses_ids"":[""71""],""complex_courses_ids"":[5]}]", Book);
-            try
-            {
-                using var start = new DesktopStart(withBackend: true, prepare: book.Prepare);
-                var library = Object.FindObjectOfType<LibrarySelectorView>();
+            using var start = new DesktopStart(withBackend: true, prepare: book.Prepare);
+            var library = Object.FindObjectOfType<LibrarySelectorView>();
 
-                string[] Lessons() => Object.FindObjectsOfType<DCourseLibraryPreview>().Select(r => r.courseName.text).ToArray();
-                Assert.True(PlayerLoop.RunUntil(() => Lessons().SequenceEqual(new[] { "Suturing" })), string.Join(", ", Lessons()));
-                // The complex courses' rows are the scene's own (no prefab here); the list holds one per licensed course.
-                var controller = Object.FindObjectOfType<ComplexCoursesSelectorController>();
-                var courses = controller.GetComponent<ComplexCoursesSelectorView>();
-                var list = courses.transform.Find("recyclingListView").GetComponent<RecyclingListView>();
-                Assert.True(PlayerLoop.RunUntil(() => list.RowCount == 1));
+            string[] Lessons() => Object.FindObjectsOfType<DCourseLibraryPreview>().Select(r => r.courseName.text).ToArray();
+            Assert.True(PlayerLoop.RunUntil(() => Lessons().SequenceEqual(new[] { "Suturing" })), string.Join(", ", Lessons()));
+            // The complex courses' rows are the scene's own (no prefab here); the list holds one per licensed course.
+            var controller = Object.FindObjectOfType<ComplexCoursesSelectorController>();
+            var courses = controller.GetComponent<ComplexCoursesSelectorView>();
+            var list = courses.transform.Find("recyclingListView").GetComponent<RecyclingListView>();
+            Assert.True(PlayerLoop.RunUntil(() => list.RowCount == 1));
 
-                controller.OpenPopup(controller.DbRef.CourseTopGroups.Single(g => g.Name == "Surgery"));
-                Assert.Equal("Surgery", courses.itemSelectorTitle.text);
-                var entry = Assert.Single(Enumerable.Range(0, courses.itemSelectorContnetRoot.childCount)
-                    .Select(i => courses.itemSelectorContnetRoot.GetChild(i).GetComponent<ComplexCourseItemSelector>()));
-                Assert.Equal("1. Suturing", entry.title.text);
+            controller.OpenPopup(controller.DbRef.CourseTopGroups.Single(g => g.Name == "Surgery"));
+            Assert.Equal("Surgery", courses.itemSelectorTitle.text);
+            var entry = Assert.Single(Enumerable.Range(0, courses.itemSelectorContnetRoot.childCount)
+                .Select(i => courses.itemSelectorContnetRoot.GetChild(i).GetComponent<ComplexCourseItemSelector>()));
+            Assert.Equal("1. Suturing", entry.title.text);
 
-                entry.button.onClick.Invoke();
-                Assert.Equal("Suturing", library.caseName.text);
-                library.launchButton.onClick.Invoke();
-                Assert.True(PlayerLoop.RunUntil(() => log.Contains("[Launcher] Started Course -> ID: 71 Name: Suturing.")));
-                // The lesson's runtime data comes from the book and the course goes on to load its scene,
-                // which no content here holds.
-                var course = Object.FindObjectOfType<LibrarySelectorController>().GetCourseController();
-                Assert.True(PlayerLoop.RunUntil(() => !course.IsLoading));
-                Assert.Contains("[SceneAndModelLoader] Loading Location", log);
-            }
-            finally
-            {
-                Application.logMessageReceived -= Record;
-            }
+            entry.button.onClick.Invoke();
+            Assert.Equal("Suturing", library.caseName.text);
+            library.launchButton.onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => log.Contains("[Launcher] Started Course -> ID: 71 Name: Suturing.")));
+            // The lesson's runtime data comes from the book and the course goes on to load its scene,
+            // which no content here holds.
+            var course = Object.FindObjectOfType<LibrarySelectorController>().GetCourseController();
+            Assert.True(PlayerLoop.RunUntil(() => !course.IsLoading));
+            Assert.True(log.Contains("[SceneAndModelLoader] Loading Location"));
         }
     }
 }

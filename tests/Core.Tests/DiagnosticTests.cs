@@ -63,8 +63,7 @@ namespace Core.Tests
         [Fact]
         public void ACaseLaunchesFromItsCheckTableAndItsReportScoresARightAndAWrongAction()
         {
-            var log = new System.Text.StringBuilder();
-            void Record(string m, string st, LogType t) => log.AppendLine(t + " " + m + (t == LogType.Exception ? st : ""));
+            using var log = new LogRecorder();
             // The location scene holds the patient's place and the box of gloves (asset 408).
             void Ward(Scene scene, LoadSceneMode _)
             {
@@ -72,7 +71,6 @@ namespace Core.Tests
                 new GameObject("VA304");
                 new GameObject("408").AddComponent<Core.Assets.Asset>();
             }
-            Application.logMessageReceived += Record;
             SceneManager.sceneLoaded += Ward;
             try
             {
@@ -130,7 +128,6 @@ namespace Core.Tests
             }
             finally
             {
-                Application.logMessageReceived -= Record;
                 SceneManager.sceneLoaded -= Ward;
             }
         }

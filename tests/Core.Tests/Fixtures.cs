@@ -33,6 +33,36 @@ namespace Core.Tests
         }
     }
 
+    // What the program logs while a test runs, until disposed.
+    public sealed class LogRecorder : IDisposable
+    {
+        private readonly List<string> _messages = new List<string>();
+        private readonly StringBuilder _text = new StringBuilder();
+
+        public LogRecorder() => Application.logMessageReceived += Record;
+
+        private void Record(string message, string stackTrace, LogType type)
+        {
+            lock (_messages)
+            {
+                _messages.Add(message);
+                _text.AppendLine(type + " " + message + (type == LogType.Exception ? stackTrace : ""));
+            }
+        }
+
+        public bool Contains(string message)
+        {
+            lock (_messages) return _messages.Contains(message);
+        }
+
+        public override string ToString()
+        {
+            lock (_messages) return _text.ToString();
+        }
+
+        public void Dispose() => Application.logMessageReceived -= Record;
+    }
+
     // An HTTP server on a free local port; the test's handler answers each request.
     public sealed class LocalServer : IDisposable
     {

@@ -79,40 +79,31 @@ namespace Core.Tests
         [Fact]
         public void TheSelectorListsLicensedCasesFiltersThemAndLaunchesTheChosenOneIntoItsController()
         {
-            var log = new List<string>();
-            void Record(string message, string stackTrace, LogType type) => log.Add(message);
-            Application.logMessageReceived += Record;
+            using var log = new LogRecorder();
             using var book = new LicensedBook(@"[{""name"":""Test pack"",""scenarios_ids"":[""31"",""61""]}]", Book);
-            try
-            {
-                using var start = new DesktopStart(withBackend: true, prepare: book.Prepare);
-                var selector = start.Container.Resolve<IScenarioSelectorController>();
-                var view = Object.FindObjectOfType<ScenarioSelectorView>();
+            using var start = new DesktopStart(withBackend: true, prepare: book.Prepare);
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            var view = Object.FindObjectOfType<ScenarioSelectorView>();
 
-                ScenarioPreview[] Rows() => Object.FindObjectsOfType<ScenarioPreview>().OrderBy(r => r.scenarioName.text).ToArray();
-                string[] Names() => Rows().Select(r => r.scenarioName.text).ToArray();
-                Assert.True(PlayerLoop.RunUntil(() => Names().SequenceEqual(new[] { "Bleeding", "Shock" })), string.Join(", ", Names()));
+            ScenarioPreview[] Rows() => Object.FindObjectsOfType<ScenarioPreview>().OrderBy(r => r.scenarioName.text).ToArray();
+            string[] Names() => Rows().Select(r => r.scenarioName.text).ToArray();
+            Assert.True(PlayerLoop.RunUntil(() => Names().SequenceEqual(new[] { "Bleeding", "Shock" })), string.Join(", ", Names()));
 
-                Rows()[0].button.onClick.Invoke();
-                Assert.Equal("Bleeding", view.caseName.text);
-                view.launchButton[1].onClick.Invoke();
-                Assert.True(PlayerLoop.RunUntil(() => log.Contains("[Launcher] Started Type3 scenario -> ID: 31 Name: Bleeding.")));
-                Assert.IsType<Type3ControllerPeripheral>(selector.CurrentScenarioController);
+            Rows()[0].button.onClick.Invoke();
+            Assert.Equal("Bleeding", view.caseName.text);
+            view.launchButton[1].onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => log.Contains("[Launcher] Started Type3 scenario -> ID: 31 Name: Bleeding.")));
+            Assert.IsType<Type3ControllerPeripheral>(selector.CurrentScenarioController);
 
-                var skills = view.filterDropdowns.Single(f => f.type == Filter.Type.Skills).dropdown;
-                Assert.Equal(new[] { "Haemostasis", "Resuscitation" }, skills.options.Skip(1).Select(o => o.text));
-                skills.value = 2;
-                Assert.True(PlayerLoop.RunUntil(() => Names().SequenceEqual(new[] { "Shock" })), string.Join(", ", Names()));
+            var skills = view.filterDropdowns.Single(f => f.type == Filter.Type.Skills).dropdown;
+            Assert.Equal(new[] { "Haemostasis", "Resuscitation" }, skills.options.Skip(1).Select(o => o.text));
+            skills.value = 2;
+            Assert.True(PlayerLoop.RunUntil(() => Names().SequenceEqual(new[] { "Shock" })), string.Join(", ", Names()));
 
-                Rows()[0].button.onClick.Invoke();
-                view.launchButton[1].onClick.Invoke();
-                Assert.True(PlayerLoop.RunUntil(() => log.Contains("[Launcher] Started Physiology scenario -> ID: 61 Name: Shock.")));
-                Assert.IsType<PhysiologyController>(selector.CurrentScenarioController);
-            }
-            finally
-            {
-                Application.logMessageReceived -= Record;
-            }
+            Rows()[0].button.onClick.Invoke();
+            view.launchButton[1].onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => log.Contains("[Launcher] Started Physiology scenario -> ID: 61 Name: Shock.")));
+            Assert.IsType<PhysiologyController>(selector.CurrentScenarioController);
         }
     }
 }
