@@ -62,8 +62,6 @@ namespace Core.Tests
         // its grading, a Pulse state and the status.
         private static void Prepare(string data)
         {
-            var titleData = JObject.Parse(File.ReadAllText(Path.Combine(data, "titledata.json")));
-            var s3 = JObject.Parse((string)titleData["S3Config_V2"]);
             var books = new Dictionary<string, string>
             {
                 ["Patient"] = @"{""Items"":[{""id"":1,""age"":40,""age_period_id"":1,""race_id"":1,""first_name"":""Ann"",""last_name"":""Lee""}]}",
@@ -73,13 +71,8 @@ namespace Core.Tests
                 ["CheckTables"] = @"{""Items"":[{""id"":1,""actions"":[]}]}",
             };
             foreach (var (id, json) in books)
-            {
-                s3["Books"]["Files"][id] = $"Test/{id}.json";
-                Write(data, $"Test/{id}.json", json);
-            }
-            s3["Books"]["Files"]["DiagnosticRuntime"] = "Test/Runtime";
-            titleData["S3Config_V2"] = s3.ToString();
-            File.WriteAllText(Path.Combine(data, "titledata.json"), titleData.ToString());
+                Content.AddBook(data, id, $"Test/{id}.json", json);
+            Content.AddBook(data, "DiagnosticRuntime", "Test/Runtime", null);
             Write(data, "Test/Runtime/000000000081.json", @"{""checkups"":[]}");
 
             var actions = JArray.Parse(ActionsJson);
@@ -114,11 +107,8 @@ namespace Core.Tests
             File.WriteAllText(file, text);
         }
 
-        private static ScenarioSelectorData Case() => ScenarioSelectorData.From(
-            JsonConvert.DeserializeObject<ScenarioSelectorDataRaw>(@"{""id"":81,""name"":""Shock"",""check_table_id"":1,""patient_id"":1,""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""sources"":[]}"),
-            JsonConvert.DeserializeObject<List<DevelopmentStatus>>(@"[{""id"":1,""status"":1}]"),
-            JsonConvert.DeserializeObject<List<Location>>(@"[{""id"":1,""location"":""vl66""}]"),
-            new List<ScenarioType> { new ScenarioType { Id = 1, Type = 8 } }, new List<ScenarioFilter>());
+        private static ScenarioSelectorData Case() => Content.Case(
+            @"{""id"":81,""name"":""Shock"",""check_table_id"":1,""patient_id"":1,""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""sources"":[]}", "vl66", 8);
 
         // A button of the case's view, as its prefab holds it (a toggle's is its own button).
         private static Button ViewButton(AbcdeController controller, string name, bool toggle = false)

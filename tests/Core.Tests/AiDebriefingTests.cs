@@ -1,6 +1,4 @@
 using System.IO;
-using System.Reflection;
-using System.Text.Json.Nodes;
 using Core.Books;
 using Core.Common;
 using Core.Debriefing;
@@ -21,25 +19,10 @@ namespace Core.Tests
     [Collection(PlayerLoop.Name)]
     public class AiDebriefingTests
     {
-        // Adds a book of the test's own to the title data's S3Config_V2 and puts its file in the storage.
-        internal static void AddBook(string data, string name, string path, string json)
-        {
-            var titleDataPath = Path.Combine(data, "titledata.json");
-            var titleData = JsonNode.Parse(File.ReadAllText(titleDataPath)).AsObject();
-            var s3Config = JsonNode.Parse((string)titleData["S3Config_V2"]).AsObject();
-            s3Config["Books"]["Files"][name] = path;
-            titleData["S3Config_V2"] = s3Config.ToJsonString();
-            File.WriteAllText(titleDataPath, titleData.ToJsonString());
-            var file = Path.Combine(data, "storage", path.Replace("LangTag", "en"));
-            // A book without content (null) is a folder of files the test puts there itself.
-            Directory.CreateDirectory(json == null ? file : Path.GetDirectoryName(file));
-            if (json != null) File.WriteAllText(file, json);
-        }
-
         [Fact]
         public void AQuestionGoesWithItsHistoryAndTheAnswerIsWrittenIntoTheSavedReport()
         {
-            using var start = new DesktopStart(withBackend: true, prepare: data => AddBook(data, "Prompt", "Test/Prompt/LangTag.json",
+            using var start = new DesktopStart(withBackend: true, prepare: data => Content.AddBook(data, "Prompt", "Test/Prompt/LangTag.json",
                 @"{""Items"":[{""id"":1,""type"":""debriefing"",""name"":""Tutor"",""prompt"":""Discuss: {reportData}""},
                               {""id"":2,""type"":""scroll"",""name"":""Scroll"",""prompt"":""Rows: {reportData}""}]}"));
             // The location scene's assistant, whom the debriefing chat shows: her head, eyes and blinking face.
@@ -61,15 +44,15 @@ namespace Core.Tests
             new HtmlCreator(report.HtmlResources.GetCopy()).Finish(path + ".html");
             debriefing.SetScoreAndPath(80, path);
             debriefing.Init(CaseMode.Exam);
-            Field<UnityEngine.UI.Button>(debriefing, "openReportButton").onClick.Invoke();
+            Content.Field<UnityEngine.UI.Button>(debriefing, "openReportButton").onClick.Invoke();
 
-            var aiChat = Field<ReportAiChatController>(report, "reportAiChatController");
-            var chat = Field<AiChatUiView>(aiChat, "view");
+            var aiChat = Content.Field<ReportAiChatController>(report, "reportAiChatController");
+            var chat = Content.Field<AiChatUiView>(aiChat, "view");
             Assert.True(PlayerLoop.RunUntil(() => chat.IsVisible));
-            var input = Field<TMP_InputField>(chat, "inputField");
+            var input = Content.Field<TMP_InputField>(chat, "inputField");
             input.text = "Why was the pulse late?";
             input.onSubmit.Invoke(input.text);
-            var history = Field<AiChatUiDebriefingAvatarAndHistoryView>(aiChat, "avatarAndHistoryView").History;
+            var history = Content.Field<AiChatUiDebriefingAvatarAndHistoryView>(aiChat, "avatarAndHistoryView").History;
             Assert.True(PlayerLoop.RunUntil(() => history.Count == 3));
 
             // The greeting went with the system prompt; the question goes with both and the greeting's answer.
@@ -80,9 +63,5 @@ namespace Core.Tests
             Assert.Contains("Tutor", saved);
             Assert.Contains(": Why was the pulse late?", saved);
             Assert.Contains(": report-debriefing: you asked &quot;Why was the pulse late?&quot; (5 words, after 3 earlier messages).", saved);
-        }
-
-        internal static T Field<T>(object owner, string name) =>
-            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
-    }
+        }    }
 }

@@ -42,10 +42,10 @@ namespace Core.Tests
                 {
                     DiagnosticTests.PrepareCase(data, @"[{""name"":""Talk"",""level"":0},
                         {""name"":""Ask about smoking"",""level"":1,""grade"":100,""action_triggers"":[""SelectConversation101""]}]");
-                    AiDebriefingTests.AddBook(data, "CheckupsV2", "Test/Conversation.json", @"{""Items"":[{""id"":11180,""name"":""Conversation""},
+                    Content.AddBook(data, "CheckupsV2", "Test/Conversation.json", @"{""Items"":[{""id"":11180,""name"":""Conversation""},
                         {""id"":101,""parent_id"":11180,""name"":""Smoking"",""details"":""Do you smoke?""},
                         {""id"":102,""parent_id"":101,""name"":""Never smoked"",""details"":""No, never.""}]}");
-                    AiDebriefingTests.AddBook(data, "PatientStateCase", "Test/PatientStates.json", @"{""Items"":[{""id"":1,""state"":""PatientSit""}]}");
+                    Content.AddBook(data, "PatientStateCase", "Test/PatientStates.json", @"{""Items"":[{""id"":1,""state"":""PatientSit""}]}");
                     File.WriteAllText(Path.Combine(data, "storage", "Test", "Runtime", "000000000007.json"),
                         @"{""patient_state_id"":1,""checkups"":[{""id"":11180},{""id"":101},{""id"":102}]}");
                 });
@@ -69,9 +69,9 @@ namespace Core.Tests
                 panel.GetComponentsInChildren<TextButton>().Single().btn.onClick.Invoke();
                 var question = panel.GetComponentsInChildren<ToggleTextButton>().Single();
                 question.GetComponentsInChildren<Button>().Single().onClick.Invoke();
-                var hint = AiDebriefingTests.Field<MessageHintController>(controller, "messageHintController");
+                var hint = Content.Field<MessageHintController>(controller, "messageHintController");
                 var answered = false;
-                AiDebriefingTests.Field<TextButton>(panel, "footerLeftButton").btn.onClick.Invoke();
+                Content.Field<TextButton>(panel, "footerLeftButton").btn.onClick.Invoke();
                 // The patient answers what the case's conversation holds.
                 Assert.True(PlayerLoop.RunUntil(() => answered |= hint.GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.text == "No, never.")), log.ToString());
                 Assert.True(PlayerLoop.RunUntil(() => !hint.IsActive), log.ToString());
@@ -82,7 +82,7 @@ namespace Core.Tests
                 warning.warningButton1.btn.onClick.Invoke();
                 var debriefing = Object.FindObjectOfType<Core.Debriefing.DebriefingController>();
                 Assert.True(PlayerLoop.RunUntil(() => debriefing.isInit), log.ToString());
-                var report = AiDebriefingTests.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
+                var report = Content.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
                 // The conversation's section scores its one answer collected.
                 Assert.Contains("## 1. Talk (100%)", report);
                 Assert.Contains("1.1. Never smoked", report);

@@ -37,23 +37,20 @@ namespace Core.Tests
         // The case's books: the patient, its age period and gender, the check table and the runtime data.
         internal static void PrepareCase(string data, string checkTable)
         {
-            AiDebriefingTests.AddBook(data, "Gender", "Test/Gender.json", @"{""Items"":[{""id"":1,""value"":0,""name"":""Male""}]}");
-            AiDebriefingTests.AddBook(data, "AgePeriod", "Test/AgePeriod.json", @"{""Items"":[{""id"":1,""name"":""Adult"",""age_begin"":18,""age_end"":60,""gender_id"":1,""contact_point_category"":0}]}");
-            AiDebriefingTests.AddBook(data, "Race", "Test/Race.json", @"{""Items"":[{""id"":1,""value"":0,""name"":""Any""}]}");
-            AiDebriefingTests.AddBook(data, "Patient", "Test/Patient.json", @"{""Items"":[{""id"":1,""age"":40,""age_period_id"":1,""race_id"":1,""first_name"":""Ann"",""last_name"":""Lee""}]}");
-            AiDebriefingTests.AddBook(data, "CheckTables", "Test/CheckTables.json", @"{""Items"":[{""id"":1,""actions"":" + checkTable + "}]}");
-            AiDebriefingTests.AddBook(data, "CheckupsV2", "Test/Checkups.json", @"{""Items"":[{""id"":5787,""name"":""Palpation""},{""id"":6067,""name"":""Percussion""},{""id"":7765,""name"":""Defaults""},{""id"":11497,""name"":""Abdomen""}]}");
-            AiDebriefingTests.AddBook(data, "DiagnosticRuntime", "Test/Runtime", null);
+            Content.AddBook(data, "Gender", "Test/Gender.json", @"{""Items"":[{""id"":1,""value"":0,""name"":""Male""}]}");
+            Content.AddBook(data, "AgePeriod", "Test/AgePeriod.json", @"{""Items"":[{""id"":1,""name"":""Adult"",""age_begin"":18,""age_end"":60,""gender_id"":1,""contact_point_category"":0}]}");
+            Content.AddBook(data, "Race", "Test/Race.json", @"{""Items"":[{""id"":1,""value"":0,""name"":""Any""}]}");
+            Content.AddBook(data, "Patient", "Test/Patient.json", @"{""Items"":[{""id"":1,""age"":40,""age_period_id"":1,""race_id"":1,""first_name"":""Ann"",""last_name"":""Lee""}]}");
+            Content.AddBook(data, "CheckTables", "Test/CheckTables.json", @"{""Items"":[{""id"":1,""actions"":" + checkTable + "}]}");
+            Content.AddBook(data, "CheckupsV2", "Test/Checkups.json", @"{""Items"":[{""id"":5787,""name"":""Palpation""},{""id"":6067,""name"":""Percussion""},{""id"":7765,""name"":""Defaults""},{""id"":11497,""name"":""Abdomen""}]}");
+            Content.AddBook(data, "DiagnosticRuntime", "Test/Runtime", null);
             File.WriteAllText(Path.Combine(data, "storage", "Test", "Runtime", "000000000007.json"), @"{""checkups"":[]}");
             File.WriteAllText(Path.Combine(data, "storage", "2025", "Bundles", "StandaloneLinux", "catalog_bundles.json"),
                 @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""Ward"",""Type"":""Scene""},{""Key"":""DP1"",""Type"":""Prefab""}]}");
         }
 
-        internal static ScenarioSelectorData Case(int type) => ScenarioSelectorData.From(
-            JsonConvert.DeserializeObject<ScenarioSelectorDataRaw>(@"{""id"":7,""name"":""Case 7"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""check_table_id"":1,""patient_id"":1,""sources"":[]}"),
-            JsonConvert.DeserializeObject<List<DevelopmentStatus>>(@"[{""id"":1,""status"":1}]"),
-            JsonConvert.DeserializeObject<List<Location>>(@"[{""id"":1,""location"":""Ward""}]"),
-            new List<ScenarioType> { new ScenarioType { Id = 1, Type = type } }, new List<ScenarioFilter>());
+        internal static ScenarioSelectorData Case(int type) => Content.Case(
+            @"{""id"":7,""name"":""Case 7"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""check_table_id"":1,""patient_id"":1,""sources"":[]}", "Ward", type);
 
         private static PanelButton[] Shown(DiagnosticController controller) =>
             controller.GetPanelButtons_Left().GetComponentsInChildren<PanelButton>();
@@ -89,7 +86,7 @@ namespace Core.Tests
                 view.InstrumentsButtons.ForEach(b => b.transform.SetParent(holder));
                 // The player's hands have their gloves' two materials.
                 var hands = Object.FindObjectOfType<Platform.PlayerManager.Peripheral.Controller.PlayerControllerViewPeripheral>();
-                AiDebriefingTests.Field<List<Material>>(hands, "glovesMaterials").AddRange(new[] { new Material(), new Material() });
+                Content.Field<List<Material>>(hands, "glovesMaterials").AddRange(new[] { new Material(), new Material() });
                 // The Livepalp prefab carries its visualizer.
                 var livePalp = start.Container.Resolve<Core.Livepalp.LivePalpController>();
                 livePalp.SetVisualizer(livePalp.gameObject.AddComponent<Core.Livepalp.LivePalpDecalVisualizer>());
@@ -119,7 +116,7 @@ namespace Core.Tests
                 warning.warningButton1.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
                 var debriefing = Object.FindObjectOfType<Core.Debriefing.DebriefingController>();
                 Assert.True(PlayerLoop.RunUntil(() => debriefing.isInit), log.ToString());
-                var report = AiDebriefingTests.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
+                var report = Content.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
                 // One of the section's two actions is right: the section and the case score half.
                 Assert.Contains("## 1. Asepsis (50%)", report);
                 Assert.Contains("1.1. Wash hands", report);

@@ -4,11 +4,16 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
+using System.Text.Json.Nodes;
 using System.Threading;
+using Core.Books.V2;
+using Core.Books.V2.Source;
 using Core.Common;
 using Core.PF;
 using Core.PF.TitleData;
+using Newtonsoft.Json;
 using PlayFab.Internal;
 using UnityEngine;
 using Zenject;
@@ -31,6 +36,36 @@ namespace Core.Tests
             container.Bind<PlayfabService>().AsSingle();
             return container;
         }
+    }
+
+    // The test's own content in the backend stand-in's data folder (a DesktopStart prepare step), and what
+    // a test reads of the program's objects.
+    public static class Content
+    {
+        // Adds a book of the test's own to the title data's S3Config_V2 and puts its file in the storage.
+        public static void AddBook(string data, string name, string path, string json)
+        {
+            var titleDataPath = Path.Combine(data, "titledata.json");
+            var titleData = JsonNode.Parse(File.ReadAllText(titleDataPath)).AsObject();
+            var s3Config = JsonNode.Parse((string)titleData["S3Config_V2"]).AsObject();
+            s3Config["Books"]["Files"][name] = path;
+            titleData["S3Config_V2"] = s3Config.ToJsonString();
+            File.WriteAllText(titleDataPath, titleData.ToJsonString());
+            var file = Path.Combine(data, "storage", path.Replace("LangTag", "en"));
+            // A book without content (null) is a folder of files the test puts there itself.
+            Directory.CreateDirectory(json == null ? file : Path.GetDirectoryName(file));
+            if (json != null) File.WriteAllText(file, json);
+        }
+
+        // A case of the selector at location 1 ("location"), development status 1 and scenario type 1 ("type").
+        public static ScenarioSelectorData Case(string raw, string location, int type) => ScenarioSelectorData.From(
+            JsonConvert.DeserializeObject<ScenarioSelectorDataRaw>(raw),
+            JsonConvert.DeserializeObject<List<DevelopmentStatus>>(@"[{""id"":1,""status"":1}]"),
+            JsonConvert.DeserializeObject<List<Location>>($@"[{{""id"":1,""location"":""{location}""}}]"),
+            new List<ScenarioType> { new ScenarioType { Id = 1, Type = type } }, new List<ScenarioFilter>());
+
+        public static T Field<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
     }
 
     // What the program logs while a test runs, until disposed.

@@ -8,7 +8,6 @@ using Core.FlashCards.Internal.RepetitionData;
 using CoreNonVr.FlashCards.Internal;
 using CoreNonVr.FlashCards.Selector;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -85,29 +84,11 @@ namespace Core.Tests
         }
 
         // The test's books: one bundle of one question, listed in the title data's book files.
-        private static void AddBooks(string data, IDictionary<string, string> books)
-        {
-            var titleDataFile = Path.Combine(data, "titledata.json");
-            var titleData = JObject.Parse(File.ReadAllText(titleDataFile));
-            var s3 = JObject.Parse((string)titleData["S3Config_V2"]);
-            foreach (var (name, content) in books)
-            {
-                s3["Books"]["Files"][name] = $"Test/{name}/LangTag.json";
-                var file = Path.Combine(data, "storage", "Test", name, "en.json");
-                Directory.CreateDirectory(Path.GetDirectoryName(file));
-                File.WriteAllText(file, content);
-            }
-            titleData["S3Config_V2"] = s3.ToString();
-            File.WriteAllText(titleDataFile, titleData.ToString());
-        }
-
         private static void BundleOfOneQuestion(string data)
         {
-            AddBooks(data, new Dictionary<string, string>
-            {
-                ["FlashCardsSelector"] = @"{""Items"":[{""id"":1,""name"":""Heart"",""development_status_id"":1,""questions_per_session"":5}]}",
-                ["DevelopmentStatus"] = @"{""Items"":[{""id"":1,""status"":1}]}",
-            });
+            Content.AddBook(data, "FlashCardsSelector", "Test/FlashCardsSelector/LangTag.json",
+                @"{""Items"":[{""id"":1,""name"":""Heart"",""development_status_id"":1,""questions_per_session"":5}]}");
+            Content.AddBook(data, "DevelopmentStatus", "Test/DevelopmentStatus/LangTag.json", @"{""Items"":[{""id"":1,""status"":1}]}");
             var questions = Path.Combine(data, "storage", "CallarixBase", "FlashCards", "runtime", "translated", "000000000001", "en.json");
             Directory.CreateDirectory(Path.GetDirectoryName(questions));
             File.WriteAllText(questions, @"{""Items"":[{""id"":7,""is_active"":1,""question"":""Which chamber pumps blood to the body?"",

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Core.Api.Helpdesk;
 using Core.Communicator.Chat;
 using Core.Communicator.Helpdesk;
@@ -79,36 +78,34 @@ namespace Core.Tests
             Assert.True(sent.FromUser);
             Assert.Equal(new[] { written }, _shown);
         }
-    
-        private static T Field<T>(object owner, string name) =>
-            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+
 
         private static string[] Shown<T>(Transform list, string text) where T : Component =>
-            list.GetComponentsInChildren<T>().Select(item => Field<TMP_Text>(item, text).text).ToArray();
+            list.GetComponentsInChildren<T>().Select(item => Content.Field<TMP_Text>(item, text).text).ToArray();
 
         [Fact]
         public void TicketOpenedAndAnsweredInThePanelReachesTheBackendAndIsListed()
         {
             using var start = new DesktopStart(withBackend: true);
             var helpdesk = UnityEngine.Object.FindObjectOfType<HelpdeskViewController>();
-            var all = Field<AllTicketsView>(helpdesk, "allTicketsView");
-            var create = Field<NewTicketView>(helpdesk, "newTicketView");
-            var ticket = Field<TicketView>(helpdesk, "ticketView");
+            var all = Content.Field<AllTicketsView>(helpdesk, "allTicketsView");
+            var create = Content.Field<NewTicketView>(helpdesk, "newTicketView");
+            var ticket = Content.Field<TicketView>(helpdesk, "ticketView");
             Assert.True(PlayerLoop.RunUntil(() => all.Visible));
-            var list = Field<Transform>(all, "contentRoot");
+            var list = Content.Field<Transform>(all, "contentRoot");
             Assert.Empty(Shown<TicketItemButton>(list, "infoTmp"));
 
-            Field<Button>(all, "newTicketButton").onClick.Invoke();
-            Field<TMP_InputField>(create, "subjectInputField").text = "Case won't start";
-            Field<TMP_InputField>(create, "messageInputField").text = "The ward case stays on its loading screen.";
-            Field<Button>(create, "sendButton").onClick.Invoke();
+            Content.Field<Button>(all, "newTicketButton").onClick.Invoke();
+            Content.Field<TMP_InputField>(create, "subjectInputField").text = "Case won't start";
+            Content.Field<TMP_InputField>(create, "messageInputField").text = "The ward case stays on its loading screen.";
+            Content.Field<Button>(create, "sendButton").onClick.Invoke();
             Assert.True(PlayerLoop.RunUntil(() => Shown<TicketItemButton>(list, "infoTmp").SequenceEqual(new[] { "#1 | Case won't start" })));
 
-            Field<Button>(list.GetComponentsInChildren<TicketItemButton>().Single(), "button").onClick.Invoke();
+            Content.Field<Button>(list.GetComponentsInChildren<TicketItemButton>().Single(), "button").onClick.Invoke();
             Assert.True(ticket.Visible);
-            Field<TMP_InputField>(ticket, "messageInputField").text = "It happens in every case.";
-            Field<Button>(ticket, "messageSendButton").onClick.Invoke();
-            var messages = Field<Transform>(ticket, "contentRoot");
+            Content.Field<TMP_InputField>(ticket, "messageInputField").text = "It happens in every case.";
+            Content.Field<Button>(ticket, "messageSendButton").onClick.Invoke();
+            var messages = Content.Field<Transform>(ticket, "contentRoot");
             Assert.True(PlayerLoop.RunUntil(() => ticket.CurrentTicket.Messages.Count == 2 && ticket.CurrentTicket.Messages.All(m => m.Id > 0)));
             Assert.Equal(new[] { "The ward case stays on its loading screen.", "It happens in every case." }, Shown<MessageItemView>(messages, "messageTmp"));
 

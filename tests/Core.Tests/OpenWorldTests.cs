@@ -12,7 +12,6 @@ using Core.ScenarioSelector;
 using CoreNonVr.OpenWorld.InteractableObject;
 using Core.UI;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Platform.OpenWorld;
 using UnityEngine;
 using UnityEngine.Playables;
@@ -53,22 +52,13 @@ namespace Core.Tests
         // The book's course file named in the title data, and the case's model in the content catalog.
         private static void Prepare(string data)
         {
-            var titleData = JObject.Parse(File.ReadAllText(Path.Combine(data, "titledata.json")));
-            var s3 = JObject.Parse((string)titleData["S3Config_V2"]);
-            s3["Books"]["Files"]["CoursesCallarix5"] = "CallarixBase/Courses/Courses_LangTag.json";
-            titleData["S3Config_V2"] = s3.ToString();
-            File.WriteAllText(Path.Combine(data, "titledata.json"), titleData.ToString());
-            Directory.CreateDirectory(Path.Combine(data, "storage/CallarixBase/Courses"));
-            File.WriteAllText(Path.Combine(data, "storage/CallarixBase/Courses/Courses_en.json"), Course);
+            Content.AddBook(data, "CoursesCallarix5", "CallarixBase/Courses/Courses_LangTag.json", Course);
             File.WriteAllText(Path.Combine(data, "storage/2025/Bundles/StandaloneLinux/catalog_bundles.json"),
                 @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""DM12"",""Type"":""Prefab""}]}");
         }
 
-        private static ScenarioSelectorData Case() => ScenarioSelectorData.From(
-            JsonConvert.DeserializeObject<ScenarioSelectorDataRaw>(@"{""id"":21,""name"":""Pulse"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""dm_patient_id"":""DM12"",""sources"":[]}"),
-            JsonConvert.DeserializeObject<List<DevelopmentStatus>>(@"[{""id"":1,""status"":1}]"),
-            JsonConvert.DeserializeObject<List<Location>>(@"[{""id"":1,""location"":""vl66""}]"),
-            new List<ScenarioType> { new ScenarioType { Id = 1, Type = 2 } }, new List<ScenarioFilter>());
+        private static ScenarioSelectorData Case() => Content.Case(
+            @"{""id"":21,""name"":""Pulse"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""dm_patient_id"":""DM12"",""sources"":[]}", "vl66", 2);
 
         private static UnityEngine.UI.Button Answer(string text) =>
             UnityEngine.Object.FindObjectsByType<TextButton>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single(b => b.tmp.text == text).btn;

@@ -127,11 +127,8 @@ namespace Core.Tests
         public void ReportAndAlgorithmPagesAreWrittenFromTheShippedTemplates()
         {
             var dir = Directory.CreateTempSubdirectory().FullName;
-            var scenario = ScenarioSelectorData.From(
-                JsonConvert.DeserializeObject<ScenarioSelectorDataRaw>(@"{""id"":7,""name"":""Shock"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""sources"":[]}"),
-                JsonConvert.DeserializeObject<List<DevelopmentStatus>>(@"[{""id"":1,""status"":1}]"),
-                JsonConvert.DeserializeObject<List<Location>>(@"[{""id"":1,""location"":""Ward""}]"),
-                new List<ScenarioType> { new ScenarioType { Id = 1, Type = 3 } }, new List<ScenarioFilter>());
+            var scenario = Content.Case(
+                @"{""id"":7,""name"":""Shock"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""sources"":[]}", "Ward", 3);
             PhysiologyReportHtmlCreator Creator(string name)
             {
                 var grader = NewGrader();
