@@ -49,9 +49,7 @@ namespace Core.Tests
                     File.WriteAllText(Path.Combine(data, "storage", "Test", "Runtime", "000000000007.json"),
                         @"{""patient_state_id"":1,""checkups"":[{""id"":11180},{""id"":101},{""id"":102}]}");
                 });
-                // The report's resources hold the score bars, none to five stars.
-                start.Container.Resolve<Core.ReportViewer.ReportController>().reportUiResources.bars
-                    .AddRange(Enumerable.Range(0, 6).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)));
+                DiagnosticTests.AddScoreBars(start);
                 var selector = start.Container.Resolve<IScenarioSelectorController>();
                 selector.SelectedScenario = DiagnosticTests.Case(9);
                 selector.PrepareAndLaunchCase(CaseMode.Exam);

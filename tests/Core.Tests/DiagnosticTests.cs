@@ -52,6 +52,11 @@ namespace Core.Tests
         internal static ScenarioSelectorData Case(int type) => Content.Case(
             @"{""id"":7,""name"":""Case 7"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""check_table_id"":1,""patient_id"":1,""sources"":[]}", "Ward", type);
 
+        // The report's resources hold the score bars, none to five stars.
+        internal static void AddScoreBars(DesktopStart start) =>
+            start.Container.Resolve<Core.ReportViewer.ReportController>().reportUiResources.bars
+                .AddRange(Enumerable.Range(0, 6).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)));
+
         private static PanelButton[] Shown(DiagnosticController controller) =>
             controller.GetPanelButtons_Left().GetComponentsInChildren<PanelButton>();
 
@@ -90,9 +95,7 @@ namespace Core.Tests
                 // The Livepalp prefab carries its visualizer.
                 var livePalp = start.Container.Resolve<Core.Livepalp.LivePalpController>();
                 livePalp.SetVisualizer(livePalp.gameObject.AddComponent<Core.Livepalp.LivePalpDecalVisualizer>());
-                // The report's resources hold the score bars, none to five stars.
-                start.Container.Resolve<Core.ReportViewer.ReportController>().reportUiResources.bars
-                    .AddRange(Enumerable.Range(0, 6).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)));
+                AddScoreBars(start);
                 var selector = start.Container.Resolve<IScenarioSelectorController>();
                 selector.SelectedScenario = Case(0);
                 selector.PrepareAndLaunchCase(CaseMode.Exam);

@@ -107,10 +107,7 @@ namespace Core.Tests
 
         public LocalServer(Action<HttpListenerContext> answer)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-            probe.Stop();
+            Url = $"http://127.0.0.1:{Processes.FreePort()}/";
             _listener.Prefixes.Add(Url);
             _listener.Start();
             new Thread(() =>

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using Core.Livepalp;
 using UnityEngine;
 using WebSocketSharp;
@@ -74,10 +73,7 @@ namespace Core.Tests
         public void ConnectsToThePadSendsItsMotorsAndReadsAPalpation()
         {
             Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Directory.CreateTempSubdirectory("livepalp-").FullName);
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            var port = Processes.FreePort();
             var received = new ConcurrentQueue<string>();
             var server = new WebSocketServer(IPAddress.Loopback, port);
             server.AddWebSocketService("/", () => new Pad(received));
