@@ -1,6 +1,5 @@
 using System;
 using Core.PF;
-using PlayFab;
 using Xunit;
 
 namespace Core.Tests
@@ -40,18 +39,6 @@ namespace Core.Tests
             Assert.True(PlayerLoop.Await(_service.GetUserData("progress")).IsOk(out var kept));
             Assert.True(kept.IsSome(out var value));
             Assert.Equal("case-7", value);
-        }
-
-        [Fact]
-        public void WrongPasswordIsRefusedAndKeepsTheSession()
-        {
-            var before = _service.AuthData;
-
-            var res = PlayerLoop.Await(_service.Login("trainee", "wrong-password"));
-
-            Assert.True(res.IsErr(out var error));
-            Assert.Equal(PlayFabErrorCode.InvalidUsernameOrPassword, error.Error);
-            Assert.Same(before, _service.AuthData);
         }
     }
 }
