@@ -37,7 +37,7 @@ namespace Core.Tests
 
         public void Dispose() => _speaker.Dispose();
 
-        // A half-second 8 kHz mono PCM file.
+        // An 8 kHz mono 16-bit PCM file of the given length.
         internal static byte[] Wav(double seconds)
         {
             var samples = (int)(8000 * seconds);
