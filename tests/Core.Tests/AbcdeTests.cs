@@ -73,18 +73,18 @@ namespace Core.Tests
             foreach (var (id, json) in books)
                 Content.AddBook(data, id, $"Test/{id}.json", json);
             Content.AddBook(data, "DiagnosticRuntime", "Test/Runtime", null);
-            Write(data, "Test/Runtime/000000000081.json", @"{""checkups"":[]}");
+            Content.Store(data, "Test/Runtime/000000000081.json", @"{""checkups"":[]}");
 
             var actions = JArray.Parse(ActionsJson);
             actions.Add(JObject.Parse(@"{""Id"":""SupplementalOxygen"",""Name"":""Oxygen"",""PulseActions"":[],""Selections"":[]}"));
-            Write(data, "IxnobexBooks/PhysiologyV2/en/AbcdeBaseActionModels.json", actions.ToString());
-            Write(data, "IxnobexBooks/PhysiologyV2/en/DataRequestModels.json", DataRequests);
-            Write(data, "IxnobexBooks/PhysiologyV2/en/data81.json", $@"{{""Grade"":{GradeJson},""CommissionCriticalActions"":{CommissionJson},
+            Content.Store(data, "IxnobexBooks/PhysiologyV2/en/AbcdeBaseActionModels.json", actions.ToString());
+            Content.Store(data, "IxnobexBooks/PhysiologyV2/en/DataRequestModels.json", DataRequests);
+            Content.Store(data, "IxnobexBooks/PhysiologyV2/en/data81.json", $@"{{""Grade"":{GradeJson},""CommissionCriticalActions"":{CommissionJson},
                 ""Actions"":{{""InfusionsBase"":[],""Infusions"":[],""SubstancesBase"":[""Bolus""],""Substances"":[],""ManipulationsBase"":[],""Manipulations"":[]}},
                 ""Diagnose"":[],""Questions"":[],""ResearchDataRequests"":[],""Events"":[]}}");
-            Write(data, "IxnobexBooks/PhysiologyV2/state81.json", @"{""HeartRate"":{""Value"":72}}");
-            Write(data, "IxnobexBooks/PhysiologyV2/status.json", "{}");
-            Write(data, "2025/Bundles/StandaloneLinux/catalog_bundles.json", @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""DP1"",""Type"":""Prefab""}]}");
+            Content.Store(data, "IxnobexBooks/PhysiologyV2/state81.json", @"{""HeartRate"":{""Value"":72}}");
+            Content.Store(data, "IxnobexBooks/PhysiologyV2/status.json", "{}");
+            Content.Store(data, "2025/Bundles/StandaloneLinux/catalog_bundles.json", @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""DP1"",""Type"":""Prefab""}]}");
         }
 
         // The monitor's ten readings that every case shows.
@@ -99,13 +99,6 @@ namespace Core.Tests
             {""RequestType"":""Physiology"",""Property"":""EndTidalCarbonDioxidePressure"",""Additional"":{""Unit"":""PressureUnit.mmHg""}},
             {""RequestType"":""Physiology"",""Property"":""RespirationRate"",""Additional"":{""Unit"":""FrequencyUnit.1/min""}},
             {""RequestType"":""Physiology"",""Property"":""SkinTemperature"",""Additional"":{""Unit"":""TemperatureUnit.degC""}}]";
-
-        private static void Write(string data, string path, string text)
-        {
-            var file = Path.Combine(data, "storage", path);
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, text);
-        }
 
         private static ScenarioSelectorData Case() => Content.Case(
             @"{""id"":81,""name"":""Shock"",""check_table_id"":1,""patient_id"":1,""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""sources"":[]}", "vl66", 8);

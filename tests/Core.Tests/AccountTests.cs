@@ -23,8 +23,8 @@ namespace Core.Tests
         public void RegisteredAccountSignsOutAndInAndOnceDeletedCannotSignIn()
         {
             // The interface text that the sign-in form shows for an unknown account (40).
-            using var start = new DesktopStart(withBackend: true, prepare: data => File.WriteAllText(
-                Path.Combine(data, "storage/CallarixBase/Common/catalog/translated/Interface/en.json"),
+            using var start = new DesktopStart(withBackend: true, prepare: data => Content.Store(data,
+                "CallarixBase/Common/catalog/translated/Interface/en.json",
                 @"{""Items"":[{""id"":40,""name"":""No account has this e-mail""}]}"));
             var playfab = start.Container.Resolve<PlayfabService>();
             var profile = start.Container.Resolve<ProfileController>();

@@ -23,7 +23,7 @@ namespace Core.Tests
             {
                 using var start = new DesktopStart(withBackend: true, prepare: data =>
                 {
-                    SettingsTests.SetTitleData(data, "Update", $@"{{""RuAlnoza"":{{""Mac"":{{""Version"":""2.0.0"",""Link"":""{link}""}}}}}}");
+                    Content.SetTitleData(data, "Update", $@"{{""RuAlnoza"":{{""Mac"":{{""Version"":""2.0.0"",""Link"":""{link}""}}}}}}");
                     // The macOS player reads its own platform's catalog: the shipped one serves.
                     var bundles = Path.Combine(data, "storage", "2025", "Bundles");
                     Directory.CreateDirectory(Path.Combine(bundles, "StandaloneOSX"));

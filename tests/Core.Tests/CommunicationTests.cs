@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Core.Books;
 using Core.UI;
@@ -46,7 +45,7 @@ namespace Core.Tests
                         {""id"":101,""parent_id"":11180,""name"":""Smoking"",""details"":""Do you smoke?""},
                         {""id"":102,""parent_id"":101,""name"":""Never smoked"",""details"":""No, never.""}]}");
                     Content.AddBook(data, "PatientStateCase", "Test/PatientStates.json", @"{""Items"":[{""id"":1,""state"":""PatientSit""}]}");
-                    File.WriteAllText(Path.Combine(data, "storage", "Test", "Runtime", "000000000007.json"),
+                    Content.Store(data, "Test/Runtime/000000000007.json",
                         @"{""patient_state_id"":1,""checkups"":[{""id"":11180},{""id"":101},{""id"":102}]}");
                 });
                 DiagnosticTests.AddScoreBars(start);
@@ -94,9 +93,7 @@ namespace Core.Tests
 
         private static CheckUpRef Node(int id, string name, params CheckUpRef[] children)
         {
-            var node = new CheckUpRef(id, name, Opt<string>.None(), Opt<CheckUpStateRef>.None(), false, false,
-                Opt<MediaFileRef>.None(), new List<string>(), Opt<string>.None(), Opt<string>.None(), Opt<string>.None(),
-                Opt<Books.V2.Source.UnitDataReference>.None(), Opt<Books.V2.Source.UnitData>.None());
+            var node = Content.CheckUp(id, name);
             foreach (var child in children)
                 node.AddChild(child);
             return node;

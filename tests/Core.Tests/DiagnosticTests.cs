@@ -29,11 +29,6 @@ namespace Core.Tests
         private static readonly List<AgePeriodRaw> AgePeriods =
             JsonConvert.DeserializeObject<List<AgePeriodRaw>>(@"[{""id"":1,""name"":""A""},{""id"":2,""name"":""AB""}]");
 
-        private static CheckUpRef Finding(int id, string name, string details = null) =>
-            new CheckUpRef(id, name, Opt<string>.None(), Opt<CheckUpStateRef>.None(), false, false,
-                Opt<MediaFileRef>.None(), new List<string>(), details == null ? Opt<string>.None() : Opt<string>.Some(details),
-                Opt<string>.None(), Opt<string>.None(), Opt<UnitDataReference>.None(), Opt<UnitData>.None());
-
         // The case's books: the patient, its age period and gender, the check table and the runtime data.
         internal static void PrepareCase(string data, string checkTable)
         {
@@ -44,8 +39,8 @@ namespace Core.Tests
             Content.AddBook(data, "CheckTables", "Test/CheckTables.json", @"{""Items"":[{""id"":1,""actions"":" + checkTable + "}]}");
             Content.AddBook(data, "CheckupsV2", "Test/Checkups.json", @"{""Items"":[{""id"":5787,""name"":""Palpation""},{""id"":6067,""name"":""Percussion""},{""id"":7765,""name"":""Defaults""},{""id"":11497,""name"":""Abdomen""}]}");
             Content.AddBook(data, "DiagnosticRuntime", "Test/Runtime", null);
-            File.WriteAllText(Path.Combine(data, "storage", "Test", "Runtime", "000000000007.json"), @"{""checkups"":[]}");
-            File.WriteAllText(Path.Combine(data, "storage", "2025", "Bundles", "StandaloneLinux", "catalog_bundles.json"),
+            Content.Store(data, "Test/Runtime/000000000007.json", @"{""checkups"":[]}");
+            Content.Store(data, "2025/Bundles/StandaloneLinux/catalog_bundles.json",
                 @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""Ward"",""Type"":""Scene""},{""Key"":""DP1"",""Type"":""Prefab""}]}");
         }
 
@@ -137,13 +132,13 @@ namespace Core.Tests
         [Fact]
         public void ReportNameOfAFindingFollowsItsExamination()
         {
-            var withChildren = Finding(501, "Abdomen");
-            withChildren.AddChild(Finding(502, "Liver #AB"));
-            withChildren.AddChild(Finding(503, "Spleen"));
+            var withChildren = Content.CheckUp(501, "Abdomen");
+            withChildren.AddChild(Content.CheckUp(502, "Liver #AB"));
+            withChildren.AddChild(Content.CheckUp(503, "Spleen"));
             withChildren.SetRootAndLevelRecursive(Config.PalpationParentId);
-            var withDetails = Finding(504, "Pulse", "<pulse translate=\"no\">88 #A");
+            var withDetails = Content.CheckUp(504, "Pulse", "<pulse translate=\"no\">88 #A");
             withDetails.SetRootAndLevelRecursive(Config.AuscultationParentId);
-            var history = Finding(505, "Pain #A", "since morning");
+            var history = Content.CheckUp(505, "Pain #A", "since morning");
             history.SetRootAndLevelRecursive("2732");
 
             Assert.Equal("Abdomen: Liver , Spleen", new Trigger(withChildren).GetReportActionName(AgePeriods));

@@ -14,6 +14,7 @@ using Core.Common;
 using Core.PF;
 using Core.PF.TitleData;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using PlayFab.Internal;
 using UnityEngine;
 using Zenject;
@@ -42,6 +43,15 @@ namespace Core.Tests
     // a test reads of the program's objects.
     public static class Content
     {
+        // A title data value beside the shipped ones, as the PlayFab stand-in keeps them: a string each.
+        public static void SetTitleData(string data, string name, string value)
+        {
+            var file = Path.Combine(data, "titledata.json");
+            var titleData = JObject.Parse(File.ReadAllText(file));
+            titleData[name] = value;
+            File.WriteAllText(file, titleData.ToString());
+        }
+
         // Adds a book of the test's own to the title data's S3Config_V2 and puts its file in the storage.
         public static void AddBook(string data, string name, string path, string json)
         {
@@ -51,11 +61,24 @@ namespace Core.Tests
             s3Config["Books"]["Files"][name] = path;
             titleData["S3Config_V2"] = s3Config.ToJsonString();
             File.WriteAllText(titleDataPath, titleData.ToJsonString());
-            var file = Path.Combine(data, "storage", path.Replace("LangTag", "en"));
             // A book without content (null) is a folder of files the test puts there itself.
-            Directory.CreateDirectory(json == null ? file : Path.GetDirectoryName(file));
-            if (json != null) File.WriteAllText(file, json);
+            if (json == null) Directory.CreateDirectory(Path.Combine(data, "storage", path));
+            else Store(data, path.Replace("LangTag", "en"), json);
         }
+
+        // A file that the backend serves from its storage.
+        public static void Store(string data, string path, string text)
+        {
+            var file = Path.Combine(data, "storage", path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, text);
+        }
+
+        // A check-up (a finding) of the books, as the runtime data makes it.
+        public static CheckUpRef CheckUp(int id, string name, string details = null) =>
+            new CheckUpRef(id, name, Opt<string>.None(), Opt<CheckUpStateRef>.None(), false, false,
+                Opt<MediaFileRef>.None(), new List<string>(), details == null ? Opt<string>.None() : Opt<string>.Some(details),
+                Opt<string>.None(), Opt<string>.None(), Opt<UnitDataReference>.None(), Opt<UnitData>.None());
 
         // A case of the selector at location 1 ("location"), development status 1 and scenario type 1 ("type").
         public static ScenarioSelectorData Case(string raw, string location, int type) => ScenarioSelectorData.From(

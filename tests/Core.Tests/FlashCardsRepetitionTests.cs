@@ -89,9 +89,7 @@ namespace Core.Tests
             Content.AddBook(data, "FlashCardsSelector", "Test/FlashCardsSelector/LangTag.json",
                 @"{""Items"":[{""id"":1,""name"":""Heart"",""development_status_id"":1,""questions_per_session"":5}]}");
             Content.AddBook(data, "DevelopmentStatus", "Test/DevelopmentStatus/LangTag.json", @"{""Items"":[{""id"":1,""status"":1}]}");
-            var questions = Path.Combine(data, "storage", "CallarixBase", "FlashCards", "runtime", "translated", "000000000001", "en.json");
-            Directory.CreateDirectory(Path.GetDirectoryName(questions));
-            File.WriteAllText(questions, @"{""Items"":[{""id"":7,""is_active"":1,""question"":""Which chamber pumps blood to the body?"",
+            Content.Store(data, "CallarixBase/FlashCards/runtime/translated/000000000001/en.json", @"{""Items"":[{""id"":7,""is_active"":1,""question"":""Which chamber pumps blood to the body?"",
                 ""explanation"":""The left ventricle."",""answers"":[{""is_correct"":false,""answer"":""Right atrium""},{""is_correct"":true,""answer"":""Left ventricle""}]}]}");
         }
 

@@ -53,7 +53,7 @@ namespace Core.Tests
         private static void Prepare(string data)
         {
             Content.AddBook(data, "CoursesCallarix5", "CallarixBase/Courses/Courses_LangTag.json", Course);
-            File.WriteAllText(Path.Combine(data, "storage/2025/Bundles/StandaloneLinux/catalog_bundles.json"),
+            Content.Store(data, "2025/Bundles/StandaloneLinux/catalog_bundles.json",
                 @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""DM12"",""Type"":""Prefab""}]}");
         }
 

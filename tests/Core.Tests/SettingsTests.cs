@@ -1,9 +1,7 @@
-using System.IO;
 using Core.Common;
 using Core.DevelopersMode;
 using Core.Settings;
 using CoreNonVr.FlashCards.Selector;
-using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -15,15 +13,6 @@ namespace Core.Tests
     [Collection(PlayerLoop.Name)]
     public class SettingsTests
     {
-        // A title data value beside the shipped ones, as the PlayFab stand-in keeps them: a string each.
-        internal static void SetTitleData(string data, string name, string value)
-        {
-            var file = Path.Combine(data, "titledata.json");
-            var titleData = JObject.Parse(File.ReadAllText(file));
-            titleData[name] = value;
-            File.WriteAllText(file, titleData.ToString());
-        }
-
         // A setting changed in the panel (016's diagnoses switch, 059's zoom of the scene's canvases) changes
         // what it controls, and after a restart over the same data folder it is there again.
         [Fact]
@@ -80,7 +69,7 @@ namespace Core.Tests
         public void DeveloperModeRefusesAWrongPasswordAndOpensWithTheRightOne()
         {
             using var start = new DesktopStart(withBackend: true,
-                prepare: data => SetTitleData(data, "Developers_mode_pass", "pass-of-the-test"));
+                prepare: data => Content.SetTitleData(data, "Developers_mode_pass", "pass-of-the-test"));
             var settings = start.Container.Resolve<SettingsController>().GetComponent<SettingsView>();
             var prompt = Object.FindObjectOfType<DevelopersModeView>();
             var selector = Object.FindObjectOfType<FlashCardsSelectorController>();
