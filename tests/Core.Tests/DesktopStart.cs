@@ -13,7 +13,7 @@ namespace Core.Tests
     // ApplicationLoadedSignal. A start over the data folder of an earlier one (Root) is its restart.
     public sealed class DesktopStart : IDisposable
     {
-        private static readonly Type[] Installers =
+        internal static readonly Type[] Installers =
         {
             typeof(Core.DI.CorePrefabInstaller),
             typeof(CoreNonVr.DI.CoreNonVrPrefabInstaller),

@@ -161,8 +161,7 @@ namespace Core.Tests
         public void StartWordConnectsToTheAssistantWhoseAnswerIsSpoken()
         {
             Environment.SetEnvironmentVariable(LocalBackend.DataFolderVariable, Path.Combine(_root, "backend"));
-            var context = ProjectContext.Install(typeof(Core.DI.CorePrefabInstaller), typeof(CoreNonVr.DI.CoreNonVrPrefabInstaller),
-                typeof(CoreDesktop.DI.CoreDesktopPrefabInstaller), typeof(Platform.DI.PlatformPrefabInstaller));
+            var context = ProjectContext.Install(DesktopStart.Installers);
             var scene = new GameObject("scene");
             try
             {
