@@ -62,8 +62,6 @@ namespace Core.Tests
         // its grading, a Pulse state and the status.
         private static void Prepare(string data)
         {
-            var titleData = JObject.Parse(File.ReadAllText(Path.Combine(data, "titledata.json")));
-            var s3 = JObject.Parse((string)titleData["S3Config_V2"]);
             var books = new Dictionary<string, string>
             {
                 ["Patient"] = @"{""Items"":[{""id"":1,""age"":40,""age_period_id"":1,""race_id"":1,""first_name"":""Ann"",""last_name"":""Lee""}]}",
@@ -73,25 +71,20 @@ namespace Core.Tests
                 ["CheckTables"] = @"{""Items"":[{""id"":1,""actions"":[]}]}",
             };
             foreach (var (id, json) in books)
-            {
-                s3["Books"]["Files"][id] = $"Test/{id}.json";
-                Write(data, $"Test/{id}.json", json);
-            }
-            s3["Books"]["Files"]["DiagnosticRuntime"] = "Test/Runtime";
-            titleData["S3Config_V2"] = s3.ToString();
-            File.WriteAllText(Path.Combine(data, "titledata.json"), titleData.ToString());
-            Write(data, "Test/Runtime/000000000081.json", @"{""checkups"":[]}");
+                Content.AddBook(data, id, $"Test/{id}.json", json);
+            Content.AddBook(data, "DiagnosticRuntime", "Test/Runtime", null);
+            Content.Store(data, "Test/Runtime/000000000081.json", @"{""checkups"":[]}");
 
             var actions = JArray.Parse(ActionsJson);
             actions.Add(JObject.Parse(@"{""Id"":""SupplementalOxygen"",""Name"":""Oxygen"",""PulseActions"":[],""Selections"":[]}"));
-            Write(data, "IxnobexBooks/PhysiologyV2/en/AbcdeBaseActionModels.json", actions.ToString());
-            Write(data, "IxnobexBooks/PhysiologyV2/en/DataRequestModels.json", DataRequests);
-            Write(data, "IxnobexBooks/PhysiologyV2/en/data81.json", $@"{{""Grade"":{GradeJson},""CommissionCriticalActions"":{CommissionJson},
+            Content.Store(data, "IxnobexBooks/PhysiologyV2/en/AbcdeBaseActionModels.json", actions.ToString());
+            Content.Store(data, "IxnobexBooks/PhysiologyV2/en/DataRequestModels.json", DataRequests);
+            Content.Store(data, "IxnobexBooks/PhysiologyV2/en/data81.json", $@"{{""Grade"":{GradeJson},""CommissionCriticalActions"":{CommissionJson},
                 ""Actions"":{{""InfusionsBase"":[],""Infusions"":[],""SubstancesBase"":[""Bolus""],""Substances"":[],""ManipulationsBase"":[],""Manipulations"":[]}},
                 ""Diagnose"":[],""Questions"":[],""ResearchDataRequests"":[],""Events"":[]}}");
-            Write(data, "IxnobexBooks/PhysiologyV2/state81.json", @"{""HeartRate"":{""Value"":72}}");
-            Write(data, "IxnobexBooks/PhysiologyV2/status.json", "{}");
-            Write(data, "2025/Bundles/StandaloneLinux/catalog_bundles.json", @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""DP1"",""Type"":""Prefab""}]}");
+            Content.Store(data, "IxnobexBooks/PhysiologyV2/state81.json", @"{""HeartRate"":{""Value"":72}}");
+            Content.Store(data, "IxnobexBooks/PhysiologyV2/status.json", "{}");
+            Content.Store(data, "2025/Bundles/StandaloneLinux/catalog_bundles.json", @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""DP1"",""Type"":""Prefab""}]}");
         }
 
         // The monitor's ten readings that every case shows.
@@ -107,18 +100,8 @@ namespace Core.Tests
             {""RequestType"":""Physiology"",""Property"":""RespirationRate"",""Additional"":{""Unit"":""FrequencyUnit.1/min""}},
             {""RequestType"":""Physiology"",""Property"":""SkinTemperature"",""Additional"":{""Unit"":""TemperatureUnit.degC""}}]";
 
-        private static void Write(string data, string path, string text)
-        {
-            var file = Path.Combine(data, "storage", path);
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, text);
-        }
-
-        private static ScenarioSelectorData Case() => ScenarioSelectorData.From(
-            JsonConvert.DeserializeObject<ScenarioSelectorDataRaw>(@"{""id"":81,""name"":""Shock"",""check_table_id"":1,""patient_id"":1,""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""sources"":[]}"),
-            JsonConvert.DeserializeObject<List<DevelopmentStatus>>(@"[{""id"":1,""status"":1}]"),
-            JsonConvert.DeserializeObject<List<Location>>(@"[{""id"":1,""location"":""vl66""}]"),
-            new List<ScenarioType> { new ScenarioType { Id = 1, Type = 8 } }, new List<ScenarioFilter>());
+        private static ScenarioSelectorData Case() => Content.Case(
+            @"{""id"":81,""name"":""Shock"",""check_table_id"":1,""patient_id"":1,""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""sources"":[]}", "vl66", 8);
 
         // A button of the case's view, as its prefab holds it (a toggle's is its own button).
         private static Button ViewButton(AbcdeController controller, string name, bool toggle = false)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Core.Books;
 using Core.UI;
@@ -27,8 +26,7 @@ namespace Core.Tests
         [Fact]
         public void ACaseLaunchesAQuestionGetsThePatientsAnswerAndTheGradeReachesTheReport()
         {
-            var log = new System.Text.StringBuilder();
-            void Record(string m, string st, LogType t) => log.AppendLine(t + " " + m + (t == LogType.Exception ? st : ""));
+            using var log = new LogRecorder();
             // The location scene holds the patient's place with the point it sits at.
             void Ward(Scene scene, LoadSceneMode _)
             {
@@ -36,7 +34,6 @@ namespace Core.Tests
                 var sitPoint = new GameObject("SitPoint") { tag = "ContactPoint" };
                 sitPoint.transform.SetParent(new GameObject("VA304").transform);
             }
-            Application.logMessageReceived += Record;
             SceneManager.sceneLoaded += Ward;
             try
             {
@@ -44,16 +41,14 @@ namespace Core.Tests
                 {
                     DiagnosticTests.PrepareCase(data, @"[{""name"":""Talk"",""level"":0},
                         {""name"":""Ask about smoking"",""level"":1,""grade"":100,""action_triggers"":[""SelectConversation101""]}]");
-                    AiDebriefingTests.AddBook(data, "CheckupsV2", "Test/Conversation.json", @"{""Items"":[{""id"":11180,""name"":""Conversation""},
+                    Content.AddBook(data, "CheckupsV2", "Test/Conversation.json", @"{""Items"":[{""id"":11180,""name"":""Conversation""},
                         {""id"":101,""parent_id"":11180,""name"":""Smoking"",""details"":""Do you smoke?""},
                         {""id"":102,""parent_id"":101,""name"":""Never smoked"",""details"":""No, never.""}]}");
-                    AiDebriefingTests.AddBook(data, "PatientStateCase", "Test/PatientStates.json", @"{""Items"":[{""id"":1,""state"":""PatientSit""}]}");
-                    File.WriteAllText(Path.Combine(data, "storage", "Test", "Runtime", "000000000007.json"),
+                    Content.AddBook(data, "PatientStateCase", "Test/PatientStates.json", @"{""Items"":[{""id"":1,""state"":""PatientSit""}]}");
+                    Content.Store(data, "Test/Runtime/000000000007.json",
                         @"{""patient_state_id"":1,""checkups"":[{""id"":11180},{""id"":101},{""id"":102}]}");
                 });
-                // The report's resources hold the score bars, none to five stars.
-                start.Container.Resolve<Core.ReportViewer.ReportController>().reportUiResources.bars
-                    .AddRange(Enumerable.Range(0, 6).Select(_ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)));
+                DiagnosticTests.AddScoreBars(start);
                 var selector = start.Container.Resolve<IScenarioSelectorController>();
                 selector.SelectedScenario = DiagnosticTests.Case(9);
                 selector.PrepareAndLaunchCase(CaseMode.Exam);
@@ -71,9 +66,9 @@ namespace Core.Tests
                 panel.GetComponentsInChildren<TextButton>().Single().btn.onClick.Invoke();
                 var question = panel.GetComponentsInChildren<ToggleTextButton>().Single();
                 question.GetComponentsInChildren<Button>().Single().onClick.Invoke();
-                var hint = AiDebriefingTests.Field<MessageHintController>(controller, "messageHintController");
+                var hint = Content.Field<MessageHintController>(controller, "messageHintController");
                 var answered = false;
-                AiDebriefingTests.Field<TextButton>(panel, "footerLeftButton").btn.onClick.Invoke();
+                Content.Field<TextButton>(panel, "footerLeftButton").btn.onClick.Invoke();
                 // The patient answers what the case's conversation holds.
                 Assert.True(PlayerLoop.RunUntil(() => answered |= hint.GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.text == "No, never.")), log.ToString());
                 Assert.True(PlayerLoop.RunUntil(() => !hint.IsActive), log.ToString());
@@ -84,7 +79,7 @@ namespace Core.Tests
                 warning.warningButton1.btn.onClick.Invoke();
                 var debriefing = Object.FindObjectOfType<Core.Debriefing.DebriefingController>();
                 Assert.True(PlayerLoop.RunUntil(() => debriefing.isInit), log.ToString());
-                var report = AiDebriefingTests.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
+                var report = Content.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
                 // The conversation's section scores its one answer collected.
                 Assert.Contains("## 1. Talk (100%)", report);
                 Assert.Contains("1.1. Never smoked", report);
@@ -92,16 +87,13 @@ namespace Core.Tests
             }
             finally
             {
-                Application.logMessageReceived -= Record;
                 SceneManager.sceneLoaded -= Ward;
             }
         }
 
         private static CheckUpRef Node(int id, string name, params CheckUpRef[] children)
         {
-            var node = new CheckUpRef(id, name, Opt<string>.None(), Opt<CheckUpStateRef>.None(), false, false,
-                Opt<MediaFileRef>.None(), new List<string>(), Opt<string>.None(), Opt<string>.None(), Opt<string>.None(),
-                Opt<Books.V2.Source.UnitDataReference>.None(), Opt<Books.V2.Source.UnitData>.None());
+            var node = Content.CheckUp(id, name);
             foreach (var child in children)
                 node.AddChild(child);
             return node;

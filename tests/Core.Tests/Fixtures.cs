@@ -4,11 +4,17 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
+using System.Text.Json.Nodes;
 using System.Threading;
+using Core.Books.V2;
+using Core.Books.V2.Source;
 using Core.Common;
 using Core.PF;
 using Core.PF.TitleData;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using PlayFab.Internal;
 using UnityEngine;
 using Zenject;
@@ -33,6 +39,88 @@ namespace Core.Tests
         }
     }
 
+    // The test's own content in the backend stand-in's data folder (a DesktopStart prepare step), and what
+    // a test reads of the program's objects.
+    public static class Content
+    {
+        // A title data value beside the shipped ones, as the PlayFab stand-in keeps them: a string each.
+        public static void SetTitleData(string data, string name, string value)
+        {
+            var file = Path.Combine(data, "titledata.json");
+            var titleData = JObject.Parse(File.ReadAllText(file));
+            titleData[name] = value;
+            File.WriteAllText(file, titleData.ToString());
+        }
+
+        // Adds a book of the test's own to the title data's S3Config_V2 and puts its file in the storage.
+        public static void AddBook(string data, string name, string path, string json)
+        {
+            var titleDataPath = Path.Combine(data, "titledata.json");
+            var titleData = JsonNode.Parse(File.ReadAllText(titleDataPath)).AsObject();
+            var s3Config = JsonNode.Parse((string)titleData["S3Config_V2"]).AsObject();
+            s3Config["Books"]["Files"][name] = path;
+            titleData["S3Config_V2"] = s3Config.ToJsonString();
+            File.WriteAllText(titleDataPath, titleData.ToJsonString());
+            // A book without content (null) is a folder of files the test puts there itself.
+            if (json == null) Directory.CreateDirectory(Path.Combine(data, "storage", path));
+            else Store(data, path.Replace("LangTag", "en"), json);
+        }
+
+        // A file that the backend serves from its storage.
+        public static void Store(string data, string path, string text)
+        {
+            var file = Path.Combine(data, "storage", path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, text);
+        }
+
+        // A check-up (a finding) of the books, as the runtime data makes it.
+        public static CheckUpRef CheckUp(int id, string name, string details = null) =>
+            new CheckUpRef(id, name, Opt<string>.None(), Opt<CheckUpStateRef>.None(), false, false,
+                Opt<MediaFileRef>.None(), new List<string>(), details == null ? Opt<string>.None() : Opt<string>.Some(details),
+                Opt<string>.None(), Opt<string>.None(), Opt<UnitDataReference>.None(), Opt<UnitData>.None());
+
+        // A case of the selector at location 1 ("location"), development status 1 and scenario type 1 ("type").
+        public static ScenarioSelectorData Case(string raw, string location, int type) => ScenarioSelectorData.From(
+            JsonConvert.DeserializeObject<ScenarioSelectorDataRaw>(raw),
+            JsonConvert.DeserializeObject<List<DevelopmentStatus>>(@"[{""id"":1,""status"":1}]"),
+            JsonConvert.DeserializeObject<List<Location>>($@"[{{""id"":1,""location"":""{location}""}}]"),
+            new List<ScenarioType> { new ScenarioType { Id = 1, Type = type } }, new List<ScenarioFilter>());
+
+        public static T Field<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+    }
+
+    // What the program logs while a test runs, until disposed.
+    public sealed class LogRecorder : IDisposable
+    {
+        private readonly List<string> _messages = new List<string>();
+        private readonly StringBuilder _text = new StringBuilder();
+
+        public LogRecorder() => Application.logMessageReceived += Record;
+
+        private void Record(string message, string stackTrace, LogType type)
+        {
+            lock (_messages)
+            {
+                _messages.Add(message);
+                _text.AppendLine(type + " " + message + (type == LogType.Exception ? stackTrace : ""));
+            }
+        }
+
+        public bool Contains(string message)
+        {
+            lock (_messages) return _messages.Contains(message);
+        }
+
+        public override string ToString()
+        {
+            lock (_messages) return _text.ToString();
+        }
+
+        public void Dispose() => Application.logMessageReceived -= Record;
+    }
+
     // An HTTP server on a free local port; the test's handler answers each request.
     public sealed class LocalServer : IDisposable
     {
@@ -42,10 +130,7 @@ namespace Core.Tests
 
         public LocalServer(Action<HttpListenerContext> answer)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-            probe.Stop();
+            Url = $"http://127.0.0.1:{Processes.FreePort()}/";
             _listener.Prefixes.Add(Url);
             _listener.Start();
             new Thread(() =>
