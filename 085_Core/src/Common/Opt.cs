@@ -37,8 +37,6 @@ namespace Core.Common
 
         public bool IsSomeAnd(Func<T, bool> predicate) => _some && predicate(_value);
 
-        public bool IsNoneOr(Func<T, bool> predicate) => !_some || predicate(_value);
-
         public T Unwrap() => _some ? _value : throw new InvalidOperationException($"Unwrap called on None of {typeof(T).Name}");
 
         /// <summary>
@@ -46,21 +44,13 @@ namespace Core.Common
         /// </summary>
         public T Value => Unwrap();
 
-        public T Expect(string message) => _some ? _value : throw new InvalidOperationException(message);
-
         public T OrElse(T fallback) => _some ? _value : fallback;
 
-        public T OrElseGet(Func<T> fallback) => _some ? _value : fallback();
-
         public T OrDefault() => _some ? _value : default;
-
-        public Opt<TOut> Map<TOut>(Func<T, TOut> map) => _some ? Opt<TOut>.Some(map(_value)) : Opt<TOut>.None();
 
         public Opt<TOut> AndThen<TOut>(Func<T, Opt<TOut>> bind) => _some ? bind(_value) : Opt<TOut>.None();
 
         public Opt<T> Filter(Func<T, bool> predicate) => _some && predicate(_value) ? this : None();
-
-        public Opt<T> Or(Opt<T> other) => _some ? this : other;
 
         public TOut Match<TOut>(Func<T, TOut> some, Func<TOut> none) => _some ? some(_value) : none();
 
@@ -74,8 +64,6 @@ namespace Core.Common
         {
             if (_some) action(_value);
         }
-
-        public Res<T> OkOr(string error) => _some ? Res<T>.Ok(_value) : Res<T>.Err(error);
 
         public bool Equals(Opt<T> other) =>
             _some == other._some && (!_some || EqualityComparer<T>.Default.Equals(_value, other._value));

@@ -57,8 +57,6 @@ namespace Core.Common
             if (_error != null) err(_error);
         }
 
-        public Res<T> Map<T>(Func<T> map) => _error == null ? Res<T>.Ok(map()) : Res<T>.Err(_error);
-
         public Res AndThen(Func<Res> next) => _error == null ? next() : this;
 
         public override string ToString() => _error == null ? "Ok" : $"Err({_error.Message})";

@@ -78,8 +78,6 @@ namespace Core.Common
             if (_error != null) err(_error);
         }
 
-        public Res<TOut> Map<TOut>(Func<T, TOut> map) => _error == null ? Res<TOut>.Ok(map(_value)) : Res<TOut>.Err(_error);
-
         public Res<TOut> AndThen<TOut>(Func<T, Res<TOut>> next) => _error == null ? next(_value) : Res<TOut>.Err(_error);
 
         public Res ToRes() => _error == null ? Res.Ok() : Res.Err(_error);

@@ -75,8 +75,6 @@ namespace Core.Common
             if (!_ok) err(_error);
         }
 
-        public Res<TOut, E> Map<TOut>(Func<T, TOut> map) => _ok ? Res<TOut, E>.Ok(map(_value)) : Res<TOut, E>.Err(_error);
-
         public override string ToString() => _ok ? $"Ok({_value})" : $"Err({_error})";
     }
 }

@@ -125,14 +125,6 @@ namespace Core.Common
             }
         }
 
-        public static bool Has(Key key)
-        {
-            lock (Sync)
-            {
-                return Values.ContainsKey(key);
-            }
-        }
-
         public static void Remove(Key key)
         {
             lock (Sync)

@@ -47,37 +47,12 @@ namespace Core.MainMenu
             if (_components.ContainsKey(id)) _priorities[id] = priority;
         }
 
-        public int GetViewPriority(TId id) => _priorities.TryGetValue(id, out var priority) ? priority : 0;
-
-        /// <summary>The most recently shown one, if any was shown.</summary>
-        public bool TryGetTopmost(out TId id)
-        {
-            var shown = _order.Where(i => GetViewPriority(i) > 0).ToList();
-            id = shown.Count > 0 ? shown.OrderByDescending(GetViewPriority).First() : default;
-            return shown.Count > 0;
-        }
-
         public void ForEach(Action<TComponent> action)
         {
             foreach (var id in _order.ToList())
             {
                 action(_components[id]);
             }
-        }
-
-        public void ForEach(Action<TId, TComponent> action)
-        {
-            foreach (var id in _order.ToList())
-            {
-                action(id, _components[id]);
-            }
-        }
-
-        public void Clear()
-        {
-            _order.Clear();
-            _components.Clear();
-            _priorities.Clear();
         }
     }
 }
