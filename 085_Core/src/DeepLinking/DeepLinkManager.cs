@@ -29,7 +29,7 @@ namespace Core.DeepLinking
 
         public DeepLinkManager()
         {
-            _mainThread = SynchronizationContext.Current ?? PlayerLoopRunner.MainThreadContext;
+            _mainThread = SynchronizationContext.Current;
 
             Supyrb.Signals.Get(out _internalSignal);
             _internalSignal.AddListener(HandleLink);
