@@ -69,12 +69,12 @@ namespace CoreNonVr.OlympiadSelector
             MainMenuShowModuleSignal.Send(MainMenuModuleId.Olympiad);
         }
 
-        /// <summary>The passcode picks the olympiad; a wrong one or an empty e-mail registers nothing.</summary>
+        /// <summary>The passcode picks the olympiad; a wrong one or an invalid e-mail registers nothing.</summary>
         private void Submit()
         {
             var email = emailInput.text?.Trim();
             var passcode = passcodeInput.text?.Trim();
-            if (string.IsNullOrEmpty(email) || !email.Contains('@'))
+            if (!Core.EmailValidator.EmailValidator.EmailIsValid(email))
             {
                 statusText.text = Text("OlympiadInvalidEmail", "Enter a valid e-mail.");
                 return;
