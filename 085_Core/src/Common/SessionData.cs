@@ -6,7 +6,8 @@ namespace Core.Common
 {
     /// <summary>
     /// Values kept for the running session under fixed keys (flags, the current module, the
-    /// selected course...), and the id of this device. Reset clears the values.
+    /// selected course...), and the id of this device. Reset clears the values. Where callers name one
+    /// value under several keys, those keys are aliases of one.
     /// </summary>
     public static class SessionData
     {
@@ -35,7 +36,6 @@ namespace Core.Common
             IsAbcdeExamMode,
             IsEditor,
             IsExpoModeActive,
-            IsMainMenuVisible,
             IsModeResetStatistics,
             IsNetworkStable,
             IsRtlLanguage,
@@ -49,7 +49,8 @@ namespace Core.Common
             Location,
             MODULE_TYPE,
             MainMenuOpen,
-            MainMenuVisible,
+            IsMainMenuVisible = MainMenuOpen,
+            MainMenuVisible = MainMenuOpen,
             MirrorReverseMode,
             Network,
             NetworkConnectionStable,
