@@ -24,8 +24,6 @@ namespace UnityEngine.AddressableAssets.ResourceLocators
             list.Add(location);
         }
 
-        public void Add(object key, IList<IResourceLocation> locations) { _locations[key] = locations; }
-
         public bool Locate(object key, Type type, out IList<IResourceLocation> locations)
         {
             locations = null;

@@ -13,8 +13,6 @@ namespace UnityEngine.Networking
             _data = data ?? Array.Empty<byte>();
         }
 
-        public UploadHandlerRaw(byte[] data, bool transferOwnership) : this(data) { }
-
         protected override byte[] GetData() { return _data; }
     }
 }
