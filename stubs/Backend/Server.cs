@@ -1,8 +1,8 @@
 // The backend stand-in's server, written from this program's callers: each function the program calls at
 // "{Endpoint}{function}" answers in the form its caller parses, and the storage (the bucket that the "file",
 // "upload", "add" and "tts" functions give addresses in) is the data folder's storage/ folder, served at
-// /storage/. A function call needs the title data's functions key; all but ping need the session ticket
-// of an account in the PlayFab stand-in's data. The licence functions always refuse.
+// /storage/. A function call needs the title data's functions key; all but ping and the licence functions
+// need the session ticket of an account in the PlayFab stand-in's data. The licence functions always refuse.
 using System;
 using System.Collections.Generic;
 using System.IO;
