@@ -1,8 +1,8 @@
 // Stand-in for UnityEngine.Animator and its enums (AnimatorCullingMode,
 // AnimatorControllerParameterType): plain stand-ins written from this program's callers. No animation is evaluated here. Parameters keep their values (a trigger stays set until reset),
 // layers are known by name as they are asked for (the base layer is 0), and each layer's current state is
-// the last one played; its normalized time advances on the simulated clock over the length of the
-// controller's clip of that name, or one second when there is none.
+// the last one played; its normalized time advances on the simulated clock over one second, as no
+// controller here holds clips.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -107,25 +107,17 @@ namespace UnityEngine
             target.StartNormalized = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
         }
 
-        private float ClipLength(string state)
-        {
-            var clip = runtimeAnimatorController?.animationClips.FirstOrDefault(c => c.name == state);
-            return clip != null ? clip.length : 1f;
-        }
-
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             var layer = LayerAt(layerIndex);
-            float length = ClipLength(layer.State);
+            const float length = 1f;
             float elapsed = (float)(Time.timeAsDouble - layer.StartedAt) * speed;
             return new AnimatorStateInfo
             {
                 Name = layer.State,
                 LayerName = layer.Name,
                 length = length,
-                speed = speed,
-                normalizedTime = layer.StartNormalized + (length > 0f ? elapsed / length : 0f),
-                loop = runtimeAnimatorController?.animationClips.FirstOrDefault(c => c.name == layer.State)?.isLooping ?? false,
+                normalizedTime = layer.StartNormalized + elapsed / length,
             };
         }
 

@@ -11,8 +11,6 @@ namespace UnityEngine
         internal string LayerName;
         public float normalizedTime { get; internal set; }
         public float length { get; internal set; }
-        public float speed { get; internal set; }
-        public bool loop { get; internal set; }
 
         public bool IsName(string name) { return name == Name || name == LayerName + "." + Name; }
     }
