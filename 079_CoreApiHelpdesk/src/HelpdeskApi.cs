@@ -18,7 +18,7 @@ namespace Core.Api.Helpdesk
         /// </summary>
         public static async UniTask<Res<int>> CreateNewTicket(Opt<ApiAccess> accessOpt, string playfabId, string subject, string message, string attachmentLocalFilePath, string createdAt, string syncHash, CancellationToken cancellationToken)
         {
-            if (!SessionData.Get<bool>(SessionData.Key.Connected))
+            if (!SessionData.Get<bool>(SessionData.Key.Connected, true))
                 return Res<int>.Err("Connection is unstable according to Network Manager, cancelling network operation");
 
             if (!accessOpt.IsSome(out var access))
@@ -115,7 +115,7 @@ namespace Core.Api.Helpdesk
         /// </summary>
         public static async UniTask<Res<int>> AddMessage(Opt<ApiAccess> accessOpt, string playfabId, int ticketId, string message, string attachmentLocalFilePath, string createdAt, string syncHash, CancellationToken cancellationToken)
         {
-            if (!SessionData.Get<bool>(SessionData.Key.Connected))
+            if (!SessionData.Get<bool>(SessionData.Key.Connected, true))
                 return Res<int>.Err("Connection is unstable according to Network Manager, cancelling network operation");
 
             if (!accessOpt.IsSome(out var access))
@@ -209,7 +209,7 @@ namespace Core.Api.Helpdesk
         /// </summary>
         public static async UniTask<Res<List<TicketDto>>> GetUserTickets(Opt<ApiAccess> accessOpt, CancellationToken cancellationToken)
         {
-            if (!SessionData.Get<bool>(SessionData.Key.Connected))
+            if (!SessionData.Get<bool>(SessionData.Key.Connected, true))
                 return Res<List<TicketDto>>.Err("Connection is unstable according to Network Manager, cancelling network operation");
 
             if (!accessOpt.IsSome(out var access))

@@ -114,15 +114,13 @@ namespace Core.Common
         }
 
         /// <summary>
-        /// The value under the key, or defaultValue when none of type T is set. An unset Connected
-        /// reads as online, the meaning ConnectionController gives it.
+        /// The value under the key, or defaultValue when none of type T is set.
         /// </summary>
         public static T Get<T>(Key key, T defaultValue = default)
         {
             lock (Sync)
             {
-                if (!Values.TryGetValue(key, out var value) && key == Key.Connected) value = true;
-                return value is T typed ? typed : defaultValue;
+                return Values.TryGetValue(key, out var value) && value is T typed ? typed : defaultValue;
             }
         }
 
