@@ -38,11 +38,11 @@ namespace Core.Expo
         private CancellationTokenSource _cts;
 
         public TestVadAssistantService(Core.UI.ChatAi.AiChatUiView view,
-                           Core.UI.MessageHint.MessageHintController hintController, string wsUrl = null)
+                           Core.UI.MessageHint.MessageHintController hintController)
     : base(view, hintController)
         {
             // расширяем существующий конструктор
-            _ws = CreateWebSocket((wsUrl ?? WsUrl) + "?session_id=" + Guid.NewGuid());
+            _ws = CreateWebSocket(WsUrl + "?session_id=" + Guid.NewGuid());
             _ws.OnMessage += HandleMessage;
             _ws.OnError += HandleError;
             _ws.OnOpen += HandleOpen;
@@ -84,13 +84,15 @@ namespace Core.Expo
 
         private static WebSocket CreateWebSocket(string url)
         {
-            var ws = new WebSocket(url);
-            // Only a wss:// address has TLS settings; a plain ws:// one refuses them.
-            if (ws.IsSecure)
-                ws.SslConfiguration.EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12
+            return new WebSocket(url)
+            {
+                SslConfiguration =
+                    {
+                        EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12
                                  | System.Security.Authentication.SslProtocols.Tls11
-                                 | System.Security.Authentication.SslProtocols.Tls;
-            return ws;
+                                 | System.Security.Authentication.SslProtocols.Tls
+                    }
+            };
         }
 
         public override void Init(ExpoSettings settings, AudioSource audioSource, Func<CancellationToken, UniTask<Res>> callHumanAction, Expo.ExpoVideoPlayer videoPlayer)

@@ -1,11 +1,10 @@
 // Stands in for the physiology engine (namespace Pulse); a plain stand-in written from this
-// program's callers, since the engine itself can't be had here. It loads a saved state, keeps the
-// data requests and answers each with the value it holds for it (from the state, or set through
-// SetValue; NaN when it has none), advances simulated time, and keeps every action it is given
-// with the simulated time it came in. It computes no physiology: values change only when set.
+// program's callers, since the engine itself can't be had here. It loads a saved state, answers
+// each data request with the value the state holds for it (NaN when it has none), advances
+// simulated time and takes the actions it is given. It computes no physiology: values never
+// change, and no event is raised.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Pulse.CDM;
 
 namespace Pulse
@@ -14,52 +13,20 @@ namespace Pulse
 
     public class PulseEngine
     {
-        /// <summary>An action the engine took, with the simulated time (s) at which it came in.</summary>
-        public readonly struct ProcessedAction
-        {
-            public readonly double Time_s;
-            public readonly SEAction Action;
-            public ProcessedAction(double time_s, SEAction action) { Time_s = time_s; Action = action; }
-            public override string ToString() => $"{Time_s}s {Action}";
-        }
-
-        public const double DefaultTimeStep_s = 0.02;
-
-        readonly List<ProcessedAction> _actions = new List<ProcessedAction>();
-        readonly List<SEDataRequest> _requests = new List<SEDataRequest>();
         double[] _values = Array.Empty<double>();
         ILogListener _log;
-        IEventHandler _events;
         double _time_s;
         bool _ready;
 
-        public eModelType ModelType { get; }
-        public string DataDirectory { get; }
-        public IReadOnlyList<ProcessedAction> Actions => _actions;
-        public IReadOnlyList<SEDataRequest> DataRequests => _requests;
-        public bool IsReady => _ready;
-
         public PulseEngine(eModelType model = eModelType.HumanAdultWholeBody, string dataDir = "./")
         {
-            ModelType = model;
-            DataDirectory = dataDir;
         }
 
         public void SetLogListener(ILogListener listener) => _log = listener;
-        public void SetEventHandler(IEventHandler handler) => _events = handler;
 
-        public double GetSimulationTime_s() => _time_s;
-        public double GetSimulationTime(TimeUnit unit) => Unit.Convert(_time_s, TimeUnit.s, unit);
-        public double GetTimeStep(TimeUnit unit) => Unit.Convert(DefaultTimeStep_s, TimeUnit.s, unit);
-
-        public bool SerializeFromFile(string file, SEDataRequestManager dataRequests)
+        /// <summary>The stand-in raises no events, so it keeps no handler.</summary>
+        public void SetEventHandler(IEventHandler handler)
         {
-            if (!File.Exists(file))
-            {
-                _log?.Error("State file not found: " + file);
-                return false;
-            }
-            return SerializeFromString(File.ReadAllText(file), dataRequests, eSerializationFormat.JSON);
         }
 
         /// <summary>Loads a saved state; each data request then answers with the state's value for it.</summary>
@@ -81,22 +48,18 @@ namespace Pulse
                 return false;
             }
 
-            _requests.Clear();
-            if (dataRequests != null) _requests.AddRange(dataRequests.GetDataRequests());
-            _values = new double[_requests.Count];
-            for (var i = 0; i < _requests.Count; i++)
+            var requests = dataRequests?.GetDataRequests() ?? new List<SEDataRequest>();
+            _values = new double[requests.Count];
+            for (var i = 0; i < requests.Count; i++)
             {
-                _values[i] = values.Find(_requests[i]);
-                if (double.IsNaN(_values[i])) _log?.Warning("The state holds no value for " + _requests[i]);
+                _values[i] = values.Find(requests[i]);
+                if (double.IsNaN(_values[i])) _log?.Warning("The state holds no value for " + requests[i]);
             }
-            _actions.Clear();
             _time_s = 0;
             _ready = true;
-            _log?.Info($"State loaded: {values.Count} values, {_requests.Count} data requests");
+            _log?.Info($"State loaded: {values.Count} values, {requests.Count} data requests");
             return true;
         }
-
-        public bool AdvanceTime() => AdvanceTime_s(DefaultTimeStep_s);
 
         public bool AdvanceTime_s(double duration_s)
         {
@@ -127,35 +90,8 @@ namespace Pulse
                 _log?.Error("Invalid action: " + action);
                 return false;
             }
-            _actions.Add(new ProcessedAction(_time_s, action));
             _log?.Info($"[{_time_s:0.##}s] {action}");
             return true;
-        }
-
-        /// <summary>Sets the value reported for every request whose column name (SEDataRequest.ToString()) matches.</summary>
-        public bool SetValue(string fieldName, double value)
-        {
-            var found = false;
-            for (var i = 0; i < _requests.Count; i++)
-            {
-                if (_requests[i].ToString() != fieldName) continue;
-                _values[i] = value;
-                found = true;
-            }
-            return found;
-        }
-
-        public double GetValue(string fieldName)
-        {
-            var i = _requests.FindIndex(r => r.ToString() == fieldName);
-            return i < 0 ? double.NaN : _values[i];
-        }
-
-        /// <summary>Passes an event change to the event handler, at the current simulated time.</summary>
-        public void RaiseEvent(eEvent e, bool active)
-        {
-            _log?.Info($"Event {e} {(active ? "on" : "off")}");
-            _events?.HandleEvent(new SEEventChange(e, active, _time_s));
         }
     }
 }

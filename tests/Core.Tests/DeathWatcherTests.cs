@@ -1,5 +1,4 @@
 using Core.Pulse.Wrap;
-using Pulse;
 using Pulse.CDM;
 using Xunit;
 
@@ -16,17 +15,16 @@ namespace Core.Tests
             var deaths = 0;
             watcher.Died += () => deaths++;
             watcher.Reset(learning: true);
-            var engine = new PulseEngine();
-            engine.SetEventHandler(watcher);
 
-            engine.RaiseEvent(eEvent.Tachypnea, true);
+            // The engine hands its event handler each change of an event.
+            watcher.HandleEvent(new SEEventChange(eEvent.Tachypnea, true, 1));
             Assert.Equal(0, deaths);
-            engine.RaiseEvent(eEvent.StateDeath, true);
-            engine.RaiseEvent(eEvent.StateDeath, true);
+            watcher.HandleEvent(new SEEventChange(eEvent.StateDeath, true, 2));
+            watcher.HandleEvent(new SEEventChange(eEvent.StateDeath, true, 3));
             Assert.Equal(1, deaths);
 
             watcher.Reset(learning: false);
-            engine.RaiseEvent(eEvent.StateDeath, true);
+            watcher.HandleEvent(new SEEventChange(eEvent.StateDeath, true, 4));
             Assert.Equal(2, deaths);
         }
 

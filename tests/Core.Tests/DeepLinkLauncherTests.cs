@@ -3,16 +3,18 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Threading.Tasks;
+using Core.DeepLinking;
 using Xunit;
 
 namespace Core.Tests
 {
     // The launcher is run as it is in use: a program with a link on its command line. The app's pipe is
-    // one per machine, so these run apart from the other tests that listen on it.
+    // one per machine, so this runs apart from the other tests that listen on it.
     [Collection(PlayerLoop.Name)]
     public class DeepLinkLauncherTests
     {
-        private const string PipeName = "DalbelioDeepLinkPipe";
+        // The app's scheme is its name, which begins the name of its pipe.
+        private static readonly string Scheme = DeepLinkManager.PipeName.Replace("DeepLinkPipe", "://").ToLowerInvariant();
 
         private static int RunLauncher(string link)
         {
@@ -25,10 +27,11 @@ namespace Core.Tests
             return process.ExitCode;
         }
 
+        // A link of another scheme sends nothing: the first line the app receives is its own link.
         [Fact]
         public async Task LinkOfTheAppsSchemeReachesTheRunningAppOverItsPipe()
         {
-            using var server = new NamedPipeServerStream(PipeName, PipeDirection.In);
+            using var server = new NamedPipeServerStream(DeepLinkManager.PipeName, PipeDirection.In);
             var received = Task.Run(async () =>
             {
                 await server.WaitForConnectionAsync();
@@ -36,19 +39,9 @@ namespace Core.Tests
                 return await reader.ReadLineAsync();
             });
 
-            Assert.Equal(0, RunLauncher("dalbelio://case/42?mode=exam"));
-            Assert.Equal("dalbelio://case/42?mode=exam", await received.WaitAsync(TimeSpan.FromSeconds(30)));
-        }
-
-        [Fact]
-        public async Task LinkOfAnotherSchemeSendsNothing()
-        {
-            using var server = new NamedPipeServerStream(PipeName, PipeDirection.In, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-            var connected = server.WaitForConnectionAsync();
-
             Assert.Equal(0, RunLauncher("https://example.org/case/42"));
-            await Task.Delay(500);
-            Assert.False(connected.IsCompleted);
+            Assert.Equal(0, RunLauncher(Scheme + "case/42?mode=exam"));
+            Assert.Equal(Scheme + "case/42?mode=exam", await received.WaitAsync(TimeSpan.FromSeconds(30)));
         }
     }
 }

@@ -35,7 +35,6 @@ namespace Core.Tests
         private readonly string _url;
         private JObject _asked;
         private string _auth;
-        private int _status = 200;
         private readonly List<string> _heard = new List<string>();
         private string _socketPath;
         private Exception _socketFault;
@@ -77,7 +76,7 @@ namespace Core.Tests
 
             _asked = JObject.Parse(new StreamReader(context.Request.InputStream).ReadToEnd());
             _auth = context.Request.Headers["Authorization"];
-            LocalServer.Reply(context, _status, _status == 200 ? SpeechSynthesisTests.Wav(0.5) : new byte[0]);
+            LocalServer.Reply(context, 200, SpeechSynthesisTests.Wav(0.5));
         }
 
         // The assistant: one answer, then its speech streamed as 24 kHz 16-bit PCM in three chunks of 0.1 s.
@@ -139,22 +138,6 @@ namespace Core.Tests
             Assert.Equal("Bearer k1", _auth);
             Assert.Equal(0.5, length.Value.TotalSeconds, 3);
             Assert.False(source.isPlaying);
-        }
-
-        // A server failure is reported and nothing is played.
-        [Fact]
-        public void FailedSynthesisPlaysNothing()
-        {
-            _status = 503;
-            var source = new GameObject("expo").AddComponent<AudioSource>();
-            var started = false;
-
-            var res = PlayerLoop.Await(Speaker(source).Speak("Hello", _ => started = true));
-
-            Assert.True(res.IsErr(out var error));
-            Assert.Contains("503", error.Message);
-            Assert.False(started);
-            Assert.Null(source.clip);
         }
 
         [Fact]

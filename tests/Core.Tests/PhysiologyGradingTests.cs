@@ -65,8 +65,9 @@ namespace Core.Tests
             return data;
         }
 
+        // Lateness alone is not an error: the parameters count, the time share is lost.
         [Fact]
-        public void RightActionInTimeCompletesTheScenario()
+        public void RightActionInTimeCompletesTheScenarioAndTooLateLosesTheTimeShare()
         {
             var grader = NewGrader();
 
@@ -77,6 +78,14 @@ namespace Core.Tests
             Assert.Equal(1.0, grader.CalculateTotalPercent(), 6);
             Assert.Equal("1", grader.CalculateCompleteActions());
             Assert.True(grader.GetFirstIncompleteGradingModel().IsNone());
+
+            var late = NewGrader();
+            var lateLine = late.RegisterUserAction(UserAction("SimpleMask", 8), Monitor(), 90, null).Unwrap();
+
+            Assert.True(lateLine.NotInTime());
+            Assert.False(lateLine.Error());
+            Assert.False(lateLine.Done());
+            Assert.Equal(0.5, late.CalculateTotalPercent(), 6);
         }
 
         [Fact]
@@ -93,20 +102,6 @@ namespace Core.Tests
             Assert.Equal(20, grader.ReportActions[0].Time);
             Assert.False(grader.ReportActions[1].Gradable);
             Assert.Equal(0.95, grader.CalculateTotalPercent(), 6);
-        }
-
-        // Lateness alone is not an error: the parameters count, the time share is lost.
-        [Fact]
-        public void RightActionTooLateIsNotInTimeAndLosesTheTimeShare()
-        {
-            var grader = NewGrader();
-
-            var line = grader.RegisterUserAction(UserAction("SimpleMask", 8), Monitor(), 90, null).Unwrap();
-
-            Assert.True(line.NotInTime());
-            Assert.False(line.Error());
-            Assert.False(line.Done());
-            Assert.Equal(0.5, grader.CalculateTotalPercent(), 6);
         }
 
         [Fact]

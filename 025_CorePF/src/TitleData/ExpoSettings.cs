@@ -59,11 +59,9 @@ namespace Core.PF.TitleData
         public readonly TelegramSettings Tg;
         [JsonProperty(PropertyName = "StartWord")]
         public readonly string StartWord;
-        // The web socket addresses of the remote assistant and of the voice gateway; absent, their services' own.
+        // The web socket address of the remote assistant; absent, its service's own.
         [JsonProperty(PropertyName = "AssistantUrl")]
         public readonly string AssistantUrl;
-        [JsonProperty(PropertyName = "VoiceGatewayUrl")]
-        public readonly string VoiceGatewayUrl;
 
         public static Opt<ExpoSettings> FromTitleData(System.Collections.Generic.Dictionary<string, string> titleData)
         {

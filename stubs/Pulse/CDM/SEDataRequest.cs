@@ -26,20 +26,12 @@ namespace Pulse.CDM
             Unit = unit;
         }
 
-        public eDataRequest_Category GetCategory() => Category;
-        public string GetCompartmentName() => CompartmentName;
-        public string GetSubstanceName() => SubstanceName;
-        public string GetPropertyName() => PropertyName;
-        public Unit GetUnit() => Unit;
-
         public static SEDataRequest CreatePhysiologyDataRequest(string property, Unit unit = null)
             => new SEDataRequest(eDataRequest_Category.Physiology, null, null, property, unit);
         public static SEDataRequest CreateECGDataRequest(string property, Unit unit = null)
             => new SEDataRequest(eDataRequest_Category.ECG, null, null, property, unit);
         public static SEDataRequest CreateEnvironmentDataRequest(string property, Unit unit = null)
             => new SEDataRequest(eDataRequest_Category.Environment, null, null, property, unit);
-        public static SEDataRequest CreatePatientDataRequest(string property, Unit unit = null)
-            => new SEDataRequest(eDataRequest_Category.Patient, null, null, property, unit);
         public static SEDataRequest CreateGasCompartmentDataRequest(string compartment, string substance, string property, Unit unit = null)
             => new SEDataRequest(eDataRequest_Category.GasCompartment, compartment, substance, property, unit);
         public static SEDataRequest CreateLiquidCompartmentDataRequest(string compartment, string property, Unit unit = null)

@@ -46,7 +46,6 @@ namespace Pulse.CDM
         readonly SEScalar0To1 _fractionInspiredOxygen = new SEScalar0To1();
         readonly SEScalarPressure _positiveEndExpiratoryPressure = new SEScalarPressure();
         public void SetConnection(eSwitch connection) => _connection = connection;
-        public eSwitch GetConnection() => _connection;
         public SEScalar0To1 GetFractionInspiredOxygen() => _fractionInspiredOxygen;
         public SEScalarPressure GetPositiveEndExpiratoryPressure() => _positiveEndExpiratoryPressure;
         public override bool IsValid() => _connection == eSwitch.Off || _fractionInspiredOxygen.IsValid() && _positiveEndExpiratoryPressure.IsValid();

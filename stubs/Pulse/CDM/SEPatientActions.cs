@@ -63,7 +63,6 @@ namespace Pulse.CDM
         eHeartRhythm _rhythm;
         bool _set;
         public void SetRhythm(eHeartRhythm rhythm) { _rhythm = rhythm; _set = true; }
-        public eHeartRhythm GetRhythm() => _rhythm;
         public override bool IsValid() => _set;
     }
 
@@ -160,7 +159,6 @@ namespace Pulse.CDM
         public void SetSubstance(string substance) => _substance = substance;
         public string GetSubstance() => _substance;
         public void SetAdminRoute(eSubstanceAdministration_Route route) => _adminRoute = route;
-        public eSubstanceAdministration_Route GetAdminRoute() => _adminRoute;
         public SEScalarVolume GetDose() => _dose;
         public SEScalarMassPerVolume GetConcentration() => _concentration;
         public override bool IsValid() => !string.IsNullOrEmpty(_substance) && _dose.IsValid() && _concentration.IsValid();
@@ -172,7 +170,6 @@ namespace Pulse.CDM
         readonly SEScalarVolume _bagVolume = new SEScalarVolume();
         readonly SEScalarVolumePerTime _rate = new SEScalarVolumePerTime();
         public void SetSubstanceCompound(string compound) => _substanceCompound = compound;
-        public string GetSubstanceCompound() => _substanceCompound;
         public SEScalarVolume GetBagVolume() => _bagVolume;
         public SEScalarVolumePerTime GetRate() => _rate;
         public override bool IsValid() => !string.IsNullOrEmpty(_substanceCompound) && _rate.IsValid();
@@ -198,7 +195,6 @@ namespace Pulse.CDM
         readonly SEScalarVolumePerTime _flow = new SEScalarVolumePerTime();
         readonly SEScalarVolume _volume = new SEScalarVolume();
         public void SetDevice(eSupplementalOxygen_Device device) => _device = device;
-        public eSupplementalOxygen_Device GetDevice() => _device;
         public SEScalarVolumePerTime GetFlow() => _flow;
         public SEScalarVolume GetVolume() => _volume;
     }

@@ -11,7 +11,6 @@ namespace Pulse.CDM
         protected Unit unit;
 
         public bool IsValid() => !double.IsNaN(value);
-        public void Invalidate() { value = double.NaN; unit = null; }
         public double GetValue() => value;
         public void SetValue(double v) { value = v; unit = null; }
         public Unit GetUnit() => unit;
