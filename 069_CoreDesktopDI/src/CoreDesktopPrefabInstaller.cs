@@ -11,6 +11,7 @@ namespace CoreDesktop.DI {
 	using Core.ScenarioSelector;
 	using Core.SpeechRecognition;
 	using Core.Warning;
+	using CoreDesktop.AppControls;
 	using CoreDesktop.Screenshot;
 	using CoreDesktop.SpeechRecognition;
 	using CoreNonVr.AppControls;
@@ -40,7 +41,7 @@ namespace CoreDesktop.DI {
 
 		[Header("AppControls")]
 		[SerializeField]
-		private AppControls appControlsDesktopPrefab;
+		private AppControlsDesktop appControlsDesktopPrefab;
 
 		[Header("ScenarioSelector")]
 		[SerializeField]

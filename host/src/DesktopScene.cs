@@ -5,13 +5,17 @@ namespace Host
     /// <summary>
     /// The desktop scene's own objects that neither an installer nor a prefab field of the program
     /// creates, put in by whoever does Unity's part: the platform cursor, which locks the system cursor
-    /// for mouse look on a click in the room and frees it on Escape or a middle click.
+    /// for mouse look on a click in the room and frees it on Escape or a middle click, and the main
+    /// menu's keyboard toggler (Q).
     /// </summary>
     public static class DesktopScene
     {
-        public static void Open()
+        public static GameObject Open()
         {
-            new GameObject("Cursor").AddComponent<Platform.PlayerManager.Peripheral.Controller.Cursor>();
+            var scene = new GameObject("DesktopScene");
+            scene.AddComponent<Platform.PlayerManager.Peripheral.Controller.Cursor>();
+            scene.AddComponent<Platform.MainMenu.MainMenuKeyboardToggler>();
+            return scene;
         }
     }
 }

@@ -1,5 +1,8 @@
 using System;
+using System.Linq;
 using System.Threading;
+using Core.Books.V2;
+using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Zenject;
@@ -38,15 +41,29 @@ namespace Host
             if (url >= 0 && url + 1 < args.Length) Application.absoluteURL = args[url + 1];
 
             PlayerLoopRunner.InstallMainThreadContext();
-            ProjectContext.Install(installers);
+            var context = ProjectContext.Install(installers);
             if (!web) DesktopScene.Open();
             // The end of the start is told by a signal, which Unity's log doesn't show: the host logs it.
-            Supyrb.Signals.Get<Core.Signals.ApplicationLoadedSignal>().AddListener(() => Debug.Log("[Host] Application loaded"));
+            var loaded = Supyrb.Signals.Get<Core.Signals.ApplicationLoadedSignal>();
+            loaded.AddListener(() => Debug.Log("[Host] Application loaded"));
+
+            // In a web build the page launches a case once the app has loaded: --case <id> does that.
+            var caseIndex = Array.IndexOf(args, "--case");
+            if (web && caseIndex >= 0 && caseIndex + 1 < args.Length)
+            {
+                void LaunchCase()
+                {
+                    loaded.RemoveListener(LaunchCase);
+                    Launch(context.Container, args[caseIndex + 1]);
+                }
+
+                loaded.AddListener(LaunchCase);
+            }
 
             // A restart destroys the project context and loads a scene; Unity rebuilds the context then.
             SceneManager.sceneLoaded += (_, _) =>
             {
-                if (!ProjectContext.HasInstance) ProjectContext.Install(installers);
+                if (!ProjectContext.HasInstance) context = ProjectContext.Install(installers);
             };
 
             for (var frame = 0; !PlayerLoopRunner.QuitRequested && (frames < 0 || frame < frames); frame++)
@@ -57,6 +74,19 @@ namespace Host
 
             ProjectContext.DestroyInstance();
             return 0;
+        }
+
+        // The page's launch of a case of the loaded books, through the web build's aggregator.
+        private static void Launch(DiContainer container, string id)
+        {
+            var scenario = container.Resolve<DbRef>().ScenarioSelectorDataList.FirstOrDefault(s => s.id == id);
+            if (scenario == null)
+            {
+                Debug.LogError($"[Host] No case {id} in the loaded books: nothing launched");
+                return;
+            }
+
+            container.Resolve<Platform.Web.WebScenarioControllerAggregator>().Launch(scenario).Forget();
         }
     }
 }

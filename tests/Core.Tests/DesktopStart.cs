@@ -24,6 +24,7 @@ namespace Core.Tests
         public DiContainer Container { get; }
         public BackendProcess Backend { get; }
         public string Root { get; }
+        private readonly GameObject _scene;
 
         public DesktopStart(bool withBackend = false, Action<string> prepare = null, string root = null)
         {
@@ -52,7 +53,7 @@ namespace Core.Tests
             try
             {
                 Container = ProjectContext.Install(Installers).Container;
-                Host.DesktopScene.Open();
+                _scene = Host.DesktopScene.Open();
                 PlayerLoopRunner.RunFrames(5);
                 if (withBackend && !PlayerLoop.RunUntil(() => loaded))
                     throw new InvalidOperationException("The desktop start did not reach ApplicationLoadedSignal");
@@ -71,6 +72,7 @@ namespace Core.Tests
         public void Dispose()
         {
             ProjectContext.DestroyInstance();
+            UnityEngine.Object.DestroyImmediate(_scene);
             Backend?.Dispose();
         }
     }

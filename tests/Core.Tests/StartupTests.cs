@@ -6,6 +6,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Core.Tests
@@ -55,6 +58,28 @@ namespace Core.Tests
         {
             using var start = new DesktopStart(withBackend: true);
             Assert.True(Assert.Single(UnityEngine.Object.FindObjectsOfType<Core.MainMenu.MainMenuView>()).Visible);
+        }
+
+        // Q hides and shows the main menu, but not while the user types in a text field.
+        [Fact]
+        public void QTogglesTheMainMenuButNotWhileTyping()
+        {
+            using var start = new DesktopStart(withBackend: true);
+            var menu = UnityEngine.Object.FindObjectOfType<Core.MainMenu.MainMenuView>();
+            Input.Press(KeyCode.Q);
+            PlayerLoopRunner.RunFrames(2);
+            Assert.False(menu.Visible);
+            Input.Press(KeyCode.Q);
+            PlayerLoopRunner.RunFrames(2);
+            Assert.True(menu.Visible);
+
+            var field = UnityEngine.Object.FindObjectOfType<TMP_InputField>();
+            field.OnPointerClick(new PointerEventData(EventSystem.current));
+            Input.Type("q");
+            Input.Press(KeyCode.Q);
+            PlayerLoopRunner.RunFrames(2);
+            Assert.True(menu.Visible);
+            Assert.EndsWith("q", field.text);
         }
     }
 }

@@ -25,5 +25,21 @@ namespace Core.Tests
             Assert.Equal(new[] { "no" }, pressed);
             Assert.False(view.canvas.activeSelf);
         }
+
+        // The desktop app controls' close button asks before it quits.
+        [Fact]
+        public void TheCloseButtonQuitsOnceConfirmed()
+        {
+            using var start = new DesktopStart();
+            var view = Object.FindObjectOfType<WarningView>();
+            var controls = Object.FindObjectOfType<CoreDesktop.AppControls.AppControlsDesktop>();
+
+            Content.Field<UnityEngine.UI.Button>(controls, "close").onClick.Invoke();
+            Assert.True(view.canvas.activeSelf);
+            Assert.False(PlayerLoopRunner.QuitRequested);
+            view.warningButton1.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+
+            Assert.True(PlayerLoopRunner.QuitRequested);
+        }
     }
 }

@@ -1,24 +1,11 @@
-using System.Threading;
-using Core.Common;
-using Cysharp.Threading.Tasks;
-
 namespace Core.Bluetooth.CodeBase.BleModules.BluetoothCommands.Controllers
 {
     /// <summary>
     /// Device stand-in for the Windows Bluetooth LE link: this machine has no Windows Bluetooth stack, so
-    /// no manikin can be found and connecting fails as it does when none is in range.
+    /// the manikin without a radio stands in for it; whoever does the device's part pushes its readings
+    /// (MockBluetoothController.Simulate).
     /// </summary>
-    public class WinBluetoothController : BluetoothCommandsControllerBase
+    public class WinBluetoothController : MockBluetoothController
     {
-        protected override UniTask<Res> ConnectDevice(string deviceName, string serviceUuid, CancellationToken cancellationToken) =>
-            UniTask.FromResult(Res.Err($"No Bluetooth device \"{deviceName}\" found (Windows Bluetooth is not available here)"));
-
-        protected override UniTask<Res> SendToDevice(string command, CancellationToken cancellationToken) =>
-            UniTask.FromResult(Res.Err("Windows Bluetooth is not available here"));
-
-        protected override void DisconnectDevice()
-        {
-            // Nothing was opened, so nothing is closed.
-        }
     }
 }
