@@ -20,7 +20,7 @@ namespace CoreDesktop.SpeechRecognition
     {
         /// <summary>
         /// Returns Ok when nothing needs updating or the user declines. Returns "401" when update
-        /// info can't be fetched and "402" when the download fails.
+        /// info can't be fetched and "402" when the download fails or the remote holds no pack.
         /// </summary>
         public static async UniTask<Res> Load(string unzippedFolderName, ILoading loading, Opt<ApiAccess> accessOpt, System.Threading.CancellationToken cancellationToken)
         {
@@ -126,9 +126,10 @@ namespace CoreDesktop.SpeechRecognition
                 cancellationToken
             );
 
-            if (downloadResult.IsErr(out var downloadErr))
+            // A pack the remote doesn't hold is left out of the batch, so its download brings nothing.
+            if (downloadResult.IsErr(out var downloadErr) || !File.Exists(localZipFilePath))
             {
-                Debug.LogError($"[ZipLoader] Failed to download language pack: {downloadErr}");
+                Debug.LogError($"[ZipLoader] Failed to download language pack: {downloadErr?.ToString() ?? resourcePath + " is not on the remote"}");
 
                 // Removes the partial zip so a later attempt does not find a broken archive.
                 var deleteResult2 = await MightyFileHandler.TryOperation5TimesAsync(() => { File.Delete(localZipFilePath); }, cancellationToken);

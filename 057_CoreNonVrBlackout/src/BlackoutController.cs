@@ -49,7 +49,7 @@ namespace CoreNonVr.Blackout
             }
 
             _cts = new CancellationTokenSource();
-            _currentSignals = new BlackoutSignals();
+            _currentSignals = new BlackoutSignals { token = _cts.Token };
 
             await ShowInternal(showDelay, _currentSignals.token);
 

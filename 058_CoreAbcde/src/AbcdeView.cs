@@ -255,12 +255,11 @@ namespace Core.Abcde
 						},
 						onPanelHide: () =>
 						{
-							oxygenButton.Deactivate();
-
 							// The edited action is read from the panel's state when the panel
 							// closes. The list is replaced, not mutated, so ScenarioState sees a
 							// new BaseActions assignment, with the edited action moved to the end.
 							var modifiedAction = (_universalPanelViewController.State as UniversalPanelStateForAction)!.Action;
+							oxygenButton.Deactivate();
 							var actionsModified = new List<ActionModel>(ScenarioState.BaseActions);
 							actionsModified.RemoveAll(a => a.Id == modifiedAction.Id);
 							actionsModified.Add(modifiedAction);

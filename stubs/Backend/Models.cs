@@ -1,13 +1,17 @@
 // The backend stand-in's model functions (llm, tts, transcribe), written from this program's callers
 // (ApiLargeLanguageModel, TtsLoader, Transcriber). No model runs here: each answer is worked out from the
-// request. The language model answers with what it was asked, the speech synthesis gives silence as long
-// as the text takes to say, and the transcription states the length and loudness of the audio it got.
+// request. The language model answers with what it was asked (the report's scroller, "report-scroll", with
+// the number of the report row that shares the most words with the exchange it is given), the speech
+// synthesis gives silence as long as the text takes to say, and the transcription states the length and
+// loudness of the audio it got.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 
 namespace Backend
 {
@@ -20,9 +24,28 @@ namespace Backend
         {
             var messages = asked["Messages"].AsArray();
             var question = (string)messages.LastOrDefault(m => (string)m["role"] == "user")?["content"] ?? "";
+            if ((string)asked["Model"] == "report-scroll") return Section(messages, question);
             var words = question.Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Length;
             return $"{(string)asked["Model"]}: you asked \"{question}\" ({words} words, after {messages.Count - 1} earlier messages).";
         }
+
+        // The system prompt lists the report's rows, a line each ending in "<number> - <text>": the first row
+        // that shares the most words with the question, or -1 when none shares any.
+        private static string Section(JsonArray messages, string question)
+        {
+            var asked = Words(question);
+            var (number, shared) = ("-1", 0);
+            foreach (var prompt in messages.Where(m => (string)m["role"] == "system"))
+                foreach (Match row in Regex.Matches((string)prompt["content"] ?? "", @"(\d+) - (.*)$", RegexOptions.Multiline))
+                {
+                    var common = Words(row.Groups[2].Value).Count(asked.Contains);
+                    if (common > shared) (number, shared) = (row.Groups[1].Value, common);
+                }
+            return number;
+        }
+
+        private static HashSet<string> Words(string text) =>
+            Regex.Matches(text.ToLowerInvariant(), @"\w+").Select(m => m.Value).ToHashSet();
 
         // A mono 16-bit WAV of silence, as long as the words take to say at the asked speed.
         public static byte[] Speech(string text, double speed)

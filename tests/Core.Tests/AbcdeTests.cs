@@ -76,7 +76,9 @@ namespace Core.Tests
             Content.Store(data, "Test/Runtime/000000000081.json", @"{""checkups"":[]}");
 
             var actions = JArray.Parse(ActionsJson);
-            actions.Add(JObject.Parse(@"{""Id"":""SupplementalOxygen"",""Name"":""Oxygen"",""PulseActions"":[],""Selections"":[]}"));
+            actions.Add(JObject.Parse(@"{""Id"":""SupplementalOxygen"",""Name"":""Oxygen"",""PulseActions"":[],""Selections"":[
+                {""Id"":""Device"",""Name"":""Device"",""Options"":[{""Id"":""Cannula"",""Name"":""Cannula""},
+                    {""Id"":""Mask"",""Name"":""Mask"",""Selections"":[{""Id"":""Flow"",""Name"":""Flow"",""Options"":[{""Id"":""10"",""Name"":""10 L/min""}]}]}]}]}"));
             Content.Store(data, "IxnobexBooks/PhysiologyV2/en/AbcdeBaseActionModels.json", actions.ToString());
             Content.Store(data, "IxnobexBooks/PhysiologyV2/en/DataRequestModels.json", DataRequests);
             Content.Store(data, "IxnobexBooks/PhysiologyV2/en/data81.json", $@"{{""Grade"":{GradeJson},""CommissionCriticalActions"":{CommissionJson},
@@ -120,8 +122,8 @@ namespace Core.Tests
         }
 
         // Launched from the scenario selector, the case's clock runs; atropine, then adrenaline at
-        // 1 mg are given from the substance panel; the finished case's saved report holds the
-        // rows that 058's template builders write for them.
+        // 1 mg are given from the substance panel, then oxygen; the finished case's saved report holds
+        // the rows that 058's template builders write for them.
         [Fact]
         public void LaunchedCaseGradesItsActionsIntoTheSavedReport()
         {
@@ -142,6 +144,12 @@ namespace Core.Tests
             Option("Adrenaline");
             Option("1 mg");
             Assert.Equal(1, controller.GradingManager.CalculateCompleteActions());
+            // Oxygen by mask: the edited action is kept for the next time the panel opens.
+            ViewButton(controller, "oxygenButton", toggle: true).onClick.Invoke();
+            Option("Mask");
+            Option("10 L/min");
+            var oxygen = Content.Field<ScenarioState>(view, "ScenarioState").BaseActions.Last();
+            Assert.Equal("Mask", oxygen.FindParameterStructured("Device").Unwrap().SelectedOrFirstOption.Id);
 
             ViewButton(controller, "finishScenarioButton").onClick.Invoke();
             Object.FindObjectOfType<WarningView>().warningButton1.btn.onClick.Invoke();

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Core.Books;
 using Core.Common;
 using Core.Debriefing;
@@ -14,17 +15,22 @@ namespace Core.Tests
 {
     // The AI debriefing of a saved report, against the backend stand-in's language-model function at the
     // address the title data gives: the debriefing popup opens the report with the book's debriefing
-    // prompt, a question typed into the chat goes with the chat's history, and on closing, the dialog is
-    // written into the saved report.
+    // prompt, a question typed into the chat goes with the chat's history, the report's scroller gets the
+    // row the exchange is about, and on closing, the dialog is written into the saved report.
     [Collection(PlayerLoop.Name)]
     public class AiDebriefingTests
     {
         [Fact]
         public void AQuestionGoesWithItsHistoryAndTheAnswerIsWrittenIntoTheSavedReport()
         {
-            using var start = new DesktopStart(withBackend: true, prepare: data => Content.AddBook(data, "Prompt", "Test/Prompt/LangTag.json",
-                @"{""Items"":[{""id"":1,""type"":""debriefing"",""name"":""Tutor"",""prompt"":""Discuss: {reportData}""},
-                              {""id"":2,""type"":""scroll"",""name"":""Scroll"",""prompt"":""Rows: {reportData}""}]}"));
+            using var start = new DesktopStart(withBackend: true, prepare: data =>
+            {
+                Content.AddBook(data, "Prompt", "Test/Prompt/LangTag.json",
+                    @"{""Items"":[{""id"":1,""type"":""debriefing"",""name"":""Tutor"",""prompt"":""Discuss: {reportData}""},
+                                  {""id"":2,""type"":""scroll"",""name"":""Scroll"",""prompt"":""Rows: {reportData}""}]}");
+                // The interface text of the report's detail heading (264).
+                Content.Store(data, "CallarixBase/Common/catalog/translated/Interface/en.json", @"{""Items"":[{""id"":264,""name"":""Details""}]}");
+            });
             // The location scene's assistant, whom the debriefing chat shows: her head, eyes and blinking face.
             var assistant = new GameObject("DA1-F");
             assistant.AddComponent<Animator>();
@@ -43,6 +49,10 @@ namespace Core.Tests
             var path = Path.Combine(Application.persistentDataPath, "report");
             new HtmlCreator(report.HtmlResources.GetCopy()).Finish(path + ".html");
             debriefing.SetScoreAndPath(80, path);
+            // ... and its rows on screen: the detail heading, then one row a finding.
+            var row = new GameObject("Row").AddComponent<TextMeshProUGUI>();
+            foreach (var text in new[] { "Details", "Pulse checked late", "Airway opened" })
+                report.GenerateCustomElement(row).text = text;
             debriefing.Init(CaseMode.Exam);
             Content.Field<UnityEngine.UI.Button>(debriefing, "openReportButton").onClick.Invoke();
 
@@ -58,6 +68,11 @@ namespace Core.Tests
             // The greeting went with the system prompt; the question goes with both and the greeting's answer.
             Assert.Equal("Why was the pulse late?", history[1]);
             Assert.Equal("report-debriefing: you asked \"Why was the pulse late?\" (5 words, after 3 earlier messages).", history[2]);
+            // The report's scroller is told, as a bare number, the row that the exchange is about.
+            var pulseRow = report.GetComponent<ReportView>().rowContentRoot.GetComponentsInChildren<TextMeshProUGUI>(true).Single(t => t.text == "Pulse checked late");
+            var scroller = Content.Field<AiDebriefingReportScroller>(aiChat, "_debriefingReportScroller").GetModel();
+            Assert.True(PlayerLoop.RunUntil(() => scroller.Messages.Count == 3));
+            Assert.Equal(pulseRow.transform.GetSiblingIndex().ToString(), scroller.Messages[2].Content);
             report.GetComponent<ReportView>().closeButton.onClick.Invoke();
             var saved = File.ReadAllText(path + ".html");
             Assert.Contains("Tutor", saved);

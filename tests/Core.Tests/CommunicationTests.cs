@@ -47,6 +47,9 @@ namespace Core.Tests
                     Content.AddBook(data, "PatientStateCase", "Test/PatientStates.json", @"{""Items"":[{""id"":1,""state"":""PatientSit""}]}");
                     Content.Store(data, "Test/Runtime/000000000007.json",
                         @"{""patient_state_id"":1,""checkups"":[{""id"":11180},{""id"":101},{""id"":102}]}");
+                    // The interface text of a failed language pack download (626).
+                    Content.Store(data, "CallarixBase/Common/catalog/translated/Interface/en.json",
+                        @"{""Items"":[{""id"":626,""name"":""No language pack (#). Try again?""}]}");
                 });
                 DiagnosticTests.AddScoreBars(start);
                 var selector = start.Container.Resolve<IScenarioSelectorController>();
@@ -54,8 +57,11 @@ namespace Core.Tests
                 selector.PrepareAndLaunchCase(CaseMode.Exam);
                 var controller = Object.FindObjectOfType<CommunicationController>();
                 var warning = Object.FindObjectOfType<Core.Warning.WarningView>();
-                // The speech recognizer offers to download its language pack: the trainee declines.
+                // The speech recognizer offers to download its language pack: the trainee accepts, but the
+                // backend holds none, so the download's error is shown and the trainee goes on without it.
                 Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+                warning.warningButton1.btn.onClick.Invoke();
+                Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf && warning.warningText.text == "No language pack (402). Try again?"), log.ToString());
                 warning.warningButton2.btn.onClick.Invoke();
                 Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
 

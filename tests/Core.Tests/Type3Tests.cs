@@ -1,21 +1,31 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Core.Books;
 using Core.Common;
+using Core.Debriefing;
+using Core.ScenarioSelector;
+using Core.UI;
+using CoreNonVr.CorrectnessIndicator;
 using Modules.Type3;
 using Modules.Type3.Estimate;
+using Modules.Type3.Interactables;
+using Modules.Type3.View;
 using Modules.Type3.Estimate.CriticalMistakeHandlers;
 using Modules.Type3.ModeProcessors;
 using Newtonsoft.Json;
 using Platform.Type3;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Core.Tests
 {
-    // The Type 3 estimator over a check table as the books hold it: rows without triggers head
-    // groups, "prep:inject" puts the preparation group before the injection group.
+    // A Type 3 case launched from the selector, and the estimator over a check table as the books hold
+    // it: rows without triggers head groups, "prep:inject" puts the preparation group before the
+    // injection group.
     [Collection(PlayerLoop.Name)]
     public class Type3Tests
     {
@@ -44,6 +54,92 @@ namespace Core.Tests
         }
 
         private static string[] Names(IEnumerable<Action> actions) => actions.Select(a => a.Name).ToArray();
+
+        // A case of scenario type 3 (30) whose status process (the pulse, 7774) goes from "start" to "sick"
+        // at once and to "ok", which ends the case, once adrenaline is given; its steps are the hands
+        // washed at the sink, then the drug chosen at the tray.
+        private static void PrepareCase(string data)
+        {
+            Content.AddBook(data, "Type3Data", "Test/Type3Data.json", @"{
+                ""initial"":[{""id_scenario"":""30"",""states"":[""<patient,sick>""],""statuses"":[""<start,1>"",""<sick,2>"",""<ok,3>""],
+                    ""messages"":[],""speakers"":[],""functions"":[]}],
+                ""statusTransitions"":[{""id_scenario"":""30"",""id_values"":[""7774""],""from"":""start"",""to"":""sick"",""type"":""stop""},
+                    {""id_scenario"":""30"",""id_values"":[""7774""],""from"":""sick"",""to"":""ok"",""type"":""stop"",""conditions"":[""<drug,adrenaline>""]}],
+                ""texts"":[{""id_scenario"":""30"",""id"":""q"",""value"":""Which drug?""},{""id_scenario"":""30"",""id"":""adrenaline"",""value"":""Adrenaline""},
+                    {""id_scenario"":""30"",""id"":""atropine"",""value"":""Atropine""}],
+                ""freeActions"":[{""id_scenario"":""30"",""id_action"":""1"",""name_action"":""Wash hands"",""point_menu"":""Sink"",""condition_states"":[]},
+                    {""id_scenario"":""30"",""id_action"":""2"",""name_action"":""Choose drug"",""point_menu"":""Tray"",""condition_states"":[],
+                     ""functions"":[""select,1,,,2,q,drug,adrenaline,atropine""]}],
+                ""checkTable"":[{""id_scenario"":""30"",""name"":""Treatment"",""order_rules"":[""treat""]},
+                    {""id_scenario"":""30"",""name"":""Wash hands"",""triggers"":[""1""],""grade"":""1"",""order_rules"":[""0""],""associated_free_actions_ids"":[""1""]},
+                    {""id_scenario"":""30"",""name"":""Give adrenaline"",""triggers"":[""<drug,>""],""grade"":""1"",""order_rules"":[""1""],
+                     ""associated_free_actions_ids"":[""2""],""critical_conditions"":""select,drug,adrenaline""}]}");
+            Content.AddBook(data, "CheckupsV2", "Test/Checkups.json",
+                @"{""Items"":[{""id"":7774,""name"":""Pulse""},{""id"":90001,""name"":""120""},{""id"":90002,""name"":""140""},{""id"":90003,""name"":""80""}]}");
+            for (var status = 1; status <= 3; status++)
+                Content.Store(data, $"CallarixBooks/statuses/00000000000{status}.json",
+                    $@"{{""case"":{{""checkUps"":[{{""id"":""7774"",""children"":[{{""id"":""9000{status}"",""children"":[]}}]}}]}}}}");
+            Content.Store(data, "2025/Bundles/StandaloneLinux/catalog_bundles.json",
+                @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""Ward"",""Type"":""Scene""},{""Key"":""DM1"",""Type"":""Prefab""}]}");
+        }
+
+        // Opens the menu of a scene object, as a click on it does (no camera here to aim the mouse
+        // with), and clicks the menu's button of that name.
+        private static void Choose(Type3View view, Interactable point, string option)
+        {
+            if (point != null) point.ToggleMenu(true);
+            TextButton Shown() => view.root.GetComponentsInChildren<TextButton>().SingleOrDefault(b => b.tmp.text == option);
+            Assert.True(PlayerLoop.RunUntil(() => Shown() != null));
+            Shown().btn.onClick.Invoke();
+        }
+
+        // Launched from the selector in self-check mode: the hands washed, atropine chosen is marked
+        // wrong and refused, adrenaline brings the status to "ok", which finishes the case while the
+        // launch's fade is still going out; the debriefing opens and the saved report keeps the wrong answer.
+        [Fact]
+        public void ACaseLaunchedTakesItsStepsAndItsStatusFinishesItWithAReport()
+        {
+            using var log = new LogRecorder();
+            // The location scene holds the player's animator, the sink and the tray.
+            void Ward(Scene scene, LoadSceneMode _)
+            {
+                if (scene.name != "Ward") return;
+                foreach (var name in new[] { "PlayerAnimator", "Sink", "Tray" })
+                    new GameObject(name);
+            }
+            SceneManager.sceneLoaded += Ward;
+            try
+            {
+                using var start = new DesktopStart(withBackend: true, prepare: PrepareCase);
+                DiagnosticTests.AddScoreBars(start);
+                var selector = start.Container.Resolve<IScenarioSelectorController>();
+                selector.SelectedScenario = Content.Case(
+                    @"{""id"":30,""name"":""Shock"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""dm_patient_id"":""DM1"",""sources"":[]}", "Ward", 3);
+                selector.PrepareAndLaunchCase(CaseMode.Selfcheck);
+                var controller = Object.FindObjectOfType<Type3ControllerPeripheral>();
+                Assert.True(PlayerLoop.RunUntil(() => controller.IsRunning() && !controller.IsLoading), log.ToString());
+                var view = controller.GetComponent<Type3View>();
+                Interactable Point(string name) => controller.Interactables.Single(i => i.name == name);
+
+                Choose(view, Point("Sink"), "Wash hands");
+                Choose(view, Point("Tray"), "Choose drug");
+                Choose(view, null, "Atropine");
+                var indicator = Content.Field<Image>(Object.FindObjectOfType<CorrectnessIndicatorController>(), "image");
+                Assert.True(PlayerLoop.RunUntil(() => indicator.gameObject.activeSelf && indicator.color.r == 1 && indicator.color.g == 0), log.ToString());
+                Choose(view, Point("Tray"), "Choose drug");
+                Choose(view, null, "Adrenaline");
+
+                var debriefing = start.Container.Resolve<DebriefingController>();
+                // The finished case opens its debriefing with the saved report.
+                Assert.True(PlayerLoop.RunUntil(() => debriefing.IsVisible), log.ToString());
+                var report = File.ReadAllText(debriefing.ReportPath + ".html");
+                Assert.Contains("Adrenaline | <color=#FF0000>Atropine</color>", report);
+            }
+            finally
+            {
+                SceneManager.sceneLoaded -= Ward;
+            }
+        }
 
         [Fact]
         public void StepsFollowTheTreeAndTheOrderInsideAGroup()

@@ -10,7 +10,7 @@ namespace Core.Common
 {
     /// <summary>
     /// One call of a backend function, as the API clients make it: the JSON body is POSTed to
-    /// "{Endpoint}{function}" with the API key and, when there is one, the session ticket, and read
+    /// "{Endpoint}{function}" with the API key and the session ticket, each when there is one, and read
     /// makes the answer of the response text. A failure, reading included, is an error result; a
     /// network failure also raises ExceptionInNetworkModulesSignal for the caller; cancellation is
     /// thrown.
@@ -27,7 +27,7 @@ namespace Core.Common
                 timeout = timeoutSeconds
             };
             request.SetRequestHeader("Content-Type", "application/json");
-            request.SetRequestHeader("x-functions-key", access.ApiKey);
+            if (!string.IsNullOrWhiteSpace(access.ApiKey)) request.SetRequestHeader("x-functions-key", access.ApiKey);
             if (!string.IsNullOrWhiteSpace(access.SessionTicket)) request.SetRequestHeader("x-session-ticket", access.SessionTicket);
 
             try
