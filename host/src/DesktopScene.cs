@@ -5,13 +5,16 @@ namespace Host
     /// <summary>
     /// The desktop scene's own objects that neither an installer nor a prefab field of the program
     /// creates, put in by whoever does Unity's part: the platform cursor, which locks the system cursor
-    /// for mouse look on a click in the room and frees it on Escape or a middle click.
+    /// for mouse look on a click in the room and frees it on Escape or a middle click. They stay for
+    /// the app's life (DontDestroyOnLoad): the program's location loads unload the scene they open in.
     /// </summary>
     public static class DesktopScene
     {
         public static void Open()
         {
-            new GameObject("Cursor").AddComponent<Platform.PlayerManager.Peripheral.Controller.Cursor>();
+            var cursor = new GameObject("Cursor");
+            Object.DontDestroyOnLoad(cursor);
+            cursor.AddComponent<Platform.PlayerManager.Peripheral.Controller.Cursor>();
         }
     }
 }

@@ -88,7 +88,7 @@ namespace Core.Tests
         }
 
         // The monitor's ten readings that every case shows.
-        private const string DataRequests = @"[
+        internal const string DataRequests = @"[
             {""RequestType"":""ECG"",""Property"":""Lead3ElectricPotential"",""Additional"":{""Unit"":""ElectricPotentialUnit.mV""}},
             {""RequestType"":""Physiology"",""Property"":""ArterialPressure"",""Additional"":{""Unit"":""PressureUnit.mmHg""}},
             {""RequestType"":""GasCompartment"",""Property"":""PartialPressure"",""Additional"":{""Unit"":""PressureUnit.mmHg"",""Compartment"":""Carina"",""Substance"":""CarbonDioxide""}},
@@ -106,8 +106,8 @@ namespace Core.Tests
         // A button of the case's view, as its prefab holds it (a toggle's is its own button).
         private static Button ViewButton(AbcdeController controller, string name, bool toggle = false)
         {
-            var holder = controller.transform.Find(name);
-            return toggle ? holder.Find("button").GetComponent<Button>() : holder.GetComponent<Button>();
+            var holder = controller.transform.Find(name + " row/" + name);
+            return toggle ? holder.Find("button row/button").GetComponent<Button>() : holder.GetComponent<Button>();
         }
 
         // An option of the action panel on screen, clicked once the panel's previous content is gone.
@@ -125,11 +125,10 @@ namespace Core.Tests
         [Fact]
         public void LaunchedCaseGradesItsActionsIntoTheSavedReport()
         {
-            using var start = new DesktopStart(withBackend: true, prepare: Prepare);
+            // The patient's place in the location, as its scene holds it.
+            using var start = new DesktopStart(withBackend: true, prepare: Prepare, scene: () => new GameObject("LayDownPoint"));
             var controller = start.Container.Resolve<AbcdeController>();
             var selector = start.Container.Resolve<IScenarioSelectorController>();
-            // The patient's place in the location, as its scene holds it.
-            new GameObject("LayDownPoint");
             selector.SelectedScenario = Case();
             selector.PrepareAndLaunchCase(CaseMode.Exam);
             Assert.True(PlayerLoop.RunUntil(() => controller.IsRunning() && !controller.IsLoading));

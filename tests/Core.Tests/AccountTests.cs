@@ -3,7 +3,6 @@ using Core.PF;
 using Core.Profile;
 using Core.Warning;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Core.Tests
@@ -16,7 +15,7 @@ namespace Core.Tests
         private static void Confirm(WarningView warning)
         {
             Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf));
-            warning.warningButton1.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            PlayerLoop.Click(warning.warningButton1.btn);
         }
 
         [Fact]
@@ -33,40 +32,40 @@ namespace Core.Tests
             var warning = Object.FindObjectOfType<WarningView>();
             Assert.True(playfab.AuthData.IsAnonymous);
 
-            panel.registerButton.onClick.Invoke();
+            PlayerLoop.Click(panel.registerButton);
             Assert.True(form.registerRoot.activeSelf);
             form.usernameRegisterInput.text = "trainee";
             form.emailRegisterInput.text = "trainee@example.org";
             form.passwordRegisterInput.text = "secret1";
             form.repeatPasswordRegisterInput.text = "secret1";
-            form.registerSubmit.onClick.Invoke();
+            PlayerLoop.Click(form.registerSubmit);
             Assert.True(PlayerLoop.RunUntil(() => playfab.AuthData is { IsAnonymous: false }));
             var account = playfab.AuthData.PlayFabId;
             Assert.Equal("trainee", playfab.UserName);
             Assert.False(form.registerRoot.activeSelf);
             Assert.True(panel.logoutButton.gameObject.activeSelf);
 
-            panel.logoutButton.onClick.Invoke();
+            PlayerLoop.Click(panel.logoutButton);
             Confirm(warning);
             Assert.True(PlayerLoop.RunUntil(() => playfab.AuthData is { IsAnonymous: true }));
             Assert.True(panel.loginButton.gameObject.activeSelf);
 
-            panel.loginButton.onClick.Invoke();
+            PlayerLoop.Click(panel.loginButton);
             form.emailLoginInput.text = "trainee@example.org";
             form.passwordLoginInput.text = "secret1";
-            form.loginSubmit.onClick.Invoke();
+            PlayerLoop.Click(form.loginSubmit);
             Assert.True(PlayerLoop.RunUntil(() => playfab.AuthData is { IsAnonymous: false }));
             Assert.Equal(account, playfab.AuthData.PlayFabId);
 
-            panel.deleteButton.onClick.Invoke();
+            PlayerLoop.Click(panel.deleteButton);
             Confirm(warning);
             Assert.True(PlayerLoop.RunUntil(() => playfab.AuthData is { IsAnonymous: true }));
             Assert.False(File.Exists(Path.Combine(start.Backend.Data, "accounts", account + ".json")));
 
-            panel.loginButton.onClick.Invoke();
+            PlayerLoop.Click(panel.loginButton);
             form.emailLoginInput.text = "trainee@example.org";
             form.passwordLoginInput.text = "secret1";
-            form.loginSubmit.onClick.Invoke();
+            PlayerLoop.Click(form.loginSubmit);
             Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf));
             Assert.Equal("No account has this e-mail", warning.warningText.text);
             Assert.True(playfab.AuthData.IsAnonymous);

@@ -95,7 +95,7 @@ namespace Core.Tests
             // The complex courses' rows are the scene's own (no prefab here); the list holds one per licensed course.
             var controller = Object.FindObjectOfType<ComplexCoursesSelectorController>();
             var courses = controller.GetComponent<ComplexCoursesSelectorView>();
-            var list = courses.transform.Find("recyclingListView").GetComponent<RecyclingListView>();
+            var list = courses.transform.Find("recyclingListView row/recyclingListView").GetComponent<RecyclingListView>();
             Assert.True(PlayerLoop.RunUntil(() => list.RowCount == 1));
 
             controller.OpenPopup(controller.DbRef.CourseTopGroups.Single(g => g.Name == "Surgery"));

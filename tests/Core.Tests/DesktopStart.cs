@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using PlayFab.Internal;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
 using Zenject;
 
 namespace Core.Tests
@@ -10,7 +12,10 @@ namespace Core.Tests
     // desktop build's installers and the desktop scene's own objects, over a fresh data folder for the
     // Unity stand-in and the local backend. With a backend, the backend stand-in serves the shipped title
     // data, books and catalog (prepare may change its data folder first), and the start runs until
-    // ApplicationLoadedSignal. A start over the data folder of an earlier one (Root) is its restart.
+    // ApplicationLoadedSignal. A start over the data folder of an earlier one (Root) is its restart. As the
+    // host does, a scene load that finds the project context destroyed (the app's own restart) builds it
+    // again. No location scene is shipped: scene puts in the objects that the test's location holds, each
+    // time a scene loads.
     public sealed class DesktopStart : IDisposable
     {
         internal static readonly Type[] Installers =
@@ -21,11 +26,13 @@ namespace Core.Tests
             typeof(Platform.DI.PlatformPrefabInstaller),
         };
 
-        public DiContainer Container { get; }
+        public DiContainer Container { get; private set; }
         public BackendProcess Backend { get; }
         public string Root { get; }
 
-        public DesktopStart(bool withBackend = false, Action<string> prepare = null, string root = null)
+        private readonly UnityAction<Scene, LoadSceneMode> _loaded;
+
+        public DesktopStart(bool withBackend = false, Action<string> prepare = null, string root = null, Action scene = null)
         {
             Root = root ??= Directory.CreateTempSubdirectory("desktop-").FullName;
             Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", root);
@@ -49,6 +56,11 @@ namespace Core.Tests
             void Loaded() => loaded = true;
             var signal = Supyrb.Signals.Get<Core.Signals.ApplicationLoadedSignal>();
             signal.AddListener(Loaded);
+            SceneManager.sceneLoaded += _loaded = (_, _) =>
+            {
+                if (!ProjectContext.HasInstance) Container = ProjectContext.Install(Installers).Container;
+                scene?.Invoke();
+            };
             try
             {
                 Container = ProjectContext.Install(Installers).Container;
@@ -70,6 +82,7 @@ namespace Core.Tests
 
         public void Dispose()
         {
+            SceneManager.sceneLoaded -= _loaded;
             ProjectContext.DestroyInstance();
             Backend?.Dispose();
         }

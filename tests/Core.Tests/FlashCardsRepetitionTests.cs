@@ -93,7 +93,7 @@ namespace Core.Tests
                 ""explanation"":""The left ventricle."",""answers"":[{""is_correct"":false,""answer"":""Right atrium""},{""is_correct"":true,""answer"":""Left ventricle""}]}]}");
         }
 
-        private static T Child<T>(Component owner, string name) where T : Component => owner.transform.Find(name).GetComponent<T>();
+        private static T Child<T>(Component owner, string name) where T : Component => owner.transform.Find(name + " row/" + name).GetComponent<T>();
 
         [Fact]
         public void ABundleOpenedFromTheSelectorIsAnsweredAndItsRepetitionSaved()
@@ -106,24 +106,29 @@ namespace Core.Tests
 
             selector.OpenPreviewPopup(Assert.Single(cards.FlashCardsBundles));
             Assert.Equal("Heart", view.bundleName.text);
-            view.launchButton.onClick.Invoke();
+            PlayerLoop.Click(view.launchButton);
             // The card's answers are ready once their contents are laid out.
             Assert.True(PlayerLoop.RunUntil(() => Object.FindObjectsOfType<FlashCardsAnswer>().Count(a => a.Correct) == 1));
             Assert.Equal(2, Object.FindObjectsOfType<FlashCardsAnswer>().Length);
 
-            // The right answer, given as sure: the card is done for the session and its repetition is saved.
+            // The right answer, given as not sure: its explanation shows; once the user goes on, the card is
+            // done for the session and its repetition is saved.
             var right = Object.FindObjectsOfType<FlashCardsAnswer>().Single(a => a.Correct);
-            Child<Toggle>(right, "toggle").isOn = true;
+            PlayerLoop.Click(Child<Toggle>(right, "toggle"));
             var session = Object.FindObjectOfType<SessionView>();
-            Child<Button>(session, "sureButton").onClick.Invoke();
+            PlayerLoop.Click(Child<Button>(session, "notSureButton"));
+            var next = Child<Button>(session, "continueButton");
+            Assert.True(PlayerLoop.RunUntil(() => next.IsActive() && next.IsInteractable()));
+            Assert.Contains("The left ventricle.", right.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text));
+            PlayerLoop.Click(next);
             var statistics = Object.FindObjectOfType<StatisticsView>();
             Assert.True(PlayerLoop.RunUntil(() => Child<Transform>(statistics, "panelRoot").gameObject.activeSelf));
             Assert.Equal("1", Child<TMPro.TextMeshProUGUI>(statistics, "correctAnsweredQuestionsCountTmp").text);
-            Child<Button>(statistics, "endSessionButton").onClick.Invoke();
+            PlayerLoop.Click(Child<Button>(statistics, "endSessionButton"));
             Assert.True(PlayerLoop.RunUntil(() => !selector.IsRunning() && !selector.IsLoading()));
 
             // The bundle's statistics, read again from the saved data: one question to repeat, none new.
-            view.statisticsButton.onClick.Invoke();
+            PlayerLoop.Click(view.statisticsButton);
             Assert.True(PlayerLoop.RunUntil(() => view.statisticsPanel.activeSelf));
             Assert.Equal("0", view.newQuestionsCounterTmp.text);
             Assert.Equal("1", view.repeatQuestionsCounterTmp.text);

@@ -6,6 +6,7 @@ using Core.Books;
 using Core.Books.V2;
 using Core.Books.V2.Source;
 using Core.Common;
+using Core.Debriefing;
 using Core.OpenWorld;
 using Core.ReportViewer;
 using Core.ScenarioSelector;
@@ -61,13 +62,17 @@ namespace Core.Tests
             @"{""id"":21,""name"":""Pulse"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""dm_patient_id"":""DM12"",""sources"":[]}", "vl66", 2);
 
         private static UnityEngine.UI.Button Answer(string text) =>
-            UnityEngine.Object.FindObjectsByType<TextButton>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single(b => b.tmp.text == text).btn;
+            UnityEngine.Object.FindObjectsByType<TextButton>(FindObjectsInactive.Include, FindObjectsSortMode.None).SingleOrDefault(b => b.tmp.text == text)?.btn;
 
-        // The answers of the step on screen, as a click on their scene point opens them.
-        private static void OpenAnswers()
+        // The location's scene point that the answers name: a table in front of the player.
+        private static void Location() => new GameObject("Table", typeof(BoxCollider)).transform.position = new Vector3(0, 0, 3);
+
+        // The answers of the step on screen, as a user points the mouse at their scene point and clicks it.
+        private static void OpenAnswers(string answer)
         {
             Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<InteractableObjectPeripheral>() != null));
-            UnityEngine.Object.FindObjectOfType<InteractableObjectPeripheral>().ShowMultipleAnswers();
+            PlayerLoop.ClickAt(GameObject.Find("Table").transform.position);
+            Assert.True(PlayerLoop.RunUntil(() => Answer(answer)?.IsActive() == true));
         }
 
         // Launched from the scenario selector, the first step is answered wrong, then right, and the
@@ -75,11 +80,10 @@ namespace Core.Tests
         [Fact]
         public void AStepAnsweredWrongThenRightIsAMistakeInTheReport()
         {
-            using var start = new DesktopStart(withBackend: true, prepare: Prepare);
+            using var start = new DesktopStart(withBackend: true, prepare: Prepare, scene: Location);
             var controller = start.Container.Resolve<OpenWorldControllerPeripheral>();
             var selector = start.Container.Resolve<IScenarioSelectorController>();
-            // The scene point that the answers name, and the view's answer colours (plain, right, wrong) as its prefab holds them.
-            new GameObject("Table");
+            // The view's answer colours (plain, right, wrong) as its prefab holds them.
             controller.view.colors = new[] { Color.white, Color.green, Color.red };
             selector.SelectedScenario = Case();
             selector.PrepareAndLaunchCase(CaseMode.Study);
@@ -89,13 +93,14 @@ namespace Core.Tests
             model.AddComponent<PlayableDirector>();
             new GameObject("Camera").AddComponent<Camera>().transform.SetParent(model.transform);
 
-            OpenAnswers();
-            Answer("Knee").onClick.Invoke();
-            Answer("Wrist").onClick.Invoke();
+            OpenAnswers("Knee");
+            PlayerLoop.Click(Answer("Knee"));
+            PlayerLoop.Click(Answer("Wrist"));
             Assert.True(PlayerLoop.RunUntil(() => controller.view.actionTitle.text == "Which hand is washed first?"));
-            OpenAnswers();
-            Answer("Left").onClick.Invoke();
-            Assert.True(PlayerLoop.RunUntil(() => !controller.IsRunning()));
+            OpenAnswers("Left");
+            PlayerLoop.Click(Answer("Left"));
+            // The finished case shows its debriefing, its saved report behind it.
+            Assert.True(PlayerLoop.RunUntil(() => start.Container.Resolve<DebriefingController>().IsVisible));
 
             var report = File.ReadAllText(start.Container.Resolve<ReportController>().LastFilePath + ".html");
             Assert.Contains(">50%</text>", report);

@@ -5,30 +5,40 @@ using System.Linq;
 using Core.Books.V2;
 using Core.Books.V2.Source;
 using Core.Common;
+using Core.Debriefing;
+using Core.Physiology;
 using Core.Physiology.Internal;
+using Core.Physiology.Internal.ActionUIComponents;
 using Core.Physiology.Internal.Grading;
 using Core.Physiology.Internal.Models.Action;
 using Core.Physiology.Internal.Models.Questions;
 using Core.Physiology.Internal.Report;
+using Core.ScenarioSelector;
+using Core.UI;
+using Core.Warning;
 using Newtonsoft.Json;
 using Pulse.Unity;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Core.Tests
 {
     // The action panel's actions are graded against the grading file of the scenario: an oxygen
     // action expecting the mask (weight 1) at 5..10 L/min (weight 2) within the first minute (weight 1).
+    // In the desktop start, a case of these files is launched and the action given from its panel.
+    [Collection(PlayerLoop.Name)]
     public class PhysiologyGradingTests
     {
         private const string ActionsJson = @"[{""Id"":""oxygen"",""Name"":""Oxygen"",""SeActions"":[""SESupplementalOxygen""],""Parameters"":[
             {""ParameterType"":""Selection"",""Binding"":{""Action"":""SESupplementalOxygen"",""Parameter"":""Device""},""Name"":""Device"",
              ""Options"":[{""Id"":""NasalCannula"",""Name"":""Cannula""},{""Id"":""SimpleMask"",""Name"":""Mask""}]},
-            {""ParameterType"":""Number"",""Binding"":{""Action"":""SESupplementalOxygen"",""Parameter"":""Flow""},""Name"":""Flow"",""Min"":0,""Max"":15}]}]";
+            {""ParameterType"":""UnitNumber"",""Binding"":{""Action"":""SESupplementalOxygen"",""Parameter"":""Flow""},""Name"":""Flow"",""Min"":0,""Max"":15,
+             ""Units"":[{""Id"":""L/min"",""Name"":""L/min""}]}]}]";
 
         private const string GradingJson = @"[{""ActionId"":""oxygen"",""Time"":0,""Duration"":60,""TimeWeight"":1,""Hint"":""Give oxygen"",""Matchers"":[
             {""MatcherType"":""Selection"",""Id"":""SESupplementalOxygen.Device"",""Weight"":1,""Value"":""SimpleMask""},
-            {""MatcherType"":""Number"",""Id"":""SESupplementalOxygen.Flow"",""Weight"":2,""Min"":5,""Max"":10}]}]";
+            {""MatcherType"":""UnitNumber"",""Id"":""SESupplementalOxygen.Flow"",""Weight"":2,""Units"":[{""Id"":""L/min"",""Min"":5,""Max"":10}]}]}]";
 
         private static Grader NewGrader(string gradingJson = GradingJson)
         {
@@ -42,7 +52,7 @@ namespace Core.Tests
             var action = ComplexActionModel.FromJson(ActionsJson).Unwrap()[0];
             action.ResetSelectables();
             ((ComplexActionParameterSelectionModel)action.Parameters[0]).SelectedOptionId = device;
-            ((ComplexActionParameterNumberModel)action.Parameters[1]).SelectedValue = flow;
+            ((ComplexActionParameterUnitNumberModel)action.Parameters[1]).SelectedValue = flow;
             return action.ToImmut().Unwrap();
         }
 
@@ -159,6 +169,58 @@ namespace Core.Tests
             {
                 Directory.Delete(dir, true);
             }
+        }
+
+        // The case's files (territory 5): the oxygen action, the monitor's readings, a resting state, no
+        // timed events or questions; and its model in the content catalog.
+        private static void Prepare(string data)
+        {
+            var files = new Dictionary<string, string>
+            {
+                ["BaseActionModels"] = ActionsJson, ["DataRequestModels"] = AbcdeTests.DataRequests, ["grade5"] = GradingJson,
+                ["actions5"] = @"{""BaseActions"":[""oxygen""],""CustomActions"":[]}", ["state5"] = @"{""HeartRate"":{""Value"":72}}",
+                ["scenario5"] = "[]", ["questions5"] = "[]",
+            };
+            foreach (var (name, json) in files) Content.Store(data, $"IxnobexBooks/Physiology/en/{name}.json", json);
+            Content.Store(data, "2025/Bundles/StandaloneLinux/catalog_bundles.json", @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""DP1"",""Type"":""Prefab""}]}");
+        }
+
+        private static T Shown<T>() where T : Component => Assert.Single(UnityEngine.Object.FindObjectsOfType<T>());
+
+        // Launched from the scenario selector: the oxygen action clicked in the actions list opens its
+        // panel; the mask at 8 L/min applied and the case finished, the debriefing's report scores it 100 %.
+        [Fact]
+        public void AnActionClickedInTheListOpensItsPanelAndIsGradedWhenApplied()
+        {
+            using var start = new DesktopStart(withBackend: true, prepare: Prepare, scene: () => new GameObject("LayDownPoint"));
+            var controller = start.Container.Resolve<PhysiologyController>();
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            selector.SelectedScenario = Content.Case(
+                @"{""id"":51,""name"":""Hypoxia"",""patient_id"":1,""territory_id"":5,""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""sources"":[]}", "vl66", 6);
+            selector.PrepareAndLaunchCase(CaseMode.Exam);
+            Assert.True(PlayerLoop.RunUntil(controller.IsRunning));
+            var view = controller.GetComponent<PhysiologyView>();
+
+            PlayerLoop.Click(Content.Field<Button>(Content.Field<ToggleButton>(view, "actionsButton"), "button"));
+            var oxygen = Shown<ActionButton>();
+            Assert.Equal("Oxygen", Content.Field<TMPro.TMP_Text>(oxygen, "labelTMP").text);
+            PlayerLoop.Click(Content.Field<Button>(oxygen, "button"));
+            var device = UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Dropdown>().Single(d => d.options.Any(o => o.text == "Mask"));
+            device.value = device.options.FindIndex(o => o.text == "Mask");
+            Content.Field<Slider>(Shown<RangedScalarComponent>(), "slider").value = 8;
+            var apply = Content.Field<Button>(controller.GetComponent<SingleActionPanelViewController>(), "applyButton");
+            Assert.True(PlayerLoop.RunUntil(apply.IsInteractable));
+            PlayerLoop.Click(apply);
+
+            PlayerLoop.Click(Content.Field<Button>(view, "finishScenarioButton"));
+            var warning = UnityEngine.Object.FindObjectOfType<WarningView>();
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf));
+            PlayerLoop.Click(warning.warningButton1.btn);
+            var debriefing = start.Container.Resolve<DebriefingController>();
+            Assert.True(PlayerLoop.RunUntil(() => debriefing.IsVisible));
+            var report = File.ReadAllText(debriefing.ReportPath + ".html");
+            Assert.Contains("Oxygen", report);
+            Assert.Contains(">100%</text>", report);
         }
     }
 }

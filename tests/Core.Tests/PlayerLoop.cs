@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Core.Tests
@@ -19,6 +20,18 @@ namespace Core.Tests
             var clock = Stopwatch.StartNew();
             PlayerLoopRunner.RunUntil(() => done() || clock.Elapsed > TimeSpan.FromSeconds(10), int.MaxValue);
             return done();
+        }
+
+        // A user's left click on a control: a hidden or disabled one takes none.
+        public static void Click(Component control) => ExecuteEvents.Execute(control.gameObject,
+            new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+
+        // A user's left click on a point of the scene: the mouse pointed at it through the main camera, then pressed.
+        public static void ClickAt(Vector3 point)
+        {
+            Input.mousePosition = Camera.main.WorldToScreenPoint(point);
+            PlayerLoopRunner.RunFrames(2);
+            Input.Press(KeyCode.Mouse0);
         }
 
         public static void Await(UniTask task)

@@ -1,6 +1,8 @@
+using System.IO;
 using Core.Common;
 using Core.DevelopersMode;
 using Core.Settings;
+using Core.Warning;
 using CoreNonVr.FlashCards.Selector;
 using TMPro;
 using UnityEngine;
@@ -13,14 +15,16 @@ namespace Core.Tests
     [Collection(PlayerLoop.Name)]
     public class SettingsTests
     {
-        // A setting changed in the panel (016's diagnoses switch, 059's zoom of the scene's canvases) changes
+        // A setting changed in the panel (016's diagnoses switch, 059's zoom of the app's canvases) changes
         // what it controls, and after a restart over the same data folder it is there again.
         [Fact]
         public void ChangedSettingsTakeEffectAndAreThereAgainAfterARestart()
         {
             string root;
             float zoom;
-            var scene = new GameObject("scene canvas", typeof(Canvas));
+            // A canvas that scene loads keep, as the app's own are.
+            var scene = new GameObject("app canvas", typeof(Canvas));
+            Object.DontDestroyOnLoad(scene);
             var canvas = scene.GetComponent<Canvas>();
             try
             {
@@ -31,7 +35,7 @@ namespace Core.Tests
                     Assert.False(selector.EnvironmentFilter.DiagnosesDisabled);
                     var before = canvas.scaleFactor;
 
-                    settings.disableDiagnoses.isOn = true;
+                    PlayerLoop.Click(settings.disableDiagnoses);
                     zoomDropdown.value = zoomDropdown.options.Count - 1;
 
                     Assert.True(selector.EnvironmentFilter.DiagnosesDisabled);
@@ -74,10 +78,10 @@ namespace Core.Tests
             var prompt = Object.FindObjectOfType<DevelopersModeView>();
             var selector = Object.FindObjectOfType<FlashCardsSelectorController>();
 
-            settings.developerModeTgl.isOn = true;
+            PlayerLoop.Click(settings.developerModeTgl);
             Assert.True(prompt.root.activeSelf);
             prompt.passwordInput.text = "guess";
-            prompt.confirmButton.onClick.Invoke();
+            PlayerLoop.Click(prompt.confirmButton);
 
             Assert.True(prompt.root.activeSelf);
             Assert.True(prompt.errorText.gameObject.activeSelf);
@@ -86,12 +90,47 @@ namespace Core.Tests
             Assert.False(selector.EnvironmentFilter.IsDevMode);
 
             prompt.passwordInput.text = "pass-of-the-test";
-            prompt.confirmButton.onClick.Invoke();
+            PlayerLoop.Click(prompt.confirmButton);
 
             Assert.False(prompt.root.activeSelf);
             Assert.True(settings.developerModeTgl.isOn);
             Assert.True(SessionData.Get(SessionData.Key.DeveloperModeOn, false));
             Assert.True(selector.EnvironmentFilter.IsDevMode);
+        }
+
+        // German beside English: the title data offers both, and the backend serves each English book as
+        // the German one too.
+        private static void German(string data)
+        {
+            Content.SetTitleData(data, "Language_V3", @"[{""LanguageCode"":""en"",""Title"":""English""},{""LanguageCode"":""de"",""Title"":""Deutsch""}]");
+            foreach (var book in Directory.GetFiles(Path.Combine(data, "storage"), "en.json", SearchOption.AllDirectories))
+                File.Copy(book, Path.Combine(Path.GetDirectoryName(book), "de.json"));
+        }
+
+        // The language chosen in the panel and confirmed restarts the app: the project context is built
+        // again, and the new one runs in that language.
+        [Fact]
+        public void AChosenLanguageRestartsTheAppInIt()
+        {
+            using var start = new DesktopStart(withBackend: true, prepare: German);
+            var settings = start.Container.Resolve<SettingsController>().GetComponent<SettingsView>();
+            var first = start.Container;
+            var loaded = false;
+            void Loaded() => loaded = true;
+            var signal = Supyrb.Signals.Get<Core.Signals.ApplicationLoadedSignal>();
+            signal.AddListener(Loaded);
+
+            settings.langDropdown.value = 1;
+            var warning = Object.FindObjectOfType<WarningView>();
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf));
+            PlayerLoop.Click(warning.warningButton1.btn);
+
+            Assert.True(PlayerLoop.RunUntil(() => loaded));
+            signal.RemoveListener(Loaded);
+            Assert.NotSame(first, start.Container);
+            Assert.True(settings == null);
+            Assert.Equal("de", start.Container.Resolve<Language>().CurrentLanguage.LanguageCode);
+            Assert.Equal("Deutsch", start.Container.Resolve<SettingsController>().GetComponent<SettingsView>().langDropdown.captionText.text);
         }
     }
 }

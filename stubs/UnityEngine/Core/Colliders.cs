@@ -1,6 +1,7 @@
 // Stand-ins for UnityEngine.Collider, BoxCollider, SphereCollider, CapsuleCollider, MeshCollider and
 // Rigidbody: plain stand-ins written from this program's callers. Colliders give world bounds that
-// Physics casts rays against; no simulation runs.
+// Physics casts rays against; no simulation runs. Collider is abstract, as no object holds a bare one in
+// Unity: a serialized Collider field gets no placeholder (several shapes could stand there).
 using System;
 
 namespace UnityEngine
@@ -8,7 +9,7 @@ namespace UnityEngine
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
 
-    public class Collider : Component
+    public abstract class Collider : Component
     {
         [SerializeField] private bool _enabled = true;
         public bool enabled { get { return _enabled; } set { _enabled = value; } }

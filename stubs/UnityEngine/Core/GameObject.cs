@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.GameObject: a plain stand-in written from this program's callers.
 // Holds its components (the first is always its transform) and the active flag; all live objects
-// are kept in a registry, since no scene exists.
+// are kept in a registry. A root object belongs to a scene (a child to its root's): the active one when
+// it was made, until it is moved (SceneManager.MoveGameObjectToScene, DontDestroyOnLoad).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +22,7 @@ namespace UnityEngine
         // Set by a DI container on the objects it creates: a component that a placeholder under them adds on
         // demand is injected before its Awake, as the prefab's own components would have been.
         internal Action<Component> Injector;
+        internal int SceneHandle = SceneManagement.SceneManager.GetActiveScene().handle;
 
         public GameObject() : this("New Game Object") { }
 
@@ -56,8 +58,7 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
 
-        // Objects are not kept per scene here: every object belongs to the active scene.
-        public SceneManagement.Scene scene { get { return SceneManagement.SceneManager.GetActiveScene(); } }
+        public SceneManagement.Scene scene { get { return new SceneManagement.Scene(_transform.Root.gameObject.SceneHandle); } }
         public bool activeSelf { get { return _activeSelf; } }
 
         public bool activeInHierarchy
@@ -139,6 +140,8 @@ namespace UnityEngine
                 if (!c.IsDead && type.IsInstanceOfType(c)) return c;
             }
             if (!IsPlaceholder || !typeof(Component).IsAssignableFrom(type)) return null;
+            var held = Placeholders.Held(this, type, null);
+            if (held != null) return held;
             var concrete = Placeholders.ConcreteFor(type);
             if (!concrete.IsAbstract) return AddComponentCore(concrete, true, true);
             return null;

@@ -80,7 +80,12 @@ namespace UnityEngine
         }
 
         public static void DestroyImmediate(Object obj) { if (Alive(obj)) obj.DestroyNow(); }
-        public static void DontDestroyOnLoad(Object target) { }
+        // A root object (or a root object's component) moves to the scene that no load unloads.
+        public static void DontDestroyOnLoad(Object target)
+        {
+            var go = target as GameObject ?? (target as Component)?.gameObject;
+            if (Alive(go) && go.transform.parent == null) go.SceneHandle = SceneManagement.SceneManager.Kept.Handle;
+        }
         public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original, null, false, null, null, typeof(T)); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Cloner.Clone(original, parent, false, null, null, typeof(T)); }
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Cloner.Clone(original, parent, worldPositionStays, null, null, typeof(T)); }

@@ -1,14 +1,16 @@
 // Part of the Unity stand-in (written from this program's callers). No scene or prefab exists, so a
-// serialized reference left null gets what Unity would have loaded at least in shape: a blank child
-// GameObject carrying a component of the declared type, a blank asset, "" for strings, arrays of scene
-// objects with the elements the program reads at fixed positions, other collections empty, and new
-// [Serializable] values. A scene object's list or array of [Serializable] entries keyed by an enum field
-// (the selector's filters: a type and its dropdown, looked up by type) holds one entry per value of the
-// key, as a designer sets one up for each kind the program looks up; each entry's scene objects are
-// placeholders of their own under the owner. So does a list or array of the program's components whose
-// type has one serialized enum field (the diagnostic case's stage buttons, looked up by their stage): one
-// component per value, on a blank child of the owner, with that value set. Interface types stay null, and abstract ones that
-// ConcreteFor finds no class for; fields that Zenject injects are left to it.
+// serialized reference left null gets what Unity would have loaded at least in shape: a blank GameObject,
+// in a blank row of its own under the owner, carrying a component of the declared type (in a placeholder
+// prefab, the one of that type the prefab already holds; a camera tagged MainCamera), a blank asset, ""
+// for strings, arrays of scene objects with the elements the program reads at fixed positions, other
+// collections empty, and new [Serializable] values. A scene object's list or array of [Serializable]
+// entries keyed by an enum field (the selector's filters: a type and its dropdown, looked up by type)
+// holds one entry per value of the key, as a designer sets one up for each kind the program looks up;
+// each entry's scene objects are placeholders of their own under the owner. So does a list or array of
+// the program's components whose type has one serialized enum field (the diagnostic case's stage
+// buttons, looked up by their stage): one component per value, each a placeholder of its own under the
+// owner, with that value set. Interface types stay null, and abstract ones that ConcreteFor finds no
+// class for; fields that Zenject injects are left to it.
 using System;
 using System.Collections;
 using System.Linq;
@@ -81,7 +83,7 @@ namespace UnityEngine
                 return array;
             }
             if (SerializedFields.IsList(t)) return Activator.CreateInstance(t);
-            if (typeof(Object).IsAssignableFrom(t)) return owner == null ? null : MakeObject(t, fieldName, owner, inject);
+            if (typeof(Object).IsAssignableFrom(t)) return owner == null ? null : Met(field, owner) ?? MakeObject(t, fieldName, owner, inject);
             if (SerializedFields.IsSerializableClass(t) && level < 4)
             {
                 try
@@ -189,21 +191,64 @@ namespace UnityEngine
             return !SerializedFields.Of(t).Any(f => typeof(Object).IsAssignableFrom(f.FieldType) && !Attribute.IsDefined(f, typeof(HideInInspector)));
         }
 
+        private static bool IsPrefab(string fieldName) { return fieldName.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0; }
+
+        // A scene object's placeholder stands in a blank row of its own inside its owner, as a control of a
+        // panel sits in its own row: the program can hide the row (x.transform.parent) and leave the owner on.
+        private static Transform Parent(string fieldName, Component owner)
+        {
+            if (IsPrefab(fieldName)) return PrefabAssets(owner.transform);
+            var row = new GameObject(fieldName + " row", false);
+            row.transform.SetParentRaw(owner.transform);
+            row.SetActive(true);
+            return row.transform;
+        }
+
+        // References inside one prefab meet: a field of one of the program's component types (the only
+        // field of that type in its owner, not a prefab) points at the component of that type that the
+        // owner's placeholder object, or a placeholder above it, already holds, or that a field of another
+        // component there points at (when just one does), as one prefab's panels point at each other.
+        private static Component Met(FieldInfo field, Component owner)
+        {
+            var t = field.FieldType;
+            if (!typeof(Component).IsAssignableFrom(t) || IsPrefab(field.Name) ||
+                SerializedFields.Of(owner.GetType()).Count(f => f.FieldType == t) > 1) return null;
+            for (var p = owner.transform; p != null; p = p.parent)
+            {
+                if (p.gameObject.IsPlaceholder && Held(p.gameObject, t, owner) is { } held) return held;
+            }
+            return null;
+        }
+
+        // What a placeholder object holds of a program's type: its own component, or the one component that
+        // the (non-prefab) fields of its other components point at. GetComponent on a placeholder asks it too.
+        internal static Component Held(GameObject go, Type t, Component except)
+        {
+            if (t.Assembly == typeof(Object).Assembly) return null;
+            var own = go.Components.FirstOrDefault(c => !c.IsDead && t.IsInstanceOfType(c));
+            if (own != null) return own;
+            var pointed = go.Components.Where(c => c != except && !c.IsDead)
+                .SelectMany(c => SerializedFields.Of(c.GetType()).Where(f => !IsPrefab(f.Name)).Select(f => f.GetValue(c)))
+                .OfType<Component>().Where(c => Object.Alive(c) && t.IsInstanceOfType(c)).Distinct().ToList();
+            return pointed.Count == 1 ? pointed[0] : null;
+        }
+
         private static object MakeObject(Type t, string fieldName, Component owner, bool inject)
         {
             t = ConcreteFor(t);
             if (t.IsAbstract || t.IsInterface || t == typeof(Object)) return null;
-            var parent = fieldName.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 ? PrefabAssets(owner.transform) : owner.transform;
-            if (t == typeof(GameObject)) return BlankChild(fieldName, parent);
+            if (t == typeof(GameObject)) return BlankChild(fieldName, Parent(fieldName, owner));
             if (typeof(Component).IsAssignableFrom(t))
             {
                 var filling = _filling;
                 var ancestor = filling == null ? null : filling.LastOrDefault(c => c.GetType() == t && owner.transform.IsChildOf(c.transform));
                 if (ancestor != null) return ancestor;
                 var go = new GameObject(fieldName, false) { IsPlaceholder = true };
-                go.transform.SetParentRaw(parent);
+                go.transform.SetParentRaw(Parent(fieldName, owner));
                 if (typeof(Transform).IsAssignableFrom(t)) { go.SetActive(true); return go.transform; }
                 var c = go.AddComponentCore(t, true, inject);
+                // A scene's camera is a main camera (the player's, when its object is on), unless the program captures pictures with it.
+                if (c is Camera && !IsPrefab(fieldName) && fieldName.IndexOf("capture", StringComparison.OrdinalIgnoreCase) < 0) go.tag = "MainCamera";
                 // A dropdown made in the editor comes with its default options, which a scene keeps until the program sets its own.
                 if (c is TMPro.TMP_Dropdown dropdown && dropdown.options.Count == 0)
                     dropdown.options = new System.Collections.Generic.List<TMPro.TMP_Dropdown.OptionData>

@@ -73,9 +73,16 @@ namespace UnityEngine
 
         private static float Div(float a, float b) { return b == 0f ? a : a / b; }
 
+        internal Transform Root { get { return _parent == null ? this : _parent.Root; } }
+
         internal void SetParentRaw(Transform p)
         {
-            if (_parent != null) _parent.Children.Remove(this);
+            if (_parent != null)
+            {
+                // An object taken out of its parent stays in its root's scene.
+                gameObject.SceneHandle = Root.gameObject.SceneHandle;
+                _parent.Children.Remove(this);
+            }
             _parent = p == null || p.IsDead ? null : p;
             if (_parent != null) _parent.Children.Add(this);
             hasChanged = true;

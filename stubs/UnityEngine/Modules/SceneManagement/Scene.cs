@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.SceneManagement.Scene and its small companions (LoadSceneMode,
 // LoadSceneParameters): plain stand-ins written from this program's callers.
-// A scene is a name in SceneManager's list of loaded scenes; no scene content exists here.
+// A scene is a name in SceneManager's list of loaded scenes; it owns the root objects made in it or moved
+// to it.
 using System;
 
 namespace UnityEngine.SceneManagement
@@ -41,11 +42,11 @@ namespace UnityEngine.SceneManagement
         public string name { get { return SceneManager.Find(_handle)?.Name; } }
         public bool isLoaded { get { return SceneManager.Find(_handle)?.Loaded ?? false; } }
 
-        // Objects are not kept per scene here: the active scene holds every root object.
         public GameObject[] GetRootGameObjects()
         {
-            if (!isLoaded || this != SceneManager.GetActiveScene()) return new GameObject[0];
-            return Array.FindAll(Object.FindObjectsOfType<GameObject>(true), g => g.transform.parent == null);
+            var handle = _handle;
+            if (!isLoaded) return new GameObject[0];
+            return GameObject.AllSnapshot().FindAll(g => g.transform.parent == null && g.SceneHandle == handle).ToArray();
         }
 
         public static bool operator ==(Scene a, Scene b) { return a._handle == b._handle; }

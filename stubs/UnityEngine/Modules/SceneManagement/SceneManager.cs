@@ -1,8 +1,9 @@
 // Stand-in for UnityEngine.SceneManagement.SceneManager: a plain stand-in written from this program's
-// callers. Scenes do not exist here: the manager keeps the list of "loaded" scene names, and a load or
-// unload completes on a later frame (a load waits for allowSceneActivation), raising the usual events.
-// Scene 0 is loaded and active from the start. Objects are not destroyed by a single-mode load, since no
-// object here records which scene it belongs to.
+// callers. No scene content exists here: the manager keeps the list of loaded scenes (each owns the root
+// objects made while it was active or moved into it), and a load or unload completes on a later frame (a
+// load waits for allowSceneActivation), raising the usual events. Scene 0 is loaded and active from the
+// start. A single-mode load destroys the root objects of the scenes it unloads; those moved to the
+// DontDestroyOnLoad scene stay.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +25,7 @@ namespace UnityEngine.SceneManagement
         private static readonly List<Entry> Scenes = new List<Entry>();
         private static int _nextHandle;
         private static Entry _active;
+        internal static readonly Entry Kept = new Entry { Handle = -1, Name = "DontDestroyOnLoad", BuildIndex = -1, Loaded = true };
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
@@ -35,7 +37,7 @@ namespace UnityEngine.SceneManagement
             _active.Loaded = true;
         }
 
-        internal static Entry Find(int handle) { return Scenes.FirstOrDefault(s => s.Handle == handle); }
+        internal static Entry Find(int handle) { return handle == Kept.Handle ? Kept : Scenes.FirstOrDefault(s => s.Handle == handle); }
 
         private static string NameOf(int buildIndex) { return "Scene" + buildIndex; }
 
@@ -63,6 +65,7 @@ namespace UnityEngine.SceneManagement
             if (go == null) throw new ArgumentException("Object to move is null");
             if (!scene.IsValid() || !scene.isLoaded) throw new ArgumentException("Scene to move to is invalid or not loaded");
             if (go.transform.parent != null) throw new ArgumentException("Gameobject is not a root in a scene");
+            go.SceneHandle = scene.handle;
         }
 
         public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
@@ -84,13 +87,15 @@ namespace UnityEngine.SceneManagement
             }
             entry.Loaded = true;
             var scene = new Scene(entry.Handle);
-            sceneLoaded?.Invoke(scene, mode);
+            // A single-mode load's scene is the active one by the time sceneLoaded is raised, as in Unity.
             if (mode == LoadSceneMode.Single) SetActiveScene(scene);
+            sceneLoaded?.Invoke(scene, mode);
         }
 
         private static void Unload(Entry entry)
         {
             bool wasActive = entry == _active;
+            foreach (var root in new Scene(entry.Handle).GetRootGameObjects()) Object.DestroyImmediate(root);
             Scenes.Remove(entry);
             entry.Loaded = false;
             if (wasActive) _active = Scenes.FirstOrDefault(s => s.Loaded);
