@@ -10,7 +10,6 @@ using Core.UI;
 using CoreNonVr.CorrectnessIndicator;
 using Modules.Type3;
 using Modules.Type3.Estimate;
-using Modules.Type3.Interactables;
 using Modules.Type3.View;
 using Modules.Type3.Estimate.CriticalMistakeHandlers;
 using Modules.Type3.ModeProcessors;
@@ -83,11 +82,12 @@ namespace Core.Tests
                 @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""Ward"",""Type"":""Scene""},{""Key"":""DM1"",""Type"":""Prefab""}]}");
         }
 
-        // Opens the menu of a scene object, as a click on it does (no camera here to aim the mouse
-        // with), and clicks the menu's button of that name.
-        private static void Choose(Type3View view, Interactable point, string option)
+        // Clicks a scene object with the mouse: its one action runs at once.
+        private static void Click(string point) => PlayerLoop.ClickAt(GameObject.Find(point).transform.position);
+
+        // Clicks the shown menu's button of that name.
+        private static void Choose(Type3View view, string option)
         {
-            if (point != null) point.ToggleMenu(true);
             TextButton Shown() => view.root.GetComponentsInChildren<TextButton>().SingleOrDefault(b => b.tmp.text == option);
             Assert.True(PlayerLoop.RunUntil(() => Shown() != null));
             Shown().btn.onClick.Invoke();
@@ -95,23 +95,24 @@ namespace Core.Tests
 
         // Launched from the selector in self-check mode: the hands washed, atropine chosen is marked
         // wrong and refused, adrenaline brings the status to "ok", which finishes the case while the
-        // launch's fade is still going out; the debriefing opens and the saved report keeps the wrong answer.
+        // launch's fade is still going out (a quick user on a 240 Hz display); the debriefing opens and
+        // the saved report keeps the wrong answer.
         [Fact]
         public void ACaseLaunchedTakesItsStepsAndItsStatusFinishesItWithAReport()
         {
             using var log = new LogRecorder();
-            // The location scene holds the player's animator, the sink and the tray.
-            void Ward(Scene scene, LoadSceneMode _)
+            // The location holds the player's animator, and the sink and the tray in front of the player.
+            void Ward()
             {
-                if (scene.name != "Ward") return;
-                foreach (var name in new[] { "PlayerAnimator", "Sink", "Tray" })
-                    new GameObject(name);
+                new GameObject("PlayerAnimator");
+                new GameObject("Sink").transform.position = new Vector3(0, 0, 2);
+                new GameObject("Tray").transform.position = new Vector3(0.5f, 0, 2);
             }
-            SceneManager.sceneLoaded += Ward;
+            using var start = new DesktopStart(withBackend: true, prepare: PrepareCase, scene: Ward);
+            PlayerLoopRunner.FrameDuration = 1f / 240;
+            DiagnosticTests.AddScoreBars(start);
             try
             {
-                using var start = new DesktopStart(withBackend: true, prepare: PrepareCase);
-                DiagnosticTests.AddScoreBars(start);
                 var selector = start.Container.Resolve<IScenarioSelectorController>();
                 selector.SelectedScenario = Content.Case(
                     @"{""id"":30,""name"":""Shock"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""dm_patient_id"":""DM1"",""sources"":[]}", "Ward", 3);
@@ -119,15 +120,14 @@ namespace Core.Tests
                 var controller = Object.FindObjectOfType<Type3ControllerPeripheral>();
                 Assert.True(PlayerLoop.RunUntil(() => controller.IsRunning() && !controller.IsLoading), log.ToString());
                 var view = controller.GetComponent<Type3View>();
-                Interactable Point(string name) => controller.Interactables.Single(i => i.name == name);
-
-                Choose(view, Point("Sink"), "Wash hands");
-                Choose(view, Point("Tray"), "Choose drug");
-                Choose(view, null, "Atropine");
+                Click("Sink");
+                Assert.True(PlayerLoop.RunUntil(() => controller.Estimator.ActionsHistory.Any()), log.ToString());
+                Click("Tray");
+                Choose(view, "Atropine");
                 var indicator = Content.Field<Image>(Object.FindObjectOfType<CorrectnessIndicatorController>(), "image");
                 Assert.True(PlayerLoop.RunUntil(() => indicator.gameObject.activeSelf && indicator.color.r == 1 && indicator.color.g == 0), log.ToString());
-                Choose(view, Point("Tray"), "Choose drug");
-                Choose(view, null, "Adrenaline");
+                Click("Tray");
+                Choose(view, "Adrenaline");
 
                 var debriefing = start.Container.Resolve<DebriefingController>();
                 // The finished case opens its debriefing with the saved report.
@@ -137,7 +137,7 @@ namespace Core.Tests
             }
             finally
             {
-                SceneManager.sceneLoaded -= Ward;
+                PlayerLoopRunner.FrameDuration = 1f / 60;
             }
         }
 
@@ -182,45 +182,6 @@ namespace Core.Tests
             var handler = Assert.IsType<CriticalMistakeHandlerSelect>(choose.MistakeHandler);
             Assert.True(handler.MistakeWasMade);
             Assert.Contains("Atropine", handler.GetDebriefindComplement());
-        }
-
-        // The test's book: case 31, whose patient stays ill and whose one step, washing the dirty hands,
-        // is done at the sink.
-        private const string Book = @"{""freeActions"":[{""id_scenario"":""31"",""id_action"":""1"",""name_action"":""Wash hands"",""point_menu"":""Sink"",""attributes"":[],
-            ""condition_states"":[],""states_immediate_effect"":[],""states_post_effect"":[],""functions"":[],""post_functions"":[],""trigger_names"":[]}],
-            ""initial"":[{""id_scenario"":""31"",""states"":[""hands,dirty""],""statuses"":[],""messages"":[],""speakers"":[],""functions"":[]}],
-            ""statusTransitions"":[{""id_scenario"":""31"",""id_values"":[],""from"":""start"",""to"":""ill"",""type"":""stop""}],""texts"":[],
-            ""checkTable"":[{""id_scenario"":""31"",""name"":""Hygiene"",""order_rules"":[""hygiene""]},{""id_scenario"":""31"",""name"":""Wash hands"",""triggers"":[""1""],""grade"":""1""}]}";
-
-        private static void Prepare(string data)
-        {
-            Content.AddBook(data, "Type3Data", "Test/Type3/Type3_LangTag.json", Book);
-            Content.Store(data, "2025/Bundles/StandaloneLinux/catalog_bundles.json", @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""DM31"",""Type"":""Prefab""}]}");
-        }
-
-        // The location's player model and its sink, in front of the player.
-        private static void Location()
-        {
-            new GameObject("PlayerAnimator");
-            new GameObject("Sink").transform.position = new Vector3(0, 0, 2);
-        }
-
-        // Launched from the scenario selector, the sink pointed at with the mouse and clicked does the step.
-        [Fact]
-        public void ACaseTakesTheMouseClickAtItsScenePoint()
-        {
-            using var start = new DesktopStart(withBackend: true, prepare: Prepare, scene: Location);
-            var controller = start.Container.Resolve<Type3ControllerPeripheral>();
-            var selector = start.Container.Resolve<IScenarioSelectorController>();
-            selector.SelectedScenario = Content.Case(
-                @"{""id"":31,""name"":""Hygiene"",""dm_patient_id"":""DM31"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""sources"":[]}", "vl66", 3);
-            selector.PrepareAndLaunchCase(CaseMode.Exam);
-            Assert.True(PlayerLoop.RunUntil(() => controller.IsRunning() && !controller.IsLoading));
-            var estimator = controller.Estimator;
-
-            PlayerLoop.ClickAt(GameObject.Find("Sink").transform.position);
-            Assert.True(PlayerLoop.RunUntil(() => estimator.ActionsHistory.Any()));
-            Assert.Equal(new[] { "Wash hands" }, Names(estimator.ActionsHistory));
         }
     }
 }
