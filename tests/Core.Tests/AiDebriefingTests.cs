@@ -53,6 +53,13 @@ namespace Core.Tests
             var row = new GameObject("Row").AddComponent<TextMeshProUGUI>();
             foreach (var text in new[] { "Details", "Pulse checked late", "Airway opened" })
                 report.GenerateCustomElement(row).text = text;
+            // The rows' layout, as Unity's layout group gives it: rows 100 high from the top of the list, in a
+            // view that shows one.
+            var list = (RectTransform)report.GetComponent<ReportView>().rowContentRoot.transform;
+            var scroll = list.parent.parent.GetComponent<UnityEngine.UI.ScrollRect>();
+            list.sizeDelta = new Vector2(100, 100 * list.childCount);
+            foreach (RectTransform each in list)
+                each.anchoredPosition = new Vector2(0, 50 * (list.childCount - 1) - 100 * each.GetSiblingIndex());
             debriefing.Init(CaseMode.Exam);
             Content.Field<UnityEngine.UI.Button>(debriefing, "openReportButton").onClick.Invoke();
 
@@ -73,6 +80,8 @@ namespace Core.Tests
             var scroller = Content.Field<AiDebriefingReportScroller>(aiChat, "_debriefingReportScroller").GetModel();
             Assert.True(PlayerLoop.RunUntil(() => scroller.Messages.Count == 3));
             Assert.Equal(pulseRow.transform.GetSiblingIndex().ToString(), scroller.Messages[2].Content);
+            // ... and the report scrolls to it: half-way down three rows, a row's height from the top.
+            Assert.True(PlayerLoop.RunUntil(() => scroll.verticalNormalizedPosition == 0.5f));
             report.GetComponent<ReportView>().closeButton.onClick.Invoke();
             var saved = File.ReadAllText(path + ".html");
             Assert.Contains("Tutor", saved);

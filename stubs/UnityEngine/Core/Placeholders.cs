@@ -1,7 +1,8 @@
 // Part of the Unity stand-in (written from this program's callers). No scene or prefab exists, so a
 // serialized reference left null gets what Unity would have loaded at least in shape: a blank GameObject,
 // in a blank row of its own under the owner, carrying a component of the declared type (in a placeholder
-// prefab, the one of that type the prefab already holds; a camera tagged MainCamera), a blank asset, ""
+// prefab, the one of that type the prefab already holds; a camera tagged MainCamera; a list's content
+// root inside a blank scroll view), a blank asset, ""
 // for strings, arrays of scene objects with the elements the program reads at fixed positions, other
 // collections empty, and new [Serializable] values. A scene object's list or array of [Serializable]
 // entries keyed by an enum field (the selector's filters: a type and its dropdown, looked up by type)
@@ -233,11 +234,22 @@ namespace UnityEngine
             return pointed.Count == 1 ? pointed[0] : null;
         }
 
+        // A list's content root is the content of a blank scroll view (its row holds the ScrollRect, with a
+        // viewport inside it), as a scrolled list sits in Unity.
+        private static GameObject ScrollContent(string fieldName, Component owner)
+        {
+            var scroll = Parent(fieldName, owner).gameObject.AddComponent<UI.ScrollRect>();
+            scroll.viewport = BlankChild("Viewport", scroll.transform).GetComponent<RectTransform>();
+            var content = BlankChild(fieldName, scroll.viewport);
+            scroll.content = content.GetComponent<RectTransform>();
+            return content;
+        }
+
         private static object MakeObject(Type t, string fieldName, Component owner, bool inject)
         {
             t = ConcreteFor(t);
             if (t.IsAbstract || t.IsInterface || t == typeof(Object)) return null;
-            if (t == typeof(GameObject)) return BlankChild(fieldName, Parent(fieldName, owner));
+            if (t == typeof(GameObject)) return fieldName.EndsWith("ContentRoot") ? ScrollContent(fieldName, owner) : BlankChild(fieldName, Parent(fieldName, owner));
             if (typeof(Component).IsAssignableFrom(t))
             {
                 var filling = _filling;
