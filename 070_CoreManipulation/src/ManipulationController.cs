@@ -729,11 +729,11 @@ namespace Core.Manipulation
 
             _buttons.Prepare();
 
-            // A mannequin step needs all three flags: allowed by the step, allowed by the
-            // scenario, and chosen by the user. Otherwise the step falls back to its normal input
+            // A mannequin step needs all three flags: allowed by the step, allowed (or required) by
+            // the scenario, and chosen by the user. Otherwise the step falls back to its normal input
             // type.
             if (action.IsCanUseMannequin 
-                && _currentScenario.IsCanUseMannequin 
+                && (_currentScenario.IsCanUseMannequin || _currentScenario.IsMustUseMannequin)
                 && _currentScenario.IsUserSelectedMannequin)
             {
                 _lastActionLabel = action.ActionLabel;

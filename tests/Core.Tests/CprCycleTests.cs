@@ -24,22 +24,26 @@ namespace Core.Tests
     [Collection(PlayerLoop.Name)]
     public class CprCycleTests
     {
-        // The test's book: a manipulation case (type 1) that may use the manikin, its one step two CPR cycles.
-        private static readonly Dictionary<string, string> Book = new()
+        // The test's book: a manipulation case (type 1) that may (1) or must (2) use the manikin, its one step
+        // two CPR cycles.
+        private static Dictionary<string, string> Book(int mannequin) => new()
         {
             ["ScenarioSelector"] = @"{""Items"":[{""id"":11,""name"":""CPR"",""location_id"":1,""development_status_id"":1,
-                ""scenario_type_id"":1,""is_can_use_mannequin"":1,""dm_patient_id"":""DM1"",""sources"":[]}]}",
+                ""scenario_type_id"":1,""is_can_use_mannequin"":" + mannequin + @",""dm_patient_id"":""DM1"",""sources"":[]}]}",
             ["ScenarioType"] = @"{""Items"":[{""id"":1,""scenario_type"":1}]}",
             ["DevelopmentStatus"] = @"{""Items"":[{""id"":1,""status"":1}]}",
             ["Location"] = @"{""Items"":[{""id"":1,""location"":""Ward""}]}",
             ["ManipulationRuntime/000000000011/en.json"] = @"{""Items"":[{""heading"":""Resuscitate"",""mannequin_parameters"":""2""}]}",
         };
 
-        [Fact]
-        public void AManikinCaseTakesTwoPushedCyclesIntoItsReport()
+        // A case that may use the manikin uses it when the trainee ticks the toggle; one that must, always.
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        public void AManikinCaseTakesTwoPushedCyclesIntoItsReport(int mannequin)
         {
             using var log = new LogRecorder();
-            using var book = new LicensedBook(@"[{""name"":""Test pack"",""scenarios_ids"":[""11""],""mannequin"":""1""}]", Book);
+            using var book = new LicensedBook(@"[{""name"":""Test pack"",""scenarios_ids"":[""11""],""mannequin"":""1""}]", Book(mannequin));
             using var start = new DesktopStart(withBackend: true, prepare: data =>
             {
                 book.Prepare(data);
@@ -49,8 +53,11 @@ namespace Core.Tests
             var view = Object.FindObjectOfType<ScenarioSelectorView>();
             Assert.True(PlayerLoop.RunUntil(() => Object.FindObjectOfType<ScenarioPreview>() != null), log.ToString());
             Object.FindObjectOfType<ScenarioPreview>().button.onClick.Invoke();
-            Assert.True(view.useMannequinToggle.gameObject.activeSelf);
-            view.useMannequinToggle.isOn = true;
+            if (mannequin == 1)
+            {
+                Assert.True(view.useMannequinToggle.gameObject.activeSelf);
+                view.useMannequinToggle.isOn = true;
+            }
             view.launchButton[1].onClick.Invoke();
 
             // The manikin is the device's part: once the monitor shows a cycle, it sends the cycle's
