@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Core.Signals;
 using Core.Warning;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Core.Tests
@@ -20,7 +19,7 @@ namespace Core.Tests
 
             new Warning2Config("Leave the case?", () => pressed.Add("yes"), () => pressed.Add("no")).Dispatch();
             Assert.True(view.canvas.activeSelf);
-            view.warningButton2.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            PlayerLoop.Click(view.warningButton2.btn);
 
             Assert.Equal(new[] { "no" }, pressed);
             Assert.False(view.canvas.activeSelf);
@@ -34,10 +33,10 @@ namespace Core.Tests
             var view = Object.FindObjectOfType<WarningView>();
             var controls = Object.FindObjectOfType<CoreDesktop.AppControls.AppControlsDesktop>();
 
-            Content.Field<UnityEngine.UI.Button>(controls, "close").onClick.Invoke();
+            PlayerLoop.Click(Content.Field<UnityEngine.UI.Button>(controls, "close"));
             Assert.True(view.canvas.activeSelf);
             Assert.False(PlayerLoopRunner.QuitRequested);
-            view.warningButton1.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            PlayerLoop.Click(view.warningButton1.btn);
 
             Assert.True(PlayerLoopRunner.QuitRequested);
         }
