@@ -196,7 +196,7 @@ namespace Platform.Web
 		}
 
 		/// <summary>
-		/// InstantiatePrefab only creates the menu and binds nothing; its components are injected
+		/// Instantiating the prefab only creates the menu and binds nothing; its components are injected
 		/// at creation and are not resolvable from the container.
 		/// </summary>
 		private void InstallMainMenuModule()

@@ -22,15 +22,12 @@ namespace Core.DeepLinking
 
         private readonly CancellationTokenSource _cts = new CancellationTokenSource();
         private readonly Queue<string> _pending = new Queue<string>();
-        private readonly SynchronizationContext _mainThread;
         private readonly OpenDeepLinkInternalSignal _internalSignal;
         private readonly ApplicationLoadedSignal _loadedSignal;
         private bool _applicationLoaded;
 
         public DeepLinkManager()
         {
-            _mainThread = SynchronizationContext.Current;
-
             Supyrb.Signals.Get(out _internalSignal);
             _internalSignal.AddListener(HandleLink);
             Supyrb.Signals.Get(out _loadedSignal);
@@ -84,7 +81,7 @@ namespace Core.DeepLinking
                     await server.WaitForConnectionAsync(token);
                     using var reader = new StreamReader(server);
                     var line = await reader.ReadLineAsync(token);
-                    if (!string.IsNullOrWhiteSpace(line)) PostToMainThread(line.Trim());
+                    if (!string.IsNullOrWhiteSpace(line)) HandleLinkOnMainThread(line.Trim()).Forget();
                 }
                 catch (OperationCanceledException)
                 {
@@ -102,18 +99,6 @@ namespace Core.DeepLinking
                         return;
                     }
                 }
-            }
-        }
-
-        private void PostToMainThread(string link)
-        {
-            if (_mainThread != null)
-            {
-                _mainThread.Post(_ => HandleLink(link), null);
-            }
-            else
-            {
-                HandleLinkOnMainThread(link).Forget();
             }
         }
 
