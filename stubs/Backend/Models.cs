@@ -15,7 +15,7 @@ using System.Text.RegularExpressions;
 
 namespace Backend
 {
-    internal static class Models
+    public static class Models
     {
         private const int Rate = 16000;
         private const double WordsPerSecond = 2.5;
@@ -51,22 +51,27 @@ namespace Backend
         public static byte[] Speech(string text, double speed)
         {
             var words = (text ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Length;
-            var samples = (int)(Rate * words / (WordsPerSecond * (speed > 0 ? speed : 1)));
+            return Wav(new short[(int)(Rate * words / (WordsPerSecond * (speed > 0 ? speed : 1)))], Rate);
+        }
+
+        // A mono 16-bit PCM WAV of the samples at the rate.
+        public static byte[] Wav(short[] samples, int rate)
+        {
             using var stream = new MemoryStream();
             using var w = new BinaryWriter(stream);
             w.Write(Encoding.ASCII.GetBytes("RIFF"));
-            w.Write(36 + samples * 2);
+            w.Write(36 + samples.Length * 2);
             w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
             w.Write(16);
             w.Write((short)1);
             w.Write((short)1);
-            w.Write(Rate);
-            w.Write(Rate * 2);
+            w.Write(rate);
+            w.Write(rate * 2);
             w.Write((short)2);
             w.Write((short)16);
             w.Write(Encoding.ASCII.GetBytes("data"));
-            w.Write(samples * 2);
-            w.Write(new byte[samples * 2]);
+            w.Write(samples.Length * 2);
+            foreach (var sample in samples) w.Write(sample);
             w.Flush();
             return stream.ToArray();
         }

@@ -62,7 +62,7 @@ namespace UnityEngine
                         else if (il[at] == 0x1F && at + 1 < il.Length) { index = (sbyte)il[at + 1]; at += 2; }
                         else if (il[at] == 0x20 && at + 4 < il.Length) { index = BitConverter.ToInt32(il, at + 1); at += 5; }
                         else continue;
-                        if (at >= il.Length || (il[at] != 0xA2 && il[at] != 0xA3 && il[at] != 0x8F && il[at] != 0x9A)) continue;
+                        if (at >= il.Length || (il[at] != 0xA3 && il[at] != 0x8F && il[at] != 0x9A)) continue;
                         int token;
                         try
                         {
