@@ -118,7 +118,7 @@ namespace Core.Tests
             IEnumerable<ActionParameterOptionButton> Shown() => Object.FindObjectsByType<ActionParameterOptionButton>(FindObjectsInactive.Include, FindObjectsSortMode.None)
                 .Where(b => b.tmp.text == name);
             Assert.True(PlayerLoop.RunUntil(() => Shown().Count() == 1));
-            Shown().Single().btn.onClick.Invoke();
+            PlayerLoop.Click(Shown().Single().btn);
         }
 
         // Launched from the scenario selector, the case's clock runs; atropine, then adrenaline at
@@ -137,21 +137,21 @@ namespace Core.Tests
             var view = controller.GetComponent<AbcdeView>();
             Assert.True(PlayerLoop.RunUntil(() => view.timerTmp.text == "00:02"));
 
-            ViewButton(controller, "substanceButton", toggle: true).onClick.Invoke();
+            PlayerLoop.Click(ViewButton(controller, "substanceButton", toggle: true));
             Option("Atropine");
-            ViewButton(controller, "substanceButton", toggle: true).onClick.Invoke();
+            PlayerLoop.Click(ViewButton(controller, "substanceButton", toggle: true));
             Option("Adrenaline");
             Option("1 mg");
             Assert.Equal(1, controller.GradingManager.CalculateCompleteActions());
             // Oxygen by mask: the edited action is kept for the next time the panel opens.
-            ViewButton(controller, "oxygenButton", toggle: true).onClick.Invoke();
+            PlayerLoop.Click(ViewButton(controller, "oxygenButton", toggle: true));
             Option("Mask");
             Option("10 L/min");
             var oxygen = Content.Field<ScenarioState>(view, "ScenarioState").BaseActions.Last();
             Assert.Equal("Mask", oxygen.FindParameterStructured("Device").Unwrap().SelectedOrFirstOption.Id);
 
-            ViewButton(controller, "finishScenarioButton").onClick.Invoke();
-            Object.FindObjectOfType<WarningView>().warningButton1.btn.onClick.Invoke();
+            PlayerLoop.Click(ViewButton(controller, "finishScenarioButton"));
+            PlayerLoop.Click(Object.FindObjectOfType<WarningView>().warningButton1.btn);
             Assert.True(PlayerLoop.RunUntil(() => !controller.IsRunning()));
             // The saved report that the finished case's debriefing opens.
             var report = File.ReadAllText(start.Container.Resolve<DebriefingController>().ReportPath + ".html");

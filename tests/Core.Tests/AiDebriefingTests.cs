@@ -61,14 +61,14 @@ namespace Core.Tests
             foreach (RectTransform each in list)
                 each.anchoredPosition = new Vector2(0, 50 * (list.childCount - 1) - 100 * each.GetSiblingIndex());
             debriefing.Init(CaseMode.Exam);
-            Content.Field<UnityEngine.UI.Button>(debriefing, "openReportButton").onClick.Invoke();
+            PlayerLoop.Click(Content.Field<UnityEngine.UI.Button>(debriefing, "openReportButton"));
 
             var aiChat = Content.Field<ReportAiChatController>(report, "reportAiChatController");
             var chat = Content.Field<AiChatUiView>(aiChat, "view");
             Assert.True(PlayerLoop.RunUntil(() => chat.IsVisible));
             var input = Content.Field<TMP_InputField>(chat, "inputField");
-            input.text = "Why was the pulse late?";
-            input.onSubmit.Invoke(input.text);
+            PlayerLoop.Click(input);
+            Input.Type("Why was the pulse late?\n");
             var history = Content.Field<AiChatUiDebriefingAvatarAndHistoryView>(aiChat, "avatarAndHistoryView").History;
             Assert.True(PlayerLoop.RunUntil(() => history.Count == 3));
 
@@ -82,7 +82,7 @@ namespace Core.Tests
             Assert.Equal(pulseRow.transform.GetSiblingIndex().ToString(), scroller.Messages[2].Content);
             // ... and the report scrolls to it: half-way down three rows, a row's height from the top.
             Assert.True(PlayerLoop.RunUntil(() => scroll.verticalNormalizedPosition == 0.5f));
-            report.GetComponent<ReportView>().closeButton.onClick.Invoke();
+            PlayerLoop.Click(report.GetComponent<ReportView>().closeButton);
             var saved = File.ReadAllText(path + ".html");
             Assert.Contains("Tutor", saved);
             Assert.Contains(": Why was the pulse late?", saved);

@@ -2,7 +2,6 @@ using System.IO;
 using Core.Books;
 using Core.Warning;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -34,7 +33,7 @@ namespace Core.Tests
                 Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf));
                 Assert.Equal(TextData.Get(7), warning.warningText.text);
                 Assert.NotEqual(link, Application.LastOpenedUrl);
-                warning.warningButton1.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+                PlayerLoop.Click(warning.warningButton1.btn);
 
                 Assert.True(PlayerLoop.RunUntil(() => Application.LastOpenedUrl == link));
             }

@@ -10,7 +10,6 @@ using Core.ScenarioSelector;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -28,73 +27,64 @@ namespace Core.Tests
         {
             using var log = new LogRecorder();
             // The location scene holds the patient's place with the point it sits at.
-            void Ward(Scene scene, LoadSceneMode _)
+            void Ward()
             {
-                if (scene.name != "Ward") return;
                 var sitPoint = new GameObject("SitPoint") { tag = "ContactPoint" };
                 sitPoint.transform.SetParent(new GameObject("VA304").transform);
             }
-            SceneManager.sceneLoaded += Ward;
-            try
+            using var start = new DesktopStart(withBackend: true, scene: Ward, prepare: data =>
             {
-                using var start = new DesktopStart(withBackend: true, prepare: data =>
-                {
-                    DiagnosticTests.PrepareCase(data, @"[{""name"":""Talk"",""level"":0},
-                        {""name"":""Ask about smoking"",""level"":1,""grade"":100,""action_triggers"":[""SelectConversation101""]}]");
-                    Content.AddBook(data, "CheckupsV2", "Test/Conversation.json", @"{""Items"":[{""id"":11180,""name"":""Conversation""},
-                        {""id"":101,""parent_id"":11180,""name"":""Smoking"",""details"":""Do you smoke?""},
-                        {""id"":102,""parent_id"":101,""name"":""Never smoked"",""details"":""No, never.""}]}");
-                    Content.AddBook(data, "PatientStateCase", "Test/PatientStates.json", @"{""Items"":[{""id"":1,""state"":""PatientSit""}]}");
-                    Content.Store(data, "Test/Runtime/000000000007.json",
-                        @"{""patient_state_id"":1,""checkups"":[{""id"":11180},{""id"":101},{""id"":102}]}");
-                    // The interface text of a failed language pack download (626).
-                    Content.Store(data, "CallarixBase/Common/catalog/translated/Interface/en.json",
-                        @"{""Items"":[{""id"":626,""name"":""No language pack (#). Try again?""}]}");
-                });
-                DiagnosticTests.AddScoreBars(start);
-                var selector = start.Container.Resolve<IScenarioSelectorController>();
-                selector.SelectedScenario = DiagnosticTests.Case(9);
-                selector.PrepareAndLaunchCase(CaseMode.Exam);
-                var controller = Object.FindObjectOfType<CommunicationController>();
-                var warning = Object.FindObjectOfType<Core.Warning.WarningView>();
-                // The speech recognizer offers to download its language pack: the trainee accepts, but the
-                // backend holds none, so the download's error is shown and the trainee goes on without it.
-                Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
-                warning.warningButton1.btn.onClick.Invoke();
-                Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf && warning.warningText.text == "No language pack (402). Try again?"), log.ToString());
-                warning.warningButton2.btn.onClick.Invoke();
-                Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
+                DiagnosticTests.PrepareCase(data, @"[{""name"":""Talk"",""level"":0},
+                    {""name"":""Ask about smoking"",""level"":1,""grade"":100,""action_triggers"":[""SelectConversation101""]}]");
+                Content.AddBook(data, "CheckupsV2", "Test/Conversation.json", @"{""Items"":[{""id"":11180,""name"":""Conversation""},
+                    {""id"":101,""parent_id"":11180,""name"":""Smoking"",""details"":""Do you smoke?""},
+                    {""id"":102,""parent_id"":101,""name"":""Never smoked"",""details"":""No, never.""}]}");
+                Content.AddBook(data, "PatientStateCase", "Test/PatientStates.json", @"{""Items"":[{""id"":1,""state"":""PatientSit""}]}");
+                Content.Store(data, "Test/Runtime/000000000007.json",
+                    @"{""patient_state_id"":1,""checkups"":[{""id"":11180},{""id"":101},{""id"":102}]}");
+                // The interface text of a failed language pack download (626).
+                Content.Store(data, "CallarixBase/Common/catalog/translated/Interface/en.json",
+                    @"{""Items"":[{""id"":626,""name"":""No language pack (#). Try again?""}]}");
+            });
+            DiagnosticTests.AddScoreBars(start);
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            selector.SelectedScenario = DiagnosticTests.Case(9);
+            selector.PrepareAndLaunchCase(CaseMode.Exam);
+            var controller = Object.FindObjectOfType<CommunicationController>();
+            var warning = Object.FindObjectOfType<Core.Warning.WarningView>();
+            // The speech recognizer offers to download its language pack: the trainee accepts, but the
+            // backend holds none, so the download's error is shown and the trainee goes on without it.
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+            PlayerLoop.Click(warning.warningButton1.btn);
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf && warning.warningText.text == "No language pack (402). Try again?"), log.ToString());
+            PlayerLoop.Click(warning.warningButton2.btn);
+            Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
 
-                // The dialog panel lists the case's one dialog, the conversation; its question is chosen and
-                // asked (the footer's left button).
-                var panel = Object.FindObjectOfType<CommunicationUniversalPanelViewController>();
-                Assert.True(PlayerLoop.RunUntil(() => panel.GetComponentsInChildren<TextButton>().Length == 1), log.ToString());
-                panel.GetComponentsInChildren<TextButton>().Single().btn.onClick.Invoke();
-                var question = panel.GetComponentsInChildren<ToggleTextButton>().Single();
-                question.GetComponentsInChildren<Button>().Single().onClick.Invoke();
-                var hint = Content.Field<MessageHintController>(controller, "messageHintController");
-                var answered = false;
-                Content.Field<TextButton>(panel, "footerLeftButton").btn.onClick.Invoke();
-                // The patient answers what the case's conversation holds.
-                Assert.True(PlayerLoop.RunUntil(() => answered |= hint.GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.text == "No, never.")), log.ToString());
-                Assert.True(PlayerLoop.RunUntil(() => !hint.IsActive), log.ToString());
+            // The dialog panel lists the case's one dialog, the conversation; its question is chosen and
+            // asked (the footer's left button).
+            var panel = Object.FindObjectOfType<CommunicationUniversalPanelViewController>();
+            Assert.True(PlayerLoop.RunUntil(() => panel.GetComponentsInChildren<TextButton>().Length == 1), log.ToString());
+            PlayerLoop.Click(panel.GetComponentsInChildren<TextButton>().Single().btn);
+            var question = panel.GetComponentsInChildren<ToggleTextButton>().Single();
+            PlayerLoop.Click(question.GetComponentsInChildren<Button>().Single());
+            var hint = Content.Field<MessageHintController>(controller, "messageHintController");
+            var answered = false;
+            PlayerLoop.Click(Content.Field<TextButton>(panel, "footerLeftButton").btn);
+            // The patient answers what the case's conversation holds.
+            Assert.True(PlayerLoop.RunUntil(() => answered |= hint.GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.text == "No, never.")), log.ToString());
+            Assert.True(PlayerLoop.RunUntil(() => !hint.IsActive), log.ToString());
 
-                // The case's last step done, it offers to finish with the debriefing: the report grades the
-                // question asked.
-                Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
-                warning.warningButton1.btn.onClick.Invoke();
-                var debriefing = Object.FindObjectOfType<Core.Debriefing.DebriefingController>();
-                Assert.True(PlayerLoop.RunUntil(() => debriefing.isInit), log.ToString());
-                var report = Content.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
-                // The conversation's section scores its one answer collected.
-                Assert.Contains("## 1. Talk (100%)", report);
-                Assert.Contains("1.1. Never smoked", report);
-                Assert.Equal(100, debriefing.Score);
-            }
-            finally
-            {
-                SceneManager.sceneLoaded -= Ward;
-            }
+            // The case's last step done, it offers to finish with the debriefing: the report grades the
+            // question asked.
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+            PlayerLoop.Click(warning.warningButton1.btn);
+            var debriefing = Object.FindObjectOfType<Core.Debriefing.DebriefingController>();
+            Assert.True(PlayerLoop.RunUntil(() => debriefing.isInit), log.ToString());
+            var report = Content.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
+            // The conversation's section scores its one answer collected.
+            Assert.Contains("## 1. Talk (100%)", report);
+            Assert.Contains("1.1. Never smoked", report);
+            Assert.Equal(100, debriefing.Score);
         }
 
         private static CheckUpRef Node(int id, string name, params CheckUpRef[] children)

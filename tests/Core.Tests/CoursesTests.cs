@@ -104,9 +104,9 @@ namespace Core.Tests
                 .Select(i => courses.itemSelectorContnetRoot.GetChild(i).GetComponent<ComplexCourseItemSelector>()));
             Assert.Equal("1. Suturing", entry.title.text);
 
-            entry.button.onClick.Invoke();
+            PlayerLoop.Click(entry.button);
             Assert.Equal("Suturing", library.caseName.text);
-            library.launchButton.onClick.Invoke();
+            PlayerLoop.Click(library.launchButton);
             Assert.True(PlayerLoop.RunUntil(() => log.Contains("[Launcher] Started Course -> ID: 71 Name: Suturing.")));
             // The lesson's runtime data comes from the book and the course goes on to load its scene,
             // which no content here holds.

@@ -52,13 +52,13 @@ namespace Core.Tests
             });
             var view = Object.FindObjectOfType<ScenarioSelectorView>();
             Assert.True(PlayerLoop.RunUntil(() => Object.FindObjectOfType<ScenarioPreview>() != null), log.ToString());
-            Object.FindObjectOfType<ScenarioPreview>().button.onClick.Invoke();
+            PlayerLoop.Click(Object.FindObjectOfType<ScenarioPreview>().button);
             if (mannequin == 1)
             {
                 Assert.True(view.useMannequinToggle.gameObject.activeSelf);
-                view.useMannequinToggle.isOn = true;
+                PlayerLoop.Click(view.useMannequinToggle);
             }
-            view.launchButton[1].onClick.Invoke();
+            PlayerLoop.Click(view.launchButton[1]);
 
             // The manikin is the device's part: once the monitor shows a cycle, it sends the cycle's
             // compressions and breaths, two good cycles.

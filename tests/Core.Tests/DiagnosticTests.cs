@@ -15,8 +15,6 @@ using Core.ReportViewer.Document;
 using Core.ScenarioSelector;
 using Newtonsoft.Json;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Core.Tests
@@ -55,6 +53,9 @@ namespace Core.Tests
         private static PanelButton[] Shown(DiagnosticController controller) =>
             controller.GetPanelButtons_Left().GetComponentsInChildren<PanelButton>();
 
+        // A user's click on a button of the scenario's panels (its Button).
+        private static void Press(Component button) => PlayerLoop.Click(Content.Field<UnityEngine.UI.Button>(button, "_button"));
+
         // A case of the asepsis section (wash hands, then gloves): the gloves put on first are out of
         // order (wrong), the hands washed then are right; the finished case's report scores both.
         [Fact]
@@ -62,69 +63,60 @@ namespace Core.Tests
         {
             using var log = new LogRecorder();
             // The location scene holds the patient's place and the box of gloves (asset 408).
-            void Ward(Scene scene, LoadSceneMode _)
+            void Ward()
             {
-                if (scene.name != "Ward") return;
                 new GameObject("VA304");
                 new GameObject("408").AddComponent<Core.Assets.Asset>();
             }
-            SceneManager.sceneLoaded += Ward;
-            try
+            using var start = new DesktopStart(withBackend: true, scene: Ward, prepare: data => PrepareCase(data,
+                @"[{""name"":""Asepsis"",""level"":0},{""name"":""Wash hands"",""level"":1,""grade"":100,""action_triggers"":[""HandsWashing""]},
+                   {""name"":""Gloves"",""level"":1,""grade"":100,""action_triggers"":[""PutOnGloves""]}]"));
+            // The scene's instruments panel holds its buttons five levels down.
+            var view = Object.FindObjectOfType<ScenarioUIView>();
+            var holder = view.transform;
+            foreach (var level in new[] { "Panel_Instruments", "Frame", "Scroll", "Content", "Row" })
             {
-                using var start = new DesktopStart(withBackend: true, prepare: data => PrepareCase(data,
-                    @"[{""name"":""Asepsis"",""level"":0},{""name"":""Wash hands"",""level"":1,""grade"":100,""action_triggers"":[""HandsWashing""]},
-                       {""name"":""Gloves"",""level"":1,""grade"":100,""action_triggers"":[""PutOnGloves""]}]"));
-                // The scene's instruments panel holds its buttons five levels down.
-                var view = Object.FindObjectOfType<ScenarioUIView>();
-                var holder = view.transform;
-                foreach (var level in new[] { "Panel_Instruments", "Frame", "Scroll", "Content", "Row" })
-                {
-                    var child = new GameObject(level).transform;
-                    child.SetParent(holder);
-                    holder = child;
-                }
-                view.InstrumentsButtons.ForEach(b => b.transform.SetParent(holder));
-                // The player's hands have their gloves' two materials.
-                var hands = Object.FindObjectOfType<Platform.PlayerManager.Peripheral.Controller.PlayerControllerViewPeripheral>();
-                Content.Field<List<Material>>(hands, "glovesMaterials").AddRange(new[] { new Material(), new Material() });
-                // The Livepalp prefab carries its visualizer.
-                var livePalp = start.Container.Resolve<Core.Livepalp.LivePalpController>();
-                livePalp.SetVisualizer(livePalp.gameObject.AddComponent<Core.Livepalp.LivePalpDecalVisualizer>());
-                AddScoreBars(start);
-                var selector = start.Container.Resolve<IScenarioSelectorController>();
-                selector.SelectedScenario = Case(0);
-                selector.PrepareAndLaunchCase(CaseMode.Exam);
-                var controller = Object.FindObjectOfType<DiagnosticController>();
-                var warning = Object.FindObjectOfType<Core.Warning.WarningView>();
-                // No speech recognition model is served: the trainee goes on without it.
-                Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
-                warning.warningButton2.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
-                Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
-
-                var asepsis = view.ScenarioStepButtons.First(b => b.GetStageType() == ScenarioStep.Asepsis);
-                asepsis.Button.Press();
-                Shown(controller)[1].Press();
-                Assert.True(PlayerLoop.RunUntil(() => controller.checkTableController.CompletedTriggerIDs.Contains("PutOnGloves")), log.ToString());
-                asepsis.Button.Press();
-                Shown(controller)[0].Press();
-                Assert.True(PlayerLoop.RunUntil(() => controller.checkTableController.CompletedTriggerIDs.Contains("HandsWashing")), log.ToString());
-
-                view.btn_FinishScenario.Press();
-                Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
-                warning.warningButton1.btn.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
-                var debriefing = Object.FindObjectOfType<Core.Debriefing.DebriefingController>();
-                Assert.True(PlayerLoop.RunUntil(() => debriefing.isInit), log.ToString());
-                var report = Content.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
-                // One of the section's two actions is right: the section and the case score half.
-                Assert.Contains("## 1. Asepsis (50%)", report);
-                Assert.Contains("1.1. Wash hands", report);
-                Assert.Contains("1.2. Gloves", report);
-                Assert.Equal(50, debriefing.Score);
+                var child = new GameObject(level).transform;
+                child.SetParent(holder);
+                holder = child;
             }
-            finally
-            {
-                SceneManager.sceneLoaded -= Ward;
-            }
+            view.InstrumentsButtons.ForEach(b => b.transform.SetParent(holder));
+            // The player's hands have their gloves' two materials.
+            var hands = Object.FindObjectOfType<Platform.PlayerManager.Peripheral.Controller.PlayerControllerViewPeripheral>();
+            Content.Field<List<Material>>(hands, "glovesMaterials").AddRange(new[] { new Material(), new Material() });
+            // The Livepalp prefab carries its visualizer.
+            var livePalp = start.Container.Resolve<Core.Livepalp.LivePalpController>();
+            livePalp.SetVisualizer(livePalp.gameObject.AddComponent<Core.Livepalp.LivePalpDecalVisualizer>());
+            AddScoreBars(start);
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            selector.SelectedScenario = Case(0);
+            selector.PrepareAndLaunchCase(CaseMode.Exam);
+            var controller = Object.FindObjectOfType<DiagnosticController>();
+            var warning = Object.FindObjectOfType<Core.Warning.WarningView>();
+            // No speech recognition model is served: the trainee goes on without it.
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+            PlayerLoop.Click(warning.warningButton2.btn);
+            Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
+
+            var asepsis = view.ScenarioStepButtons.First(b => b.GetStageType() == ScenarioStep.Asepsis);
+            Press(asepsis.Button);
+            Press(Shown(controller)[1]);
+            Assert.True(PlayerLoop.RunUntil(() => controller.checkTableController.CompletedTriggerIDs.Contains("PutOnGloves")), log.ToString());
+            Press(asepsis.Button);
+            Press(Shown(controller)[0]);
+            Assert.True(PlayerLoop.RunUntil(() => controller.checkTableController.CompletedTriggerIDs.Contains("HandsWashing")), log.ToString());
+
+            Press(view.btn_FinishScenario);
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+            PlayerLoop.Click(warning.warningButton1.btn);
+            var debriefing = Object.FindObjectOfType<Core.Debriefing.DebriefingController>();
+            Assert.True(PlayerLoop.RunUntil(() => debriefing.isInit), log.ToString());
+            var report = Content.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
+            // One of the section's two actions is right: the section and the case score half.
+            Assert.Contains("## 1. Asepsis (50%)", report);
+            Assert.Contains("1.1. Wash hands", report);
+            Assert.Contains("1.2. Gloves", report);
+            Assert.Equal(50, debriefing.Score);
         }
 
         // Physical-exam findings name their children (or else their details) with vital-sign tags

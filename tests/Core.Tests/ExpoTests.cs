@@ -76,7 +76,7 @@ namespace Core.Tests
 
             _asked = JObject.Parse(new StreamReader(context.Request.InputStream).ReadToEnd());
             _auth = context.Request.Headers["Authorization"];
-            LocalServer.Reply(context, 200, SpeechSynthesisTests.Wav(0.5));
+            LocalServer.Reply(context, 200, SpeechSynthesisTests.Speech((string)_asked["input"]));
         }
 
         // The assistant: one answer, then its speech streamed as 24 kHz 16-bit PCM in three chunks of 0.1 s.
@@ -136,7 +136,7 @@ namespace Core.Tests
             Assert.Equal("v1", (string)_asked["voice"]);
             Assert.Equal("mp3", (string)_asked["response_format"]);
             Assert.Equal("Bearer k1", _auth);
-            Assert.Equal(0.5, length.Value.TotalSeconds, 3);
+            Assert.Equal(1.6, length.Value.TotalSeconds, 3);
             Assert.False(source.isPlaying);
         }
 

@@ -17,6 +17,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PlayFab.Internal;
 using UnityEngine;
+using Xunit;
 using Zenject;
 
 namespace Core.Tests
@@ -193,6 +194,24 @@ namespace Core.Tests
                 Thread.Sleep(100);
             }
             return false;
+        }
+
+        // The host (the start as a process) with the given settings and arguments, run until its log shows each
+        // line in turn: its log.
+        public static string RunHost(IDictionary<string, string> environment, string[] until, params string[] args)
+        {
+            var log = new StringBuilder();
+            var host = Start("Host.dll", environment, log, args);
+            try
+            {
+                foreach (var line in until)
+                    Assert.True(WaitFor(log, line, 120), log.ToString());
+                return log.ToString();
+            }
+            finally
+            {
+                host.Kill(true);
+            }
         }
 
         public static int FreePort()

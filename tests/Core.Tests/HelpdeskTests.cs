@@ -95,16 +95,16 @@ namespace Core.Tests
             var list = Content.Field<Transform>(all, "contentRoot");
             Assert.Empty(Shown<TicketItemButton>(list, "infoTmp"));
 
-            Content.Field<Button>(all, "newTicketButton").onClick.Invoke();
+            PlayerLoop.Click(Content.Field<Button>(all, "newTicketButton"));
             Content.Field<TMP_InputField>(create, "subjectInputField").text = "Case won't start";
             Content.Field<TMP_InputField>(create, "messageInputField").text = "The ward case stays on its loading screen.";
-            Content.Field<Button>(create, "sendButton").onClick.Invoke();
+            PlayerLoop.Click(Content.Field<Button>(create, "sendButton"));
             Assert.True(PlayerLoop.RunUntil(() => Shown<TicketItemButton>(list, "infoTmp").SequenceEqual(new[] { "#1 | Case won't start" })));
 
-            Content.Field<Button>(list.GetComponentsInChildren<TicketItemButton>().Single(), "button").onClick.Invoke();
+            PlayerLoop.Click(Content.Field<Button>(list.GetComponentsInChildren<TicketItemButton>().Single(), "button"));
             Assert.True(ticket.Visible);
             Content.Field<TMP_InputField>(ticket, "messageInputField").text = "It happens in every case.";
-            Content.Field<Button>(ticket, "messageSendButton").onClick.Invoke();
+            PlayerLoop.Click(Content.Field<Button>(ticket, "messageSendButton"));
             var messages = Content.Field<Transform>(ticket, "contentRoot");
             Assert.True(PlayerLoop.RunUntil(() => ticket.CurrentTicket.Messages.Count == 2 && ticket.CurrentTicket.Messages.All(m => m.Id > 0)));
             Assert.Equal(new[] { "The ward case stays on its loading screen.", "It happens in every case." }, Shown<MessageItemView>(messages, "messageTmp"));

@@ -66,9 +66,9 @@ namespace Core.Tests
                 .GetValue(_multiselect)).Where(t => t.gameObject.activeSelf).ToList();
             Assert.Equal(new[] { "Adrenaline", "Atropine", "Saline" }, shown.Select(Label).OrderBy(s => s));
             foreach (var toggle in shown.Where(t => ticked.Contains(Label(t))))
-                toggle.isOn = true;
+                PlayerLoop.Click(toggle);
 
-            _checkButton.btn.onClick.Invoke();
+            PlayerLoop.Click(_checkButton.btn);
             return _runtime.reportInfo.answers[0];
         }
 

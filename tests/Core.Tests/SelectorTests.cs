@@ -89,9 +89,9 @@ namespace Core.Tests
             string[] Names() => Rows().Select(r => r.scenarioName.text).ToArray();
             Assert.True(PlayerLoop.RunUntil(() => Names().SequenceEqual(new[] { "Bleeding", "Shock" })), string.Join(", ", Names()));
 
-            Rows()[0].button.onClick.Invoke();
+            PlayerLoop.Click(Rows()[0].button);
             Assert.Equal("Bleeding", view.caseName.text);
-            view.launchButton[1].onClick.Invoke();
+            PlayerLoop.Click(view.launchButton[1]);
             Assert.True(PlayerLoop.RunUntil(() => log.Contains("[Launcher] Started Type3 scenario -> ID: 31 Name: Bleeding.")));
             Assert.IsType<Type3ControllerPeripheral>(selector.CurrentScenarioController);
 
@@ -100,8 +100,8 @@ namespace Core.Tests
             skills.value = 2;
             Assert.True(PlayerLoop.RunUntil(() => Names().SequenceEqual(new[] { "Shock" })), string.Join(", ", Names()));
 
-            Rows()[0].button.onClick.Invoke();
-            view.launchButton[1].onClick.Invoke();
+            PlayerLoop.Click(Rows()[0].button);
+            PlayerLoop.Click(view.launchButton[1]);
             Assert.True(PlayerLoop.RunUntil(() => log.Contains("[Launcher] Started Physiology scenario -> ID: 61 Name: Shock.")));
             Assert.IsType<PhysiologyController>(selector.CurrentScenarioController);
         }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text;
 using Core.Api.Tts;
 using Core.Common;
 using Core.SpeechKit;
@@ -37,43 +36,24 @@ namespace Core.Tests
 
         public void Dispose() => _speaker.Dispose();
 
-        // An 8 kHz mono 16-bit PCM file of the given length.
-        internal static byte[] Wav(double seconds)
-        {
-            var samples = (int)(8000 * seconds);
-            using var stream = new MemoryStream();
-            using var w = new BinaryWriter(stream);
-            w.Write(Encoding.ASCII.GetBytes("RIFF"));
-            w.Write(36 + samples * 2);
-            w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-            w.Write(16);
-            w.Write((short)1);
-            w.Write((short)1);
-            w.Write(8000);
-            w.Write(16000);
-            w.Write((short)2);
-            w.Write((short)16);
-            w.Write(Encoding.ASCII.GetBytes("data"));
-            w.Write(samples * 2);
-            for (var i = 0; i < samples; i++)
-                w.Write((short)(i % 20 * 1000));
-            w.Flush();
-            return stream.ToArray();
-        }
+        // The backend stand-in's synthesis of a line: silence as long as the line takes to say, at two and a
+        // half words a second.
+        internal static byte[] Speech(string text) =>
+            (byte[])Type.GetType("Backend.Models, Backend", true).GetMethod("Speech").Invoke(null, new object[] { text, 1.0 });
 
         [Fact]
         public void PatientLinePlaysTheFileOfThePatientsVoice()
         {
             _speaker.SetCharacterTypeGender(CharacterType.Patient, CharacterGender.Male);
             var key = SpeechLoadRequest.GetKey("It hurts here", _language.CurrentLanguage.Speech.PatientMale);
-            File.WriteAllBytes(DirectoryPath.LocalAudioDir + key, Wav(0.5));
+            File.WriteAllBytes(DirectoryPath.LocalAudioDir + key, Speech("It hurts here"));
 
             var speaking = _speaker.SpeakPreloaded("It hurts here", CharacterType.Patient, _source);
             Assert.True(_speaker.IsSpeaking);
             PlayerLoop.Await(speaking);
 
             Assert.Equal(Path.GetFileNameWithoutExtension(key), _source.clip.name);
-            Assert.Equal(0.5f, _source.clip.length, 3);
+            Assert.Equal(1.2f, _source.clip.length, 3);
             Assert.False(_speaker.IsSpeaking);
         }
 

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Core.Tests
@@ -22,27 +19,16 @@ namespace Core.Tests
         public void HostStartsOnTheBackendsContentUntilApplicationLoaded()
         {
             var data = Directory.CreateTempSubdirectory("start-").FullName;
-            var hostLog = new StringBuilder();
             using var backend = new BackendProcess(Path.Combine(data, "backend"));
-            Process host = null;
-            try
+            var log = Processes.RunHost(new Dictionary<string, string>
             {
-                host = Processes.Start("Host.dll", new Dictionary<string, string>
-                {
-                    ["UNITY_STANDIN_DATA"] = Path.Combine(data, "unity"),
-                    ["PLAYFAB_STANDIN_DATA"] = backend.Data,
-                    ["TMPDIR"] = data // keeps the host's deep-link pipe apart from the tests'
-                }, hostLog);
-                Assert.True(Processes.WaitFor(hostLog, "[Host] Application loaded", 120), hostLog.ToString());
-            }
-            finally
-            {
-                host?.Kill(true);
-            }
+                ["UNITY_STANDIN_DATA"] = Path.Combine(data, "unity"),
+                ["PLAYFAB_STANDIN_DATA"] = backend.Data,
+                ["TMPDIR"] = data // keeps the host's deep-link pipe apart from the tests'
+            }, new[] { "[Host] Application loaded" });
 
             // The title data came with the sign-in; the books, the db and the catalog were fetched from the
             // backend before the start ended.
-            var log = hostLog.ToString();
             foreach (var loaded in new[] { "[TitleData] Loaded/Reloaded from Net", "[BookDatabase] Loaded from Net",
                          "[DbSourceLoader] Loaded from Net", "[AddressablesS3] Loaded from Net" })
                 Assert.InRange(log.IndexOf(loaded, StringComparison.Ordinal), 0, log.IndexOf("[Host] Application loaded", StringComparison.Ordinal));
@@ -53,19 +39,13 @@ namespace Core.Tests
         }
 
         // The same start in this process: the main-menu prefab brings its view, which the start shows.
-        [Fact]
-        public void StartShowsTheMainMenu()
-        {
-            using var start = new DesktopStart(withBackend: true);
-            Assert.True(Assert.Single(UnityEngine.Object.FindObjectsOfType<Core.MainMenu.MainMenuView>()).Visible);
-        }
-
         // Q hides and shows the main menu, but not while the user types in a text field.
         [Fact]
-        public void QTogglesTheMainMenuButNotWhileTyping()
+        public void StartShowsTheMainMenuThatQTogglesButNotWhileTyping()
         {
             using var start = new DesktopStart(withBackend: true);
-            var menu = UnityEngine.Object.FindObjectOfType<Core.MainMenu.MainMenuView>();
+            var menu = Assert.Single(UnityEngine.Object.FindObjectsOfType<Core.MainMenu.MainMenuView>());
+            Assert.True(menu.Visible);
             Input.Press(KeyCode.Q);
             PlayerLoopRunner.RunFrames(2);
             Assert.False(menu.Visible);
@@ -74,7 +54,7 @@ namespace Core.Tests
             Assert.True(menu.Visible);
 
             var field = UnityEngine.Object.FindObjectOfType<TMP_InputField>();
-            field.OnPointerClick(new PointerEventData(EventSystem.current));
+            PlayerLoop.Click(field);
             Input.Type("q");
             Input.Press(KeyCode.Q);
             PlayerLoopRunner.RunFrames(2);

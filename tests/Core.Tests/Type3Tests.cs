@@ -90,7 +90,7 @@ namespace Core.Tests
         {
             TextButton Shown() => view.root.GetComponentsInChildren<TextButton>().SingleOrDefault(b => b.tmp.text == option);
             Assert.True(PlayerLoop.RunUntil(() => Shown() != null));
-            Shown().btn.onClick.Invoke();
+            PlayerLoop.Click(Shown().btn);
         }
 
         // Launched from the selector in self-check mode: the hands washed, atropine chosen is marked

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Text;
 using Xunit;
 
 namespace Core.Tests
@@ -16,26 +14,12 @@ namespace Core.Tests
         public void WebHostStartsOnItsOwnContentUntilApplicationLoaded()
         {
             var data = Directory.CreateTempSubdirectory("web-start-").FullName;
-            var hostLog = new StringBuilder();
-            Process host = null;
             using var backend = new BackendProcess(Path.Combine(data, "backend"));
-            try
-            {
-                host = Processes.Start("Host.dll", new Dictionary<string, string>
-                {
-                    ["UNITY_STANDIN_DATA"] = Path.Combine(data, "unity")
-                }, hostLog, "--web", "--url", "http://127.0.0.1/?api=" + backend.Url);
-                // WebBootstrap dispatches ApplicationLoadedSignal once the db and the catalogs are
-                // loaded, the start scene is up and the main menu is shown.
-                Assert.True(Processes.WaitFor(hostLog, "[Host] Application loaded", 120), hostLog.ToString());
-                Assert.True(Processes.WaitFor(hostLog, "[ActivationService] No licensed packs: HTTP/1.1 401 Unauthorized", 30), hostLog.ToString());
-            }
-            finally
-            {
-                host?.Kill(true);
-            }
-
-            var log = hostLog.ToString();
+            // WebBootstrap dispatches ApplicationLoadedSignal once the db and the catalogs are
+            // loaded, the start scene is up and the main menu is shown.
+            var log = Processes.RunHost(new Dictionary<string, string> { ["UNITY_STANDIN_DATA"] = Path.Combine(data, "unity") },
+                new[] { "[Host] Application loaded", "[ActivationService] No licensed packs: HTTP/1.1 401 Unauthorized" },
+                "--web", "--url", "http://127.0.0.1/?api=" + backend.Url);
             Assert.Contains("[DbSourceLoader] Loaded from StreamingAssets", log);
             Assert.Contains("[AddressablesS3] Loaded from S3", log);
             Assert.DoesNotContain("Exception", log);
@@ -76,21 +60,8 @@ namespace Core.Tests
             foreach (var (path, json) in CaseFiles)
                 Put(Path.Combine("Embedded", path), json);
 
-            string Run(string id, string until)
-            {
-                var hostLog = new StringBuilder();
-                var host = Processes.Start("Host.dll", new Dictionary<string, string> { ["UNITY_STANDIN_DATA"] = data },
-                    hostLog, "--web", "--case", id);
-                try
-                {
-                    Assert.True(Processes.WaitFor(hostLog, until, 120), hostLog.ToString());
-                    return hostLog.ToString();
-                }
-                finally
-                {
-                    host.Kill(true);
-                }
-            }
+            string Run(string id, string until) =>
+                Processes.RunHost(new Dictionary<string, string> { ["UNITY_STANDIN_DATA"] = data }, new[] { until }, "--web", "--case", id);
 
             var log = Run("7", "[SceneAndModelLoader] Loading Model");
             Assert.Contains("[Launcher] Started Diagnostic scenario -> ID: 7 Name: Case 7.", log);
