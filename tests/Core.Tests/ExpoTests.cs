@@ -76,7 +76,7 @@ namespace Core.Tests
 
             _asked = JObject.Parse(new StreamReader(context.Request.InputStream).ReadToEnd());
             _auth = context.Request.Headers["Authorization"];
-            LocalServer.Reply(context, 200, SpeechSynthesisTests.Speech((string)_asked["input"]));
+            LocalServer.Reply(context, 200, global::Backend.Models.Speech((string)_asked["input"], 1));
         }
 
         // The assistant: one answer, then its speech streamed as 24 kHz 16-bit PCM in three chunks of 0.1 s.

@@ -36,17 +36,12 @@ namespace Core.Tests
 
         public void Dispose() => _speaker.Dispose();
 
-        // The backend stand-in's synthesis of a line: silence as long as the line takes to say, at two and a
-        // half words a second.
-        internal static byte[] Speech(string text) =>
-            (byte[])Type.GetType("Backend.Models, Backend", true).GetMethod("Speech").Invoke(null, new object[] { text, 1.0 });
-
         [Fact]
         public void PatientLinePlaysTheFileOfThePatientsVoice()
         {
             _speaker.SetCharacterTypeGender(CharacterType.Patient, CharacterGender.Male);
             var key = SpeechLoadRequest.GetKey("It hurts here", _language.CurrentLanguage.Speech.PatientMale);
-            File.WriteAllBytes(DirectoryPath.LocalAudioDir + key, Speech("It hurts here"));
+            File.WriteAllBytes(DirectoryPath.LocalAudioDir + key, global::Backend.Models.Speech("It hurts here", 1));
 
             var speaking = _speaker.SpeakPreloaded("It hurts here", CharacterType.Patient, _source);
             Assert.True(_speaker.IsSpeaking);
