@@ -40,6 +40,7 @@ namespace Platform.Web
             try
             {
                 Signals.Get<ToggleCursorSignal>().Dispatch(true);
+                Signals.Get<InitializePlayerManagerSignal>().Dispatch();
                 _loading.Show(string.Empty);
 
                 if (_language.CurrentLanguage == null)

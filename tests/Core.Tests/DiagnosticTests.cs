@@ -45,6 +45,21 @@ namespace Core.Tests
         internal static ScenarioSelectorData Case(int type) => Content.Case(
             @"{""id"":7,""name"":""Case 7"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""check_table_id"":1,""patient_id"":1,""sources"":[]}", "Ward", type);
 
+        // The scenario view's instruments panel holds its buttons five levels down.
+        internal static ScenarioUIView LayOutInstruments()
+        {
+            var view = Object.FindObjectOfType<ScenarioUIView>();
+            var holder = view.transform;
+            foreach (var level in new[] { "Panel_Instruments", "Frame", "Scroll", "Content", "Row" })
+            {
+                var child = new GameObject(level).transform;
+                child.SetParent(holder);
+                holder = child;
+            }
+            view.InstrumentsButtons.ForEach(b => b.transform.SetParent(holder));
+            return view;
+        }
+
         // The report's resources hold the score bars, none to five stars.
         internal static void AddScoreBars(DesktopStart start) =>
             start.Container.Resolve<Core.ReportViewer.ReportController>().reportUiResources.bars
@@ -71,16 +86,7 @@ namespace Core.Tests
             using var start = new DesktopStart(withBackend: true, scene: Ward, prepare: data => PrepareCase(data,
                 @"[{""name"":""Asepsis"",""level"":0},{""name"":""Wash hands"",""level"":1,""grade"":100,""action_triggers"":[""HandsWashing""]},
                    {""name"":""Gloves"",""level"":1,""grade"":100,""action_triggers"":[""PutOnGloves""]}]"));
-            // The scene's instruments panel holds its buttons five levels down.
-            var view = Object.FindObjectOfType<ScenarioUIView>();
-            var holder = view.transform;
-            foreach (var level in new[] { "Panel_Instruments", "Frame", "Scroll", "Content", "Row" })
-            {
-                var child = new GameObject(level).transform;
-                child.SetParent(holder);
-                holder = child;
-            }
-            view.InstrumentsButtons.ForEach(b => b.transform.SetParent(holder));
+            var view = LayOutInstruments();
             // The player's hands have their gloves' two materials.
             var hands = Object.FindObjectOfType<Platform.PlayerManager.Peripheral.Controller.PlayerControllerViewPeripheral>();
             Content.Field<List<Material>>(hands, "glovesMaterials").AddRange(new[] { new Material(), new Material() });

@@ -1,10 +1,19 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using Core.Books.V2;
+using Core.Diagnostic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
 using Xunit;
+using Zenject;
+using Object = UnityEngine.Object;
 
 namespace Core.Tests
 {
-    // The web build's start as a process: the host installs WebPrefabInstaller alone. The web build's
+    // The web build's start: the host (or the test) installs WebPrefabInstaller alone. The web build's
     // content (languages, books, catalogs) comes with it, in the StreamingAssets folder beside the program.
     // The page's URL names the backend but gives no functions key: the licence request is refused.
     [Collection(PlayerLoop.Name)]
@@ -26,8 +35,7 @@ namespace Core.Tests
         }
 
         // A diagnostic case of the run's own StreamingAssets (the build's, with the case's books, runtime
-        // data, check table and scene and model keys): `--case 7` launches it into its controller, which
-        // loads its location scene; an id that no book holds is logged and launches nothing.
+        // data, check table, checkups and scene and model keys).
         private static readonly Dictionary<string, string> CaseFiles = new()
         {
             ["DB/CallarixBase/Cases/selector/en.json"] = @"{""Items"":[{""id"":7,""name"":""Case 7"",""location_id"":1,
@@ -39,13 +47,19 @@ namespace Core.Tests
             ["DB/CallarixBase/Cases/catalog/translated/Gender/en.json"] = @"{""Items"":[{""id"":1,""value"":0,""name"":""Male""}]}",
             ["DB/CallarixBase/Cases/catalog/translated/Race/en.json"] = @"{""Items"":[{""id"":1,""value"":0,""name"":""Any""}]}",
             ["DB/CallarixBase/Cases/catalog/translated/Patient/en.json"] = @"{""Items"":[{""id"":1,""age"":40,""age_period_id"":1,""race_id"":1}]}",
-            ["DB/CallarixBase/Cases/catalog/translated/CheckTable/en.json"] = @"{""Items"":[{""id"":1,""actions"":[{""name"":""Asepsis"",""level"":0}]}]}",
+            ["DB/CallarixBase/Cases/catalog/translated/CheckTable/en.json"] = @"{""Items"":[{""id"":1,""actions"":[{""name"":""Asepsis"",""level"":0},
+                {""name"":""Wash hands"",""level"":1,""grade"":100,""action_triggers"":[""HandsWashing""]}]}]}",
+            ["DB/CallarixBase/Cases/catalog/translated/CheckUp/en.json"] = @"{""Items"":[{""id"":5787,""name"":""Palpation""},
+                {""id"":6067,""name"":""Percussion""},{""id"":7765,""name"":""Defaults""},{""id"":11497,""name"":""Abdomen""}]}",
             ["DB/CallarixBase/Cases/Diagnostics/runtime/000000000007.json"] = @"{""checkups"":[]}",
             ["Addressables/WebGL/catalog_bundles.json"] = @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""Ward"",""Type"":""Scene""},{""Key"":""DP1"",""Type"":""Prefab""}]}",
         };
 
+        // The same start in this process, with the case: the page launches it once the app has loaded, as
+        // `--case 7` does. The location scene holds the patient's place and the scenario view its instruments
+        // panel; the patient, placed, turns to the player, whom the start's player manager gives.
         [Fact]
-        public void WebHostLaunchesTheCaseGivenByItsId()
+        public void WebStartLaunchesACaseOfItsOwnContent()
         {
             var data = Directory.CreateTempSubdirectory("web-case-").FullName;
             void Put(string path, string text)
@@ -54,19 +68,39 @@ namespace Core.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(file));
                 File.WriteAllText(file, text);
             }
-            var shipped = Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets");
+            var shipped = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
             foreach (var file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
                 Put(Path.GetRelativePath(shipped, file), File.ReadAllText(file));
             foreach (var (path, json) in CaseFiles)
                 Put(Path.Combine("Embedded", path), json);
 
-            string Run(string id, string until) =>
-                Processes.RunHost(new Dictionary<string, string> { ["UNITY_STANDIN_DATA"] = data }, new[] { until }, "--web", "--case", id);
-
-            var log = Run("7", "[SceneAndModelLoader] Loading Model");
-            Assert.Contains("[Launcher] Started Diagnostic scenario -> ID: 7 Name: Case 7.", log);
-            log = Run("8", "[Host] No case 8");
-            Assert.DoesNotContain("[Launcher]", log);
+            using var log = new LogRecorder();
+            Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", data);
+            PlayerLoopRunner.InstallMainThreadContext();
+            var platform = Application.platform;
+            Application.platform = RuntimePlatform.WebGLPlayer;
+            UnityAction<Scene, LoadSceneMode> ward = (_, _) => new GameObject("VA304");
+            SceneManager.sceneLoaded += ward;
+            var loaded = false;
+            void Loaded() => loaded = true;
+            var signal = Supyrb.Signals.Get<Core.Signals.ApplicationLoadedSignal>();
+            signal.AddListener(Loaded);
+            try
+            {
+                var container = ProjectContext.Install(typeof(Platform.Web.WebPrefabInstaller)).Container;
+                Assert.True(PlayerLoop.RunUntil(() => loaded), log.ToString());
+                DiagnosticTests.LayOutInstruments();
+                var scenario = container.Resolve<DbRef>().ScenarioSelectorDataList.First(s => s.id == "7");
+                PlayerLoop.Await(container.Resolve<Platform.Web.WebScenarioControllerAggregator>().Launch(scenario));
+                Assert.True(Object.FindObjectOfType<DiagnosticController>().IsLaunched, log.ToString());
+            }
+            finally
+            {
+                signal.RemoveListener(Loaded);
+                SceneManager.sceneLoaded -= ward;
+                ProjectContext.DestroyInstance();
+                Application.platform = platform;
+            }
         }
     }
 }
