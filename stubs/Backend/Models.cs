@@ -55,7 +55,7 @@ namespace Backend
         }
 
         // A mono 16-bit PCM WAV of the samples at the rate.
-        public static byte[] Wav(short[] samples, int rate)
+        private static byte[] Wav(short[] samples, int rate)
         {
             using var stream = new MemoryStream();
             using var w = new BinaryWriter(stream);

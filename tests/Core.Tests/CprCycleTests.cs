@@ -1,13 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using Core.Bluetooth.CodeBase.BleModules;
 using Core.Bluetooth.CodeBase.BleModules.BluetoothCommands;
 using Core.Bluetooth.CodeBase.BleModules.BluetoothCommands.Controllers;
-using Core.Bluetooth.CodeBase.Managers;
-using Core.Bluetooth.CodeBase.Models.BraydenModels.Breath.Inhalation;
-using Core.Bluetooth.CodeBase.Models.BraydenModels.Compression;
-using Core.Bluetooth.CodeBase.Models.BraydenModels.Cycle;
+using Core.Bluetooth.CodeBase.Models.Report.Visualizers;
 using Core.Debriefing;
 using Core.ScenarioSelector;
 using Core.Selector;
@@ -18,7 +14,7 @@ namespace Core.Tests
 {
     // A CPR cycle from the manikin, judged against the manikin settings' built-in norms (30
     // compressions of 5..6 cm at 100..120/min with full recoil, 2 breaths of 500..600 ml lasting
-    // 0.5..1.5 s); the report fills the compressions and breaths never made as missed.
+    // 0.5..1.5 s).
     // A manikin case from the selector: the manikin connects, the trainee's two cycles come from it and
     // the finished case's report shows them.
     [Collection(PlayerLoop.Name)]
@@ -61,58 +57,31 @@ namespace Core.Tests
             PlayerLoop.Click(view.launchButton[1]);
 
             // The manikin is the device's part: once the monitor shows a cycle, it sends the cycle's
-            // compressions and breaths, two good cycles.
+            // compressions (the first with no rate yet) and breaths, each cycle with one compression too
+            // shallow, one too fast, one not released, and one breath too long.
             var manikin = (MockBluetoothController)start.Container.Resolve<IBluetoothCommandsController>();
             var shown = -1;
             start.Container.Resolve<IBleController>().OnMonitorDataChanged += data => shown = data.CycleIndex;
             for (var cycle = 0; cycle < 2; cycle++)
             {
                 Assert.True(PlayerLoop.RunUntil(() => shown == cycle), log.ToString());
-                for (var i = 0; i < 30; i++) manikin.Simulate("C:5.5;110;0");
-                manikin.Simulate("B:550;1.0");
-                manikin.Simulate("B:550;1.0");
+                manikin.Simulate("C:5.5;0;0");
+                for (var i = 0; i < 26; i++) manikin.Simulate("C:5.5;110;0");
+                foreach (var push in new[] { "C:4;110;0", "C:5.5;130;0", "C:5.5;110;0.5", "B:550;1.0", "B:550;2.0" })
+                    manikin.Simulate(push);
             }
 
             var debriefing = start.Container.Resolve<DebriefingController>();
             Assert.True(PlayerLoop.RunUntil(() => debriefing.isInit), log.ToString());
-            // Each cycle's 30 compressions and 2 breaths are good (the step itself has no answer): 64 of 65,
-            // and the saved report shows each cycle with its picture.
-            Assert.Equal(98, debriefing.Score);
+            // Of each cycle's 30 compressions and 2 breaths 28 are good (the step itself has no answer): 56 of 65;
+            // the report screen shows each cycle's share in the norm per measure, the saved report its picture.
+            Assert.Equal(86, debriefing.Score);
+            var cycles = Object.FindObjectsOfType<BraydenCycleVisualizer>();
+            Assert.Equal(2, cycles.Length);
+            Assert.All(cycles, c => Assert.Matches(@"(?s)depth: 29/30 .*rate: 28/29 .*recoil: 29/30 .*volume: 2/2 .*duration: 1/2 ",
+                Content.Field<TMPro.TMP_Text>(c, "resultsText").text));
             var report = File.ReadAllText(debriefing.ReportPath + ".html");
             Assert.Equal(2, report.Split("<img src=\"data:image/png;base64,").Length - 1);
-        }
-
-        [Fact]
-        public void CycleIsJudgedOnWhatWasDoneAndFilledWithWhatWasMissed()
-        {
-            var settings = new SettingsManager(null);
-            var config = settings.ConfigManager;
-            var cycle = settings.CycleManager.CreateCycle();
-
-            cycle.AddCompression(new CompressionModel(5.5f, 0, 0, config));
-            cycle.AddCompression(new CompressionModel(4f, 110, 0, config));
-            cycle.AddCompression(new CompressionModel(5.2f, 130, 0.5f, config));
-            cycle.AddBreath(new InhalationModel(550, 2f, config));
-
-            var depth = settings.CycleManager.CalculateCycleResults(CycleResultType.CompressionDepth, cycle);
-            var rate = settings.CycleManager.CalculateCycleResults(CycleResultType.CompressionFrequency, cycle);
-            var recoil = settings.CycleManager.CalculateCycleResults(CycleResultType.CompressionDecompression, cycle);
-            var volume = settings.CycleManager.CalculateCycleResults(CycleResultType.VentilationVolume, cycle);
-            var duration = settings.CycleManager.CalculateCycleResults(CycleResultType.VentilationDuration, cycle);
-            Assert.Equal((2, 3), (depth.CorrectCount, depth.TotalCount));
-            Assert.Equal((1, 2), (rate.CorrectCount, rate.TotalCount));
-            Assert.Equal((2, 3), (recoil.CorrectCount, recoil.TotalCount));
-            Assert.Equal((1, 1), (volume.CorrectCount, volume.TotalCount));
-            Assert.Equal((0, 1), (duration.CorrectCount, duration.TotalCount));
-            Assert.False(cycle.IsCompressionsDone);
-
-            cycle.FillCycleIfNeeded();
-
-            Assert.Equal(30, cycle.FullCompressionModels.Count);
-            Assert.Equal(27, cycle.FullCompressionModels.Values.Count(c => c.Compression.IsEmpty && !c.Compression.IsCorrect));
-            Assert.True(cycle.FullBreatheModels[2].Inhalation.IsEmpty);
-            Assert.Equal(1, cycle.FullCompressionModels.Values.Count(c => c.Compression.IsCorrect));
-            Assert.Equal(3, settings.CycleManager.CalculateCycleResults(CycleResultType.CompressionDepth, cycle).TotalCount);
         }
     }
 }

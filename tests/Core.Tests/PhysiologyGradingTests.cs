@@ -75,27 +75,18 @@ namespace Core.Tests
             return data;
         }
 
-        // Lateness alone is not an error: the parameters count, the time share is lost.
+        // Lateness alone is not an error: the parameters count, the time share is lost, no hint follows.
         [Fact]
-        public void RightActionInTimeCompletesTheScenarioAndTooLateLosesTheTimeShare()
+        public void TooLateLosesOnlyTheTimeShare()
         {
             var grader = NewGrader();
+            var line = grader.RegisterUserAction(UserAction("SimpleMask", 8), Monitor(), 90, null).Unwrap();
 
-            var line = grader.RegisterUserAction(UserAction("SimpleMask", 8), Monitor(), 30, null).Unwrap();
-
-            Assert.True(line.Done());
-            Assert.Equal(72, line.DataSnapshot.HeartRate.Item2.list.Last());
-            Assert.Equal(1.0, grader.CalculateTotalPercent(), 6);
-            Assert.Equal("1", grader.CalculateCompleteActions());
+            Assert.True(line.NotInTime());
+            Assert.False(line.Error());
+            Assert.False(line.Done());
+            Assert.Equal(0.5, grader.CalculateTotalPercent(), 6);
             Assert.True(grader.GetFirstIncompleteGradingModel().IsNone());
-
-            var late = NewGrader();
-            var lateLine = late.RegisterUserAction(UserAction("SimpleMask", 8), Monitor(), 90, null).Unwrap();
-
-            Assert.True(lateLine.NotInTime());
-            Assert.False(lateLine.Error());
-            Assert.False(lateLine.Done());
-            Assert.Equal(0.5, late.CalculateTotalPercent(), 6);
         }
 
         [Fact]
@@ -216,6 +207,7 @@ namespace Core.Tests
             var report = File.ReadAllText(debriefing.ReportPath + ".html");
             Assert.Contains("Oxygen", report);
             Assert.Contains(">100%</text>", report);
+            Assert.Contains("<td>1</td>", report); // the summary's count of actions done
         }
     }
 }

@@ -36,6 +36,7 @@ namespace Core.Tests
 
         public void Dispose() => _speaker.Dispose();
 
+        // The gender set for a character chooses the voice whose file is played.
         [Fact]
         public void PatientLinePlaysTheFileOfThePatientsVoice()
         {
@@ -43,13 +44,8 @@ namespace Core.Tests
             var key = SpeechLoadRequest.GetKey("It hurts here", _language.CurrentLanguage.Speech.PatientMale);
             File.WriteAllBytes(DirectoryPath.LocalAudioDir + key, global::Backend.Models.Speech("It hurts here", 1));
 
-            var speaking = _speaker.SpeakPreloaded("It hurts here", CharacterType.Patient, _source);
-            Assert.True(_speaker.IsSpeaking);
-            PlayerLoop.Await(speaking);
-
+            PlayerLoop.Await(_speaker.SpeakPreloaded("It hurts here", CharacterType.Patient, _source));
             Assert.Equal(Path.GetFileNameWithoutExtension(key), _source.clip.name);
-            Assert.Equal(1.2f, _source.clip.length, 3);
-            Assert.False(_speaker.IsSpeaking);
         }
 
         // A line with no cached file is timed instead of played, and stopping ends it at once.

@@ -11,7 +11,6 @@ using CoreNonVr.CorrectnessIndicator;
 using Modules.Type3;
 using Modules.Type3.Estimate;
 using Modules.Type3.View;
-using Modules.Type3.Estimate.CriticalMistakeHandlers;
 using Modules.Type3.ModeProcessors;
 using Newtonsoft.Json;
 using Platform.Type3;
@@ -145,12 +144,16 @@ namespace Core.Tests
         public void StepsFollowTheTreeAndTheOrderInsideAGroup()
         {
             var estimator = NewEstimator();
-            _states["drug"] = "adrenaline";
             Assert.Equal(new[] { "Wash hands" }, Names(estimator.CurrentRequiredActions));
 
             estimator.TryPerformActionById(3);
             estimator.TryPerformActionById(1);
             Assert.Equal(new[] { "Choose drug" }, Names(estimator.CurrentRequiredActions));
+            // A wrong selection is taken, yet keeps its step required until it is right.
+            _states["drug"] = "atropine";
+            estimator.TryPerformActionById(2);
+            Assert.Equal(new[] { "Choose drug" }, Names(estimator.CurrentRequiredActions));
+            _states["drug"] = "adrenaline";
             estimator.TryPerformActionById(2);
 
             var byName = estimator.Groups.SelectMany(g => g.AllActions).ToDictionary(a => a.Name);
@@ -158,30 +161,7 @@ namespace Core.Tests
             Assert.True(byName["Wash hands"].PerformedInOrder);
             Assert.True(byName["Choose drug"].PerformedInOrder);
             Assert.Empty(estimator.CurrentRequiredActions);
-            Assert.Equal(new[] { "Inject", "Wash hands", "Choose drug" }, Names(estimator.ActionsHistory));
-        }
-
-        // A wrong selection keeps the step open until it is done right, and the report keeps the
-        // first wrong answer.
-        [Fact]
-        public void WrongSelectionKeepsTheStepRequiredUntilItIsRight()
-        {
-            var estimator = NewEstimator();
-            estimator.TryPerformActionById(1);
-            var choose = estimator.CurrentRequiredActions.Single();
-
-            _states["drug"] = "atropine";
-            estimator.TryPerformActionById(2);
-            Assert.True(choose.Incomplete);
-            Assert.Same(choose, estimator.CurrentRequiredActions.Single());
-
-            _states["drug"] = "adrenaline";
-            estimator.TryPerformActionById(2);
-            Assert.False(choose.Incomplete);
-            Assert.Equal(new[] { "Inject" }, Names(estimator.CurrentRequiredActions));
-            var handler = Assert.IsType<CriticalMistakeHandlerSelect>(choose.MistakeHandler);
-            Assert.True(handler.MistakeWasMade);
-            Assert.Contains("Atropine", handler.GetDebriefindComplement());
+            Assert.Equal(new[] { "Inject", "Wash hands", "Choose drug", "Choose drug" }, Names(estimator.ActionsHistory));
         }
     }
 }

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using Core.Signals;
 using Core.Warning;
 using UnityEngine;
 using Xunit;
@@ -10,34 +8,22 @@ namespace Core.Tests
     [Collection(PlayerLoop.Name)]
     public class WarningTests
     {
-        [Fact]
-        public void ATwoButtonWarningRunsOnlyThePressedButtonsCallback()
-        {
-            using var start = new DesktopStart();
-            var view = Object.FindObjectOfType<WarningView>();
-            var pressed = new List<string>();
-
-            new Warning2Config("Leave the case?", () => pressed.Add("yes"), () => pressed.Add("no")).Dispatch();
-            Assert.True(view.canvas.activeSelf);
-            PlayerLoop.Click(view.warningButton2.btn);
-
-            Assert.Equal(new[] { "no" }, pressed);
-            Assert.False(view.canvas.activeSelf);
-        }
-
-        // The desktop app controls' close button asks before it quits.
+        // The desktop app controls' close button asks before it quits: No only closes the panel, Yes quits.
         [Fact]
         public void TheCloseButtonQuitsOnceConfirmed()
         {
             using var start = new DesktopStart();
             var view = Object.FindObjectOfType<WarningView>();
-            var controls = Object.FindObjectOfType<CoreDesktop.AppControls.AppControlsDesktop>();
+            var close = Content.Field<UnityEngine.UI.Button>(Object.FindObjectOfType<CoreDesktop.AppControls.AppControlsDesktop>(), "close");
 
-            PlayerLoop.Click(Content.Field<UnityEngine.UI.Button>(controls, "close"));
+            PlayerLoop.Click(close);
             Assert.True(view.canvas.activeSelf);
+            PlayerLoop.Click(view.warningButton2.btn);
+            Assert.False(view.canvas.activeSelf);
             Assert.False(PlayerLoopRunner.QuitRequested);
-            PlayerLoop.Click(view.warningButton1.btn);
 
+            PlayerLoop.Click(close);
+            PlayerLoop.Click(view.warningButton1.btn);
             Assert.True(PlayerLoopRunner.QuitRequested);
         }
     }
