@@ -334,7 +334,7 @@ namespace Platform.Web
 
 		private void InstallCallarixPackProvider()
 		{
-			Container.Bind<ICallarixPackProvider>().To<WebCallarixPackProvider>().AsSingle().NonLazy();
+			Container.Bind<ICallarixPackProvider, IDisposable>().To<WebCallarixPackProvider>().AsSingle().NonLazy();
 		}
 
 		private void InstallLargeLanguageModelProvider()

@@ -1,36 +1,27 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Core.Common;
 using Core.Microphone;
-using CoreDesktop.SpeechRecognition;
+using Core.SpeechRecognition;
 using CoreDesktop.SpeechRecognition.Vosk;
 using UnityEngine;
 using Xunit;
+using Zenject;
 
 namespace Core.Tests
 {
     // The offline recognizer runs on the language pack downloaded for the chosen language and
-    // shows the loudness of every frame the microphone captures while recording; the online one that
-    // the desktop provider gives has the backend transcribe the recorded phrase.
+    // shows the loudness of every block the microphone captures while recording; the web build's
+    // recognizer has the backend transcribe the recorded phrase. The microphone is the stand-in's one
+    // device, which hears the WAV that a test puts at <UNITY_STANDIN_DATA>/Microphone.wav.
     [Collection(PlayerLoop.Name)]
     public class SpeechRecognitionTests : IDisposable
     {
         private readonly string _root = Path.Combine(Path.GetTempPath(), "tests-asr-" + Path.GetRandomFileName());
-        private readonly Device _mic = new Device();
-        private readonly VoskSpeechRecognizer _recognizer;
-
-        private sealed class Device : IMicrophoneService
-        {
-            public bool Recording;
-            public string[] Devices => new[] { "desk mic" };
-            public event Action<float[]> OnDataEvent;
-            public bool IsRecording(string deviceName) => Recording;
-            public int GetFrequency(string deviceName) => 16000;
-            public bool StartRecording(string deviceName, bool loop, int lengthSec, int frequency) => Recording = true;
-            public void EndRecording(string deviceName) => Recording = false;
-            public void Capture(params float[] frame) => OnDataEvent?.Invoke(frame);
-        }
+        private readonly VoskSpeechRecognizer _recognizer = new VoskSpeechRecognizer(new UnityMicrophoneService());
+        private readonly RuntimePlatform _platform = Application.platform;
 
         public SpeechRecognitionTests()
         {
@@ -39,29 +30,51 @@ namespace Core.Tests
             var pack = Path.Combine(Application.persistentDataPath, "Resources", "SpeechRecognition", "vosk-en", "conf");
             Directory.CreateDirectory(pack);
             File.WriteAllText(Path.Combine(pack, "model.conf"), "--sample-frequency=16000");
-            _recognizer = new VoskSpeechRecognizer(_mic);
         }
 
-        public void Dispose() => _recognizer.Dispose();
+        public void Dispose()
+        {
+            _recognizer.Dispose();
+            Application.platform = _platform;
+        }
+
+        // What the microphone hears: 16-bit mono at 16 kHz, each level held for its count of samples.
+        private static void Hear(string root, params (float Level, int Count)[] parts)
+        {
+            var count = parts.Sum(p => p.Count);
+            using var wav = new BinaryWriter(File.Create(Path.Combine(root, "Microphone.wav")));
+            wav.Write("RIFF"u8);
+            wav.Write(36 + count * 2);
+            wav.Write("WAVEfmt "u8);
+            wav.Write(16);
+            wav.Write((short)1);
+            wav.Write((short)1);
+            wav.Write(16000);
+            wav.Write(32000);
+            wav.Write((short)2);
+            wav.Write((short)16);
+            wav.Write("data"u8);
+            wav.Write(count * 2);
+            foreach (var (level, samples) in parts)
+                for (var i = 0; i < samples; i++)
+                    wav.Write((short)(level * short.MaxValue));
+        }
 
         [Fact]
-        public void LoudnessOfEachRecordedFrameIsReported()
+        public void LoudnessOfEachRecordedBlockIsReported()
         {
+            Hear(_root, (0.1f, 512), (0.005f, 512), (1f, 512));
             var volumes = new List<float>();
             Assert.True(_recognizer.Initialize(new LanguageModel { LanguageCode = "en" }).IsOk());
             _recognizer.OnVolumeData += volumes.Add;
 
-            _mic.Capture(0.5f);
             _recognizer.StartRecording();
-            _mic.Capture(0.01f, 0.1f, -0.9f);
-            _mic.Capture(0.005f);
-            _mic.Capture(2f);
+            Assert.True(PlayerLoop.RunUntil(() => volumes.Count == 4));
 
-            // 0.1 is 3276 of 32767, a third of the way from 200 to 10000; 0.005 is under 200.
-            Assert.Equal(3, volumes.Count);
-            Assert.Equal((3276 - 200) / 9800f, volumes[0], 4);
-            Assert.Equal(0f, volumes[1]);
-            Assert.Equal(1f, volumes[2]);
+            // 0.1 is 3276 of 32767, a third of the way from 200 to 10000; 0.005 is under 200; then the
+            // WAV has ended: silence.
+            Assert.Equal((3276 - 200) / 9800f, volumes[0], 3);
+            Assert.Equal(new[] { 0f, 1f, 0f }, volumes.Skip(1));
             Assert.True(_recognizer.Recording);
         }
 
@@ -73,29 +86,45 @@ namespace Core.Tests
             Assert.Contains("vosk-de", error.Message);
             Assert.False(_recognizer.Initialized);
         }
-    
-        // The desktop provider as the installers join it (the sign-in service gives the backend's
-        // access), on the test's microphone: the stand-in's engine has no device.
+
+        // The web build as its installer joins it, started on the page's URL with the backend and a
+        // signed-in account's session (the desktop start's); the microphone prefab's component is wired
+        // to the service as the prefab's inspector does, before the service's Start lists the devices.
         [Fact]
-        public void OnlineRecognizerHasTheBackendTranscribeTheRecordedPhrase()
+        public void WebRecognizerHasTheBackendTranscribeTheRecordedPhrase()
         {
             using var start = new DesktopStart(withBackend: true);
-            var provider = start.Container.Instantiate<SpeechRecognizerProvider>(new object[] { _mic });
-            Assert.True(provider.GetSpeechRecognizer(useOpenAi: true).IsSome(out var recognizer));
+            Hear(start.Root, (0.5f, 16000));
+            var access = start.Container.Resolve<IApiAccessProvider>().GetApiAccess().OrDefault();
+            ProjectContext.DestroyInstance();
+            Application.platform = RuntimePlatform.WebGLPlayer;
+            Application.absoluteURL = $"http://127.0.0.1/?api={access.Endpoint}&key={access.ApiKey}&ticket={access.SessionTicket}";
+            var loaded = false;
+            void Loaded() => loaded = true;
+            var signal = Supyrb.Signals.Get<Core.Signals.ApplicationLoadedSignal>();
+            signal.AddListener(Loaded);
+            var web = ProjectContext.Install(typeof(Platform.Web.WebPrefabInstaller)).Container;
+            Application.absoluteURL = "";
+            var service = (WebMicrophoneService)web.Resolve<IMicrophoneService>();
+            var component = Content.Field<uMicrophoneWebGL.MicrophoneWebGL>(service, "microphoneWebGL");
+            component.deviceListUpdated += service.OnDeviceListUpdated;
+            component.dataReceived += service.OnData;
+            Assert.True(PlayerLoop.RunUntil(() => loaded));
+            signal.RemoveListener(Loaded);
+
+            Assert.True(web.Resolve<ISpeechRecognizerProvider>().GetSpeechRecognizer(false).IsSome(out var recognizer));
             using var online = recognizer;
             var heard = new List<string>();
             online.OnSpeechRecognized += heard.Add;
-            Assert.True(online.Initialize(start.Container.Resolve<Language>().CurrentLanguage).IsOk());
-
+            Assert.True(online.Initialize(new LanguageModel { LanguageCode = "en" }).IsOk());
             online.StartRecording();
-            var halfSecond = new float[8000];
-            Array.Fill(halfSecond, 0.5f);
-            _mic.Capture(halfSecond);
+            PlayerLoopRunner.RunFrames(30);
             online.StopRecording();
 
+            // Thirty frames of 1/60 s: half a second of the WAV's level 0.5.
             Assert.True(PlayerLoop.RunUntil(() => heard.Count > 0));
             Assert.Equal("Audio of 0.50 s, loudness -6.0 dBFS", Assert.Single(heard));
-            Assert.False(_mic.Recording);
+            Assert.False(service.IsRecording(service.Devices[0]));
         }
     }
 }
