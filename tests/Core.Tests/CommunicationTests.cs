@@ -76,11 +76,7 @@ namespace Core.Tests
 
             // The case's last step done, it offers to finish with the debriefing: the report grades the
             // question asked.
-            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
-            PlayerLoop.Click(warning.warningButton1.btn);
-            var debriefing = Object.FindObjectOfType<Core.Debriefing.DebriefingController>();
-            Assert.True(PlayerLoop.RunUntil(() => debriefing.isInit), log.ToString());
-            var report = Content.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
+            var (debriefing, report) = DiagnosticTests.ConfirmFinish(start, warning, log);
             // The conversation's section scores its one answer collected.
             Assert.Contains("## 1. Talk (100%)", report);
             Assert.Contains("1.1. Never smoked", report);

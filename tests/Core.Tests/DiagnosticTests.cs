@@ -60,6 +60,16 @@ namespace Core.Tests
             return view;
         }
 
+        // Yes to the offer to finish: the debriefing opens with the case's report.
+        internal static (Core.Debriefing.DebriefingController, string) ConfirmFinish(DesktopStart start, Core.Warning.WarningView warning, LogRecorder log)
+        {
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+            PlayerLoop.Click(warning.warningButton1.btn);
+            var debriefing = Object.FindObjectOfType<Core.Debriefing.DebriefingController>();
+            Assert.True(PlayerLoop.RunUntil(() => debriefing.isInit), log.ToString());
+            return (debriefing, Content.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData"));
+        }
+
         // The report's resources hold the score bars, none to five stars.
         internal static void AddScoreBars(DesktopStart start) =>
             start.Container.Resolve<Core.ReportViewer.ReportController>().reportUiResources.bars
@@ -113,11 +123,7 @@ namespace Core.Tests
             Assert.True(PlayerLoop.RunUntil(() => controller.checkTableController.CompletedTriggerIDs.Contains("HandsWashing")), log.ToString());
 
             Press(view.btn_FinishScenario);
-            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
-            PlayerLoop.Click(warning.warningButton1.btn);
-            var debriefing = Object.FindObjectOfType<Core.Debriefing.DebriefingController>();
-            Assert.True(PlayerLoop.RunUntil(() => debriefing.isInit), log.ToString());
-            var report = Content.Field<string>(start.Container.Resolve<Core.ReportViewer.ReportController>(), "_promptReportData");
+            var (debriefing, report) = ConfirmFinish(start, warning, log);
             // One of the section's two actions is right: the section and the case score half.
             Assert.Contains("## 1. Asepsis (50%)", report);
             Assert.Contains("1.1. Wash hands", report);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Core.Common;
 using Core.Microphone;
 using Core.SpeechRecognition;
@@ -38,26 +39,13 @@ namespace Core.Tests
             Application.platform = _platform;
         }
 
-        // What the microphone hears: 16-bit mono at 16 kHz, each level held for its count of samples.
+        // What the microphone hears, each level held for its count of samples: a 16 kHz WAV written by the
+        // program's own writer (the online recognizer's).
         private static void Hear(string root, params (float Level, int Count)[] parts)
         {
-            var count = parts.Sum(p => p.Count);
-            using var wav = new BinaryWriter(File.Create(Path.Combine(root, "Microphone.wav")));
-            wav.Write("RIFF"u8);
-            wav.Write(36 + count * 2);
-            wav.Write("WAVEfmt "u8);
-            wav.Write(16);
-            wav.Write((short)1);
-            wav.Write((short)1);
-            wav.Write(16000);
-            wav.Write(32000);
-            wav.Write((short)2);
-            wav.Write((short)16);
-            wav.Write("data"u8);
-            wav.Write(count * 2);
-            foreach (var (level, samples) in parts)
-                for (var i = 0; i < samples; i++)
-                    wav.Write((short)(level * short.MaxValue));
+            var samples = parts.SelectMany(p => Enumerable.Repeat(p.Level, p.Count)).ToArray();
+            var wav = typeof(Core.SpeechRecognition.OpenAi.OpenAiSpeechRecognizer).GetMethod("ToWav", BindingFlags.NonPublic | BindingFlags.Static);
+            File.WriteAllBytes(Path.Combine(root, "Microphone.wav"), (byte[])wav.Invoke(null, new object[] { samples, 16000 }));
         }
 
         [Fact]
@@ -97,20 +85,16 @@ namespace Core.Tests
             Hear(start.Root, (0.5f, 16000));
             var access = start.Container.Resolve<IApiAccessProvider>().GetApiAccess().OrDefault();
             ProjectContext.DestroyInstance();
-            Application.platform = RuntimePlatform.WebGLPlayer;
             Application.absoluteURL = $"http://127.0.0.1/?api={access.Endpoint}&key={access.ApiKey}&ticket={access.SessionTicket}";
-            var loaded = false;
-            void Loaded() => loaded = true;
-            var signal = Supyrb.Signals.Get<Core.Signals.ApplicationLoadedSignal>();
-            signal.AddListener(Loaded);
-            var web = ProjectContext.Install(typeof(Platform.Web.WebPrefabInstaller)).Container;
+            WebMicrophoneService service = null;
+            var web = WebStartupTests.Start(null, container =>
+            {
+                service = (WebMicrophoneService)container.Resolve<IMicrophoneService>();
+                var component = Content.Field<uMicrophoneWebGL.MicrophoneWebGL>(service, "microphoneWebGL");
+                component.deviceListUpdated += service.OnDeviceListUpdated;
+                component.dataReceived += service.OnData;
+            });
             Application.absoluteURL = "";
-            var service = (WebMicrophoneService)web.Resolve<IMicrophoneService>();
-            var component = Content.Field<uMicrophoneWebGL.MicrophoneWebGL>(service, "microphoneWebGL");
-            component.deviceListUpdated += service.OnDeviceListUpdated;
-            component.dataReceived += service.OnData;
-            Assert.True(PlayerLoop.RunUntil(() => loaded));
-            signal.RemoveListener(Loaded);
 
             Assert.True(web.Resolve<ISpeechRecognizerProvider>().GetSpeechRecognizer(false).IsSome(out var recognizer));
             using var online = recognizer;

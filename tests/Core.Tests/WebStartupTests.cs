@@ -78,17 +78,11 @@ namespace Core.Tests
             Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", data);
             PlayerLoopRunner.InstallMainThreadContext();
             var platform = Application.platform;
-            Application.platform = RuntimePlatform.WebGLPlayer;
             UnityAction<Scene, LoadSceneMode> ward = (_, _) => new GameObject("VA304");
             SceneManager.sceneLoaded += ward;
-            var loaded = false;
-            void Loaded() => loaded = true;
-            var signal = Supyrb.Signals.Get<Core.Signals.ApplicationLoadedSignal>();
-            signal.AddListener(Loaded);
             try
             {
-                var container = ProjectContext.Install(typeof(Platform.Web.WebPrefabInstaller)).Container;
-                Assert.True(PlayerLoop.RunUntil(() => loaded), log.ToString());
+                var container = Start(log);
                 DiagnosticTests.LayOutInstruments();
                 var scenario = container.Resolve<DbRef>().ScenarioSelectorDataList.First(s => s.id == "7");
                 PlayerLoop.Await(container.Resolve<Platform.Web.WebScenarioControllerAggregator>().Launch(scenario));
@@ -96,10 +90,30 @@ namespace Core.Tests
             }
             finally
             {
-                signal.RemoveListener(Loaded);
                 SceneManager.sceneLoaded -= ward;
                 ProjectContext.DestroyInstance();
                 Application.platform = platform;
+            }
+        }
+
+        // The web start in this process; `wire` makes the prefabs' inspector links before the first frame.
+        internal static DiContainer Start(LogRecorder log, Action<DiContainer> wire = null)
+        {
+            Application.platform = RuntimePlatform.WebGLPlayer;
+            var loaded = false;
+            void Loaded() => loaded = true;
+            var signal = Supyrb.Signals.Get<Core.Signals.ApplicationLoadedSignal>();
+            signal.AddListener(Loaded);
+            try
+            {
+                var container = ProjectContext.Install(typeof(Platform.Web.WebPrefabInstaller)).Container;
+                wire?.Invoke(container);
+                Assert.True(PlayerLoop.RunUntil(() => loaded), log?.ToString());
+                return container;
+            }
+            finally
+            {
+                signal.RemoveListener(Loaded);
             }
         }
     }
