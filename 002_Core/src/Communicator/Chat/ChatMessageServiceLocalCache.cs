@@ -17,6 +17,7 @@ namespace Core.Communicator.Chat
 
         private readonly Box<bool> _mainFileLock = new(false);
         private readonly Box<bool> _pendingFileLock = new(false);
+        private readonly SemaphoreSlim _pendingUpdateLock = new(1, 1);
 
         public UniTask UpdateMainMessagesAsync(IReadOnlyList<SupportChatMessageData> messages, CancellationToken cancellationToken)
         {
@@ -34,20 +35,36 @@ namespace Core.Communicator.Chat
 
         public async UniTask SavePendingMessageAsync(SupportChatMessageData message, CancellationToken cancellationToken)
         {
-            var messages = await LoadPendingMessagesAsync(cancellationToken);
+            await _pendingUpdateLock.WaitAsync(cancellationToken);
+            try
+            {
+                var messages = await LoadPendingMessagesAsync(cancellationToken);
 
-            messages.Add(message);
+                messages.Add(message);
 
-            await SaveMessagesAsync(_pendingMessagesPath, _pendingFileLock, messages, cancellationToken);
+                await SaveMessagesAsync(_pendingMessagesPath, _pendingFileLock, messages, cancellationToken);
+            }
+            finally
+            {
+                _pendingUpdateLock.Release();
+            }
         }
 
         public async UniTask RemovePendingMessageAsync(SupportChatMessageData message, CancellationToken cancellationToken)
         {
-            var messages = await LoadPendingMessagesAsync(cancellationToken);
+            await _pendingUpdateLock.WaitAsync(cancellationToken);
+            try
+            {
+                var messages = await LoadPendingMessagesAsync(cancellationToken);
 
-            messages.Remove(message);
+                messages.Remove(message);
 
-            await SaveMessagesAsync(_pendingMessagesPath, _pendingFileLock, messages, cancellationToken);
+                await SaveMessagesAsync(_pendingMessagesPath, _pendingFileLock, messages, cancellationToken);
+            }
+            finally
+            {
+                _pendingUpdateLock.Release();
+            }
         }
 
         public UniTask<List<SupportChatMessageData>> LoadPendingMessagesAsync(CancellationToken cancellationToken)
