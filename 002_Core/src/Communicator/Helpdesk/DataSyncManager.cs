@@ -94,8 +94,17 @@ namespace Core.Communicator.Helpdesk
         
         private void MergeTickets(string userId)
 		{
-			// Unsent items are added to the same list that holds the server tickets.
-			var newTickets = _tickets;
+			// Unsent items are added to copies of the server tickets, so a later merge never finds
+			// them among the server's data.
+			var newTickets = _tickets.Select(t => new TicketDto
+			{
+				Id = t.Id,
+				Closed = t.Closed,
+				UpdatedAt = t.UpdatedAt,
+				Subject = t.Subject,
+				SyncHash = t.SyncHash,
+				Messages = t.Messages.ToList()
+			}).ToList();
 
 			// remove mutations if remote contains same data
 			var removeCreateMutationTicketIds = new Dictionary<int, int>(); // key: local id; value: remote id
