@@ -71,24 +71,32 @@ namespace Core.Communicator.Helpdesk
 			{
 				var url = match.Groups[1].Value;
 				var text = match.Groups[2].Value;
-				var urlID = AddURL(url, text);
+				var urlID = AddURL(url, url);
 				// Only the first match in the text is replaced on each pass, so repeated identical
 				// matches are each handled in turn.
 				messageTmp.text = messageTmp.text.Remove(messageTmp.text.IndexOf(match.Groups[0].Value, StringComparison.Ordinal), match.Groups[0].Value.Length)
-					.Insert(messageTmp.text.IndexOf(match.Groups[0].Value, StringComparison.Ordinal), FormatLink(urlID, url));
+					.Insert(messageTmp.text.IndexOf(match.Groups[0].Value, StringComparison.Ordinal), FormatLink(urlID, text));
 			}
 
 			// The raw URL search runs on the text that has already been rewritten.
 			message = messageTmp.text;
 
 			// Plain http, https and medus URLs become links that show the URL itself.
-			foreach (Match match in Regex.Matches(message, @"(https?|medus):\/\/[^\s]+"))
+			var offset = 0;
+			foreach (Match match in Regex.Matches(message, @"<link=""[^""]*"">.*?</link>|(https?|medus):\/\/[^\s]+", RegexOptions.Singleline))
 			{
+				if (!match.Groups[1].Success)
+				{
+					continue;
+				}
+
 				var url = match.Groups[0].Value;
 				var urlID = AddURL(url, url);
+				var link = FormatLink(urlID, url);
 
-				messageTmp.text = messageTmp.text.Remove(messageTmp.text.IndexOf(url, StringComparison.Ordinal), url.Length)
-					.Insert(messageTmp.text.IndexOf(url, StringComparison.Ordinal), FormatLink(urlID, url));
+				messageTmp.text = messageTmp.text.Remove(match.Index + offset, url.Length)
+					.Insert(match.Index + offset, link);
+				offset += link.Length - url.Length;
 			}
 		}
 
