@@ -68,7 +68,7 @@ namespace Core.Communicator.Helpdesk
                 PreparePreviewWithCheck();
             });
 
-            attachmentZoomButton.onClick.AddListener(_bigImagePreview.Show);
+            attachmentZoomButton.onClick.AddListener(() => _bigImagePreview.Show());
 
             _attachmentContainerMaxSize = attachmentContainer.rect.size;
         }
