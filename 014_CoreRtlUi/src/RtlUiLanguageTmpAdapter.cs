@@ -26,6 +26,11 @@ namespace Core.RtlUi
             Adapt();
         }
 
+        private void OnDestroy()
+        {
+            TMPro_EventManager.TEXT_CHANGED_EVENT.Remove(OnTextChanged);
+        }
+
         private void OnTextChanged(Object obj)
         {
             if (obj == _tmp)

@@ -14,6 +14,11 @@ namespace TMPro
             if (!_delegates.Contains(rhs)) _delegates.Add(rhs);
         }
 
+        public void Remove(Action<A> rhs)
+        {
+            _delegates.Remove(rhs);
+        }
+
         public void Call(A a)
         {
             foreach (var d in _delegates.ToArray()) d(a);
