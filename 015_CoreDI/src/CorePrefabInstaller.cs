@@ -345,8 +345,17 @@ namespace Core.DI
         {
             // The bound contract is the interface, so consumers never depend on which prefab
             // supplied the component.
+#if UNITY_EDITOR
+            UnityEngine.Object bluetoothPrefab = mockBluetoothPrefab;
+#elif UNITY_ANDROID
+            UnityEngine.Object bluetoothPrefab = androidBluetoothPrefab;
+#elif UNITY_IOS
+            UnityEngine.Object bluetoothPrefab = iosBluetoothPrefab;
+#else
+            UnityEngine.Object bluetoothPrefab = windowsBluetoothPrefab;
+#endif
             Container.Bind<IBluetoothCommandsController>()
-                     .FromComponentInNewPrefab(windowsBluetoothPrefab)
+                     .FromComponentInNewPrefab(bluetoothPrefab)
                      .AsSingle();
         }
 
