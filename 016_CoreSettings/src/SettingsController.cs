@@ -233,17 +233,24 @@ namespace Core.Settings
         {
             if (await _casePrefetcher.DownloadBlocking()) return;
             if (ISelectorController.LastActiveController is { } lastActiveController && lastActiveController.IsRunning()) return;
-            // The loading screen is hidden only on success. If any awaited step throws, the
-            // exception is lost through Forget and the loader stays visible.
+            // The loading screen is hidden once all steps finish. If any awaited step throws, the
+            // exception is logged and the loader is still hidden.
             _loading.Show(TextData.Get(TextId.LoadingUpdatingDatabases));
-            _titleData.Reinitialize();
-            
-            await _playfab.BootstrapAsync();
-            await _bookDatabase.Reinitialize();
-            await _dbRef.Reinitialize();
-            await _addressables.Reinitialize();
+            try
+            {
+                _titleData.Reinitialize();
+                
+                await _playfab.BootstrapAsync();
+                await _bookDatabase.Reinitialize();
+                await _dbRef.Reinitialize();
+                await _addressables.Reinitialize();
 
-            await _activationService.UpdateAvailableCallarixPacks();
+                await _activationService.UpdateAvailableCallarixPacks();
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogError(e);
+            }
             
             _loading.Hide();
             Signals.Get<MainMenuToggleVisibilitySignal>().Dispatch(true);
@@ -429,11 +436,12 @@ namespace Core.Settings
 
             try
             {
-                // Directory.Delete throws if the folder is missing, which skips everything after
-                // it.
-                Directory.Delete(DirectoryPath.LocalAudioRoot, true);
+                // A folder is deleted only if it exists, then recreated empty.
+                if (Directory.Exists(DirectoryPath.LocalAudioRoot))
+                    Directory.Delete(DirectoryPath.LocalAudioRoot, true);
                 Directory.CreateDirectory(DirectoryPath.LocalAudioRoot);
-                Directory.Delete(DirectoryPath.Points, true);
+                if (Directory.Exists(DirectoryPath.Points))
+                    Directory.Delete(DirectoryPath.Points, true);
                 Directory.CreateDirectory(DirectoryPath.Points);
                 
                 Signals.Get<CacheResetRequestSignal>().Dispatch();
