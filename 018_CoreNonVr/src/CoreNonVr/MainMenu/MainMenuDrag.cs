@@ -29,6 +29,7 @@ namespace CoreNonVr.MainMenu
 			// delta or dimming.
 			if (zoom == 0f)
 			{
+				_reverseScaleFactor = 0f;
 				return;
 			}
 			_reverseScaleFactor = 1f / zoom;
@@ -46,7 +47,7 @@ namespace CoreNonVr.MainMenu
 
 		public void OnDrag(PointerEventData eventData)
 		{
-			if (eventData.button != PointerEventData.InputButton.Left)
+			if (eventData.button != PointerEventData.InputButton.Left || _reverseScaleFactor == 0f)
 				return;
 
 			// eventData.position is pointer location in screen coordinates
