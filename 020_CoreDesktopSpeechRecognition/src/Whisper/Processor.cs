@@ -172,6 +172,7 @@ namespace CoreDesktop.SpeechRecognition.Whisper
         {
             _outputString = "";
             // The recorder always passes 16000 * 30 = 480000 samples here.
+            _audioInput?.Dispose();
             _audioInput = new Tensor<float>(new TensorShape(1, numSamples), data);
 
             // Pre-initialise the array with the start tokens
@@ -225,8 +226,8 @@ namespace CoreDesktop.SpeechRecognition.Whisper
         // Replace Unity's standard whitespace characters with Unicode code points that will fit into spaces
         void SetupWhiteSpaceShifts()
         {
-            // n advances only for qualifying characters. That fills 162 entries (0–32, then
-            // 127–255), and the rest stay zero.
+            // n advances only for qualifying characters. That fills 68 entries (0–32, 127–160,
+            // then 173), and the rest stay zero.
             for (int i = 0, n = 0; i < 256; i++)
             {
                 if (IsWhiteSpace((char)i))
@@ -236,11 +237,12 @@ namespace CoreDesktop.SpeechRecognition.Whisper
             }
         }
 
-        // Characters outside the printable ASCII range are treated as shifted whitespace
+        // Characters that are not printed directly in tokens are treated as shifted whitespace
         static bool IsWhiteSpace(char c)
         {
-            // True for everything outside '!'..'~'. Below 256 that is 33 + 129 = 162 values.
-            return !(c is >= '!' and <= '~' or '\uFFFD');
+            // True for everything outside '!'..'~', '¡'..'¬' and '®'..'ÿ'. Below 256 that is
+            // 33 + 34 + 1 = 68 values.
+            return !(c is >= '!' and <= '~' or >= '\u00A1' and <= '\u00AC' or >= '\u00AE' and <= '\u00FF' or '\uFFFD');
         }
 
         // Turn our vocab.json file into an array of "vocab", containing individual tokens mapped to Unity's whitespace system
