@@ -204,6 +204,10 @@ namespace Core.OpenWorld
             }
             catch (OperationCanceledException)
             {
+                if (_model != null) { Addressables.ReleaseInstance(_model); }
+                _model = null;
+                isLaunched = false;
+                isStarted = false;
                 return new FailedLoadStatus("", FailedLoadStatus.ErrorType.Cancelled);
             }
         }
@@ -293,8 +297,7 @@ namespace Core.OpenWorld
                 view.SetActionName(string.Empty);
 
                 // This guard makes repeated Finish calls return after the cleanup above. It runs
-                // only once per scenario, because the flag is cleared only at the end of a
-                // successful finish.
+                // only once per scenario, because the flag is cleared only when a finish ends.
                 if (_isFinishing)
                 {
                     return;
@@ -399,9 +402,14 @@ namespace Core.OpenWorld
 
                     ShowMessageAboutCourse(failedNumber);
                 }
+                else
+                {
+                    _isFinishing = false;
+                }
             }
             catch (Exception e)
             {
+                _isFinishing = false;
                 Debug.LogError("[Report generating exceptions] Can't finish scenario - unexpected exception. Check next logs...: " + e);
                 _blackout.Reset();
                 loading.Hide();
@@ -608,7 +616,9 @@ namespace Core.OpenWorld
                 _contextData.isPaused = false;
             }
 
-            AnimationPlayer(CancellationToken.None).Forget();
+            _animationCts?.Cancel();
+            _animationCts = new CancellationTokenSource();
+            AnimationPlayer(_animationCts.Token).Forget();
         }
 
         private async UniTask AnimationPlayer(CancellationToken token)
@@ -796,6 +806,7 @@ namespace Core.OpenWorld
         }
 
         private CancellationTokenSource _showMistakeCts = null;
+        private CancellationTokenSource _animationCts;
         private bool _changingAction;
         private bool _isFinishing;
 
