@@ -95,8 +95,8 @@ namespace Core.Physiology.Internal.Models.Action
                                     if (constantModel.ConstantValue is ComplexActionParameterConstantModel.ComplexActionParameterConstantValueSelection selectionValue)
                                     {
                                         // If an option has several matching constants that are not
-                                        // allowed, the same index can be recorded more than once.
-                                        if (!allowedValueIds.Contains(selectionValue.Value))
+                                        // allowed, its index is still recorded only once.
+                                        if (!allowedValueIds.Contains(selectionValue.Value) && !indicesToRemove.Contains(i))
                                             indicesToRemove.Add(i);
                                     }
                                 }
