@@ -592,7 +592,7 @@ namespace Core.PF
                         {Error = PlayFabErrorCode.UnknownError, ErrorMessage = encryptError.ToString()};
                 }
 
-                bytes = System.Text.Encoding.ASCII.GetBytes(encryptString);
+                bytes = System.Text.Encoding.UTF8.GetBytes(encryptString);
 
                 Res<byte[]> simplePutCallRes = null;
 
