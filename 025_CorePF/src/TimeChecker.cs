@@ -75,7 +75,7 @@ namespace Core.PF
                     else
                     {
                         var correctTime = result.Time.ToUniversalTime();
-                        var serverUsedFor = (correctTime - responseReceiveTime).Duration();
+                        var serverUsedFor = correctTime - responseReceiveTime;
                         var receivedIn = (responseReceiveTime - timecheckTime).Duration();
 
                         _timeDifference = serverUsedFor - receivedIn;
