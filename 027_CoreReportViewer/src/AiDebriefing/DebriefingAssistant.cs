@@ -43,10 +43,13 @@ namespace Core.ReportViewer.AiDebriefing {
         }
         
         /// <summary>
-        /// Turns off affinity so the eyes follow the target, not random glances. This needs _eyes,
-        /// which exists only when the eye setup succeeded.
+        /// Turns off affinity so the eyes follow the target, not random glances. Does nothing when
+        /// the eye setup was skipped and there are no eyes.
         /// </summary>
         public void SetLookTarget(Transform lookTarget) {
+            if (_eyes == null) {
+                return;
+            }
             _eyes.headTargetOffset = Vector3.zero;
             _eyes.lookTarget = lookTarget;
             _eyes.useAffinity = false;
