@@ -45,10 +45,14 @@ namespace Core.ReportViewer
 	    {
 		    _cts?.Cancel();
 		    _cts = new CancellationTokenSource();
+		    var token = _cts.Token;
 
 		    // Results come back through OnSuccess or OnFailure rather than as a return value, and
-		    // exactly one of them fires per call.
-		    var response = await _llm.Send(request, CancellationToken.None);
+		    // exactly one of them fires per call unless a newer call supersedes it.
+		    var response = await _llm.Send(request, token);
+		    
+		    if (token.IsCancellationRequested)
+			    return;
 		    
 		    if (response.IsErr(out Exception exception, out string str))
 			    OnFailure?.Invoke(exception);
