@@ -99,6 +99,7 @@ namespace Core.Pulse.Wrap
 		protected override void OnPopulateMesh(VertexHelper vh)
 		{
 			// With fewer than two points the segment loop draws nothing.
+			vh.Clear();
 			if (points == null || points.Count <= 0)
 				return;
 
