@@ -69,6 +69,7 @@ namespace Core.Selector
         /// </summary>
         protected virtual void OnDestroy()
         {
+            _activationService.OnAvailableCallarixPacksUpdate -= OnAvailableCallarixPacksUpdate;
             _connectionSignal?.RemoveListener(OnConnection);
             _devModeChangedSignal?.RemoveListener(OnDevModeChange);
             _diagnosesModeChangedSignal?.RemoveListener(OnDiagnosesModeChanged);
