@@ -171,12 +171,20 @@ namespace Core.Selector
             loading.SetTitle(TextData.Get(84));
             loading.SetCancelButton(cts.Cancel);
 
-            var resEncrypted = await _addressablesInitializer.PrepareSignedUrls(locs, size, cts.Token);
-            if (resEncrypted.IsErr(out var err))
+            try
             {
-                Debug.LogError("[SceneAndModelLoader] LoadModel failed to sign urls: " + err);
-                return new FailedLoadStatus($"Failed to sign urls for addressable with key {key}");
-            }  
+                var resEncrypted = await _addressablesInitializer.PrepareSignedUrls(locs, size, cts.Token);
+                if (resEncrypted.IsErr(out var err))
+                {
+                    Debug.LogError("[SceneAndModelLoader] LoadModel failed to sign urls: " + err);
+                    return new FailedLoadStatus($"Failed to sign urls for addressable with key {key}");
+                }
+            }
+            catch (OperationCanceledException)
+            {
+                Debug.Log($"===> SceneAndModelLoader CANCELLED");
+                return new FailedLoadStatus("", FailedLoadStatus.ErrorType.Cancelled);
+            }
 
             var response = Addressables.InstantiateAsync(key);
 
