@@ -86,7 +86,7 @@ namespace Core.Selector
                 }
 
                 // The handle is stored before awaiting so the cancel path below can release it.
-                var handle = Addressables.DownloadDependenciesAsync(key, autoReleaseHandle: true);
+                var handle = Addressables.DownloadDependenciesAsync(key, autoReleaseHandle: false);
                 assetHandleOpt = handle;
                 await handle.ToUniTask(cancellationToken: cancellationToken);
                 // A failed download completes without throwing, so the exception has to be read
@@ -109,6 +109,13 @@ namespace Core.Selector
                 // Cancellation is rethrown rather than turned into an error result, so callers see
                 // it as an exception.
                 throw;
+            }
+            finally
+            {
+                if (assetHandleOpt.IsSome(out var heldHandle) && heldHandle.IsValid())
+                {
+                    Addressables.Release(heldHandle);
+                }
             }
         }
 
