@@ -96,9 +96,9 @@ namespace Core.Type3
                 Debug.Log("[ReportManager] Generate statistics");
                 var statData = GenerateStatistics(scenario.name, startTime, (int)mode);
                 
-                // A zero score stops the run here, so nothing is saved, no HTML is written and the
+                // A run with no action rows stops here, so nothing is saved, no HTML is written and the
                 // debriefing controller never gets a score or path.
-                if (statData.score == 0)
+                if (_total == 0)
                 {
                     return;
                 }
@@ -154,7 +154,7 @@ namespace Core.Type3
                 Debug.Log("[ReportManager] Generate statistics");
                 var statData = GenerateStatistics(scenario.name, startTime, (int)mode);
                 
-                if (statData.score == 0)
+                if (_total == 0)
                 {
                     return;
                 }
@@ -195,8 +195,7 @@ namespace Core.Type3
         /// <summary>
         /// Score counts each out-of-order step as half a completed one. Example: 6 completed, 2 out
         /// of order, 10 total gives (6 + 1) / 10 * 100 = 70. With no rows _total is zero and the
-        /// division gives NaN, not zero, so the early return on score 0 in the callers does not
-        /// catch that case.
+        /// division gives NaN, not zero; the callers return early when there are no rows.
         /// </summary>
         private StatisticsData.Item GenerateStatistics(string scenarioName, DateTime startTime, int mode) => new StatisticsData.Item(startTime)
         {
@@ -466,9 +465,8 @@ namespace Core.Type3
 
                     CalculateAnswers(overallStatus);
                 }
-                // This reads actualAnswers[0], so an empty answer list throws here; the exception
-                // is caught by the caller's try/catch.
-                if (actualAnswers[0].Text.Contains(TextData.Get(132))) //пропущенный шаг
+                // This reads actualAnswers[0] only when the answer list is not empty.
+                if (actualAnswers.Count > 0 && actualAnswers[0].Text.Contains(TextData.Get(132))) //пропущенный шаг
                 {
                     notInTimeCheckTotal = true;
                 }
