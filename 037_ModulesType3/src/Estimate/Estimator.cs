@@ -51,9 +51,8 @@ namespace Modules.Type3.Estimate
                 if (item.Triggers == null || item.Triggers.Length == 0)
                 {
                     // Unordered actions of the previous group get their order numbers when the
-                    // next group starts. Only the group before each new header is handled this
-                    // way, so the last group in the table keeps int.MaxValue for its unordered
-                    // actions.
+                    // next group starts. The last group in the table is handled after the
+                    // loop.
                     lastGroup?.FormatActionsWithNoOrder();
                     lastGroup = new Group(in item);
                     Groups.Add(lastGroup);
@@ -64,6 +63,7 @@ namespace Modules.Type3.Estimate
                     lastGroup.AddAction(action);
                 }
             });
+            lastGroup?.FormatActionsWithNoOrder();
         }
 
         public void TryPerformActionById(int id)
