@@ -113,12 +113,15 @@ namespace Modules.Type3.Interactables
                 // objects, then shown and attached in front of the camera.
                 if (objectWithAnimatorName == PlayerAnimatorGameObjectName)
                 {
-                    playerAnimatorGameObject = UnityEngine.Object.FindObjectsByType<Animator>(FindObjectsInactive.Include, FindObjectsSortMode.None).FirstOrDefault(x => x.name == PlayerAnimatorGameObjectName).gameObject;
+                    playerAnimatorGameObject = UnityEngine.Object.FindObjectsByType<Animator>(FindObjectsInactive.Include, FindObjectsSortMode.None).FirstOrDefault(x => x.name == PlayerAnimatorGameObjectName)?.gameObject;
 
-                    playerAnimatorGameObject.SetActive(true);
-                    playerAnimatorGameObject.transform.SetParent(_camTransform, false);
-                    playerAnimatorGameObject.transform.localPosition = new Vector3(0, -1.08f, 0.55f);
-                    playerAnimatorGameObject.transform.localRotation = Quaternion.Euler(new Vector3(-17.65f,0,0));
+                    if (playerAnimatorGameObject != null)
+                    {
+                        playerAnimatorGameObject.SetActive(true);
+                        playerAnimatorGameObject.transform.SetParent(_camTransform, false);
+                        playerAnimatorGameObject.transform.localPosition = new Vector3(0, -1.08f, 0.55f);
+                        playerAnimatorGameObject.transform.localRotation = Quaternion.Euler(new Vector3(-17.65f,0,0));
+                    }
                 }
 
                 // Matched by substring of the object name, and only among active Animators; the
