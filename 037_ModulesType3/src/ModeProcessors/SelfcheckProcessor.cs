@@ -39,10 +39,11 @@ namespace Modules.Type3.ModeProcessors
             if (!executionPermission)
             {
                 // Marks the first unperformed associated step, or the last one if all are
-                // performed; throws if the action has no associated steps.
+                // performed; marks nothing if the action has no associated steps.
                 var wrongAction = associatedActions.FirstOrDefault(a => !a.Performed)
-                                  ?? associatedActions.Last();
-                wrongAction.PerformedInWrongOrderOverrideInSelfcheckMode = true;
+                                  ?? associatedActions.LastOrDefault();
+                if (wrongAction != null)
+                    wrongAction.PerformedInWrongOrderOverrideInSelfcheckMode = true;
             }
 
             if (!executionPermission)
