@@ -61,6 +61,12 @@ namespace Modules.Type3.Statuses
                 throw new Exception( $"CheckUpValueStandart.UpdateValue: endValue is not CheckUpValueStandart" );
             }
 
+            if ( currentTime >= endTime || endTime <= lastTime )
+            {
+                _value = t._value;
+                return;
+            }
+
             _value += ( t._value - _value ) / ( endTime - lastTime ) * ( currentTime - lastTime );
         }
     }
