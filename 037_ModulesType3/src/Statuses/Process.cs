@@ -41,7 +41,10 @@ namespace Modules.Type3.Statuses
             // Only an unconditional transition out of "start" can launch the process. Conditional
             // ones wait for OnStatesUpdate.
             var t = _transitions.Find( t => t.FromStatus == "start" && t.Conditions == null );
-            StartTransition( t );
+            if ( t != null )
+            {
+                StartTransition( t );
+            }
         }
 
         void StartTransition( StatusTransition transition )
