@@ -130,7 +130,7 @@ namespace Modules.Type3
             // The flag is wrapped in a Box so the value set after the model loads is the same
             // object seen by anything holding the reference.
             var audioLoadingShown = new Box<bool>(false);
-            var audioDownloadResult = await _speaker.PreloadSpeech(speechPreloadRequests, audioHash =>
+            var audioDownloadTask = _speaker.PreloadSpeech(speechPreloadRequests, audioHash =>
             {
                 ShowLoadingLogSignal.Send($"Media loaded: {audioHash}");
             }, progressPercentage =>
@@ -171,7 +171,7 @@ namespace Modules.Type3
                 // The audio preload was started before the scene load and runs concurrently; this
                 // waits for its result while the cancel button can abort both tokens, which lands
                 // in the OperationCanceledException branch below.
-                await UniTask.WaitUntil(() => audioDownloadResult != null, PlayerLoopTiming.Update, cts.Token);
+                var audioDownloadResult = await audioDownloadTask.AttachExternalCancellation(cts.Token);
                 // A failed media predownload is only logged; the scenario still starts and speech
                 // for missing clips is left to the speaker at runtime.
                 audioDownloadResult.MatchErr(err => { Debug.LogError($"Predownload error: {err}"); });
