@@ -254,6 +254,8 @@ namespace Core.Physiology.Internal.Report
             RenderTexture.active = prev;
             var bytes = rectTexture.EncodeToJPG();
             captureCamera.targetTexture = null;
+            rt.Release();
+            Destroy(rt);
             captureCamera.gameObject.SetActive(false);
             captureCanvas.gameObject.SetActive(false);
             return bytes;
