@@ -41,15 +41,18 @@ namespace CoreDesktop.Screenshot {
         private void SetUiVisibleStatus(bool status) {
             _appControls.SetVisible(status);
             if (status == false) {
-                // Only canvases that are active right now are recorded. Restoring them later
-                // reactivates exactly this set and leaves canvases that were already hidden
-                // untouched.
+                // Canvases that are active right now are added to those recorded by an earlier
+                // hide that was not restored yet. Restoring them later reactivates exactly this
+                // set and leaves canvases that were already hidden untouched.
                 var foundCanvases = FindObjectsByType<Canvas>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
-                _currentCanvases  = foundCanvases.Select(x => x.gameObject).ToList();
+                _currentCanvases  = _currentCanvases.Union(foundCanvases.Select(x => x.gameObject)).ToList();
             }
-            // When status is true, this reuses the list captured by the last hide call. Showing
-            // the UI before any hide would therefore act on an empty list.
+            // When status is true, this reuses the list captured by the hide calls since the last
+            // restore. Showing the UI before any hide would therefore act on an empty list.
             _currentCanvases.ForEach(x => x.SetActive(status));
+            if (status) {
+                _currentCanvases.Clear();
+            }
         }
 
         private void GeneratePreview(CaseType caseType, string id, Action callback = null) {
@@ -60,7 +63,9 @@ namespace CoreDesktop.Screenshot {
         }
 
         private async UniTask CreatePreviewScreenshot(CaseType caseType, string id) {
+            var cts = _cts;
             SetUiVisibleStatus(false);
+            try {
             var tempPreviewPath = DirectoryPath.Screenshots + "tempPreview.jpg";
             MightyFileHandler.DeleteFile(tempPreviewPath);
             ScreenCapture.CaptureScreenshot(tempPreviewPath);
@@ -86,9 +91,14 @@ namespace CoreDesktop.Screenshot {
             _titleData.S3Config.BooksConfig.GetBooksCurrentPath().TryGetValue(type, out var remotePath);
             remotePath += "/";
             await SaveToServer(tempPreviewPath, remotePath + savePath);
-            // The UI comes back only after the upload dialog and upload finish. If an await above
-            // is cancelled or throws, this line never runs and the UI stays hidden.
-            SetUiVisibleStatus(true);
+            }
+            finally {
+                // The UI comes back after the upload dialog and upload finish, or when an await
+                // above is cancelled or throws, unless a newer preview now owns the hidden UI.
+                if (cts == _cts) {
+                    SetUiVisibleStatus(true);
+                }
+            }
         }
 
         private void SetUploadProgress(float progress) {
