@@ -93,6 +93,8 @@ namespace Core.Physiology.Internal.Models.DataRequest
                         return err1;
                     if (!getUnitOpt1.IsSome(out var unit1))
                         unit1 = null;
+                    if (Additional == null)
+                        return "[DataRequestModel] GasCompartment Request must contain Additional for property " + Property;
                     Additional.TryGetValue("Compartment", out var compartment);
                     Additional.TryGetValue("Substance", out var substance);
                     return SEDataRequest.CreateGasCompartmentDataRequest(compartment, substance, Property, unit1);
