@@ -122,6 +122,10 @@ namespace Core.Api.Files.Download
 
                 return e;
             }
+            finally
+            {
+                request.Dispose();
+            }
         }
 
         private static async Task TryBackupFile(BatchFileDownloadConfig config, CancellationToken cancellationToken)
