@@ -33,7 +33,7 @@ namespace Core.Api.Files.Download
             }
 
             // Если не должен - пробуем прочитать как обычный
-            var plainResult = await MightyFileHandler.ReadTextFileAsync(filePath, cancellationToken);
+            var plainResult = await ReadTextFileStreamingAssetsAsync(filePath, cancellationToken);
             
             // Если чтение не удалось
             if (plainResult.IsErr(out var plainError, out var plainJson))
