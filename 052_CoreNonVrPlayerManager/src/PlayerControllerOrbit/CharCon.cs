@@ -69,7 +69,7 @@ namespace CoreNonVr.PlayerManager.PlayerControllerOrbit
             // first frame.
             var angles = transform.eulerAngles;
             _currentX = angles.y;
-            _currentY = angles.x;
+            _currentY = Mathf.DeltaAngle(0f, angles.x);
 
             if (target != null)
             {
