@@ -184,7 +184,7 @@ namespace CoreNonVr.PlayerManager.PlayerControllerOrbit {
           cameraTarget.eulerAngles = pivot.eulerAngles;
           // The lay-down pose starts 45 degrees above the pivot, turned -90 degrees in yaw.
           var rotation = pivot.eulerAngles + new Vector3(45, -90, 0);
-          SetPosition(rotation.y, rotation.x, rotation);
+          SetPosition(rotation.y, rotation.x, pivot.forward);
           break;
         }
         case Core.Signals.SetOrbitCameraLimitSignal.Limit.TableMonitor:
