@@ -27,8 +27,11 @@ namespace CoreNonVr.PlayerManager.PlayerControllerOrbit
         /// </summary>
         private void Awake()
         {
-            _view = GetComponent<PlayerControllerViewOrbit>();
-            _view.Init();
+            if (_view == null)
+            {
+                _view = GetComponent<PlayerControllerViewOrbit>();
+                _view.Init();
+            }
             _animator = _view.GetPlayerAnimator();
 
             Signals.Get(out _setOrbitCameraRotationToLayDownPointSignal);
@@ -43,13 +46,14 @@ namespace CoreNonVr.PlayerManager.PlayerControllerOrbit
         }
 
         /// <summary>
-        /// This can run before Awake, so the view is fetched here if it is missing.
+        /// This can run before Awake, so the view is fetched and initialised here if it is missing.
         /// </summary>
         public void ResetCamera()
         {
             if (_view == null)
             {
                 _view = GetComponent<PlayerControllerViewOrbit>();
+                _view.Init();
             }
             
             var cam = _view.orbitCamera;
