@@ -52,6 +52,7 @@ namespace CoreNonVr.PlayerManager.PlayerControllerOrbit
             {
                 // Returns so that no touches are built on the toggle frame.
                 Toggle(!_enabled);
+                touches = System.Array.Empty<SimulatedTouch>();
                 return;
             }
 
