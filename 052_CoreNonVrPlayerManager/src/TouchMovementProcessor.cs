@@ -52,6 +52,7 @@ namespace CoreNonVr.PlayerManager {
         case 2: {
           var touchZero = Input.GetTouch(0);
           var touchOne = Input.GetTouch(1);
+          touchDist = Vector2.zero;
           UpdatePanning(touchZero, touchOne);
           UpdateZooming(touchZero, touchOne);
 
@@ -81,6 +82,7 @@ namespace CoreNonVr.PlayerManager {
     }
     private void UpdateZooming(Touch a, Touch b) {
       if (Vector2.Dot(a.deltaPosition, b.deltaPosition) > 0) {
+        zoomingValue = 0;
         return;
       }
       // Compares finger spacing now with the spacing one frame ago. Spreading from 100 to 110 px
