@@ -162,14 +162,18 @@ namespace Core.Books
                 // content loads even while no language is selected yet.
                 DirectoryPath.CheckGeneralBooksDirectory();
 
-                await LoadGeneralJsons(loadSource, cancellationToken);
+                Res generalRes = await LoadGeneralJsons(loadSource, cancellationToken);
+                if (generalRes.IsErr(out var generalErr))
+                    return generalErr;
 
                 // Translated paths need the current language code, so this blocks until a language
                 // is set or the token is cancelled.
                 await UniTask.WaitUntil(() => _language.CurrentLanguage != null, PlayerLoopTiming.Update,
                     cancellationToken);
 
-                await LoadTranslatedJsons(loadSource, cancellationToken);
+                Res translatedRes = await LoadTranslatedJsons(loadSource, cancellationToken);
+                if (translatedRes.IsErr(out var translatedErr))
+                    return translatedErr;
 
                 CreateDictionaries();
 
