@@ -157,8 +157,8 @@ namespace Core.Books
             /// </summary>
             [JsonProperty("critical_conditions")] public string CriticalConditions;//only single string
             [JsonProperty("grade")] public string Grade;
-            [JsonProperty("CorrectDebriefing")] public string ErrorDebriefing;
-            [JsonProperty("ErrorDebriefing")] public string CorrectDebriefing;
+            [JsonProperty("ErrorDebriefing")] public string ErrorDebriefing;
+            [JsonProperty("CorrectDebriefing")] public string CorrectDebriefing;
             [JsonProperty("NotInTimeDebriefing")] public string NotInTimeDebriefing;
             [JsonProperty("CriticalError")] public string CriticalError;
             [JsonProperty("ActionType")] public string ActionType;
