@@ -122,9 +122,11 @@ namespace Core.Books.V2
             var statuses = _sourceLoader.Data.DevelopmentStatuses;
             foreach (var bundle in _sourceLoader.Data.FlashCardsBundlesRaw)
             {
-                // The indexer throws KeyNotFoundException for a bundle whose file was skipped
-                // above. That ends the load before Ready is set.
-                var questions = _flashCardsQuestions[bundle.Id];
+                // A bundle whose file was skipped above has no question list and is left out.
+                if (!_flashCardsQuestions.TryGetValue(bundle.Id, out var questions))
+                {
+                    continue;
+                }
                 InactiveFlashCardsQuestionIds.AddRange(questions.Where(q => !q.IsActive).Select(q => q.Id));
                 // First() throws if the bundle's development status id is not among the loaded
                 // statuses.
