@@ -43,9 +43,9 @@ namespace Core.Books.V2
 					continue;
 				}
 
-				// Add throws if the key is already there, for example when Get cached the same ref
-				// during the warm-up.
-				_cache.Add(mediaFileRef, mediaObj);
+				// The entry is overwritten if the key is already there, for example when Get cached
+				// the same ref during the warm-up.
+				_cache[mediaFileRef] = mediaObj;
 			}
 		}
 
@@ -60,7 +60,7 @@ namespace Core.Books.V2
 					return error;
 				}
 
-				_cache.Add(r, loaded);
+				_cache[r] = loaded;
 				return loaded;
 			}
 
