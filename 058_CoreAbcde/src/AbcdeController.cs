@@ -281,6 +281,7 @@ namespace Core.Abcde
             // This token is cancelled only from the loading screen's cancel button.
             // OperationCanceledException anywhere in the try becomes a Cancelled status.
             var cts = new CancellationTokenSource();
+            var launched = false;
 
             try
             {
@@ -406,11 +407,21 @@ namespace Core.Abcde
                 // false.
                 CaseCache.AddCachedScenario(scenario.id, _language.CurrentLanguage, true);
 
+                launched = true;
                 return new SuccessCaseLoadStatus();
             }
             catch (OperationCanceledException)
             {
                 return new FailedLoadStatus("", FailedLoadStatus.ErrorType.Cancelled);
+            }
+            finally
+            {
+                if (!launched && _scenarioState != null)
+                {
+                    _scenarioState.Dispose();
+                    _scenarioState = null;
+                    _gradingManager = null;
+                }
             }
         }
 
