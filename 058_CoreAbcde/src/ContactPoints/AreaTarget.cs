@@ -54,12 +54,13 @@ namespace Core.Abcde.ContactPoints
             gameObject.name = pointName;
             // Resets to fully opaque, clearing any earlier visited transparency.
             SetSpriteRendererColorAlpha(DEFAULT_COLOR_ALPHA);
+            spriteRenderer.enabled = true;
         }
 
         public void TurnOff()
         {
             _isOn = false;
-            // The renderer stays off; TurnOn only changes alpha and does not enable it again.
+            // The renderer stays off until TurnOn enables it again.
             spriteRenderer.enabled = false;
         }
 
