@@ -59,8 +59,9 @@ namespace Core.Abcde
 
         public void Hide(string modelName)
         {
-            // Expects a name shown earlier; for an unknown name, instance stays null.
-            _dataViews.Remove(modelName, out var instance);
+            // A name not shown earlier, e.g. after a failed Show, is ignored.
+            if (!_dataViews.Remove(modelName, out var instance))
+                return;
 
             Destroy(instance.gameObject);
         }
