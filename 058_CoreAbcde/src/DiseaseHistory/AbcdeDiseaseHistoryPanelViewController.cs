@@ -38,6 +38,12 @@ namespace Core.Abcde.DiseaseHistory
             _modifyResearchSignal.AddListener(ModifyResearch);
             Supyrb.Signals.Get(out _modifyPhysicalExamPointSignal);
             _modifyPhysicalExamPointSignal.AddListener(ModifyPhysicalExamPointFromSignal);
+            this.GetCancellationTokenOnDestroy().Register(() =>
+            {
+                _addSingleActionSignal.RemoveListener(AddSingleAction);
+                _modifyResearchSignal.RemoveListener(ModifyResearch);
+                _modifyPhysicalExamPointSignal.RemoveListener(ModifyPhysicalExamPointFromSignal);
+            });
         }
 
         public void AddBriefing(string briefingText)
