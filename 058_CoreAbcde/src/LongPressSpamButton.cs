@@ -33,9 +33,15 @@ namespace Core.Abcde
             _pointerDownTime = Time.time;
         }
 
+        protected override void OnDisable()
+        {
+            base.OnDisable();
+            _isPointerDown = false;
+        }
+
         void Update()
         {
-            if (!_isPointerDown)
+            if (!_isPointerDown || !IsInteractable())
                 return;
 
             // The first press is delivered as the normal click, so repeats start only after
