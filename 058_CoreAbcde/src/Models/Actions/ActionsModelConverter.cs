@@ -249,10 +249,10 @@ namespace Core.Abcde.Models.Actions
                 return lungError;
             }
 
-            // The entry for the chosen compartment is cleared before GetSeverity is called on the
-            // next line. The severity is then written into whatever scalar GetSeverity returns for
-            // that key, so this order must be kept.
-            action.GetSeverities()[lungCompartment] = null;
+            // The entry for the chosen compartment is reset to a fresh scalar before GetSeverity is
+            // called on the next line. The severity is then written into whatever scalar GetSeverity
+            // returns for that key, so this order must be kept.
+            action.GetSeverities()[lungCompartment] = new SEScalar0To1();
 
             // The key becomes "SEAcuteRespiratoryDistressSyndromeExacerbation.Severity". Note that
             // it is not tied to the compartment.
@@ -448,10 +448,10 @@ namespace Core.Abcde.Models.Actions
                 return "[ActionsModelConverter] Could not find parameter for SEChronicObstructivePulmonaryDiseaseExacerbation.EmphysemaSeverity";
             }
 
-            // As with the ARDS converter, the compartment entry is cleared first and the value is
-            // then written through GetEmphysemaSeverity for the same key. This keeps the write on
-            // the chosen compartment.
-            action.GetEmphysemaSeverities()[lungCompartment] = null;
+            // As with the ARDS converter, the compartment entry is reset to a fresh scalar first and
+            // the value is then written through GetEmphysemaSeverity for the same key. This keeps the
+            // write on the chosen compartment.
+            action.GetEmphysemaSeverities()[lungCompartment] = new SEScalar0To1();
             action.GetEmphysemaSeverity(lungCompartment).SetValue(emphysemaSeverityValue.Value);
 
             var bronchitisSeverityValue = model.FindConstantNumberValue("SEChronicObstructivePulmonaryDiseaseExacerbation.BronchitisSeverity");
