@@ -159,8 +159,8 @@ namespace Core.Abcde.Patient
 			// animation with enable fade and mush be a loop from 1 to 0
 			float iconLength = longStateInfo.length;
 			// normalizedTime counts completed loops in its integer part, so only the fraction is
-			// kept. For example, 2.25 on a 4 s clip gives 0.25 × 4 = 1 s.
-			float currentTime = (longStateInfo.normalizedTime % 1) * iconLength;
+			// kept. For example, 2.25 gives 0.25.
+			float currentTime = longStateInfo.normalizedTime % 1;
 			var currentAnimName = string.Empty;
 			foreach (var animationName in _nonCycledAnimations)
 			{
@@ -282,7 +282,7 @@ namespace Core.Abcde.Patient
 				startRotationZ -= 360f;
 			}
 
-			while (timeElapsed < duration || !cancellationToken.IsCancellationRequested)
+			while (timeElapsed < duration && !cancellationToken.IsCancellationRequested)
 			{
 				float newZ = Mathf.Lerp(startRotationZ, targetRotationZ, timeElapsed / duration);
 				jawTransform.localEulerAngles = new Vector3(jawTransform.localEulerAngles.x,
@@ -292,7 +292,7 @@ namespace Core.Abcde.Patient
 			}
 
 			// A destroyed Transform compares as false under Unity's overloaded null check.
-			if (!jawTransform) return;
+			if (!jawTransform || cancellationToken.IsCancellationRequested) return;
 
 			jawTransform.localEulerAngles = new Vector3(jawTransform.localEulerAngles.x, jawTransform.localEulerAngles.y,
 				targetRotationZ);
