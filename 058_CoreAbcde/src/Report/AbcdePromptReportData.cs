@@ -206,12 +206,11 @@ namespace Core.Abcde.Report
                 var index = 1;
                 string parameters = string.Empty;
 
-                // The zero-based loop index i is passed here, while the other two lists pass the
-                // one-based groupIndex.
+                // The one-based groupIndex is passed here, as in the other two lists.
                 completeAction.ActionSnapshot.ReportParameterForCompleteAction(
                     completeAction.GradingModel.Matchers,
                     new List<Models.Grades.ParameterMatcher>(),
-                    i,
+                    groupIndex,
                     ref index,
                     (indices, text, percentage, _, icon) =>
                     {
