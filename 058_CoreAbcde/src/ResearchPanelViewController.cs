@@ -49,6 +49,8 @@ namespace Core.Abcde
 
         protected readonly List<CheckUpRef> _cachedCheckUps = new();
 
+        private RenderTexture _videoTexture;
+
         /// <summary>
         /// Image widths for split view, where the answers panel is visible, and for zoomed full
         /// view. Height always follows the texture aspect ratio.
@@ -113,7 +115,13 @@ namespace Core.Abcde
             var width = rect.rect.size.x;
             var height = width / ratio;
 
-            var rt = new RenderTexture((int)width, (int)height, GraphicsFormat.R8G8B8A8_UNorm, GraphicsFormat.D16_UNorm);
+            if (_videoTexture != null)
+            {
+                _videoTexture.Release();
+                Object.Destroy(_videoTexture);
+            }
+
+            var rt = _videoTexture = new RenderTexture((int)width, (int)height, GraphicsFormat.R8G8B8A8_UNorm, GraphicsFormat.D16_UNorm);
             vp.targetTexture = rt;
 
             leftContentImage.texture = rt;
