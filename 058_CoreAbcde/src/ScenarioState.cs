@@ -343,9 +343,10 @@ namespace Core.Abcde
         /// </summary>
         public string GetCachedDataFieldValue(string fieldName)
         {
+            var shouldUpdate = false;
             try
             {
-                var shouldUpdate = IsVsmDataFieldLocked(fieldName);
+                shouldUpdate = IsVsmDataFieldLocked(fieldName);
                 if (shouldUpdate)
                 {
                     UnlockVsmDataFieldSilent(fieldName);
@@ -363,6 +364,7 @@ namespace Core.Abcde
             }
             catch (Exception e)
             {
+                if (shouldUpdate && !IsVsmDataFieldLocked(fieldName)) LockVsmDataFieldSilent(fieldName);
                 UnityEngine.Debug.LogError($"Failed to get data field value: {e}");
             }
             return "N/A";
