@@ -127,7 +127,7 @@ namespace Core.Abcde.UniversalPanel
 
         /// <summary>
         /// Sends the tail down to every leaf beneath this selection. Child selections are
-        /// de-duplicated by Id so a selection shared by several options gets the tail only once,
+        /// de-duplicated by instance so a selection shared by several options gets the tail only once,
         /// and options with no follow-up selection point straight at the tail.
         /// </summary>
         public void AddTail(SelectionLinearModel tail)
@@ -141,7 +141,7 @@ namespace Core.Abcde.UniversalPanel
             foreach (var option in options)
             {
                 if (option.Selection.IsSome(out var selection) &&
-                    optionsWithSelections.Any(s => s.Id == selection.Id) == false)
+                    optionsWithSelections.Any(s => ReferenceEquals(s, selection)) == false)
                 {
                     optionsWithSelections.Add(selection);
                 }
