@@ -127,10 +127,10 @@ namespace Core.Abcde.UniversalPanel {
                         // make the option as visited (by id)
                         vc.VisitedPhysiologyActionsAndParameters.Add(optionVisitedId);
 
-                        // On error, updatedAction is not a usable result, yet the code below still
-                        // uses it.
+                        // On error, updatedAction is not a usable result, so the click stops here.
                         if (state.Action.CopyWithChangedOption(selection.Id, optionModel.Id).IsErr(out var error, out var updatedAction)) {
                             Debug.LogError($"[ABCDE] Failed to select option: {error}");
+                            return;
                         }
 
                         if (optionModel.Selections.IsNullOrEmpty()) {
