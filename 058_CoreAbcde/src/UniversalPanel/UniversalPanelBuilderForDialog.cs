@@ -131,7 +131,7 @@ namespace Core.Abcde.UniversalPanel
 			// Counting starts from the fixed root id "10032", the same root used in the group list
 			// to spot dialog items.
 			var notQuestion = vc.ScenarioState.DiagnosticData.ScenarioRuntimeData.CheckUpsById["10032"];
-			return vc.GetTotalUnansweredQuestionsCountRecursive(notQuestion);
+			return notQuestion.Children.Sum(q => vc.GetTotalUnansweredQuestionsCountRecursive(q));
 		}
 		private static int GetTotalUnansweredQuestionsCountRecursive(this UniversalPanelViewController vc,
 			CheckUpRef question)
