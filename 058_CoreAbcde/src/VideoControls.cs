@@ -138,7 +138,7 @@ namespace Core.Abcde
         private void OnTimelineSliderPointerUp()
         {
             _timeLineFollowsVideo = true;
-            if (!videoPlayer.isPlaying) return;
+            if (videoPlayer.isPlaying) return;
             if (!_readyToSeek) return;
             // Skips the seek if the slider already sits within 0.01 s of the current video time.
             if (Math.Abs(videoPlayer.time - timelineSlider.value) < 0.01f) return;
