@@ -10,6 +10,7 @@ namespace Core.Microphone
         [SerializeField] private uMicrophoneWebGL.MicrophoneWebGL microphoneWebGL;
         
         private uMicrophoneWebGL.Device _activeDevice;
+        private string _requestedDeviceName;
 
         private void Start()
         {
@@ -26,7 +27,8 @@ namespace Core.Microphone
         public bool IsRecording(string deviceName)
         {
             if (!microphoneWebGL) return false;
-            return microphoneWebGL.isRecording && _activeDevice?.label == deviceName;
+            return microphoneWebGL.isRecording && _activeDevice != null &&
+                   (_activeDevice.label == deviceName || _requestedDeviceName == deviceName);
         }
 
         public bool StartRecording(string deviceName, bool loop, int lengthSec, int frequency)
@@ -40,6 +42,7 @@ namespace Core.Microphone
             if (index >= _devices.Count) return false;
             microphoneWebGL.micIndex = index;
             _activeDevice = _devices[index];
+            _requestedDeviceName = deviceName;
 
             microphoneWebGL.Begin();
             return true;
@@ -49,7 +52,7 @@ namespace Core.Microphone
         {
             if (!microphoneWebGL) return;
             // Ignores requests for a device other than the one last started.
-            if (_activeDevice == null || _activeDevice.label != deviceName) return;
+            if (_activeDevice == null || (_activeDevice.label != deviceName && _requestedDeviceName != deviceName)) return;
             microphoneWebGL.End();
         }
 
