@@ -206,17 +206,16 @@ Guidelines:
                 var functionCalls = response.Output.Where(output => output.IsFunctionCall).ToList();
                 if (!functionCalls.IsNullOrEmpty())
                 {
-                    // Only the first call's id is used, so every output below carries that same
-                    // call id even when the model made several calls.
-                    string callId = functionCalls.First().CallId;
+                    // Each output below carries the call id of the call it answers.
+                    List<string> callIds = functionCalls.Select(output => output.CallId).ToList();
                     List<FunctionCall> converted = functionCalls
                         .Select(output => new FunctionCall(
                             functionName: output.FunctionName,
                             arguments: output.GetFunctionArguments())).ToList();
-                    // Stored before the follow-up request is built, because ProcessFunctionCall
-                    // reads it into previous_response_id.
-                    _previousMessageId = response.Id;
-                    requestBody = await ProcessFunctionCall(callId, converted, cancellationToken);
+                    // The follow-up request continues from this response, but the stored id moves
+                    // only when an answer arrives, so a failed round leaves no unanswered calls in
+                    // the conversation.
+                    requestBody = await ProcessFunctionCall(response.Id, callIds, converted, cancellationToken);
                     continue;
                 }
 
@@ -228,15 +227,16 @@ Guidelines:
         /// Runs the calls in the order given and builds a request carrying one status output per
         /// call, in the same order.
         /// </summary>
-        async UniTask<ExpoLlmRequest> ProcessFunctionCall(string callId, List<FunctionCall> functionCalls,
+        async UniTask<ExpoLlmRequest> ProcessFunctionCall(string responseId, List<string> callIds, List<FunctionCall> functionCalls,
             CancellationToken cancellationToken)
         {
             var functionOutputs = new List<ExpoLlmRequestFunction.FunctionCallOutput>();
-            // These status shapes match the JSON forms promised to the model in the system prompt.
-            ExpoLlmRequestFunction.FunctionCallOutput success = new(callId, "{\"status\":\"ok\"}");
-            ExpoLlmRequestFunction.FunctionCallOutput error = new(callId, "{\"status\":\"error\"}");
+            var index = 0;
             foreach (var functionCall in functionCalls)
             {
+                // These status shapes match the JSON forms promised to the model in the system prompt.
+                ExpoLlmRequestFunction.FunctionCallOutput success = new(callIds[index], "{\"status\":\"ok\"}");
+                ExpoLlmRequestFunction.FunctionCallOutput error = new(callIds[index++], "{\"status\":\"error\"}");
                 var argStr = $"[{string.Join(", ", functionCall.Arguments.Select(arg => arg.Key + '=' + arg.Value))}]";
                 switch (functionCall.FunctionName)
                 {
@@ -260,7 +260,7 @@ Guidelines:
                     case "restart":
                         Debug.Log($">>>>>>>>>> `restart` function call {argStr}");
                         // Restart cannot fail from here and always reports ok. The response id is
-                        // still stored, so the server-side history chain continues.
+                        // still sent on, so the server-side history chain continues.
                         _restartAction();
                         functionOutputs.Add(success);
                         break;
@@ -304,7 +304,7 @@ Guidelines:
             }
 
             return new ExpoLlmRequestFunction(_modelId, _systemPrompt,
-                _previousMessageId, SessionData.DeviceUid,
+                responseId, SessionData.DeviceUid,
                 functionTools: _functionTools,
                 functionOutputs: functionOutputs);
         }
