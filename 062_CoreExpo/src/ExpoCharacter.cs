@@ -33,9 +33,12 @@ namespace Core.Expo
             SetupSalsa();
 
             // If SetupSalsa returned early for a missing blendshape or JawRoot bone, _audioSource
-            // is still null and this line throws.
-            _audioSource.playOnAwake = false;
-            _audioSource.loop = false;
+            // is still null and these settings are skipped.
+            if (_audioSource != null)
+            {
+                _audioSource.playOnAwake = false;
+                _audioSource.loop = false;
+            }
 
             // Eyes setup runs after SALSA so it can reuse the QueueProcessor that SetupSalsa added
             // instead of adding a second one.
