@@ -48,6 +48,10 @@ namespace Core.Expo
 
         private bool _muteAssistant = false;
 
+        private GameObject _lcdMaskPanel;
+        private ExpoVideoPlayer _lcdVideoPlayer;
+        private VolumeDataVisualizer _lcdVolumeDataVisualizer;
+
         public bool MuteAssistant()
         {
             return _muteAssistant;
@@ -147,10 +151,25 @@ namespace Core.Expo
 
         private void DisableLcdCanvas()
         {
-            // This assumes child 0 of the display canvas is the MaskPanel made by SetupLcdCanvas.
-            // It would remove a different object if the canvas had another first child.
-            Destroy(GetLcdCanvas()
-                .transform.GetChild(0).gameObject);
+            // Removes the MaskPanel, video player and volume meter made by SetupLcdCanvas.
+            if (_lcdMaskPanel != null)
+            {
+                Destroy(_lcdMaskPanel);
+            }
+
+            if (_lcdVideoPlayer != null)
+            {
+                Destroy(_lcdVideoPlayer.gameObject);
+            }
+
+            if (_lcdVolumeDataVisualizer != null)
+            {
+                Destroy(_lcdVolumeDataVisualizer.gameObject);
+            }
+
+            _lcdMaskPanel = null;
+            _lcdVideoPlayer = null;
+            _lcdVolumeDataVisualizer = null;
         }
 
         protected virtual Canvas GetLcdCanvas()
@@ -166,7 +185,10 @@ namespace Core.Expo
         {
             var canvas = GetLcdCanvas();
 
+            DisableLcdCanvas();
+
             var mask = new GameObject { name = "MaskPanel" };
+            _lcdMaskPanel = mask;
             mask.transform.SetParent(canvas.transform, false);
             mask.AddComponent<RectMask2D>();
 
@@ -208,9 +230,11 @@ namespace Core.Expo
             messageHintController.gameObject.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 130);
 
             videoPlayer = Instantiate(videoPlayerPrefab, canvas.transform);
+            _lcdVideoPlayer = videoPlayer;
 
             volumeDataVisualizer = Instantiate(volumeDataVisualizerPrefab, canvas.transform);
             volumeDataVisualizer.Reset();
+            _lcdVolumeDataVisualizer = volumeDataVisualizer;
         }
 
         private async UniTaskVoid HardReset()
@@ -230,8 +254,8 @@ namespace Core.Expo
             var bs = await _blackout.ShowAndGetHideTask(showDelay: 0, hideDelay: 0);
             try
             {
-                // Teardown must run before SetupLcdCanvas, or a second MaskPanel would become a
-                // later child and DisableLcdCanvas would remove the wrong one.
+                // Teardown runs before SetupLcdCanvas, so the old display objects are removed
+                // before new ones are created.
                 Disable();
                 DisableLcdCanvas();
 
