@@ -65,6 +65,8 @@ namespace Core.Expo
         /// </summary>
         private int _currentVolumeIndex = 2;
 
+        private RenderTexture _renderTexture;
+
         [Inject]
         private ILoading _loading;
 
@@ -130,7 +132,13 @@ namespace Core.Expo
             var rawImageWidth = rawImageHeight * videoRatio;
 
             // Create a RenderTexture with appropriate aspect ratio 
+            if (_renderTexture != null)
+            {
+                _renderTexture.Release();
+                Destroy(_renderTexture);
+            }
             var renderTexture = new RenderTexture((int)rawImageWidth, (int)rawImageHeight, GraphicsFormat.R8G8B8A8_UNorm, GraphicsFormat.D16_UNorm);
+            _renderTexture = renderTexture;
 
             // Assign it
             vp.targetTexture = renderTexture;
@@ -202,12 +210,18 @@ namespace Core.Expo
             videoPlayer.Play();
             // Two frames are needed because before then isPlaying can still read false, so the
             // finish check could pass at once.
-            await UniTask.DelayFrame(2, cancellationToken: cancellationToken); // to prevent video finished being true before it started
+            try
+            {
+                await UniTask.DelayFrame(2, cancellationToken: cancellationToken); // to prevent video finished being true before it started
 
-            Debug.Log("waiting video finish");
-            await UniTask.WaitUntil(IsVideoFinished, cancellationToken: cancellationToken);
-            Debug.Log("video finished");
-            Hide();
+                Debug.Log("waiting video finish");
+                await UniTask.WaitUntil(IsVideoFinished, cancellationToken: cancellationToken);
+                Debug.Log("video finished");
+            }
+            finally
+            {
+                Hide();
+            }
 
             return Res.Ok();
         }
