@@ -20,10 +20,10 @@ namespace Core.Expo.Service
 
     public async UniTask<Res> Play(string audioUrl, Action<TimeSpan> onStartSpeaking)
     {
-      // Cancelling the old token first makes an earlier Play still awaiting playback throw and
-      // stop the source before this one takes it over.
+      // Cancelling the old token first makes an earlier Play still awaiting playback throw; this
+      // call stops the source itself before taking it over.
       _cts?.Cancel();
-      _cts = new System.Threading.CancellationTokenSource();
+      var cts = _cts = new System.Threading.CancellationTokenSource();
 
       if (AudioSource == null)
         return "[AudioPlayer] no audio source for speak";
@@ -52,7 +52,8 @@ namespace Core.Expo.Service
         // as an exception to its caller.
         if (ex.IsOperationCanceledException())
         {
-          AudioSource?.Stop();
+          if (_cts == cts)
+            AudioSource?.Stop();
           throw;
         }
 
