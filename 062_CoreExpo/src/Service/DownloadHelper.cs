@@ -14,8 +14,8 @@ namespace Core.Expo.Service
       // share one cached file.
       var localPath = Path.Combine(DirectoryPath.ExpoMedia, Path.GetFileName(url));
 
-      // An existing file is returned without checking its content, so a partial or stale file
-      // stays in use.
+      // An existing file is returned without checking its content, so a stale file stays in
+      // use.
       if (File.Exists(localPath))
         return Res<string>.Ok(localPath);
 
@@ -27,7 +27,15 @@ namespace Core.Expo.Service
       if (op.result != UnityWebRequest.Result.Success)
         return Res<string>.Err(www.error);
 
-      await File.WriteAllBytesAsync(localPath, www.downloadHandler.data, cancellationToken);
+      try
+      {
+        await File.WriteAllBytesAsync(localPath, www.downloadHandler.data, cancellationToken);
+      }
+      catch
+      {
+        File.Delete(localPath);
+        throw;
+      }
 
       return Res<string>.Ok(localPath);
     }
