@@ -248,9 +248,9 @@ namespace Core.Expo.Service
       Send(WsRequest.VideoEndedEvent());
       Send(WsRequest.VideoEvent(video.Id, started: false));
 
-      // Only auto-advance after video when the node offers no choices; with choices the visitor
-      // must pick.
-      if (!string.IsNullOrEmpty(node.NextNode) && node.Choices is null or { Count: 0 })
+      // Only auto-advance after video when the node offers no choices and no timed auto-advance,
+      // which ProcessNode sends; with choices the visitor must pick.
+      if (!string.IsNullOrEmpty(node.NextNode) && node.Choices is null or { Count: 0 } && node.AutoAdvanceSeconds is not > 0)
       {
         await UniTask.Delay(TimeSpan.FromMilliseconds(500));
         Send(WsRequest.AutoAdvance());
