@@ -7,7 +7,7 @@ using UnityEngine.Networking;
 
 /// <summary>
 /// Collects streamed 16-bit mono 24 kHz PCM chunks and plays them as a chain of AudioClips.
-/// Playback starts after three chunks, and the end callback fires only after Finalize and once all
+/// Playback starts after three chunks (or at Finalize if fewer arrived), and the end callback fires only after Finalize and once all
 /// audio has drained.
 /// </summary>
 public class StreamingAudioPlayer
@@ -232,13 +232,20 @@ public class StreamingAudioPlayer
     }
 
     /// <summary>
-    /// Finalize only marks the end of the stream; the end callback still waits for the loop to
+    /// Finalize marks the end of the stream and starts playback of any short stream; the end callback still waits for the loop to
     /// drain all audio.
     /// </summary>
     public void Finalize()
     {
         UnityEngine.Debug.Log($"🏁 PCM stream finalized ({pcmChunks.Count} chunks received)");
         isFinalized = true;
+
+        if (!isPlaying && pcmChunks.Count > playedChunks && cancellationTokenSource != null)
+        {
+            playStartTime = Time.realtimeSinceStartup;
+            isPlaying = true;
+            PlaybackLoopAsync(cancellationTokenSource.Token).Forget();
+        }
     }
 
     /// <summary>
