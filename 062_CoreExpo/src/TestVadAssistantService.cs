@@ -125,8 +125,8 @@ namespace Core.Expo
 
         /// <summary>
         /// Reads full 0.2 s chunks as the write position advances. When the looping buffer wraps,
-        /// reading restarts from 0, so samples from the old position to the end of the buffer are
-        /// skipped.
+        /// the remaining samples up to the end of the buffer are read before reading continues
+        /// from 0.
         /// </summary>
         private async UniTask ProcessAudioChunks(CancellationToken cancellationToken)
         {
@@ -137,14 +137,14 @@ namespace Core.Expo
                 var position = Microphone.GetPosition(_micName);
                 if (position < lastSample)
                 {
-                    lastSample = 0;
+                    position += _micClip.samples;
                 }
 
                 if (position - lastSample >= ChunkSize)
                 {
                     var samples = new float[ChunkSize];
                     _micClip.GetData(samples, lastSample);
-                    lastSample += ChunkSize;
+                    lastSample = (lastSample + ChunkSize) % _micClip.samples;
                     SendAudioChunk(samples);
                 }
 
