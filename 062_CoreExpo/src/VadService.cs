@@ -111,7 +111,7 @@ namespace Core.Expo
         }
 
         /// <summary>
-        /// Same wrap and skip rule as the visualizer; the sample array is reused because
+        /// Reads continue across the looping buffer's wrap; the sample array is reused because
         /// SendAudioChunk copies it into new bytes before sending.
         /// </summary>
         private async UniTask ProcessAudioChunks(CancellationToken cancellationToken)
@@ -124,13 +124,13 @@ namespace Core.Expo
                 var position = Microphone.GetPosition(_micName);
                 if (position < lastSample)
                 {
-                    lastSample = 0;
+                    position += _micClip.samples;
                 }
 
                 if (position - lastSample >= ChunkSize)
                 {
                     _micClip.GetData(samples, lastSample);
-                    lastSample += ChunkSize;
+                    lastSample = (lastSample + ChunkSize) % _micClip.samples;
                     SendAudioChunk(samples);
                 }
 
