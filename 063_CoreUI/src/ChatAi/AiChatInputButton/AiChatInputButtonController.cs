@@ -44,14 +44,14 @@ namespace Core.UI.ChatAi.AiChatInputButton
 
 		private void Awake()
 		{
-			// These handlers assume a state was set first; a null state here throws.
-			View.OnSendButtonPressed += () => SetState(_state.OnSendButtonPressed());
-			View.OnSkipButtonPressed += () => SetState(_state.OnSkipButtonPressed());
-			View.OnRecordButtonPressed += () => SetState(_state.OnRecordButtonPointerDown());
-			View.OnRecordButtonReleased += () => SetState(_state.OnRecordButtonPointerUp());
-			View.OnRecordButtonBeginDrag += e => SetState(_state.OnRecordButtonBeginDrag(e));
-			View.OnRecordButtonDrag += e => SetState(_state.OnRecordButtonDrag(e));
-			View.OnRecordButtonEndDrag += () => SetState(_state.OnRecordButtonEndDrag());
+			// These handlers do nothing while no state is set.
+			View.OnSendButtonPressed += () => SetState(_state?.OnSendButtonPressed());
+			View.OnSkipButtonPressed += () => SetState(_state?.OnSkipButtonPressed());
+			View.OnRecordButtonPressed += () => SetState(_state?.OnRecordButtonPointerDown());
+			View.OnRecordButtonReleased += () => SetState(_state?.OnRecordButtonPointerUp());
+			View.OnRecordButtonBeginDrag += e => SetState(_state?.OnRecordButtonBeginDrag(e));
+			View.OnRecordButtonDrag += e => SetState(_state?.OnRecordButtonDrag(e));
+			View.OnRecordButtonEndDrag += () => SetState(_state?.OnRecordButtonEndDrag());
 		}
 
 		public void SpeechRecognized(string text)
