@@ -325,8 +325,9 @@ namespace Core.UI
             // The key is set before the one-frame yield, so scroll changes from then on are
             // recorded under this sender. The restore waits until layout has settled.
             _currentSenderHashCode = sender.GetHashCode();
+            var hasPosition = _scrollBarPositions.TryGetValue(_currentSenderHashCode, out var position);
             await UniTask.Yield();
-            if (_scrollBarPositions.TryGetValue(_currentSenderHashCode, out var position))
+            if (hasPosition)
             {
                 scrollRect.verticalNormalizedPosition = position;
             }
