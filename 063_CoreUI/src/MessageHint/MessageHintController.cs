@@ -218,6 +218,7 @@ namespace Core.UI.MessageHint
         {
             View.SetActive(false);
             View.SetText(string.Empty);
+            _lastHintText = null;
             if (_coroutine != null)
             {
                 StopCoroutine(_coroutine);
@@ -309,7 +310,7 @@ namespace Core.UI.MessageHint
                 yield return new WaitForFixedUpdate();
             }
 
-            a = new Vector3(0, b.y + 30, 0);
+            a = new Vector3(0, b.y, 0);
             objectToMove.anchoredPosition = a;
 
             // Cleared so later callers see that no scroll is running.
