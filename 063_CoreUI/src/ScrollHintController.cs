@@ -99,6 +99,11 @@ namespace Core.UI
             }
 
             _view.SetActive(true);
+            if (_moveScrollRoutine != null)
+            {
+                StopCoroutine(_moveScrollRoutine);
+                _moveScrollRoutine = null;
+            }
             _contentT.anchoredPosition = _defaultAnchPos;
 
             // Trims the text and removes every CR, LF and '+' before display and before OnTextSet.
@@ -208,7 +213,7 @@ namespace Core.UI
                 yield return new WaitForFixedUpdate();
             }
 
-            a = new Vector3(0, b.y + 30, 0);
+            a = new Vector3(0, b.y, 0);
             objectToMove.anchoredPosition = a;
             // Cleared so Drag and the snap see that no scroll is running.
             _moveScrollRoutine = null;
