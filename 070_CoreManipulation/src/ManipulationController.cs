@@ -691,14 +691,15 @@ namespace Core.Manipulation
             // On a correct mannequin result the index advances past every following step whose
             // ActionLabel differs (trimmed, case-insensitive) from the mannequin step's label,
             // stopping at the next step with the same label. If none is found, the index runs to
-            // the end of _runtimeData and nothing further is started.
+            // the end of _runtimeData and the session is finished.
             if (_lastActionLabel.IsCorrect())
             {
                 _contextData.currentActionIndex++;
-                // Stops the recursion once the index passes the last step. No step is prepared and
-                // Finish is not called here.
+                // Stops the recursion once the index passes the last step and finishes the
+                // session.
                 if (_runtimeData.Count <= _contextData.currentActionIndex)
                 {
+                    Finish(true).Forget();
                     return;
                 }
 
@@ -904,8 +905,11 @@ namespace Core.Manipulation
                 return;
             }
 
-            _contextData.pauseTime = playable.time;
-            playable.Pause();
+            if (playable != null)
+            {
+                _contextData.pauseTime = playable.time;
+                playable.Pause();
+            }
             _speaker.PauseSpeaking();
             _contextData.isPaused = true;
 
