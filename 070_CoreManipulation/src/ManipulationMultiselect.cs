@@ -83,8 +83,8 @@ namespace Core.Manipulation
                 if (at == AnswerType.ButtonGroup || at == AnswerType.Button3DPointer)
                 {
                     // If UiElement names no toggle, the slot stays null and SetAnswerOptions falls
-                    // back to a plain checkbox. Button3DPointer then throws when it touches the
-                    // missing toggle.
+                    // back to a plain checkbox. Button3DPointer then leaves that checkbox where it
+                    // is.
                     _existingToggleByName.TryGetValue(answerData.UiElement, out var toggle);
                     toggles[i] = toggle;
                     
@@ -95,7 +95,7 @@ namespace Core.Manipulation
                         var objectTransform = model.FindChild(answerData.Object);
                         // Places the toggle at the screen projection of the named object, as seen
                         // from the model's first camera.
-                        if( objectTransform != null )
+                        if( objectTransform != null && toggle != null )
                             toggle.transform.position = model.WorldToScreenPoint(objectTransform.position);
                     }
                 }
