@@ -154,9 +154,9 @@ namespace Core.Manipulation
                     }
                 
                     Debug.Log($"[ManipulationReport] Final: CorrectCount: {correctCounter} TotalCount: {totalCounter}");
-                    // A critical error forces the score to 0. Otherwise it is the rounded
+                    // A critical error, or a run with nothing scored, forces the score to 0. Otherwise it is the rounded
                     // percentage, for example 7 correct of 9 gives 77.8, rounded to 78.
-                    score = isCritical ? 0 : Mathf.RoundToInt(100 * (float)correctCounter / totalCounter);
+                    score = isCritical || totalCounter == 0 ? 0 : Mathf.RoundToInt(100 * (float)correctCounter / totalCounter);
                     Debug.Log($"[ManipulationReport] Result score: {score}");
                 }
                 catch (Exception e)
@@ -505,7 +505,7 @@ namespace Core.Manipulation
                 }
             
                 Debug.Log($"[ManipulationReport] CorrectCount: {correctCounter} TotalCount: {totalCounter}");
-                var score = isCritical ? 0 : Mathf.RoundToInt(100 * (float)correctCounter / totalCounter);
+                var score = isCritical || totalCounter == 0 ? 0 : Mathf.RoundToInt(100 * (float)correctCounter / totalCounter);
                 Debug.Log($"[ManipulationReport] Result score: {score}");
                 
                 StatisticsData.Item statData = new StatisticsData.Item(reportInfo.sTime)
