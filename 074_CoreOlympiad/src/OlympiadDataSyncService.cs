@@ -137,7 +137,7 @@ namespace Core.Olympiad
                         await SyncPortal(local, token);
                         _events.InvokeOlympiadSystemInit(InitReason.ReportFilesSynced);
                     }
-                    else if (local.ScenariosInfo.Values.All(info => info.Completed))
+                    else if (local != null && local.ScenariosInfo.Values.All(info => info.Completed))
                     {
                         TryAnnounceOlympiadEnding(premature: true);
                         _events.InvokeDetachMainPanel();
@@ -350,7 +350,8 @@ namespace Core.Olympiad
 
         /// <summary>
         /// The email is written locally and marked dirty, but not uploaded here; the next SyncData
-        /// sends it to the cloud. When the cloud alone exists, its copy becomes the local one.
+        /// sends it to the cloud. When the cloud alone exists, or the local copy is clean, the cloud
+        /// copy becomes the local one.
         /// </summary>
         private async UniTaskVoid UpdateEmail(string key, string email, CancellationToken token = default)
         {
@@ -360,7 +361,7 @@ namespace Core.Olympiad
             var type = GetType(cloudData, localInfo);
             switch (type)
             {
-                case DataConflictType.CloudVLocalV:
+                case DataConflictType.CloudVLocalV when localInfo.IsDirty:
                 case DataConflictType.CloudXLocalV:
                 {
                     localInfo.ParticipantEmail = email;
@@ -369,6 +370,7 @@ namespace Core.Olympiad
                     UserInfoChanged(localInfo);
                     break;
                 }
+                case DataConflictType.CloudVLocalV:
                 case DataConflictType.CloudVLocalX:
                 {
                     cloudData.ParticipantEmail = email;
