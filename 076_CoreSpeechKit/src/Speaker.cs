@@ -269,6 +269,16 @@ namespace Core.SpeechKit
 
 		private async UniTask PlayAudioClip(AudioClip audioClip, CancellationToken cancellationToken)
 		{
+			// With no source to play on, the clip's length is waited out so pacing is kept.
+			if (_currentAudioSource == null)
+			{
+				DateTime start = DateTime.Now;
+				await UniTask.WaitUntil(
+					() => start + TimeSpan.FromSeconds(audioClip.length) < DateTime.Now || !_isProcessing,
+					cancellationToken: cancellationToken
+				);
+				return;
+			}
 			// Stops before swapping the clip so the previous clip cannot keep sounding on this
 			// source.
 			_currentAudioSource.Stop();
