@@ -194,6 +194,7 @@ namespace Core.S3
             // is never followed by a restore of bundles from the old engine.
             UpdateUnityEditorVersion();
             TryClearTempAndCopyPreviousCatalogsToTemp();
+            var previousLocators = Addressables.ResourceLocators.ToList();
 
             var result = await LoadCatalogs(_s3ConfigProvider.S3Config.AddressablesConfig
                 .GetCatalogsCurrentPathTemplates(), cancellationToken);
@@ -208,6 +209,11 @@ namespace Core.S3
             {
                 try
                 {
+                    foreach (var locator in previousLocators)
+                    {
+                        Addressables.RemoveResourceLocator(locator);
+                    }
+
                     Source = LoadSource.NetworkCache;
                     Debug.Log($"[AddressablesS3] Reloaded from {Source}");
                     // After a good reload, later reconnects no longer reload the catalogs.
@@ -356,10 +362,12 @@ namespace Core.S3
 
             var keys = resourceLocations.SelectMany(GetAllKeysFromInternalIds).ToList();
             if ((await _apiAccessProvider.GetApiAccess().SignUrls(keys, cancellationToken))
-                .IsErr(out var err, out _signedUrls))
+                .IsErr(out var err, out var signedUrls))
             {
                 return err;
             }
+
+            _signedUrls = signedUrls;
 
             return Res.Ok();
         }
