@@ -94,8 +94,7 @@ namespace CoreNonVr.FlashCards.Internal
                 var textPanels = contentRoot.GetComponentsInChildren<DynamicHeightTextPanel>();
                 foreach (var textComponent in textPanels)
                 {
-                    var text = textComponent.GetText();
-                    textComponent.SetText("<color=#27AE60>" + text + "</color>", 0);
+                    textComponent.ChangeColor(new Color(0.15294118f, 0.68235296f, 0.3764706f));
                 }
             }
             else if (Active)
@@ -106,8 +105,7 @@ namespace CoreNonVr.FlashCards.Internal
                 var textPanels = contentRoot.GetComponentsInChildren<DynamicHeightTextPanel>();
                 foreach (var textComponent in textPanels)
                 {
-                    var text = textComponent.GetText();
-                    textComponent.SetText("<color=#F9544A>" + text + "</color>", 0);
+                    textComponent.ChangeColor(new Color(0.9764706f, 0.32941177f, 0.2901961f));
                 }
             }
         }
