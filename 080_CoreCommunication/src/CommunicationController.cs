@@ -86,9 +86,15 @@ namespace Core.Communication
             CaseMode launchingMode, ArrayList args = null)
         {
             IsLoading = true;
-            var result = await LaunchInternal(selectorData, launchingMode, args);
-            IsLoading = false;
-            return result;
+            try
+            {
+                var result = await LaunchInternal(selectorData, launchingMode, args);
+                return result;
+            }
+            finally
+            {
+                IsLoading = false;
+            }
         }
 
         private async UniTask<ICaseLoadStatus> LaunchInternal(ScenarioSelectorData selectorData,
