@@ -147,6 +147,7 @@ namespace Core.Communication
                 Debug.Log($"[AiChatPanel] Unable to init: {initFailureReason}");
             } else if (!SessionData.Get(SessionData.Key.IsNetworkStable, true))
             {
+                _aiChatWasEnabled = false;
                 Debug.Log($"[AiChatPanel] Unable to init: network is unstable");
             }
             else
@@ -287,6 +288,8 @@ namespace Core.Communication
         private void OnDestroy()
         {
             _changeCameraCts?.Cancel();
+
+            _connectionSignal?.RemoveListener(OnConnection);
 
             aiChatPanel.OnRequestToDisable -= DisableAiChatPanelUntilScenarioFinish;
             aiChatPanel.OnPatientSpeech -= OnAiChatPanelPatientSpeech;
