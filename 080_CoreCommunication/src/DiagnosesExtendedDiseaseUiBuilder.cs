@@ -71,8 +71,8 @@ namespace Core.Communication
             // staying stable while the panel is open.
             var (type, diseaseHashes) = SelectedDiseases.ElementAt(_currentIndex);
 
-            // Types without picks are skipped recursively in the current direction of travel
-            // forward only; going back onto an empty type moves forward again.
+            // Types without picks are skipped recursively going forward; the back action skips
+            // them itself before coming here.
             if (!diseaseHashes.Any())
             {
                 _currentIndex++;
@@ -85,7 +85,10 @@ namespace Core.Communication
                 null,
                 () =>
                 {
-                    _currentIndex--;
+                    do
+                    {
+                        _currentIndex--;
+                    } while (_currentIndex >= 0 && !SelectedDiseases.ElementAt(_currentIndex).Value.Any());
                     OnConfirm(vc, onPanelHide);
                 },
                 null,
@@ -95,7 +98,11 @@ namespace Core.Communication
                         _currentIndex++;
                         OnConfirm(vc, onPanelHide);
                     }),
-                onPanelHide: onPanelHide);
+                onPanelHide: () =>
+                {
+                    _currentIndex = 0;
+                    onPanelHide?.Invoke();
+                });
 
             var title = vc.InstantiateInContent(vc.titlePrefab);
             title.text = TextData.Get(562);
