@@ -34,6 +34,12 @@ namespace Core.Communication
         /// afterwards.
         /// </summary>
         private List<(Mesh, int[], int)> _savedMeshes;
+        /// <summary>
+        /// Original triangles per shared mesh and submesh, captured by the first patient built from
+        /// that mesh, so later patients sharing it still get the intact lists.
+        /// </summary>
+        private static readonly Dictionary<(Mesh, int), int[]> OriginalTriangles = new();
+        private Mesh[] _bakedMeshes;
 
         // References.
         private readonly Transform _transform; // Patient GO.
@@ -240,6 +246,7 @@ namespace Core.Communication
             // _colliders is index-aligned with _meshes; RebakeBodyCollider relies on the two
             // arrays matching.
             _colliders = _meshes.Select(x => x.gameObject.AddComponent<MeshCollider>()).ToArray();
+            _bakedMeshes = new Mesh[_meshes.Length];
         }
 
         /// <summary>
@@ -280,9 +287,9 @@ namespace Core.Communication
         /// </summary>
         private void RestoreHiddenMat(bool isToRestore)
         {
-            // The triangles are captured on the first call, which the constructor makes while the
-            // submeshes are still intact. Capturing them later, after they were emptied, would
-            // save empty lists.
+            // The triangles are captured on the first call. The original lists of a shared mesh
+            // are taken once, while its submeshes are still intact, and reused by later patients.
+            // Capturing them later, after they were emptied, would save empty lists.
             if (_savedMeshes == null)
             {
                 _savedMeshes = new List<(Mesh, int[], int)>();
@@ -296,7 +303,12 @@ namespace Core.Communication
                         {
                             // GetTriangles(i) assumes submesh i lines up with material slot i on
                             // that renderer.
-                            _savedMeshes.Add((mesh.sharedMesh, mesh.sharedMesh.GetTriangles(i), i));
+                            if (!OriginalTriangles.TryGetValue((mesh.sharedMesh, i), out var triangles))
+                            {
+                                triangles = mesh.sharedMesh.GetTriangles(i);
+                                OriginalTriangles[(mesh.sharedMesh, i)] = triangles;
+                            }
+                            _savedMeshes.Add((mesh.sharedMesh, triangles, i));
                         }
                     }
                     // The bounds change when submeshes are emptied or restored, so culling must
@@ -639,6 +651,8 @@ namespace Core.Communication
             {
                 blackoutSignals = await _modules.Blackout.ShowAndGetHideTask();
             }
+            // A cancelled launch still releases the fade.
+            var blackoutRegistration = token.Register(() => blackoutSignals?.FireOperation());
 
             _currentAnimName = animName;
             CurrentPosition = GetPatientPoseByName(animationName);
@@ -683,6 +697,7 @@ namespace Core.Communication
             if (_animator == null)
             {
                 // The fade must still be released here, or the screen would stay dark.
+                blackoutRegistration.Dispose();
                 blackoutSignals?.FireOperation();
 
                 return;
@@ -742,6 +757,7 @@ namespace Core.Communication
             // Moves the camera up by 0.00001 units; this offset adds up across launches.
             _modules.PlayerManager.GetCamera().transform.position += new Vector3(0f, 0.00001f, 0f);
 
+            blackoutRegistration.Dispose();
             if (blackoutSignals != null)
             {
                 blackoutSignals.FireOperation();
@@ -987,12 +1003,15 @@ namespace Core.Communication
         {
             for (var i = 0; i < _meshes.Length; i++)
             {
-                var mesh = new Mesh();
                 if (_meshes[i] != null)
                 {
+                    var mesh = new Mesh();
                     _meshes[i].BakeMesh(mesh);
                     if (_colliders[i] is MeshCollider collider)
                         collider.sharedMesh = mesh;
+                    if (_bakedMeshes[i] != null)
+                        UnityEngine.Object.Destroy(_bakedMeshes[i]);
+                    _bakedMeshes[i] = mesh;
                 }
             }
         }
@@ -1030,6 +1049,14 @@ namespace Core.Communication
 
             isDialogInProgress = true;
             
+            // Cancelling mid-dialog closes the panel and frees the dialog flag.
+            var dialogRegistration = cancellationToken.Register(() =>
+            {
+                _modules.MessageHintController.SetText(string.Empty, CharacterType.Environment);
+                _modules.MessageHintController.SetActivePanel(false);
+                isDialogInProgress = false;
+            });
+
             // When both texts are unusable, nothing is spoken, but the dialog id is still
             // registered below.
             if (!playerText.IsCorrect() && !patientText.IsCorrect())
@@ -1067,8 +1094,10 @@ namespace Core.Communication
                 FollowPlayer(true, false);
             }
 
-            // Registration happens after speech, so cancelling mid-speech skips both the
-            // registration and the reset of isDialogInProgress.
+            dialogRegistration.Dispose();
+
+            // Registration happens after speech, so cancelling mid-speech skips the
+            // registration; the cancellation callback above resets isDialogInProgress.
             if (id.IsCorrect())
             {
                 _modules.ProgressTracker.TriggerProcessor.RegisterTriggerInvoke($"dialog_{id}", true, true, true);
