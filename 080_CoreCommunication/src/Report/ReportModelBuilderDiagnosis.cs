@@ -198,9 +198,10 @@ namespace Core.Communication.Report
 
             foreach (var userAnswerDiseaseHash in usersAnswers.Keys)
             {
-                // Extra picks without a description are not reported. Extra picks that have one
-                // are marked Wrong, which is unlike the regular path.
-                if (usersAnswers[userAnswerDiseaseHash].IsNone() || correctAnswers.Any(i => i.Hash == userAnswerDiseaseHash))
+                // Every offered disease has an entry, so only the picked ones are graded. Extra
+                // picks, with or without a description, are marked Wrong, which is unlike the
+                // regular path.
+                if (!builder.SelectedDiseases[category].Contains(userAnswerDiseaseHash) || correctAnswers.Any(i => i.Hash == userAnswerDiseaseHash))
                     continue;
 
                 // First throws if the hash is missing from the category, and the indexer throws if
