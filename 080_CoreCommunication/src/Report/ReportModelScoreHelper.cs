@@ -22,10 +22,10 @@ namespace Core.Communication.Report
                 globalScore += (value * actionEvaluation.CheckTableActionGrade) / 100d;
             }
             
-            // An empty section divides zero by zero, which gives NaN, and Convert.ToInt32 throws
-            // on NaN.
+            // An empty section is counted as one evaluation, so it scores 0 instead of dividing
+            // zero by zero.
             var score = Convert.ToInt32(Math.Round((Convert.ToDouble(coreScore) /
-                                                    Convert.ToDouble(reportSection.ActionEvaluations.Count)), MidpointRounding.AwayFromZero));
+                                                    Convert.ToDouble(Math.Max(1, reportSection.ActionEvaluations.Count))), MidpointRounding.AwayFromZero));
             
             reportSection.SetScore(score, globalScore);
         }
