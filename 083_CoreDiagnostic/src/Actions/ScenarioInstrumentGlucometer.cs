@@ -40,6 +40,7 @@ namespace Core.Diagnostic.Actions
         private Glucometer _instrument;
         private bool _isLocked;
         private bool _isUIGenerated;
+        private bool _isGenerating;
 
         private RawImage _rawImage;
 
@@ -116,6 +117,9 @@ namespace Core.Diagnostic.Actions
             if (!DiagnosticController.IsRunning() || DiagnosticController.RuntimeData?.Vitals == null)
                 return;
             
+            if (_isGenerating)
+                return;
+
             if (!_isUIGenerated)
                 GenerateResult().Forget();
             else
@@ -149,6 +153,8 @@ namespace Core.Diagnostic.Actions
 
         public async UniTaskVoid GenerateResult()
         {
+            _isGenerating = true;
+
             // The title goes first, so the panel order is title, then image if loaded, then result
             // text.
             _elementsUI.Add(_rightWindow.GenerateTitle(Core.Books.TextData.Get(384)));
@@ -188,6 +194,7 @@ namespace Core.Diagnostic.Actions
 
             // Set only after the await, so it marks that the elements above are complete.
             _isUIGenerated = true;
+            _isGenerating = false;
 
             DiagnosticController.HideHistoryB();
 
