@@ -26,6 +26,7 @@ namespace Core.Diagnostic.Actions
         private Otoscope _instrument;
         private bool _isLocked;
         private bool _isUIGenerated;
+        private bool _isGenerating;
         private RawImage _lastEmptyRawImageComponent;
 
         private Texture _loadedRawTexture;
@@ -85,7 +86,12 @@ namespace Core.Diagnostic.Actions
                 return;
             
             if (!_isUIGenerated)
+            {
+                if (_isGenerating)
+                    return;
+                _isGenerating = true;
                 GenerateResult().Forget();
+            }
             else
                 ShowResult();
         }
@@ -147,6 +153,7 @@ namespace Core.Diagnostic.Actions
 
             // Set only after the await and the element creation, so it marks a complete panel.
             _isUIGenerated = true;
+            _isGenerating = false;
 
             ShowResult();
         }
