@@ -1159,11 +1159,12 @@ namespace Core.Diagnostic.Actions
             }
 
             // Notes for groups that are no longer selected are destroyed.
-            foreach (var ipadGroup in _ipadGroupElements)
+            foreach (var ipadGroup in _ipadGroupElements.ToList())
             {
                 if (!groupInfo.Any(groupInf=> groupInf.Key.Id == ipadGroup.Key))
                 {
                     UnityEngine.Object.Destroy(ipadGroup.Value);
+                    _ipadGroupElements.Remove(ipadGroup.Key);
                 }
             }
 
@@ -1223,7 +1224,8 @@ namespace Core.Diagnostic.Actions
             // PassedAnswers. Both adds check for an existing entry first, so calling this
             // repeatedly never duplicates the answer.
             var patientIsNotExamined = fullCheckup?.Children.FirstOrDefault(x => x.Id == "11497");
-            _allSelectedAnswersInRightWindow.TryAdd(patientIsNotExamined, new List<string>());
+            if (patientIsNotExamined != null)
+                _allSelectedAnswersInRightWindow.TryAdd(patientIsNotExamined, new List<string>());
             if (patientIsNotExamined != null &&
                 !_allSelectedAnswersInRightWindow[patientIsNotExamined].Contains("11566"))
             {
