@@ -464,6 +464,7 @@ namespace Core.Diagnostic.Actions
             }
             _elementsUILeft.Clear();
             _elementsUIRightWindow.Clear();
+            _elementsUIByKeyRightWindow.Clear();
             Disable();
         }
 
