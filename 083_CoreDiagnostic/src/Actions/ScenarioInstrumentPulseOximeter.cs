@@ -206,9 +206,13 @@ namespace Core.Diagnostic.Actions
 
 			_rightWindow.LastSender = this;
 
-			// GenerateIPadUI runs on every non-toggle show, so each repeat show adds another set
-			// of tablet entries.
-			GenerateIPadUI();
+			// GenerateIPadUI runs only on the first non-toggle show, so the tablet keeps a single
+			// set of entries.
+			if (!_isUIGenerated)
+			{
+				GenerateIPadUI();
+			}
+
 			_isUIGenerated = true;
 
 			DiagnosticController.HideHistoryB();
