@@ -98,8 +98,9 @@ namespace Core.Diagnostic.Actions
         /// </summary>
         private CheckUpRef _lastFullCheckUp;
         /// <summary>
-        /// Cancelled and replaced on each new point selection. No async step shown here observes
-        /// its token.
+        /// Cancelled and replaced on each new point selection. The image load in
+        /// GenerateUIelementsForChosenCheckup_rightWindow observes its token unless its point is
+        /// selected again.
         /// </summary>
         private CancellationTokenSource _cts;
         private readonly AssetRegistry _assetRegistry;
@@ -365,6 +366,7 @@ namespace Core.Diagnostic.Actions
         private async UniTaskVoid GenerateUIelementsForChosenCheckup_rightWindow(CheckUpRef fullCheckUp, string rightCheckUpID)
         {
             var isLearning = DiagnosticController.IsLearningMode;
+            var token = _cts.Token;
 
             // The actual finding is the child whose id matches. It falls back to the parent, which
             // represents the normal result.
@@ -387,6 +389,14 @@ namespace Core.Diagnostic.Actions
             if (rightCheckUp.MediaFile.IsSome(out var mediaFileRef))
             {
                 var guard = await DiagnosticController.MediaWarmupService.Get(mediaFileRef);
+                if (token.IsCancellationRequested && _lastFullCheckUp != fullCheckUp)
+                {
+                    _elementsUIByKeyRightWindow.Remove(fullCheckUp);
+                    _elementsUIRightWindow.Remove(fullCheckupTitle);
+                    UnityEngine.Object.Destroy(fullCheckupTitle);
+                    UnityEngine.Object.Destroy(chooseAnswerObject);
+                    return;
+                }
                 if (guard.IsErr(out var error, out var asset))
                 {
                     Debug.LogError($"[{nameof(ScenarioInstrumentVisualInspection)}] Failed to load image, will show text result. Error: {error}");
@@ -479,9 +489,9 @@ namespace Core.Diagnostic.Actions
                 bool isRightCheckUp = checkUp.Id == rightCheckUpID;
 
                 var checkbox = _dataWindowUniversalRight.GenerateCheckBox(checkupName, checkboxesGroupId, false, DataWindowUniversal.CheckBoxState.None, true, null);
-                // The normal flag is only true on the correct checkbox. A wrong pick always
-                // carries false, so it scores as Norm.
-                checkbox.Value = (isRightCheckUp, isRightCheckUp && isRightNorma);
+                // Every checkbox carries whether the real finding is normal, so a wrong pick
+                // scores as the opposite of the real finding.
+                checkbox.Value = (isRightCheckUp, isRightNorma);
 
                 _elementsUIRightWindow.Add(checkbox.gameObject);
                 _checkboxesBigButtonsRightWindow[fullCheckUp].Add(checkbox);
@@ -1276,12 +1286,14 @@ namespace Core.Diagnostic.Actions
                 }
             }
 
-            // Destroyed entries are only removed from the map by UpdateIpadElements, which keeps
-            // entries whose value compares as non-null.
-            foreach (var ipadGroup in _ipadGroupElements)
+            // Lines of groups no longer selected are destroyed and removed from the map here.
+            foreach (var ipadGroup in _ipadGroupElements.ToList())
             {
                 if (groupInfo.Any(groupInf => groupInf.Key.Id == ipadGroup.Key) == false)
+                {
                     UnityEngine.Object.Destroy(ipadGroup.Value);
+                    _ipadGroupElements.Remove(ipadGroup.Key);
+                }
             }
 
             UpdateIpadElements();
