@@ -219,10 +219,9 @@ namespace Core.Diagnostic.Actions
                 .FirstOrDefault(action =>
                     action != null && action.actionTriggerIds.IsSomeAnd(actionTriggers => actionTriggers.Contains(actionTrigger)));
 
-            // Only the first match is removed, and only from the list; its GameObject stays in the
-            // scene.
+            // Only the first match is removed from the list, and its GameObject is destroyed.
             if (elementToRemove != null)
-                _elementsUI.Remove(elementToRemove.gameObject);
+                RemoveUIElement(elementToRemove.gameObject);
         }
 
         private async UniTask SitDown(CancellationToken token = default)
@@ -287,10 +286,10 @@ namespace Core.Diagnostic.Actions
 
         private void PressedCheckBox(CheckBoxBigButton checkBoxButton)
         {
-            // Unticking any box empties the whole unconfirmed list, so the run buttons go grey
-            // even if other boxes are still ticked.
+            // Unticking a box drops only that box from the unconfirmed list, so the run buttons
+            // stay enabled while other boxes are still ticked.
             if (checkBoxButton.IsMarked) _markedUnconfirmedCheckBoxes.Add(checkBoxButton);
-            else _markedUnconfirmedCheckBoxes.Clear();
+            else _markedUnconfirmedCheckBoxes.Remove(checkBoxButton);
 
             CheckAndUnlockButtons_leftWindow();
         }
