@@ -49,6 +49,10 @@ namespace Core.Diagnostic.Actions
 
         private bool _isLocked;
 
+        private CheckBoxBigButton _runningCheckBox;
+
+        private bool _isRunSilent;
+
         public ScenarioStageDialogAnamnesisDisease(ScenarioStageButton scenarioStepButton, Speaker speaker, DiagnosticController diagnosticController)
         {
             _diagnosticController = diagnosticController;
@@ -95,6 +99,7 @@ namespace Core.Diagnostic.Actions
             // example when it was already asked.
             CheckBoxBigButton targetButton = _eventPack?.Select(e => e.Item2).FirstOrDefault(b => b.id == checkUpRef.Id);
             if (targetButton == null) return false;
+            if (targetButton == _runningCheckBox) return true;
             // An already registered answer is replayed with skip-dialog on, so no dialogue plays.
             _patientController.SetSkipDialogModeEnabled(true);
             (Func<CancellationToken, UniTask> evt, CheckBoxBigButton ui) checkBox = _eventPack.First(e => e.Item2 == targetButton);
@@ -103,7 +108,7 @@ namespace Core.Diagnostic.Actions
             _markedUnconfirmedCheckBoxes.Remove(checkBox.ui);
             int indexCheckUp = _eventPack.IndexOf(checkBox);
             RemoveExecutedEventFromList(indexCheckUp);
-            _patientController.SetSkipDialogModeEnabled(false);
+            _patientController.SetSkipDialogModeEnabled(_runningCheckBox != null && _isRunSilent);
             // Ending through this path reports false to OnEnd, while Disable reports true.
             if (!_elementsUI.Any()) OnEnd?.Invoke(false);
             return true;
@@ -144,6 +149,7 @@ namespace Core.Diagnostic.Actions
 
             // Silent mode enables skip-dialog, so answers are logged without the spoken exchange.
             _patientController.SetSkipDialogModeEnabled(isSilent);
+            _isRunSilent = isSilent;
             // Loop over a snapshot because each executed entry is removed from _eventPack inside
             // the loop.
             foreach (var eventData in _eventPack.ToArray())
@@ -155,7 +161,9 @@ namespace Core.Diagnostic.Actions
                     && _elementsUI.Contains(eventData.Item2.gameObject)
                     && eventData.Item2.IsMarked)
                 {
+                    _runningCheckBox = eventData.Item2;
                     await eventData.Item1(token);
+                    _runningCheckBox = null;
                     // If the diagnostic session stopped while the question was playing, leave at
                     // once without touching the UI, the lists or the skip-dialog mode.
                     if (!_diagnosticController.IsLaunched) return;
@@ -228,8 +236,9 @@ namespace Core.Diagnostic.Actions
         public override void Reset()
         {
             // Reset drops all pending ticks and destroys every checkbox and tablet entry.
-            // _eventPack is left as it is.
+            // _eventPack is cleared as well.
             _markedUnconfirmedCheckBoxes.Clear();
+            _eventPack.Clear();
             _isLocked = false;
             ResetUI();
         }
