@@ -207,10 +207,14 @@ namespace Core.Diagnostic.Actions
                     return;
                 }
 
-                RemoveUIElement(item.Item2.gameObject);
-                _markedUnconfirmedCheckBoxes.Remove(item.Item2);
                 var index = _eventPack.IndexOf(item);
-                RemoveExecutedEventFromList(index);
+                if (index >= 0)
+                {
+                    RemoveUIElement(item.Item2.gameObject);
+                    _markedUnconfirmedCheckBoxes.Remove(item.Item2);
+                    RemoveExecutedEventFromList(index);
+                }
+
                 startCount--;
             }
 
@@ -276,12 +280,13 @@ namespace Core.Diagnostic.Actions
         }
 
         /// <summary>
-        /// Only the lists of marks and UI elements are cleared, so _eventPack and the iPad title
-        /// flag keep their old entries.
+        /// Only the lists of marks, events and UI elements are cleared, so the iPad title flag
+        /// keeps its old value.
         /// </summary>
         public override void Reset()
         {
             _markedUnconfirmedCheckBoxes.Clear();
+            _eventPack.Clear();
             _isLocked = false;
             ResetUI();
         }
