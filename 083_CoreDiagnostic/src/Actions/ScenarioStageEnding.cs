@@ -274,9 +274,8 @@ namespace Core.Diagnostic.Actions
 
         private void PressedCheckBox(CheckBoxBigButton button)
         {
-            // Only the pressed button's state is checked, so unmarking one button disables confirm
-            // even if another is still marked.
-            CheckAndUnlockButtons_leftWindow(button.IsMarked);
+            // Confirm stays enabled while any button is still marked.
+            CheckAndUnlockButtons_leftWindow(_currentButtons.Any(x => x.IsMarked));
         }
 
         /// <summary>
