@@ -287,7 +287,7 @@ namespace Core.Diagnostic.Actions
             }
             foreach (var elementUI in ElementsUICheckBoxes.Where(elementUI => elementUI != null))
             {
-                UnityEngine.Object.Destroy(elementUI);
+                UnityEngine.Object.Destroy(elementUI.gameObject);
             }
             foreach (var elementUI in _iPadUIelements.Where(elementUI => elementUI != null))
             {
@@ -376,10 +376,9 @@ namespace Core.Diagnostic.Actions
                         {
                             return;
                         }
-                        // The pivot is given in pixels, the texture's centre, because
-                        // Sprite.Create takes a pivot normalised to 0..1. For a 200x100 image it
-                        // is (100, 50), which is far outside 0..1.
-                        var sprite = Sprite.Create(image, new Rect(0, 0, image.width, image.height), new Vector2(image.width / 2f, image.height / 2f));
+                        // The pivot is the texture's centre, given normalised to 0..1 as
+                        // Sprite.Create expects.
+                        var sprite = Sprite.Create(image, new Rect(0, 0, image.width, image.height), new Vector2(0.5f, 0.5f));
                         GenerateReportCheckBoxes(parent, child);
                         _table.GenerateImage(sprite, parent.Id, image.width, image.height);
                     } else if (name.Contains("mp4"))
