@@ -122,7 +122,7 @@ namespace Core.Diagnostic.Actions
                 var array = treatments[indexTreatment].Item2.Shuffle();
 
                 // The same list is reused per group and snapshotted below, so after the loop it
-                // holds only the last group; ResetUI destroys only those directly.
+                // holds only the last group.
                 _elementsUICheckBoxes.Clear();
 
                 foreach (var treatment in array)
@@ -344,7 +344,14 @@ namespace Core.Diagnostic.Actions
                     UnityEngine.Object.Destroy(ipadObject);
             }
 
+            foreach (var element in _elementsUIDataWindow)
+            {
+                if (element != null)
+                    UnityEngine.Object.Destroy(element);
+            }
+
             _elementsUICheckBoxes.Clear();
+            _elementsUIDataWindow.Clear();
             _iPadUIelements.Clear();
 
             if (_titleIpad != null)
@@ -411,6 +418,7 @@ namespace Core.Diagnostic.Actions
                     if (valueObj == null)
                     {
                         valueObj = _iIpadUniversal.GenerateText(result, "treatment", false);
+                        _iPadUIelements.Add(valueObj);
 
                         _iPadOrderObjs[pair.Key] = (valueObj, container);
                     }
