@@ -88,6 +88,10 @@ namespace Core.Diagnostic
                 alphaValue = AllClickedFullCheckUps.FirstOrDefault(x => x.Id == fullCheckUp.Id) == null
                     ? DEFAULT_COLOR_ALPHA
                     : TRANSPARENT_COLOR_ALPHA;
+                if (alphaValue == DEFAULT_COLOR_ALPHA)
+                {
+                    break;
+                }
             }
 
             SetSpriteRendererColorAlpha(alphaValue);
