@@ -272,7 +272,9 @@ namespace Core.Diagnostic.Characters.Parent
             var parentBoneName = _animator.avatar.humanDescription.human.FirstOrDefault(x => x.humanName == "Chest")
                 .boneName;
 
-            _allChildren.TryGetValue(parentBoneName!, out var newTransform);
+            Transform newTransform = null;
+            if (parentBoneName != null)
+                _allChildren.TryGetValue(parentBoneName, out newTransform);
             _frontLookAim = new GameObject("FrontLookAim").transform;
             _frontLookAim.SetParent(newTransform, false);
             // The aim sits 1 unit in front of the chest and 0.5 above it in the bone's local
