@@ -45,6 +45,7 @@ namespace Core.Diagnostic
 		private List<string> _allTriggers;
 		private DiagnosticController _diagnosticController;
 		private List<Trigger> _unorderedActions;
+		private bool _isWaitingChangeStep;
 
 		private void Awake()
 		{
@@ -78,9 +79,15 @@ namespace Core.Diagnostic
 			{
 				if (CompletedTriggers[id] && !IsServiceTrigger(id))
 				{
-					return;
+					if (!IsCurrentRequiredTrigger(id))
+					{
+						return;
+					}
 				}
-				CompletedTriggers[id] = isCorrect;
+				else
+				{
+					CompletedTriggers[id] = isCorrect;
+				}
 			}
 
 			// Only the first required trigger with this ID is marked; duplicates in the list stay
@@ -172,7 +179,7 @@ namespace Core.Diagnostic
 			}
 
 			// An empty required action never advances, even though All() on an empty list is true.
-			if (_requiredTrackedCheckTableAction.Triggers.Count > 0 && _requiredTrackedCheckTableAction.IsDoneInOrder)
+			if (_requiredTrackedCheckTableAction.Triggers.Count > 0 && _requiredTrackedCheckTableAction.IsDoneInOrder && !_isWaitingChangeStep)
 			{
 				if (activateRedGreenAnim)
 				{
@@ -274,9 +281,17 @@ namespace Core.Diagnostic
 
 		private async UniTask WaitChangeStep(bool announceAction)
 		{
-			if (announceAction)
+			_isWaitingChangeStep = true;
+			try
 			{
-				await _diagnosticController.AnnounceAction();
+				if (announceAction)
+				{
+					await _diagnosticController.AnnounceAction();
+				}
+			}
+			finally
+			{
+				_isWaitingChangeStep = false;
 			}
 			// Called only after the announcement finishes, so the next step does not start while
 			// the action is still being spoken.
@@ -300,6 +315,7 @@ namespace Core.Diagnostic
 			_alternativeTrackedCheckTableAction = null;
 			LastRegisteredTriggerID = null;
 			_unorderedActions = null;
+			_isWaitingChangeStep = false;
 			CompletedTriggerIDs.Clear();
 			CompletedTriggers.Clear();
 		}
