@@ -301,6 +301,11 @@ namespace Core.Diagnostic
             if (!updateMediaResult.IsErr(out Exception downloadMediaError))
                 return new SuccessMediaLoadStatus();
             
+            if (!useLoading)
+            {
+                return new FailedLoadStatus(downloadMediaError.Message, FailedLoadStatus.ErrorType.NoInternet);
+            }
+
             Debug.LogError($"Failed to download media files: {downloadMediaError}");
             int userAction = await ShowPromptWindow();
 
