@@ -247,12 +247,13 @@ namespace Core.Diagnostic
             var data = _diagnosticController.RuntimeData;
             bool hasIcd10 = data.Icd10.IsSome(out var icd10);
             bool hasSyndromes = data.Syndromes.IsSome(out var syndromes);
-            // When Icd10 is present it takes priority over syndromes, the same choice Init makes.
+            // When Icd10 has correct diseases it takes priority over syndromes, the same choice Init makes.
             if (!hasIcd10 && !hasSyndromes) {
                 return Opt<Trigger>.None();
             }
 
-            if (hasIcd10) {
+            if (hasIcd10 && (!hasSyndromes || !syndromes.Correct.Any() || icd10.Underlying.IsSome(out _)
+                             || icd10.Concomitant.Any() || icd10.Background.Any() || icd10.Complication.Any())) {
                 List<(Icd10.Item, DiagnosisType)> items = new ();
 
                 if (icd10.Underlying.IsSome(out var baseDisease)) {
