@@ -1079,7 +1079,16 @@ namespace Core.Diagnostic
             ResetCTS();
             loading.SetCancelButton(_cts.Cancel);
 
-            var languagePackageProcessRes = await ProcessLanguagePackage(_cts.Token);
+            Res languagePackageProcessRes;
+            try
+            {
+                languagePackageProcessRes = await ProcessLanguagePackage(_cts.Token);
+            }
+            catch (OperationCanceledException)
+            {
+                Unload();
+                return new FailedLoadStatus("", FailedLoadStatus.ErrorType.Cancelled);
+            }
             loading.SetTitle(Core.Books.TextData.Get(357));
 
             var modelLoad = await LoadSceneAndModel(scenario.GetLocationKey(), scenario.GetModelKey(), true);
@@ -1305,7 +1314,7 @@ namespace Core.Diagnostic
                         () => answer = true,
                         () => answer = false));
                     // Waiting for the answer is tied to _cts, so cancelling the loading screen
-                    // throws out of the launch.
+                    // throws and the launch ends as cancelled.
                     await UniTask.WaitWhile(() => answer == null, PlayerLoopTiming.Update, _cts.Token);
                     if (!answer.Value)
                         break;
@@ -1606,6 +1615,8 @@ namespace Core.Diagnostic
             OpenMainMenu();
             
             Signals.Get<StartClockSignal>().Dispatch();
+
+            Unload();
         }
 
         private void DisposeAllControllers()
@@ -1721,7 +1732,7 @@ namespace Core.Diagnostic
             if (contactPointManager == null)
                 return;
 
-			Destroy(contactPointManager);
+			Destroy(contactPointManager.gameObject);
 			contactPointManager = null;
         }
 
