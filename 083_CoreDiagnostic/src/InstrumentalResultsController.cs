@@ -33,7 +33,7 @@ namespace Core.Diagnostic
                 foreach (var checkObject in checkupRef.Children)
                 {
                     var targetChild = checkObject.Children.FirstOrDefault(x => x.Id == questionId);
-                    if (targetChild != null && targetChild.ParentId.IsNone())
+                    if (targetChild != null && !targetChild.ParentId.IsNone())
                         parentId = targetChild.ParentId.Unwrap();
                 }
             }
