@@ -55,6 +55,7 @@ namespace Core.Diagnostic
             PassedAnswers.AddRange(res);
             var children = _window.GetCheckBoxChildValues();
             PassedAnswers.AddRange(children.Select(x => x.Id).ToList());
+            IsAnyAnswerChosen = PassedAnswers.Count > 0;
 
             foreach (var checkUp in children.Where(HasLevel3Children).ToList())
             {
