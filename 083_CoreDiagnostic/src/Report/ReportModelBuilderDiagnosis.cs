@@ -125,7 +125,7 @@ namespace Core.Diagnostic.Report
             actionEvaluation.AddAssessmentElement(diagnosisGroup);
 
             var userUnderlyingAnswer = allUserAnswers.TryGetValue(DiagnosisType.Underlying, out var userUnderlyingAnswers)
-                ? userUnderlyingAnswers.First()
+                ? userUnderlyingAnswers.FirstOrDefault()
                 : null;
 
             // With no runtime data the hash is an empty string, and with no underlying entry it is
@@ -250,12 +250,11 @@ namespace Core.Diagnostic.Report
             // regular hash list.
             GetExtendedDiagnosisResult(diagnosisGroup, allUserExtendedAnswers, mainDiseaseHash, DiagnosisType.Underlying);
             var userUnderlyingAnswer = allUserAnswers.TryGetValue(DiagnosisType.Underlying, out var userUnderlyingAnswers)
-                ? userUnderlyingAnswers.First()
+                ? userUnderlyingAnswers.FirstOrDefault()
                 : null;
             
-            // This tests the list, not the extracted hash, so an empty list still reaches First
-            // above and throws.
-            if (userUnderlyingAnswers == null) return;
+            // No entry or an empty list yields no extracted hash, so nothing more is graded.
+            if (userUnderlyingAnswer == null) return;
             if (mainDiseaseHash == userUnderlyingAnswer) return;
 
             // A wrong underlying choice is graded a second time through its own extended record
