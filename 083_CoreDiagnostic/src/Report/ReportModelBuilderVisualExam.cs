@@ -173,8 +173,8 @@ namespace Core.Diagnostic.Report
 
         /// <summary>
         /// Returns the display text and whether the expected answer is normal. With no answer, the
-        /// text uses the first child or the details; otherwise "isNorma" is recomputed from whether
-        /// children exist.
+        /// text uses the first child or the details; otherwise, when a vital reading is found,
+        /// "isNorma" is recomputed from whether children exist.
         /// </summary>
         private static (string, bool) CheckPhysicalPointVitalsForSelectTrigger(PreprocessPayload p, CheckUpRef checkUp,
             bool isNorma, PhysicalPointAnswerType ans)
@@ -198,8 +198,7 @@ namespace Core.Diagnostic.Report
 
             if (vitalId == null)
             {
-                isNorma = checkUp.Children.Count == 0;
-                itemName += isNorma ? checkupName : checkUp.Children[0].Name;
+                itemName += checkUp.Children.Count == 0 ? checkupName : checkUp.Children[0].Name;
                 return (itemName, isNorma);
             }
 
