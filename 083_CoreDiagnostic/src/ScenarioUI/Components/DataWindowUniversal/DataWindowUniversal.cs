@@ -181,7 +181,7 @@ namespace Core.Diagnostic.ScenarioUI.Components.DataWindowUniversal
             if (val)
             {
                 ResizeWindow();
-                SetScrollBarPos(_scrollBarPositions[_currentSender]).Forget();
+                SetScrollBarPos(_scrollBarPositions.TryGetValue(_currentSender, out var scrollPos) ? scrollPos : 1).Forget();
             }
             else
             {
