@@ -95,6 +95,7 @@ namespace Core.Diagnostic.ScenarioUI.Components.ExtendedDiseaseWindow
 
             foreach (var visualizer in visualizersByCategory)
             {
+                if (visualizer.transform.GetSiblingIndex() < panelIndex) panelIndex--;
                 panelIndex++;
                 visualizer.transform.SetSiblingIndex(panelIndex);
             }
