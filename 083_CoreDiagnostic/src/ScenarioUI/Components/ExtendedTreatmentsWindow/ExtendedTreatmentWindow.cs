@@ -63,14 +63,15 @@ namespace Core.Diagnostic.ScenarioUI.Components.ExtendedTreatmentsWindow
             foreach (var visualizer in _currentVisualizers)
             {
                 var id = visualizer.GetModelID();
-                // Destroy takes effect only at the end of the frame, so the filter below can still
-                // keep a just-destroyed visualizer that is enabled; RegisterAnswers skips null
+                // Destroy takes effect only at the end of the frame, so the filter below also drops
+                // the visualizers destroyed here; RegisterAnswers skips null
                 // entries again.
                 if (id.IsCorrect() && !models.Any(x => x.ID == id) && visualizer.gameObject != null)
                     Destroy(visualizer.gameObject);
             }
 
-            _currentVisualizers = _currentVisualizers.Where(x => x != null && x.gameObject != null && x.enabled).ToList();
+            _currentVisualizers = _currentVisualizers.Where(x => x != null && x.gameObject != null && x.enabled
+                && (!x.GetModelID().IsCorrect() || models.Any(m => m.ID == x.GetModelID()))).ToList();
         }
         
         private void RegisterAnswers()
