@@ -606,6 +606,7 @@ namespace Core.Diagnostic.ScenarioUI.Components.View
 			{
 				if (!SessionData.Get(SessionData.Key.NetworkStability, defaultValue: true))
 				{
+					_aiChatWasEnabled = false;
 					Debug.Log("[AiChatPanel] Unable to init: network is unstable");
 				}
 				else
