@@ -39,6 +39,7 @@ namespace Core.Diagnostic.Actions
 
 		private bool _isLocked;
 		private bool _isUIGenerated;
+		private bool _isGenerating;
 		private string _pulseCheck = "";
 		private string _respiratory = "";
 		private string _saturation = "";
@@ -120,6 +121,12 @@ namespace Core.Diagnostic.Actions
 			_respiratory = vitals.Breath;
 			if (!_isUIGenerated)
 			{
+				if (_isGenerating)
+				{
+					return;
+				}
+
+				_isGenerating = true;
 				GenerateResult().Forget();
 			}
 			else
@@ -130,8 +137,8 @@ namespace Core.Diagnostic.Actions
 
 		/// <summary>
 		/// Runs once per generated state: builds the title, the optional image and the value lines,
-		/// then shows them and records the checkups. It is fire-and-forget, so activating again
-		/// before the image load completes can start a second generation.
+		/// then shows them and records the checkups. It is fire-and-forget; activating again
+		/// before the image load completes starts no second generation.
 		/// </summary>
 		private async UniTaskVoid GenerateResult()
 		{
@@ -189,6 +196,7 @@ namespace Core.Diagnostic.Actions
 				_panelOnlyTextUIelements.Add(_rightWindow.GenerateText(rr + ": " + _respiratory));
 			}
 
+			_isGenerating = false;
 			ShowResult();
 			AddToDiseaseHistory();
 		}
