@@ -37,6 +37,7 @@ namespace Core.Diagnostic.Actions
 		private InfraredThermometer _instrument;
 		private bool _isLocked;
 		private bool _isUIGenerated;
+		private bool _isGenerating;
 		private UnityEngine.UI.RawImage _rawImage;
 
 		public ScenarioInstrumentTemperatureReader(InstrumentButton instrumentButon,
@@ -101,6 +102,12 @@ namespace Core.Diagnostic.Actions
 			_infraredThermometerResult = DiagnosticController.RuntimeData.Vitals.Temperature ?? "";
 			if (!_isUIGenerated)
 			{
+				if (_isGenerating)
+				{
+					return;
+				}
+
+				_isGenerating = true;
 				GenerateResult().Forget();
 			}
 			else
@@ -153,6 +160,7 @@ namespace Core.Diagnostic.Actions
 
 			GenerateIPadUI();
 			_isUIGenerated = true;
+			_isGenerating = false;
 			ShowResult();
 			AddToDiseaseHistory();
 		}
