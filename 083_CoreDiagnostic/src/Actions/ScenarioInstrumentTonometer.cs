@@ -36,6 +36,7 @@ namespace Core.Diagnostic.Actions
 		private string _result;
 		private bool _isLocked;
 		private bool _isUIGenerated;
+		private bool _isGenerating;
 
 		public ScenarioInstrumentTonometer(InstrumentButton instrumentButton, DiagnosticController diagnosticController) : base(diagnosticController)
 		{
@@ -96,6 +97,12 @@ namespace Core.Diagnostic.Actions
 
 			if (!_isUIGenerated)
 			{
+				if (_isGenerating)
+				{
+					return;
+				}
+
+				_isGenerating = true;
 				GenerateResult();
 			}
 			else
@@ -144,9 +151,10 @@ namespace Core.Diagnostic.Actions
 
 			_panelOnlyTextUIelements.Add(_rightWindow.GenerateText(_result ?? ""));
 			GenerateIPadUI();
-			// The flag is set only after the await finishes, so activating again while the image
-			// is loading starts a second generation.
+			// The flag is set only after the await finishes; _isGenerating keeps activating again
+			// while the image is loading from starting a second generation.
 			_isUIGenerated = true;
+			_isGenerating = false;
 			ShowResult();
 			// The check-up is recorded once, on the first generation; later activations only show
 			// the result.
