@@ -245,10 +245,11 @@ namespace Core.Diagnostic.Actions {
         }
 
         /// <summary>
-        /// Clears the ticked list and destroys the checkboxes, but leaves _eventPack untouched.
+        /// Clears the ticked list and _eventPack and destroys the checkboxes.
         /// </summary>
         public override void Reset() {
             if (_markedUnconfirmedCheckBoxes.Any()) _markedUnconfirmedCheckBoxes.Clear();
+            _eventPack.Clear();
             _isLocked = false;
             ResetUI();
         }
