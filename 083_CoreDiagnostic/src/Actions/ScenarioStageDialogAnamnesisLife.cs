@@ -183,10 +183,12 @@ namespace Core.Diagnostic.Actions {
                             return;
                         }
                         
-                        RemoveUIElement(iEnumeratorEvent.Item2.gameObject);
-                        _markedUnconfirmedCheckBoxes.Remove(iEnumeratorEvent.Item2);
                         int itemIndex = _eventPack.IndexOf(iEnumeratorEvent);
-                        RemoveExecutedEventFromList(itemIndex);
+                        if (itemIndex >= 0) {
+                            RemoveUIElement(iEnumeratorEvent.Item2.gameObject);
+                            _markedUnconfirmedCheckBoxes.Remove(iEnumeratorEvent.Item2);
+                            RemoveExecutedEventFromList(itemIndex);
+                        }
 
                         startCount -= 1;
                     }
