@@ -70,7 +70,7 @@ namespace Core.Selector
 
                     // The handle is stored before awaiting so the cancel path can release it if
                     // the await is cancelled.
-                    var handle = Addressables.DownloadDependenciesAsync(key, autoReleaseHandle: true);
+                    var handle = Addressables.DownloadDependenciesAsync(key, autoReleaseHandle: false);
                     size = handle;
 
                     await handle.ToUniTask(PlayerLoopTiming.Update, cancellationToken);
@@ -87,6 +87,10 @@ namespace Core.Selector
                 // Cancellation is rethrown rather than turned into an error, so callers see it as
                 // cancellation.
                 throw;
+            }
+            finally
+            {
+                if (size.IsSome(out var heldHandle) && heldHandle.IsValid()) Addressables.Release(heldHandle);
             }
         }
 
