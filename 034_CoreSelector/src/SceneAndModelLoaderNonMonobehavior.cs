@@ -192,16 +192,25 @@ namespace Core.Selector
             Loading.SetTitle(TextData.Get(84));
             Loading.SetCancelButton(cancellationTokenSource.Cancel);
 
-            // Signing can be cancelled through the same button, but a cancellation thrown here is
-            // not caught below and reaches the caller.
-            var signedUrlResult = await _addressablesInitializer.PrepareSignedUrls(
-                resourceLocations,
-                size,
-                cancellationTokenSource.Token);
-            if (signedUrlResult.IsErr(out var e))
+            // Signing can be cancelled through the same button.
+            try
             {
-                Debug.LogError($"[SceneAndModelLoader] LoadModel failed to sign urls: {e}");
-                return new FailedLoadStatus($"Failed to sign urls for addressable with key {key}");
+                var signedUrlResult = await _addressablesInitializer.PrepareSignedUrls(
+                    resourceLocations,
+                    size,
+                    cancellationTokenSource.Token);
+                if (signedUrlResult.IsErr(out var e))
+                {
+                    Debug.LogError($"[SceneAndModelLoader] LoadModel failed to sign urls: {e}");
+                    return new FailedLoadStatus($"Failed to sign urls for addressable with key {key}");
+                }
+            }
+            catch (OperationCanceledException)
+            {
+                Debug.Log("===> SceneAndModelLoader CANCELLED");
+                return new FailedLoadStatus(
+                    string.Empty,
+                    FailedLoadStatus.ErrorType.Cancelled);
             }
 
             // Started before the try so the cancel path can release the instance it creates.
