@@ -142,6 +142,7 @@ namespace Core.UI.MessageHint
             // Cancels the measurement for the replaced text, so it cannot start a scroll for stale
             // content. Unity cannot start a coroutine on an inactive object.
             if (_findTotalHeightRoutine != null) StopCoroutine(_findTotalHeightRoutine);
+            if (_moveScrollRoutine != null) StopCoroutine(_moveScrollRoutine);
             if (gameObject.activeInHierarchy)
             {
                 _findTotalHeightRoutine = StartCoroutine(FindTotalHeightAndMove());
@@ -187,6 +188,7 @@ namespace Core.UI.MessageHint
             View.SetText(text);
             View.SetActive(true);
             if (_findTotalHeightRoutine != null) StopCoroutine(_findTotalHeightRoutine);
+            if (_moveScrollRoutine != null) StopCoroutine(_moveScrollRoutine);
             if (gameObject.activeInHierarchy)
             {
                 // The scroll waits for the audio's length, so it begins once narration ends. The
