@@ -62,8 +62,9 @@ namespace Core.Manipulation
 
         public PlayableDirector PreparePlayableDirector()
         {
-            // Throws a null reference if the model has no PlayableDirector.
+            // A model without a PlayableDirector has no timeline; null is returned then.
             var playableDirector = GetComponentInChildren<PlayableDirector>();
+            if (playableDirector == null) return null;
             playableDirector.playOnAwake = false;
             playableDirector.Pause();
             return playableDirector;
