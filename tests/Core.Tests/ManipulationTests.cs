@@ -89,5 +89,25 @@ namespace Core.Tests
             Assert.Equal(-1, Answer("Adrenaline"));
             Assert.Equal("Wrong drugs", _critical);
         }
+
+        // A pointer answer whose button the model lacks is shown on a pooled checkbox, and the
+        // question still opens.
+        [Fact]
+        public void APointerAnswerWithoutItsButtonInTheModelIsShownOnACheckbox()
+        {
+            var root = new GameObject("Model");
+            new GameObject("Valve").transform.SetParent(root.transform);
+            var model = new ManipulationModel(root);
+            _multiselect.Setup(model);
+            _multiselect.ParseMultiselect(JsonConvert.DeserializeObject<ManipulationRuntimeDataItem>(@"{""heading"":""Open what?"",
+                ""answer_type"":""Button3DPointer"",""answers"":[{""answer"":""Valve"",""ui_element"":""ValveButton"",""object"":""Valve""}]}"),
+                CaseMode.Exam, model, () => { }, _runtime, comment => _critical = comment);
+
+            Assert.True(((GameObject)typeof(ManipulationMultiselect).GetField("questionRoot", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(_multiselect)).activeSelf);
+            var shown = ((List<Toggle>)typeof(ManipulationMultiselect).GetField("checkboxes", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(_multiselect)).Where(t => t.gameObject.activeSelf);
+            Assert.Equal(new[] { "Valve" }, shown.Select(Label));
+        }
     }
 }
