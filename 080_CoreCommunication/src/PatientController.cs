@@ -1125,6 +1125,14 @@ namespace Core.Communication
 
             isDialogInProgress = true;
 
+            // Cancelling mid-dialog closes the panel and frees the dialog flag.
+            var dialogRegistration = token.Register(() =>
+            {
+                _modules.MessageHintController.SetText(string.Empty, CharacterType.Environment);
+                _modules.MessageHintController.SetActivePanel(false);
+                isDialogInProgress = false;
+            });
+
             FollowPlayer(true, true);
 
             if (!isRegisterSilently && !_isSkipDialogModeEnabled)
@@ -1157,6 +1165,8 @@ namespace Core.Communication
                     }
                 }
             }
+
+            dialogRegistration.Dispose();
 
             _modules.MessageHintController.SetText(string.Empty, CharacterType.Environment);
             _modules.MessageHintController.SetActivePanel(false);
