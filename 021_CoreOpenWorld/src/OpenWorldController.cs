@@ -90,10 +90,15 @@ namespace Core.OpenWorld
         public override async UniTask<ICaseLoadStatus> Launch(ScenarioSelectorData scenario, CaseMode launchingMode, ArrayList args)
         {
             IsLoading = true;
-            var result = await LaunchInternal(scenario, launchingMode);
-            IsLoading = false;
-
-            return result;
+            try
+            {
+                var result = await LaunchInternal(scenario, launchingMode);
+                return result;
+            }
+            finally
+            {
+                IsLoading = false;
+            }
         }
 
         private async UniTask<ICaseLoadStatus> LaunchInternal(ScenarioSelectorData scenario, CaseMode launchingMode)
