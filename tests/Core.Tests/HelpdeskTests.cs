@@ -79,6 +79,17 @@ namespace Core.Tests
             Assert.Equal(new[] { written }, _shown);
         }
 
+        [Fact]
+        public void TwoMessagesWrittenOfflineAtOnceAreBothKeptPending()
+        {
+            StartChat();
+            var first = _chat.SendMessage("The case does not load");
+            var second = _chat.SendMessage("It stays on the loading screen");
+            PlayerLoop.Await(first);
+            PlayerLoop.Await(second);
+            Assert.Equal(new[] { "The case does not load", "It stays on the loading screen" }, Pending().Select(m => m.Message));
+        }
+
 
         private static string[] Shown<T>(Transform list, string text) where T : Component =>
             list.GetComponentsInChildren<T>().Select(item => Content.Field<TMP_Text>(item, text).text).ToArray();
