@@ -102,6 +102,13 @@ namespace Modules.Type3.Statuses
                 throw new Exception( $"CheckUpValueStandart.UpdateValue: endValue is not CheckUpValuePressure" );
             }
 
+            if ( currentTime >= endTime || endTime <= lastTime )
+            {
+                _valueBeforeSlash = t._valueBeforeSlash;
+                _valueAfterSlash = t._valueAfterSlash;
+                return;
+            }
+
             _valueBeforeSlash += ( t._valueBeforeSlash - _valueBeforeSlash ) / ( endTime - lastTime ) * ( currentTime - lastTime );
             _valueAfterSlash += ( t._valueAfterSlash - _valueAfterSlash ) / ( endTime - lastTime ) * ( currentTime - lastTime );
         }
