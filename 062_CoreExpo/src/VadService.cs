@@ -90,13 +90,13 @@ namespace Core.Expo
                 var position = Microphone.GetPosition(_micName);
                 if (position < visualizeLastSample)
                 {
-                    visualizeLastSample = 0;
+                    position += _micClip.samples;
                 }
 
                 if (position - visualizeLastSample >= VisualizeChunkSize)
                 {
                     _micClip.GetData(visualizeSamples, visualizeLastSample);
-                    visualizeLastSample += VisualizeChunkSize;
+                    visualizeLastSample = (visualizeLastSample + VisualizeChunkSize) % _micClip.samples;
                     
                     // Calculate RMS of the float[] chunk
                     var rms = Mathf.Sqrt(visualizeSamples.Select(s => s * s).Sum() / visualizeSamples.Length);
