@@ -140,6 +140,23 @@ namespace Core.Tests
             Assert.False(source.isPlaying);
         }
 
+        // A short answer, fewer chunks than playback waits for before it starts, is played once
+        // the stream ends, and its end is reported.
+        [Fact]
+        public void ShortStreamedAnswerIsPlayedToTheEnd()
+        {
+            var voice = new GameObject("voice").AddComponent<AudioSource>();
+            var ended = false;
+            var player = new StreamingAudioPlayer(voice, () => ended = true);
+
+            player.AddChunk(new byte[4800]);
+            player.AddChunk(new byte[4800]);
+            player.Finalize();
+
+            Assert.True(PlayerLoop.RunUntil(() => ended));
+            Assert.Equal(4800, voice.clip.samples);
+        }
+
         [Fact]
         public void StartWordConnectsToTheAssistantWhoseAnswerIsSpoken()
         {
