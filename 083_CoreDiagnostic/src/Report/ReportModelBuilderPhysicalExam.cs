@@ -79,8 +79,8 @@ namespace Core.Diagnostic.Report
         }
 
         /// <summary>
-        /// Returns the display line and whether the finding is normal. The passed isNorma and ans
-        /// are replaced, since every path recomputes or keeps the value from the code here.
+        /// Returns the display line and whether the finding is normal. The passed isNorma is kept
+        /// unless a vital reading is found.
         /// </summary>
         private static (string result, bool isNorma) CheckPhysicalPointVitalsForSelectTrigger(PreprocessPayload p,
             CheckUpRef checkUp, bool isNorma, PhysicalPointAnswerType ans)
@@ -96,10 +96,9 @@ namespace Core.Diagnostic.Report
 
             if (vitalId == null)
             {
-                // Without a vital tag a point is normal exactly when it has no children: a normal
-                // point shows its details and an abnormal one the name of its first child.
-                isNorma = !checkUp.Children.Any();
-                result += isNorma
+                // Without a vital tag the passed isNorma stands: a point without children shows its
+                // details and one with children the name of its first child.
+                result += !checkUp.Children.Any()
                     ? checkUpDetails
                     : checkUp.Children[0].Name;
 
