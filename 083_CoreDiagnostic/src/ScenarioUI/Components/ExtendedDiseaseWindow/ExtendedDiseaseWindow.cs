@@ -125,12 +125,13 @@ namespace Core.Diagnostic.ScenarioUI.Components.ExtendedDiseaseWindow
                 Destroy(visualizer.gameObject);
             }
 
-            // Destroy only takes effect at the end of the frame, so the null and gameObject checks
-            // may still pass here for just-destroyed items; entries whose component is disabled
-            // are dropped as well.
+            // Destroy only takes effect at the end of the frame, so the visualizers destroyed here
+            // are dropped by their hash; entries whose component is disabled are dropped as well.
             _currentVisualizers = _currentVisualizers.Where(x => x != null
                                                                  && x.gameObject != null
-                                                                 && x.enabled)
+                                                                 && x.enabled
+                                                                 && (!(x.Model?.Hash).IsCorrect()
+                                                                     || models.Any(m => m.Hash == x.Model.Hash)))
                 .ToList();
         }
 
