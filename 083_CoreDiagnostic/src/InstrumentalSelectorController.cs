@@ -59,6 +59,7 @@ namespace Core.Diagnostic
             // own answer.
             foreach (var checkUpID in res.Where(id => _window.IsCheckupHasQuestions(id) == false))
                 RegisterToPassedAnswers(checkUpID, checkUpID);
+            IsAnyAnswerChosen = PassedAnswers.Count > 0;
         }
 
         /// <summary>
