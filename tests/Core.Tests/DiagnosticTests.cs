@@ -113,6 +113,7 @@ namespace Core.Tests
             Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
             PlayerLoop.Click(warning.warningButton2.btn);
             Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
+            var contactPoints = controller.contactPointManager.gameObject;
 
             var asepsis = view.ScenarioStepButtons.First(b => b.GetStageType() == ScenarioStep.Asepsis);
             Press(asepsis.Button);
@@ -129,6 +130,8 @@ namespace Core.Tests
             Assert.Contains("1.1. Wash hands", report);
             Assert.Contains("1.2. Gloves", report);
             Assert.Equal(50, debriefing.Score);
+            // The finished case leaves no contact points in the scene.
+            Assert.True(PlayerLoop.RunUntil(() => contactPoints == null), log.ToString());
         }
 
         // Physical-exam findings name their children (or else their details) with vital-sign tags
