@@ -134,6 +134,27 @@ namespace Core.Tests
             Assert.True(PlayerLoop.RunUntil(() => contactPoints == null), log.ToString());
         }
 
+        // Cancelling the loading while it asks about the missing speech model ends the launch.
+        [Fact]
+        public void CancellingTheLoadAtTheLanguagePackPromptEndsTheLaunch()
+        {
+            using var log = new LogRecorder();
+            using var start = new DesktopStart(withBackend: true, scene: () => new GameObject("VA304"), prepare: data => PrepareCase(data,
+                @"[{""name"":""Asepsis"",""level"":0},{""name"":""Wash hands"",""level"":1,""grade"":100,""action_triggers"":[""HandsWashing""]}]"));
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            selector.SelectedScenario = Case(0);
+            selector.PrepareAndLaunchCase(CaseMode.Exam);
+            var controller = Object.FindObjectOfType<DiagnosticController>();
+            var warning = Object.FindObjectOfType<Core.Warning.WarningView>();
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+
+            var loading = Object.FindObjectOfType<CoreNonVr.Loading.LoadingController>();
+            PlayerLoop.Click(Content.Field<UnityEngine.UI.Button>(loading, "cancelButton"));
+
+            Assert.True(PlayerLoop.RunUntil(() => !controller.IsLoading), log.ToString());
+            Assert.False(controller.IsLaunched);
+        }
+
         // Physical-exam findings name their children (or else their details) with vital-sign tags
         // and age-period marks removed; other findings keep their name as it is.
         [Fact]
