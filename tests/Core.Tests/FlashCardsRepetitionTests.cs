@@ -83,6 +83,22 @@ namespace Core.Tests
             Assert.Equal(4, record.AllRepetitions.Count);
         }
 
+        // A second bundle whose questions file the server lacks is left out; the list still loads.
+        [Fact]
+        public void ABundleWithoutItsQuestionsFileIsLeftOutOfTheList()
+        {
+            using var start = new DesktopStart(withBackend: true, prepare: data =>
+            {
+                BundleOfOneQuestion(data);
+                Content.AddBook(data, "FlashCardsSelector", "Test/FlashCardsSelector/LangTag.json",
+                    @"{""Items"":[{""id"":1,""name"":""Heart"",""development_status_id"":1,""questions_per_session"":5},
+                        {""id"":2,""name"":""Lungs"",""development_status_id"":1,""questions_per_session"":5}]}");
+            });
+            var cards = start.Container.Resolve<FlashCardsRef>();
+            Assert.True(PlayerLoop.RunUntil(() => cards.Ready));
+            Assert.Equal("Heart", Assert.Single(cards.FlashCardsBundles).Name);
+        }
+
         // The test's books: one bundle of one question, listed in the title data's book files.
         private static void BundleOfOneQuestion(string data)
         {
