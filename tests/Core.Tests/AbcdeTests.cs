@@ -163,6 +163,22 @@ namespace Core.Tests
             Assert.Contains("Drug: Atropine</td>", report);
         }
 
+        // A case whose check table is not in the books fails to launch once its state is loaded:
+        // the warning shows and no case is left running.
+        [Fact]
+        public void ACaseThatFailsToLaunchIsNotLeftRunning()
+        {
+            using var start = new DesktopStart(withBackend: true, prepare: Prepare, scene: () => new GameObject("LayDownPoint"));
+            var controller = start.Container.Resolve<AbcdeController>();
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            selector.SelectedScenario = Content.Case(
+                @"{""id"":81,""name"":""Shock"",""check_table_id"":2,""patient_id"":1,""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""sources"":[]}", "vl66", 8);
+            selector.PrepareAndLaunchCase(CaseMode.Exam);
+            var warning = Object.FindObjectOfType<WarningView>();
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf));
+            Assert.False(controller.IsRunning());
+        }
+
         // The right drug at the wrong dose fills the slot as an error: the nested weight is lost,
         // not merely withheld (1/4 time + 2/4 drug - 1/4 dose).
         [Fact]
