@@ -153,7 +153,7 @@ namespace Core.Api.Files.Download
 
             var bodyRaw = Encoding.UTF8.GetBytes(jsonBody);
 
-            var request = new UnityWebRequest(access.Endpoint + "file", "POST")
+            using var request = new UnityWebRequest(access.Endpoint + "file", "POST")
             {
                 uploadHandler = new UploadHandlerRaw(bodyRaw),
                 downloadHandler = new DownloadHandlerBuffer(),
