@@ -46,7 +46,7 @@ namespace Core.Api.Addressables
             var jsonString = JObject.FromObject(new { keys }).ToString();
             var json2Send = Encoding.UTF8.GetBytes(jsonString);
             // The endpoint is concatenated directly, so it needs to end with the path separator.
-            var w = new UnityWebRequest(access.Endpoint + "add", "POST")
+            using var w = new UnityWebRequest(access.Endpoint + "add", "POST")
             {
                 uploadHandler = new UploadHandlerRaw(json2Send),
                 downloadHandler = new DownloadHandlerBuffer()
