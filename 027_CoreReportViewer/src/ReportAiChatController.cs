@@ -79,6 +79,7 @@ namespace Core.ReportViewer
             {
                 if (_assistantCamera)
                 {
+                    Object.Destroy(_assistantCamera.targetTexture);
                     Object.Destroy(_assistantCamera.gameObject);
                 }
                 return err;
@@ -132,6 +133,7 @@ namespace Core.ReportViewer
             // Repeated Init calls replace the previous camera instead of stacking a second one.
             if (_assistantCamera)
             {
+                Object.Destroy(_assistantCamera.targetTexture);
                 Object.Destroy(_assistantCamera.gameObject);
             }
             _assistantCamera = Object.Instantiate(avatarAndHistoryView.avatarCameraPrefab, transform);
@@ -331,6 +333,7 @@ namespace Core.ReportViewer
             
             if (_assistantCamera)
             {
+                Object.Destroy(_assistantCamera.targetTexture);
                 Object.Destroy(_assistantCamera.gameObject);
             }
         }
