@@ -87,5 +87,33 @@ namespace Core.Tests
             Assert.Contains("Tutor", saved);
             Assert.Contains(": Why was the pulse late?", saved);
             Assert.Contains(": report-debriefing: you asked &quot;Why was the pulse late?&quot; (5 words, after 3 earlier messages).", saved);
-        }    }
+        }
+
+        // An assistant whose face has no blink shape gets no eyes: the chat opens all the same, and the
+        // assistant is put away when the report closes.
+        [Fact]
+        public void AnAssistantWithoutEyesStillGetsTheChat()
+        {
+            using var start = new DesktopStart(withBackend: true, prepare: data =>
+                Content.AddBook(data, "Prompt", "Test/Prompt/LangTag.json",
+                    @"{""Items"":[{""id"":1,""type"":""debriefing"",""name"":""Tutor"",""prompt"":""Discuss: {reportData}""},
+                                  {""id"":2,""type"":""scroll"",""name"":""Scroll"",""prompt"":""Rows: {reportData}""}]}"));
+            var assistant = new GameObject("DA1-F");
+            assistant.AddComponent<Animator>();
+            new GameObject("Head").transform.SetParent(assistant.transform);
+            var report = start.Container.Resolve<ReportController>();
+            var debriefing = Object.FindObjectOfType<DebriefingController>();
+            PlayerLoopRunner.RunFrames(2);
+            var path = Path.Combine(Application.persistentDataPath, "report");
+            new HtmlCreator(report.HtmlResources.GetCopy()).Finish(path + ".html");
+            debriefing.SetScoreAndPath(80, path);
+            debriefing.Init(CaseMode.Exam);
+            PlayerLoop.Click(Content.Field<UnityEngine.UI.Button>(debriefing, "openReportButton"));
+
+            var chat = Content.Field<AiChatUiView>(Content.Field<ReportAiChatController>(report, "reportAiChatController"), "view");
+            Assert.True(PlayerLoop.RunUntil(() => chat.IsVisible));
+            PlayerLoop.Click(report.GetComponent<ReportView>().closeButton);
+            Assert.False(assistant.activeSelf);
+        }
+    }
 }
