@@ -6,9 +6,12 @@ using Core.Common;
 using Core.Olympiad;
 using Core.PF;
 using Core.PF.TitleData;
+using Core.PF.Util;
 using Core.Signals;
 using Cysharp.Threading.Tasks;
 using Newtonsoft.Json;
+using PlayFab;
+using PlayFab.ClientModels;
 using PlayFab.Internal;
 using Xunit;
 
@@ -109,6 +112,35 @@ namespace Core.Tests
 
             Assert.Equal(new[] { "s1" }, offered);
             Assert.True(offeredAt >= olympiad.Start && offeredAt < olympiad.End);
+        }
+
+        // The email is changed on a device whose record is an older clean copy: the newer cloud record,
+        // with the scenario played elsewhere, takes the new email and keeps its progress.
+        [Fact]
+        public void EmailChangeKeepsTheNewerCloudRecord()
+        {
+            var bootstrap = _playfab.BootstrapAsync();
+            Assert.True(PlayerLoop.RunUntil(() => bootstrap.Status != UniTaskStatus.Pending));
+            var olympiad = Assert.Single(_titleData.Olympiads);
+            var older = OlympiadUserInfo.GenerateNew("participant@example.org", olympiad.Id, olympiad.Organization, olympiad.Cases);
+            older.Clean();
+            OlympiadDataSyncService.SetLocalData(OlympiadSystem.UserInfoKey, older);
+            var played = JsonConvert.DeserializeObject<OlympiadUserInfo>(JsonConvert.SerializeObject(older));
+            played.ScenariosInfo["s1"].Completed = true;
+            Assert.True(PlayerLoop.Await(PlayfabAdapter.A<UpdateUserDataRequest, UpdateUserDataResult>(new UpdateUserDataRequest
+            {
+                Data = new Dictionary<string, string> { [OlympiadSystem.UserInfoKey] = JsonConvert.SerializeObject(played) }
+            }, PlayFabClientAPI.UpdateUserData)).IsOk());
+            var events = new OlympiadEvents();
+            new OlympiadDataSyncService(_playfab, events);
+            OlympiadUserInfo changed = null;
+            events.UserInfoChanged += info => changed = info;
+
+            events.InvokeEmailChange("new@example.org");
+            Assert.True(PlayerLoop.RunUntil(() => changed != null));
+
+            Assert.Equal("new@example.org", changed.ParticipantEmail);
+            Assert.True(changed.ScenariosInfo["s1"].Completed);
         }
     }
 }
