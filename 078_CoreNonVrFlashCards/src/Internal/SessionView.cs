@@ -77,6 +77,7 @@ namespace CoreNonVr.FlashCards.Internal
         [SerializeField] private GameObject mediaVideoContentRoot = null;
         [SerializeField] private VideoPlayer mediaVideoPlayer = null;
         [SerializeField] private RawImage mediaVideoRawImage = null;
+        private RenderTexture _videoTexture;
         [SerializeField] private Button mediaVideoPlayButton = null;
         [SerializeField] private Button mediaVideoPauseButton = null;
         [SerializeField] private Button mediaVideoRewindBackButton = null;
@@ -126,7 +127,13 @@ namespace CoreNonVr.FlashCards.Internal
 
             var newRawImageHeight = rawImageRect.rect.size.y;
             var newRawImageWidth = newRawImageHeight * videoRatio;
-            var renderTexture = new RenderTexture((int)newRawImageWidth, (int)newRawImageHeight, GraphicsFormat.R8G8B8A8_UNorm, GraphicsFormat.D16_UNorm);
+            if (_videoTexture != null)
+            {
+                _videoTexture.Release();
+                Destroy(_videoTexture);
+            }
+
+            var renderTexture = _videoTexture = new RenderTexture((int)newRawImageWidth, (int)newRawImageHeight, GraphicsFormat.R8G8B8A8_UNorm, GraphicsFormat.D16_UNorm);
             
             vp.targetTexture = renderTexture;
             mediaVideoRawImage.texture = renderTexture;
