@@ -41,6 +41,7 @@ namespace Core.Diagnostic.ScenarioUI.Components.FullScreenTable
 		[SerializeField] private Sprite minimizeSprite;
 		[SerializeField] private VideoPlayer videoPlayer;
 		[SerializeField] private List<GameObject> videoControlsAndPushers;
+		private RenderTexture _videoTexture;
 
 		public Action OnCloseSpecial { get; set; }
 
@@ -108,8 +109,14 @@ namespace Core.Diagnostic.ScenarioUI.Components.FullScreenTable
 			var height = width / proportion;
 
 			// A render texture is created at the container size each time preparation completes,
-			// replacing the previous target.
-			var tempRenderTexture = new RenderTexture((int)width, (int)height, UnityEngine.Experimental.Rendering.GraphicsFormat.R8G8B8A8_UNorm, UnityEngine.Experimental.Rendering.GraphicsFormat.D16_UNorm);
+			// replacing the previous target, which is released.
+			if (_videoTexture != null)
+			{
+				_videoTexture.Release();
+				Destroy(_videoTexture);
+			}
+
+			var tempRenderTexture = _videoTexture = new RenderTexture((int)width, (int)height, UnityEngine.Experimental.Rendering.GraphicsFormat.R8G8B8A8_UNorm, UnityEngine.Experimental.Rendering.GraphicsFormat.D16_UNorm);
 
 			vp.targetTexture = tempRenderTexture;
 			currentImage.texture = tempRenderTexture;
