@@ -211,7 +211,7 @@ public static class ComplexActionModelConverter {
         }
 
         // Initilize the scaler
-        seAction.GetSeverities()[lungCompartment] = null;
+        seAction.GetSeverities()[lungCompartment] = new SEScalar0To1();
 
         // Grab our severity mapping
         if (SetSeverityFromModel(nameof(SEAcuteRespiratoryDistressSyndromeExacerbation), model, seAction.GetSeverity(lungCompartment))
@@ -397,7 +397,7 @@ public static class ComplexActionModelConverter {
         }
 
         // Initialize the scaler
-        seAction.GetEmphysemaSeverities()[lungCompartment] = null;
+        seAction.GetEmphysemaSeverities()[lungCompartment] = new SEScalar0To1();
 
         seAction.GetEmphysemaSeverity(lungCompartment).SetValue(emphysemaSeverity);
 
