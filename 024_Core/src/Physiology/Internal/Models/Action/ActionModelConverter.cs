@@ -129,9 +129,9 @@ namespace Core.Physiology.Internal.Models.Action
                 return err1;
             if (ParseEnumValue<eLungCompartment>(compartmentModel.Current).IsErr(out var err2, out var compartment))
                 return err2;
-            // The compartment is added as a key with no value before GetSeverity is called for it.
-            // Keep these two steps in this order.
-            action.GetSeverities()[compartment] = null;
+            // The compartment is added as a key with a fresh scalar before GetSeverity is called
+            // for it. Keep these two steps in this order.
+            action.GetSeverities()[compartment] = new SEScalar0To1();
             // The model's "Severity" number is written into the scalar held for the chosen
             // compartment.
             if (SetSeverityFromModel(model, action.GetSeverity(compartment)).IsErr(out var err3))
@@ -269,7 +269,7 @@ namespace Core.Physiology.Internal.Models.Action
             // the action untouched.
             if (model.GetNumber("EmphysemaSeverity").IsErr(out var err3, out var emphysemaSeverityModel))
                 return err3;
-            action.GetEmphysemaSeverities()[compartment] = null;
+            action.GetEmphysemaSeverities()[compartment] = new SEScalar0To1();
             action.GetEmphysemaSeverity(compartment).SetValue(emphysemaSeverityModel.Current);
 
             if (model.GetNumber("BronchitisSeverity").IsErr(out var err4, out var bronchitisSeverityModel))
