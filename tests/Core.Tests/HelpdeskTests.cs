@@ -126,5 +126,34 @@ namespace Core.Tests
             Assert.Equal("Case won't start", saved.Subject);
             Assert.Equal(new[] { "The ward case stays on its loading screen.", "It happens in every case." }, saved.Messages.Select(m => m.Text));
         }
+
+        // Two tickets opened while the backend can't be reached both stay queued, and a later start that
+        // reaches it sends both.
+        [Fact]
+        public void TwoTicketsOpenedOfflineAreBothSentOnceTheBackendIsBack()
+        {
+            string root;
+            using (var first = new DesktopStart(withBackend: true))
+                root = first.Root;
+            using (new DesktopStart(root: root))
+            {
+                var helpdesk = UnityEngine.Object.FindObjectOfType<HelpdeskViewController>();
+                var loading = Content.Field<HelpdeskInitLoadingView>(helpdesk, "helpdeskInitLoadingView");
+                var create = Content.Field<NewTicketView>(helpdesk, "newTicketView");
+                foreach (var subject in new[] { "Case won't start", "No sound" })
+                {
+                    PlayerLoop.Click(Content.Field<Button>(loading, "newTicketButton"));
+                    Content.Field<TMP_InputField>(create, "subjectInputField").text = subject;
+                    Content.Field<TMP_InputField>(create, "messageInputField").text = "Since this morning.";
+                    PlayerLoop.Click(Content.Field<Button>(create, "sendButton"));
+                }
+            }
+            using (new DesktopStart(withBackend: true, root: root))
+            {
+                var all = Content.Field<AllTicketsView>(UnityEngine.Object.FindObjectOfType<HelpdeskViewController>(), "allTicketsView");
+                var list = Content.Field<Transform>(all, "contentRoot");
+                Assert.True(PlayerLoop.RunUntil(() => Shown<TicketItemButton>(list, "infoTmp").Order().SequenceEqual(new[] { "#1 | Case won't start", "#2 | No sound" })));
+            }
+        }
     }
 }
