@@ -70,7 +70,7 @@ namespace Core.Selector
 
                     // The handle is stored before awaiting so the cancel path can release it if
                     // the await is cancelled.
-                    var handle = Addressables.DownloadDependenciesAsync(key, autoReleaseHandle: true);
+                    var handle = Addressables.DownloadDependenciesAsync(key, autoReleaseHandle: false);
                     size = handle;
 
                     await handle.ToUniTask(PlayerLoopTiming.Update, cancellationToken);
@@ -87,6 +87,10 @@ namespace Core.Selector
                 // Cancellation is rethrown rather than turned into an error, so callers see it as
                 // cancellation.
                 throw;
+            }
+            finally
+            {
+                if (size.IsSome(out var heldHandle) && heldHandle.IsValid()) Addressables.Release(heldHandle);
             }
         }
 
@@ -171,12 +175,20 @@ namespace Core.Selector
             loading.SetTitle(TextData.Get(84));
             loading.SetCancelButton(cts.Cancel);
 
-            var resEncrypted = await _addressablesInitializer.PrepareSignedUrls(locs, size, cts.Token);
-            if (resEncrypted.IsErr(out var err))
+            try
             {
-                Debug.LogError("[SceneAndModelLoader] LoadModel failed to sign urls: " + err);
-                return new FailedLoadStatus($"Failed to sign urls for addressable with key {key}");
-            }  
+                var resEncrypted = await _addressablesInitializer.PrepareSignedUrls(locs, size, cts.Token);
+                if (resEncrypted.IsErr(out var err))
+                {
+                    Debug.LogError("[SceneAndModelLoader] LoadModel failed to sign urls: " + err);
+                    return new FailedLoadStatus($"Failed to sign urls for addressable with key {key}");
+                }
+            }
+            catch (OperationCanceledException)
+            {
+                Debug.Log($"===> SceneAndModelLoader CANCELLED");
+                return new FailedLoadStatus("", FailedLoadStatus.ErrorType.Cancelled);
+            }
 
             var response = Addressables.InstantiateAsync(key);
 

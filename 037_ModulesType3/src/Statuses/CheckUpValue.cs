@@ -61,6 +61,12 @@ namespace Modules.Type3.Statuses
                 throw new Exception( $"CheckUpValueStandart.UpdateValue: endValue is not CheckUpValueStandart" );
             }
 
+            if ( currentTime >= endTime || endTime <= lastTime )
+            {
+                _value = t._value;
+                return;
+            }
+
             _value += ( t._value - _value ) / ( endTime - lastTime ) * ( currentTime - lastTime );
         }
     }
@@ -94,6 +100,13 @@ namespace Modules.Type3.Statuses
             if ( !( endValue is CheckUpValuePressure t ) )
             {
                 throw new Exception( $"CheckUpValueStandart.UpdateValue: endValue is not CheckUpValuePressure" );
+            }
+
+            if ( currentTime >= endTime || endTime <= lastTime )
+            {
+                _valueBeforeSlash = t._valueBeforeSlash;
+                _valueAfterSlash = t._valueAfterSlash;
+                return;
             }
 
             _valueBeforeSlash += ( t._valueBeforeSlash - _valueBeforeSlash ) / ( endTime - lastTime ) * ( currentTime - lastTime );

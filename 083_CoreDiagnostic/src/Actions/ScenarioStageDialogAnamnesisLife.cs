@@ -183,10 +183,12 @@ namespace Core.Diagnostic.Actions {
                             return;
                         }
                         
-                        RemoveUIElement(iEnumeratorEvent.Item2.gameObject);
-                        _markedUnconfirmedCheckBoxes.Remove(iEnumeratorEvent.Item2);
                         int itemIndex = _eventPack.IndexOf(iEnumeratorEvent);
-                        RemoveExecutedEventFromList(itemIndex);
+                        if (itemIndex >= 0) {
+                            RemoveUIElement(iEnumeratorEvent.Item2.gameObject);
+                            _markedUnconfirmedCheckBoxes.Remove(iEnumeratorEvent.Item2);
+                            RemoveExecutedEventFromList(itemIndex);
+                        }
 
                         startCount -= 1;
                     }
@@ -245,10 +247,11 @@ namespace Core.Diagnostic.Actions {
         }
 
         /// <summary>
-        /// Clears the ticked list and destroys the checkboxes, but leaves _eventPack untouched.
+        /// Clears the ticked list and _eventPack and destroys the checkboxes.
         /// </summary>
         public override void Reset() {
             if (_markedUnconfirmedCheckBoxes.Any()) _markedUnconfirmedCheckBoxes.Clear();
+            _eventPack.Clear();
             _isLocked = false;
             ResetUI();
         }
