@@ -99,7 +99,7 @@ namespace Modules.Type3.Speakers
             var etcSmrAndBlendIndex = GetSmrAndBlendIndex("Lip_Open");
             etc.components[0].durationOn = 0.0840000063f;
             etc.components[0].durationOff = 0.104999988f;
-            etc.controllerVars[0].smr = etcSmrAndBlendIndex.item1;
+            etc.controllerVars[0].smr = etcSmrAndBlendIndex.smr;
             etc.controllerVars[0].blendIndex = etcSmrAndBlendIndex.index;
 
             salsa.visemes.Add(new LipsyncExpression("L", new InspectorControllerHelperData(), 0.0f, true));
@@ -124,7 +124,7 @@ namespace Modules.Type3.Speakers
             l.components[1].controlType = ExpressionComponent.ControlType.ControlBlendshape;
 
             var tongueSmrAndBlendIndex = GetSmrAndBlendIndex("Tongue_Raise");
-            l.controllerVars[1].smr = tongueSmrAndBlendIndex.item1;
+            l.controllerVars[1].smr = tongueSmrAndBlendIndex.smr;
             l.controllerVars[1].blendIndex = tongueSmrAndBlendIndex.index;
 
             l.controllerVars.Add(new InspectorControllerHelperData());
@@ -135,13 +135,13 @@ namespace Modules.Type3.Speakers
             l.components[2].easing = LerpEasings.EasingType.EaseLinear;
             l.components[2].controlType = ExpressionComponent.ControlType.ControlBlendshape;
             var tongueOutSmrAndBlendIndex = GetSmrAndBlendIndex("Tongue_Out");
-            l.controllerVars[2].smr = tongueOutSmrAndBlendIndex.item1;
+            l.controllerVars[2].smr = tongueOutSmrAndBlendIndex.smr;
             l.controllerVars[2].blendIndex = tongueOutSmrAndBlendIndex.index;
 
             salsa.visemes.Add(new LipsyncExpression("FV", new InspectorControllerHelperData(), 0.0f, true));
             var fv = salsa.visemes[2].expData;
             var fvSmrAndBlendIndex = GetSmrAndBlendIndex("Mouth_Bottom_Lip_Under");
-            fv.controllerVars[0].smr = fvSmrAndBlendIndex.item1;
+            fv.controllerVars[0].smr = fvSmrAndBlendIndex.smr;
             fv.controllerVars[0].blendIndex = fvSmrAndBlendIndex.index;
             fv.controllerVars.Add(new InspectorControllerHelperData());
             fv.components.Add(new ExpressionComponent());
@@ -151,7 +151,7 @@ namespace Modules.Type3.Speakers
             fv.components[1].easing = LerpEasings.EasingType.EaseLinear;
             fv.components[1].controlType = ExpressionComponent.ControlType.ControlBlendshape;
             var mouthBottomLipBiteSmrAndBlendIndex = GetSmrAndBlendIndex("Mouth_Bottom_Lip_Bite");
-            fv.controllerVars[1].smr = mouthBottomLipBiteSmrAndBlendIndex.item1;
+            fv.controllerVars[1].smr = mouthBottomLipBiteSmrAndBlendIndex.smr;
             fv.controllerVars[1].blendIndex = mouthBottomLipBiteSmrAndBlendIndex.index;
 
             salsa.visemes.Add(new LipsyncExpression("O", new InspectorControllerHelperData(), 0.0f, true));
@@ -172,7 +172,7 @@ namespace Modules.Type3.Speakers
             o.components[1].easing = LerpEasings.EasingType.EaseLinear;
             o.components[1].controlType = ExpressionComponent.ControlType.ControlBlendshape;
             var tightSmrAndBlendIndex = GetSmrAndBlendIndex("Tight");
-            o.controllerVars[1].smr = tightSmrAndBlendIndex.item1;
+            o.controllerVars[1].smr = tightSmrAndBlendIndex.smr;
             o.controllerVars[1].blendIndex = tightSmrAndBlendIndex.index;
             // maxShape is a 0–1 fraction, so 54.86 percent becomes 0.5486.
             o.controllerVars[1].maxShape = 54.8600006f / 100;
@@ -195,7 +195,7 @@ namespace Modules.Type3.Speakers
             ai.components[1].easing = LerpEasings.EasingType.EaseLinear;
             ai.components[1].controlType = ExpressionComponent.ControlType.ControlBlendshape;
             var openSmrAndBlendIndex = GetSmrAndBlendIndex("Open");
-            ai.controllerVars[1].smr = openSmrAndBlendIndex.item1;
+            ai.controllerVars[1].smr = openSmrAndBlendIndex.smr;
             ai.controllerVars[1].blendIndex = openSmrAndBlendIndex.index;
 
             // The triggers rise from index 0 to 4, so louder audio selects visemes with wider
@@ -213,15 +213,15 @@ namespace Modules.Type3.Speakers
 
         void SetupEyes(Transform lookTarget)
         {
-            var requiredBlendShapes = new List<string>(new[]
+            var requiredBones = new List<string>(new[]
             {
                 "Head",
                 "L_Eye",
                 "R_Eye"
             });
-            var noseNameShapes = GetSmrAndBlendIndex("Eye_Blink");
+            var blinkSmrAndBlendIndex = GetSmrAndBlendIndex("Eye_Blink");
             // Gaze is skipped unless the blink shape and the head and both eye bones are found.
-            if (noseNameShapes.index == -1 || requiredBlendShapes.Any(x => GetBone(x) == null))
+            if (blinkSmrAndBlendIndex.index == -1 || requiredBones.Any(x => GetBone(x) == null))
             {
                 return;
             }
@@ -264,12 +264,12 @@ namespace Modules.Type3.Speakers
             // The blink template keeps one entry, with a single blink shape driving both of its
             // controllers.
             _eyes.RemoveExpression(ref _eyes.blinklids, 1);
-            _eyes.blinklids[0].expData.controllerVars[0].smr = noseNameShapes.item1;
-            _eyes.blinklids[0].expData.controllerVars[0].blendIndex = noseNameShapes.index;
+            _eyes.blinklids[0].expData.controllerVars[0].smr = blinkSmrAndBlendIndex.smr;
+            _eyes.blinklids[0].expData.controllerVars[0].blendIndex = blinkSmrAndBlendIndex.index;
             _eyes.blinklids[0].expData.components[0].durationOn = 0.0199999996f;
             _eyes.blinklids[0].expData.components[0].durationHold = 0.0500000007f;
-            _eyes.blinklids[0].expData.controllerVars[1].smr = noseNameShapes.item1;
-            _eyes.blinklids[0].expData.controllerVars[1].blendIndex = noseNameShapes.index;
+            _eyes.blinklids[0].expData.controllerVars[1].smr = blinkSmrAndBlendIndex.smr;
+            _eyes.blinklids[0].expData.controllerVars[1].blendIndex = blinkSmrAndBlendIndex.index;
             _eyes.blinklids[0].expData.components[1].durationOn = 0.0199999996f;
             _eyes.blinklids[0].expData.components[1].durationHold = 0.0500000007f;
             _eyes.blinklids[0].expData.components[1].enabled = false;
@@ -278,8 +278,8 @@ namespace Modules.Type3.Speakers
             // blink.
             _eyes.CopyBlinkToTrack();
             _eyes.eyelidPercentEyes = 0.0299999993f;
-            _eyes.tracklids[0].expData.controllerVars[0].smr = noseNameShapes.item1;
-            _eyes.tracklids[0].expData.controllerVars[0].blendIndex = noseNameShapes.index;
+            _eyes.tracklids[0].expData.controllerVars[0].smr = blinkSmrAndBlendIndex.smr;
+            _eyes.tracklids[0].expData.controllerVars[0].blendIndex = blinkSmrAndBlendIndex.index;
             _eyes.tracklids[0].expData.components[0].durationOn = 0.100000001f;
             _eyes.tracklids[0].expData.components[0].durationHold = 0.100000001f;
 
@@ -293,7 +293,7 @@ namespace Modules.Type3.Speakers
             _eyes.Initialize();
         }
 
-        (SkinnedMeshRenderer item1, int index) GetSmrAndBlendIndex(string blendShapeName)
+        (SkinnedMeshRenderer smr, int index) GetSmrAndBlendIndex(string blendShapeName)
         {
             foreach (var smr in smrs)
             {
