@@ -97,115 +97,115 @@ namespace Core.ReportViewer.AiDebriefing {
 
             salsa.visemes.Add(new LipsyncExpression("etc", new InspectorControllerHelperData(), 0f, true));
 
-            var expression4 = salsa.visemes[0].expData;
+            var etcViseme = salsa.visemes[0].expData;
             var (smr, blendIndex) = GetSMRandBlendIndex("Lip_Open");
-            expression4.components[0].durationOn = 0.084f;
-            expression4.components[0].durationOff = 0.105f;
-            expression4.controllerVars[0].smr = smr;
-            expression4.controllerVars[0].blendIndex = blendIndex;
+            etcViseme.components[0].durationOn = 0.084f;
+            etcViseme.components[0].durationOff = 0.105f;
+            etcViseme.controllerVars[0].smr = smr;
+            etcViseme.controllerVars[0].blendIndex = blendIndex;
 
             salsa.visemes.Add(new LipsyncExpression("L", new InspectorControllerHelperData(), 0f, true));
 
-            var expression5 = salsa.visemes[1].expData;
-            expression5.components[0].durationOn = 0.084f;
-            expression5.components[0].durationOff = 0.105f;
-            expression5.components[0].controlType = ExpressionComponent.ControlType.Bone;
+            var lViseme = salsa.visemes[1].expData;
+            lViseme.components[0].durationOn = 0.084f;
+            lViseme.components[0].durationOff = 0.105f;
+            lViseme.components[0].controlType = ExpressionComponent.ControlType.Bone;
             
             var bone = GetBone("JawRoot");
-            expression5.controllerVars[0].bone = bone;
-            expression5.controllerVars[0].StoreStartTform();
-            expression5.controllerVars[0].StoreEndTform();
+            lViseme.controllerVars[0].bone = bone;
+            lViseme.controllerVars[0].StoreStartTform();
+            lViseme.controllerVars[0].StoreEndTform();
             // The jaw opens by adding a rotation about Z to the stored rest pose; start and end
             // must both be stored first.
-            expression5.controllerVars[0].endTform.rot = Quaternion.Euler(expression5.controllerVars[0].endTform.rot.eulerAngles + new Vector3(0, 0, -5.416f));
+            lViseme.controllerVars[0].endTform.rot = Quaternion.Euler(lViseme.controllerVars[0].endTform.rot.eulerAngles + new Vector3(0, 0, -5.416f));
 
-            expression5.controllerVars.Add(new InspectorControllerHelperData());
-            expression5.components.Add(new ExpressionComponent());
-            expression5.components[1].name = "component 1";
-            expression5.components[1].durationOn = 0.084f;
-            expression5.components[1].durationOff = 0.105f;
-            expression5.components[1].easing = LerpEasings.EasingType.Linear;
-            expression5.components[1].controlType = ExpressionComponent.ControlType.Shape;
+            lViseme.controllerVars.Add(new InspectorControllerHelperData());
+            lViseme.components.Add(new ExpressionComponent());
+            lViseme.components[1].name = "component 1";
+            lViseme.components[1].durationOn = 0.084f;
+            lViseme.components[1].durationOff = 0.105f;
+            lViseme.components[1].easing = LerpEasings.EasingType.Linear;
+            lViseme.components[1].controlType = ExpressionComponent.ControlType.Shape;
             (smr, blendIndex) = GetSMRandBlendIndex("Tongue_Raise");
-            expression5.controllerVars[1].smr = smr;
-            expression5.controllerVars[1].blendIndex = blendIndex;
+            lViseme.controllerVars[1].smr = smr;
+            lViseme.controllerVars[1].blendIndex = blendIndex;
 
-            expression5.controllerVars.Add(new InspectorControllerHelperData());
-            expression5.components.Add(new ExpressionComponent());
-            expression5.components[2].name = "component 2";
-            expression5.components[2].durationOn = 0.084f;
-            expression5.components[2].durationOff = 0.105f;
-            expression5.components[2].easing = LerpEasings.EasingType.Linear;
-            expression5.components[2].controlType = ExpressionComponent.ControlType.Shape;
+            lViseme.controllerVars.Add(new InspectorControllerHelperData());
+            lViseme.components.Add(new ExpressionComponent());
+            lViseme.components[2].name = "component 2";
+            lViseme.components[2].durationOn = 0.084f;
+            lViseme.components[2].durationOff = 0.105f;
+            lViseme.components[2].easing = LerpEasings.EasingType.Linear;
+            lViseme.components[2].controlType = ExpressionComponent.ControlType.Shape;
             (smr, blendIndex) = GetSMRandBlendIndex("Tongue_Out");
-            expression5.controllerVars[2].smr = smr;
-            expression5.controllerVars[2].blendIndex = blendIndex;
+            lViseme.controllerVars[2].smr = smr;
+            lViseme.controllerVars[2].blendIndex = blendIndex;
             
             salsa.visemes.Add(new LipsyncExpression("FV", new InspectorControllerHelperData(), 0f, true));
 
-            var expression6 = salsa.visemes[2].expData;
+            var fvViseme = salsa.visemes[2].expData;
             (smr, blendIndex) = GetSMRandBlendIndex("Mouth_Bottom_Lip_Under");
-            expression6.controllerVars[0].smr = smr;
-            expression6.controllerVars[0].blendIndex = blendIndex;
+            fvViseme.controllerVars[0].smr = smr;
+            fvViseme.controllerVars[0].blendIndex = blendIndex;
 
-            expression6.controllerVars.Add(new InspectorControllerHelperData());
-            expression6.components.Add(new ExpressionComponent());
-            expression6.components[1].name = "component 1";
-            expression6.components[1].durationOn = 0.084f;
-            expression6.components[1].durationOff = 0.105f;
-            expression6.components[1].easing = LerpEasings.EasingType.Linear;
-            expression6.components[1].controlType = ExpressionComponent.ControlType.Shape;
+            fvViseme.controllerVars.Add(new InspectorControllerHelperData());
+            fvViseme.components.Add(new ExpressionComponent());
+            fvViseme.components[1].name = "component 1";
+            fvViseme.components[1].durationOn = 0.084f;
+            fvViseme.components[1].durationOff = 0.105f;
+            fvViseme.components[1].easing = LerpEasings.EasingType.Linear;
+            fvViseme.components[1].controlType = ExpressionComponent.ControlType.Shape;
             (smr, blendIndex) = GetSMRandBlendIndex("Mouth_Bottom_Lip_Bite");
-            expression6.controllerVars[1].smr = smr;
-            expression6.controllerVars[1].blendIndex = blendIndex;
+            fvViseme.controllerVars[1].smr = smr;
+            fvViseme.controllerVars[1].blendIndex = blendIndex;
             
             salsa.visemes.Add(new LipsyncExpression("O", new InspectorControllerHelperData(), 0f, true));
 
-            var expression7 = salsa.visemes[3].expData;
-            expression7.components[0].durationOn = 0.084f;
-            expression7.components[0].durationOff = 0.105f;
-            expression7.components[0].controlType = ExpressionComponent.ControlType.Bone;
+            var oViseme = salsa.visemes[3].expData;
+            oViseme.components[0].durationOn = 0.084f;
+            oViseme.components[0].durationOff = 0.105f;
+            oViseme.components[0].controlType = ExpressionComponent.ControlType.Bone;
             
-            expression7.controllerVars[0].bone = bone;
-            expression7.controllerVars[0].StoreStartTform();
-            expression7.controllerVars[0].StoreEndTform();
-            expression7.controllerVars[0].endTform.rot = Quaternion.Euler(expression7.controllerVars[0].endTform.rot.eulerAngles + new Vector3(0, 0, -5.416f));
+            oViseme.controllerVars[0].bone = bone;
+            oViseme.controllerVars[0].StoreStartTform();
+            oViseme.controllerVars[0].StoreEndTform();
+            oViseme.controllerVars[0].endTform.rot = Quaternion.Euler(oViseme.controllerVars[0].endTform.rot.eulerAngles + new Vector3(0, 0, -5.416f));
 
-            expression7.controllerVars.Add(new InspectorControllerHelperData());
-            expression7.components.Add(new ExpressionComponent());
-            expression7.components[1].name = "component 1";
-            expression7.components[1].durationOn = 0.084f;
-            expression7.components[1].durationOff = 0.105f;
-            expression7.components[1].easing = LerpEasings.EasingType.Linear;
-            expression7.components[1].controlType = ExpressionComponent.ControlType.Shape;
+            oViseme.controllerVars.Add(new InspectorControllerHelperData());
+            oViseme.components.Add(new ExpressionComponent());
+            oViseme.components[1].name = "component 1";
+            oViseme.components[1].durationOn = 0.084f;
+            oViseme.components[1].durationOff = 0.105f;
+            oViseme.components[1].easing = LerpEasings.EasingType.Linear;
+            oViseme.components[1].controlType = ExpressionComponent.ControlType.Shape;
             (smr, blendIndex) = GetSMRandBlendIndex("Tight");
-            expression7.controllerVars[1].smr = smr;
-            expression7.controllerVars[1].blendIndex = blendIndex;
+            oViseme.controllerVars[1].smr = smr;
+            oViseme.controllerVars[1].blendIndex = blendIndex;
             // maxShape is a 0..1 fraction: 54.86 percent becomes 0.5486.
-            expression7.controllerVars[1].maxShape = 54.860f * 0.01f;
+            oViseme.controllerVars[1].maxShape = 54.860f * 0.01f;
             
             salsa.visemes.Add(new LipsyncExpression("AI", new InspectorControllerHelperData(), 0f, true));
 
-            var expression8 = salsa.visemes[4].expData;
-            expression8.components[0].durationOn = 0.084f;
-            expression8.components[0].durationOff = 0.105f;
-            expression8.components[0].controlType = ExpressionComponent.ControlType.Bone;
+            var aiViseme = salsa.visemes[4].expData;
+            aiViseme.components[0].durationOn = 0.084f;
+            aiViseme.components[0].durationOff = 0.105f;
+            aiViseme.components[0].controlType = ExpressionComponent.ControlType.Bone;
             
-            expression8.controllerVars[0].bone = bone;
-            expression8.controllerVars[0].StoreStartTform();
-            expression8.controllerVars[0].StoreEndTform();
-            expression8.controllerVars[0].endTform.rot = Quaternion.Euler(expression8.controllerVars[0].endTform.rot.eulerAngles + new Vector3(0, 0, -7.348f));
+            aiViseme.controllerVars[0].bone = bone;
+            aiViseme.controllerVars[0].StoreStartTform();
+            aiViseme.controllerVars[0].StoreEndTform();
+            aiViseme.controllerVars[0].endTform.rot = Quaternion.Euler(aiViseme.controllerVars[0].endTform.rot.eulerAngles + new Vector3(0, 0, -7.348f));
 
-            expression8.controllerVars.Add(new InspectorControllerHelperData());
-            expression8.components.Add(new ExpressionComponent());
-            expression8.components[1].name = "component 1";
-            expression8.components[1].durationOn = 0.084f;
-            expression8.components[1].durationOff = 0.105f;
-            expression8.components[1].easing = LerpEasings.EasingType.Linear;
-            expression8.components[1].controlType = ExpressionComponent.ControlType.Shape;
+            aiViseme.controllerVars.Add(new InspectorControllerHelperData());
+            aiViseme.components.Add(new ExpressionComponent());
+            aiViseme.components[1].name = "component 1";
+            aiViseme.components[1].durationOn = 0.084f;
+            aiViseme.components[1].durationOff = 0.105f;
+            aiViseme.components[1].easing = LerpEasings.EasingType.Linear;
+            aiViseme.components[1].controlType = ExpressionComponent.ControlType.Shape;
             (smr, blendIndex) = GetSMRandBlendIndex("Open");
-            expression8.controllerVars[1].smr = smr;
-            expression8.controllerVars[1].blendIndex = blendIndex;
+            aiViseme.controllerVars[1].smr = smr;
+            aiViseme.controllerVars[1].blendIndex = blendIndex;
 
             // Trigger levels rise with the viewer index, so louder audio picks later, more open
             // visemes.
