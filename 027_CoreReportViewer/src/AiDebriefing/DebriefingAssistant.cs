@@ -207,7 +207,7 @@ namespace Core.ReportViewer.AiDebriefing {
             aiViseme.controllerVars[1].smr = smr;
             aiViseme.controllerVars[1].blendIndex = blendIndex;
 
-            // Trigger levels rise with the viewer index, so louder audio picks later, more open
+            // Trigger levels rise with the viseme index, so louder audio picks later, more open
             // visemes.
             salsa.visemes[0].trigger = 0.013f;
             salsa.visemes[1].trigger = 0.116f;
