@@ -21,9 +21,9 @@ namespace Core.ReportViewer.Document
 	public class HtmlCreator
 	{
 		private readonly HtmlCreatorResources _resourcesCopy;
-		private bool _showCurrentUser1;
-		private bool _showCurrentUser2;
-		private bool _showCurrentUser3;
+		private bool _showUserName;
+		private bool _showUserDetails;
+		private bool _showVitoDetails;
 
 		/// <summary>
 		/// Lines of the finished page. MergeAllParts only appends to it, so calling Finish twice
@@ -295,11 +295,11 @@ namespace Core.ReportViewer.Document
 		{
 			// Each user line is shown only when its value is non-empty; these flags also decide
 			// whether MergeAllParts outputs the matching template.
-			_showCurrentUser1 = !(string.IsNullOrEmpty(name));
-			_showCurrentUser2 = !(string.IsNullOrEmpty(details));
-			_showCurrentUser3 = !(string.IsNullOrEmpty(vitoDetails));
+			_showUserName = !(string.IsNullOrEmpty(name));
+			_showUserDetails = !(string.IsNullOrEmpty(details));
+			_showVitoDetails = !(string.IsNullOrEmpty(vitoDetails));
 
-			if (_showCurrentUser1)
+			if (_showUserName)
 			{
 				for (int i = 0; i < _resourcesCopy.HtmlTemplateStaticRowCurrentUser1.Length; i++)
 				{
@@ -312,7 +312,7 @@ namespace Core.ReportViewer.Document
 				}
 			}
 
-			if (_showCurrentUser2)
+			if (_showUserDetails)
 			{
 				for (int i = 0; i < _resourcesCopy.HtmlTemplateStaticRowCurrentUser2.Length; i++)
 				{
@@ -325,7 +325,7 @@ namespace Core.ReportViewer.Document
 				}
 			}
 
-			if (_showCurrentUser3)
+			if (_showVitoDetails)
 			{
 				for (int i = 0; i < _resourcesCopy.HtmlTemplateStaticRowCurrentUser3.Length; i++)
 				{
@@ -442,17 +442,17 @@ namespace Core.ReportViewer.Document
 			SetDirAttribute();
 
 			_finalReport.AddRange(_resourcesCopy.HtmlTemplateStaticRowMainTitle);
-			if (_showCurrentUser1)
+			if (_showUserName)
 			{
 				_finalReport.AddRange(_resourcesCopy.HtmlTemplateStaticRowCurrentUser1);
 			}
 
-			if (_showCurrentUser2)
+			if (_showUserDetails)
 			{
 				_finalReport.AddRange(_resourcesCopy.HtmlTemplateStaticRowCurrentUser2);
 			}
 
-			if (_showCurrentUser3)
+			if (_showVitoDetails)
 			{
 				_finalReport.AddRange(_resourcesCopy.HtmlTemplateStaticRowCurrentUser3);
 			}
