@@ -605,16 +605,16 @@ namespace Core.ReportViewer.Document
 				{
 					temp[i] = temp[i].Replace("COLOR_TAG", "727272").Replace("|padding|", "0");
 
-					var cleanText_2 = WebUtility.HtmlEncode(text);
+					var encodedText = WebUtility.HtmlEncode(text);
 					// Leading spaces before a numbered line such as "  1.2 text" become
 					// non-breaking spaces so the HTML keeps the indent.
-					var match = Regex.Match(cleanText_2, @"(\s*)([0-9]+(\.[0-9]+)+.*)");
+					var match = Regex.Match(encodedText, @"(\s*)([0-9]+(\.[0-9]+)+.*)");
 					if (match.Success)
 					{
-						cleanText_2 = $"{match.Groups[1].Value.Replace(" ", "&nbsp;")}{match.Groups[2].Value}";
+						encodedText = $"{match.Groups[1].Value.Replace(" ", "&nbsp;")}{match.Groups[2].Value}";
 					}
 
-					temp[i] = temp[i].Replace("|subrow|", cleanText_2);
+					temp[i] = temp[i].Replace("|subrow|", encodedText);
 					temp[i] = temp[i].Replace("|icon|", iconClass_none);
 					temp[i] = temp[i].Replace("|icon_NotInTime|", iconClass_none);
 					temp[i] = temp[i].Replace("|LINE|", _resourcesCopy.HtmlTemplateRowLineStr);
