@@ -370,7 +370,7 @@ namespace Core.Type3
                     textTotal = "<color=#727272>" + $"      {_rowHeaderCount}.{_rowBasicCount}.{hintCounter}." + $"</color> {textTotal}";
                 }
 
-                bool isHint1;
+                bool showIcon;
                 IconType row;
                 Sprite iconSprite;
                 
@@ -378,12 +378,12 @@ namespace Core.Type3
                 {
                     row = IconType.TitleHint;
                     iconSprite = null;
-                    isHint1 = false;
+                    showIcon = false;
                     isHint = true;
                 }
                 else
                 {
-                    isHint1 = true;
+                    showIcon = true;
                     if (correctAnswerEnumeration.Any())
                     {
                         // Once there are more expected lines than answers, the extra lines are
@@ -476,7 +476,7 @@ namespace Core.Type3
                     notInTimeCheckTotal = false;
                 }
                 
-                if (notInTimeCheckTotal && isHint1)
+                if (notInTimeCheckTotal && showIcon)
                 {
                     _totalScoreNotInTime++;
                 }
@@ -501,7 +501,7 @@ namespace Core.Type3
                 GenerateRowLine();
                 // The row separator must be made before the row, because elements are added to the
                 // layout in the order they are made.
-                GenerateRow().Init(textTotal, iconSprite, Color.black, Color.white, isHint1, notInTimeCheckTotal);
+                GenerateRow().Init(textTotal, iconSprite, Color.black, Color.white, showIcon, notInTimeCheckTotal);
                 
                 var iconType = GetIconTypeBySprite(iconSprite);
                 
