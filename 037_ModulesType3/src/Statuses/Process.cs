@@ -93,10 +93,10 @@ namespace Modules.Type3.Statuses
             // After finishing, the process chains straight into the unconditional transition out
             // of the reached status, if there is one.
             CurrentStatus = _currentTransition.ToStatus;
-            var t2 = _transitions.FirstOrDefault( t => t.FromStatus == CurrentStatus && t.Conditions == null );
-            if ( t2 != null )
+            var nextTransition = _transitions.FirstOrDefault( t => t.FromStatus == CurrentStatus && t.Conditions == null );
+            if ( nextTransition != null )
             {
-                StartTransition( t2 );
+                StartTransition( nextTransition );
             }
         }
 
