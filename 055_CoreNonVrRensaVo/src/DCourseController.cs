@@ -1088,18 +1088,18 @@ namespace CoreNonVr.RensaVo
 
             // Uses the same "DC" + id key as LaunchInternal, so a later launch reuses what is
             // fetched here.
-            var res0 = await PrefetchSceneAndModel(sceneKey, $"DC{lesson.id}", cancellationToken);
+            var prefetchRes = await PrefetchSceneAndModel(sceneKey, $"DC{lesson.id}", cancellationToken);
             
-            if (res0.IsErr(out var e0))
+            if (prefetchRes.IsErr(out var e0))
                 return e0;
             
-            var res1 = await GetLessonRuntimeData(
+            var runtimeDataRes = await GetLessonRuntimeData(
                 _titleData.S3Config.BooksConfig.GetBooksCurrentPath(),
                 lesson.id,
                 cancellationToken
             );
 
-            if (res1.IsErr(out var e1, out var actions))
+            if (runtimeDataRes.IsErr(out var e1, out var actions))
                 return e1;
             
             var preLoadBodySpeechRequests = actions
