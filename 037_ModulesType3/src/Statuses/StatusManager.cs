@@ -162,14 +162,14 @@ namespace Modules.Type3.Statuses
         /// </summary>
         public string GetCheckupNameAndValue(string checkUpId)
         {
-            var currentV = _processes
+            var currentValue = _processes
                 .FirstOrDefault(p => p.GetCurrentValue(checkUpId) != null)
                 ?.GetCurrentValue(checkUpId);
-            if (currentV == null)
+            if (currentValue == null)
             {
                 return "";
             }
-            return $"{currentV.name}: {currentV}";
+            return $"{currentValue.name}: {currentValue}";
         }
 
         /// <summary>
