@@ -143,8 +143,8 @@ namespace Modules.Type3.Interactables
                 // 0-59 for this purpose and exceeds 5 after six whole seconds.
                 var highAmountSeconds = (DateTime.Now - start).Seconds > 5;
                 var finished = animationsFinished.All(flag => flag);
-                var controllerRunningCrash = !(controller?.IsRunning() ?? false);
-                return finished || highAmountSeconds || controllerRunningCrash;
+                var controllerStopped = !(controller?.IsRunning() ?? false);
+                return finished || highAmountSeconds || controllerStopped;
             });
             // Stops any PlayAnimation still waiting so it does not mark flags after this method
             // returns.
