@@ -56,8 +56,7 @@ namespace CoreNonVr.Policy
             var configuration = _titleData.Configurations["Policy"];
             var linksByServers = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(configuration);
             var links = linksByServers["RuMedius"];
-            var url = links[_language.CurrentLanguage.LanguageCode];
-            return url;
+            return links[_language.CurrentLanguage.LanguageCode];
         }
         
         private static string FormatLink(int linkID, string urlText) => $"<link=\"{linkID}\"><u>{urlText}</u></link>";
