@@ -300,8 +300,8 @@ namespace Core.Physiology.Internal
 
             _salsa.visemes.Add(new LipsyncExpression("etc", new InspectorControllerHelperData(), 0f, true));
             var etcExpData = _salsa.visemes[0].expData;
-            // Only the first viseme's component 0 is pointed at a blendshape here; every other
-            // component 0 below drives the jaw bone as a transform.
+            // Component 0 of "etc" and "FV" is pointed at a blendshape; component 0 of "L", "O"
+            // and "AI" below drives the jaw bone as a transform.
             blendShapeInfo = GetSMRandBlendIndex("Lip_Open", skinMeshOnSkel);
             var etcComponents = etcExpData.components;
             etcComponents[0].durationOn = 0.084f;
