@@ -103,7 +103,6 @@ namespace Core.Pulse.Wrap
 			if (points == null || points.Count <= 0)
 				return;
 
-			vh.Clear();
 			PopulateMesh(vh);
 		}
 	}
