@@ -16,7 +16,7 @@ namespace Core.Blackout
         public void FireHide() => HideSignal = true;
 
         /// <summary>
-        /// Both signals start set, so anyone waiting on them proceeds at once when no fade runs.
+        /// Both signals start set, so a caller whose call started no fade of its own proceeds at once.
         /// </summary>
         public static BlackoutSignals Empty(CancellationToken token)
         {
