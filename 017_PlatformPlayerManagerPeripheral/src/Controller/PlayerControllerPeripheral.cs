@@ -15,7 +15,7 @@ namespace Platform.PlayerManager.Peripheral.Controller
     {
         private Animator _animator;
         private PlayerControllerViewPeripheral _view;
-        private bool _reticulesHidden;
+        private bool _reticulesShown;
 
         private CameraLookAtObjectSignal _cameraLookAtObjectSignal;
         private ToggleReticulesSignal _toggleReticulesSignal;
@@ -95,9 +95,8 @@ namespace Platform.PlayerManager.Peripheral.Controller
             if (_view is null)
                 _view = GetComponent<PlayerControllerViewPeripheral>();
 
-            // Despite the name, true means reticules are shown; the argument comes from Cursor and
-            // is true when the cursor is locked.
-            _reticulesHidden = active;
+            // The argument comes from Cursor and is true when the cursor is locked.
+            _reticulesShown = active;
 
             // Toggling always falls back to the first reticule.
             SelectReticule(0);
@@ -112,7 +111,7 @@ namespace Platform.PlayerManager.Peripheral.Controller
             foreach (var r in _view.reticules)
                 r.SetActive(false);
 
-            if (!_reticulesHidden)
+            if (!_reticulesShown)
                 return;
 
             _view.reticules[index].SetActive(true);
