@@ -126,11 +126,11 @@ namespace Platform.PlayerManager.Peripheral.Controller
             cameraPosition = new Vector3(cameraPosition.x, target.position.y, cameraPosition.z);
             camera.position = cameraPosition;
 
-            var playerTransform = target.transform;
-            var position = playerTransform.position;
+            var targetTransform = target.transform;
+            var position = targetTransform.position;
             // The player takes the target's horizontal position and keeps its own height.
             _view.player.position = new Vector3(position.x, _view.player.position.y, position.z);
-            _view.firstPersonController.RotateView(playerTransform.eulerAngles);
+            _view.firstPersonController.RotateView(targetTransform.eulerAngles);
         }
 
         public override async UniTask ActivateGlovesAnimation(CancellationToken token = default)
