@@ -587,13 +587,13 @@ namespace Core.Physiology.Internal.Report
         {
             CreateRowAndEmptyLine().InitEmpty(new[] {index}, question.Question);
 
-            // Despite its name, this holds the first answer the trainee selected, and that answer
-            // may be wrong. Its Correct flag chooses between the Done and Error icons.
-            var correctAnswer = question.Answers.FirstOrDefault(a => a.Selected);
+            // The first answer the trainee selected, which may be wrong. Its Correct flag chooses
+            // between the Done and Error icons.
+            var selectedAnswer = question.Answers.FirstOrDefault(a => a.Selected);
 
             // A null value means no answer was selected. In that case the optimum answer is shown
             // instead.
-            if (correctAnswer == null)
+            if (selectedAnswer == null)
             {
                 CreateRowAndEmptyLine().InitDetailIcon(
                     new[] {index, 1},
@@ -604,8 +604,8 @@ namespace Core.Physiology.Internal.Report
             {
                 CreateRowAndEmptyLine().InitDetailIcon(
                     new[] {index, 1},
-                    $"{correctAnswer.Title}. {correctAnswer.Description}",
-                    correctAnswer.Correct ? ReportAttributeLineViewController.DetailIconType.Done : ReportAttributeLineViewController.DetailIconType.Error
+                    $"{selectedAnswer.Title}. {selectedAnswer.Description}",
+                    selectedAnswer.Correct ? ReportAttributeLineViewController.DetailIconType.Done : ReportAttributeLineViewController.DetailIconType.Error
                 );
             }
 
