@@ -54,7 +54,7 @@ namespace Core.Livepalp
 
         private bool _firstMovementFired;
 
-        private readonly int[] _latestMatrix = new int[256];
+        private readonly int[] _latestMatrix = new int[MatrixSize];
 
         private readonly List<AudioClip> _screamAudioClips = new();
 
@@ -459,7 +459,7 @@ namespace Core.Livepalp
             var remap = new int[MatrixSize];
             for (int i = 0; i < MatrixSize; i++)
             {
-                int r = i / 16, c = i % 16;
+                int r = i / GridCols, c = i % GridCols;
                 // Maps a raw cell (row r, column c of a 16x16 grid) to the sensor index it is read
                 // from. Example: cell 0 (r=0, c=0) gives rf=round(9.21)=9 and cf=round(-2.03)=-2,
                 // so it maps to -1 because cf is below 0.
@@ -467,7 +467,7 @@ namespace Core.Livepalp
                 int cf = (int)Math.Round(-2.03 + 0.625 * r + 0.667 * c);
                 // Target cells outside 0..15 in either axis become -1, and every reader of SRemap
                 // must skip negative entries before indexing the value array.
-                remap[i] = (rf >= 0 && rf <= 15 && cf >= 0 && cf <= 15) ? rf * 16 + cf : -1;
+                remap[i] = (rf >= 0 && rf <= 15 && cf >= 0 && cf <= 15) ? rf * GridCols + cf : -1;
             }
 
             return remap;

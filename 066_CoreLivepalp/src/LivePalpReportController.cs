@@ -151,8 +151,8 @@ namespace Core.Livepalp
             _history.Add(new PalpationEntry
             {
                 cellId = cellId,
-                row = cellId / 16,
-                col = cellId % 16,
+                row = cellId / LivePalpController.GridCols,
+                col = cellId % LivePalpController.GridCols,
                 organName = LivePalpController.GetZone(cellId) ?? "Unknown",
                 peakForce = force,
                 Timestamp = wallTime,
