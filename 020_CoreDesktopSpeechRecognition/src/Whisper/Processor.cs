@@ -279,58 +279,58 @@ namespace CoreDesktop.SpeechRecognition.Whisper
             // We have four sets of KV Cache tensors, one per layer
             // We only pass the 'decoder' tokens. Whisper will remember things it's already
             // heard, but it doesn't need them passed back in
-            var output = _decoder1.PeekOutput("present.0.decoder.key") as Tensor<float>;
-            var output2 = _decoder1.PeekOutput("present.0.decoder.value") as Tensor<float>;
+            var presentDecoderKey0 = _decoder1.PeekOutput("present.0.decoder.key") as Tensor<float>;
+            var presentDecoderValue0 = _decoder1.PeekOutput("present.0.decoder.value") as Tensor<float>;
 
-            var output3 = _decoder1.PeekOutput("present.1.decoder.key") as Tensor<float>;
-            var output4 = _decoder1.PeekOutput("present.1.decoder.value") as Tensor<float>;
+            var presentDecoderKey1 = _decoder1.PeekOutput("present.1.decoder.key") as Tensor<float>;
+            var presentDecoderValue1 = _decoder1.PeekOutput("present.1.decoder.value") as Tensor<float>;
 
-            var output5 = _decoder1.PeekOutput("present.2.decoder.key") as Tensor<float>;
-            var output6 = _decoder1.PeekOutput("present.2.decoder.value") as Tensor<float>;
+            var presentDecoderKey2 = _decoder1.PeekOutput("present.2.decoder.key") as Tensor<float>;
+            var presentDecoderValue2 = _decoder1.PeekOutput("present.2.decoder.value") as Tensor<float>;
 
-            var output7 = _decoder1.PeekOutput("present.3.decoder.key") as Tensor<float>;
-            var output8 = _decoder1.PeekOutput("present.3.decoder.value") as Tensor<float>;
+            var presentDecoderKey3 = _decoder1.PeekOutput("present.3.decoder.key") as Tensor<float>;
+            var presentDecoderValue3 = _decoder1.PeekOutput("present.3.decoder.value") as Tensor<float>;
 
             // The KV Cache cross tensors don't change, but we still have to pass them
             // back in each step.
-            var output9 = _decoder1.PeekOutput("present.0.encoder.key") as Tensor<float>;
-            var output10 = _decoder1.PeekOutput("present.0.encoder.value") as Tensor<float>;
+            var presentEncoderKey0 = _decoder1.PeekOutput("present.0.encoder.key") as Tensor<float>;
+            var presentEncoderValue0 = _decoder1.PeekOutput("present.0.encoder.value") as Tensor<float>;
 
-            var output11 = _decoder1.PeekOutput("present.1.encoder.key") as Tensor<float>;
-            var output12 = _decoder1.PeekOutput("present.1.encoder.value") as Tensor<float>;
+            var presentEncoderKey1 = _decoder1.PeekOutput("present.1.encoder.key") as Tensor<float>;
+            var presentEncoderValue1 = _decoder1.PeekOutput("present.1.encoder.value") as Tensor<float>;
 
-            var output13 = _decoder1.PeekOutput("present.2.encoder.key") as Tensor<float>;
-            var output14 = _decoder1.PeekOutput("present.2.encoder.value") as Tensor<float>;
+            var presentEncoderKey2 = _decoder1.PeekOutput("present.2.encoder.key") as Tensor<float>;
+            var presentEncoderValue2 = _decoder1.PeekOutput("present.2.encoder.value") as Tensor<float>;
 
-            var output15 = _decoder1.PeekOutput("present.3.encoder.key") as Tensor<float>;
-            var output16 = _decoder1.PeekOutput("present.3.encoder.value") as Tensor<float>;
+            var presentEncoderKey3 = _decoder1.PeekOutput("present.3.encoder.key") as Tensor<float>;
+            var presentEncoderValue3 = _decoder1.PeekOutput("present.3.encoder.value") as Tensor<float>;
 
             // Pass our data into the inference engine for our second decoding step, with the KV Cache
             _decoder2.SetInput("input_ids", _lastTokenTensor);
 
-            _decoder2.SetInput("past_key_values.0.decoder.key", output);
-            _decoder2.SetInput("past_key_values.0.decoder.value", output2);
+            _decoder2.SetInput("past_key_values.0.decoder.key", presentDecoderKey0);
+            _decoder2.SetInput("past_key_values.0.decoder.value", presentDecoderValue0);
 
-            _decoder2.SetInput("past_key_values.1.decoder.key", output3);
-            _decoder2.SetInput("past_key_values.1.decoder.value", output4);
+            _decoder2.SetInput("past_key_values.1.decoder.key", presentDecoderKey1);
+            _decoder2.SetInput("past_key_values.1.decoder.value", presentDecoderValue1);
 
-            _decoder2.SetInput("past_key_values.2.decoder.key", output5);
-            _decoder2.SetInput("past_key_values.2.decoder.value", output6);
+            _decoder2.SetInput("past_key_values.2.decoder.key", presentDecoderKey2);
+            _decoder2.SetInput("past_key_values.2.decoder.value", presentDecoderValue2);
 
-            _decoder2.SetInput("past_key_values.3.decoder.key", output7);
-            _decoder2.SetInput("past_key_values.3.decoder.value", output8);
+            _decoder2.SetInput("past_key_values.3.decoder.key", presentDecoderKey3);
+            _decoder2.SetInput("past_key_values.3.decoder.value", presentDecoderValue3);
 
-            _decoder2.SetInput("past_key_values.0.encoder.key", output9);
-            _decoder2.SetInput("past_key_values.0.encoder.value", output10);
+            _decoder2.SetInput("past_key_values.0.encoder.key", presentEncoderKey0);
+            _decoder2.SetInput("past_key_values.0.encoder.value", presentEncoderValue0);
 
-            _decoder2.SetInput("past_key_values.1.encoder.key", output11);
-            _decoder2.SetInput("past_key_values.1.encoder.value", output12);
+            _decoder2.SetInput("past_key_values.1.encoder.key", presentEncoderKey1);
+            _decoder2.SetInput("past_key_values.1.encoder.value", presentEncoderValue1);
 
-            _decoder2.SetInput("past_key_values.2.encoder.key", output13);
-            _decoder2.SetInput("past_key_values.2.encoder.value", output14);
+            _decoder2.SetInput("past_key_values.2.encoder.key", presentEncoderKey2);
+            _decoder2.SetInput("past_key_values.2.encoder.value", presentEncoderValue2);
 
-            _decoder2.SetInput("past_key_values.3.encoder.key", output15);
-            _decoder2.SetInput("past_key_values.3.encoder.value", output16);
+            _decoder2.SetInput("past_key_values.3.encoder.key", presentEncoderKey3);
+            _decoder2.SetInput("past_key_values.3.encoder.value", presentEncoderValue3);
 
             _decoder2.Schedule();
 
