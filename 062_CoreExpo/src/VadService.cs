@@ -65,8 +65,8 @@ namespace Core.Expo
             }
 
             Debug.Log($"[VadService] Starting...");
-            // A two-second looping buffer is 48000 samples, an exact multiple of both the 4800 and
-            // 1024 chunk sizes.
+            // A two-second looping buffer is 48000 samples, an exact multiple of the 4800 chunk
+            // size but not of the 1024 visualisation chunk size.
             _micClip = Microphone.Start(_micName, true, 2, SampleRate);
             _cts?.Cancel();
             _cts = new CancellationTokenSource();
