@@ -235,10 +235,10 @@ namespace Core.Expo.Service
         return;
       }
 
-      var result1 = await _videoPlayer.Show(localPath,
+      var showResult = await _videoPlayer.Show(localPath,
                                             CancellationToken.None,
                                             () => Send(WsRequest.VideoEvent(video.Id, started: true)));
-      if (result1.IsErr(out var err))
+      if (showResult.IsErr(out var err))
       {
         Debug.LogError($"[{nameof(RemoteAssistantServiceBase)}] Failed to show video: {err}");
         return;
