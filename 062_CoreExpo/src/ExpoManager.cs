@@ -210,14 +210,14 @@ namespace Core.Expo
             var flowLayoutGroup =
                 choicesContainerTmp.AddComponent<UnityEngine.UI.Extensions.FlowLayoutGroup>();
 
-            var rect2 = choicesContainerTmp.GetComponent<RectTransform>();
-            choicesContainer = rect2;
-            rect2.pivot = new Vector2(0.5f, 0.5f);
-            rect2.anchorMax = new Vector2(1, 1);
-            rect2.anchorMin = new Vector2(0f, 0f);
-            rect2.sizeDelta = new Vector2(1f, 1f);
-            rect2.offsetMin = new Vector2(100, 200);
-            rect2.offsetMax = new Vector2(-100, -100);
+            var choicesContainerRect = choicesContainerTmp.GetComponent<RectTransform>();
+            choicesContainer = choicesContainerRect;
+            choicesContainerRect.pivot = new Vector2(0.5f, 0.5f);
+            choicesContainerRect.anchorMax = new Vector2(1, 1);
+            choicesContainerRect.anchorMin = new Vector2(0f, 0f);
+            choicesContainerRect.sizeDelta = new Vector2(1f, 1f);
+            choicesContainerRect.offsetMin = new Vector2(100, 200);
+            choicesContainerRect.offsetMax = new Vector2(-100, -100);
 
             flowLayoutGroup.padding = new RectOffset(0, 0, 0, 0);
             flowLayoutGroup.childAlignment = TextAnchor.MiddleCenter;
