@@ -111,8 +111,8 @@ namespace Core.Communication
             {
                 var disease = AllDiseases[type].First(d => d.Hash == diseaseHash);
                 
-                var diseaseD = vc.InstantiateInContent(vc.titlePrefab);
-                diseaseD.text = disease.Icd.DisplayString;
+                var diseaseTitle = vc.InstantiateInContent(vc.titlePrefab);
+                diseaseTitle.text = disease.Icd.DisplayString;
                 
                 var buttonsByHash = new Dictionary<string, ToggleTextButton>();
                 var descriptions = new List<DiagnosisDescriptionRaw>(disease.DistractorDescriptions);
