@@ -570,9 +570,9 @@ namespace Core.Manipulation
             var dateDd = statData.date;
             // statData.date must be in the exact dd/MM/yyyy form. Any other form throws, and the
             // caller's catch turns the whole report into a (0, null) result.
-            var dateDate = DateTime.ParseExact(dateDd, "dd'/'MM'/'yyyy", System.Globalization.CultureInfo.InvariantCulture).ToString("dd'.'MM'.'yyyy");
+            var formattedDate = DateTime.ParseExact(dateDd, "dd'/'MM'/'yyyy", System.Globalization.CultureInfo.InvariantCulture).ToString("dd'.'MM'.'yyyy");
             var detailInfo = new StringBuilder();
-            detailInfo.Append(TextData.Get(136) + ": " + dateDate + " ");
+            detailInfo.Append(TextData.Get(136) + ": " + formattedDate + " ");
             detailInfo.Append(statData.startTime + " | ");
             detailInfo.Append(TextData.Get(351) + ": " + statData.passedTime);
             detailInfo.Append(Environment.NewLine);
@@ -580,7 +580,7 @@ namespace Core.Manipulation
             detailInfo.Append(specialization);
             
             var detailInfoHtmlVersion = new StringBuilder();
-            detailInfoHtmlVersion.Append(TextData.Get(136) + ": " + dateDate + " ");
+            detailInfoHtmlVersion.Append(TextData.Get(136) + ": " + formattedDate + " ");
             detailInfoHtmlVersion.Append(statData.startTime + " | ");
             detailInfoHtmlVersion.Append(TextData.Get(351) + ": " + statData.passedTime);
             detailInfoHtmlVersion.Append("<br>");
