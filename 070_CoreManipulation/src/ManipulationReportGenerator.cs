@@ -567,10 +567,9 @@ namespace Core.Manipulation
         /// </summary>
         private void SetPdfUserStatusPanel(string username, StatisticsData.Item statData, string specialization, string modeTitle)
         {
-            var dateDd = statData.date;
             // statData.date must be in the exact dd/MM/yyyy form. Any other form throws, and the
             // caller's catch turns the whole report into a (0, null) result.
-            var formattedDate = DateTime.ParseExact(dateDd, "dd'/'MM'/'yyyy", System.Globalization.CultureInfo.InvariantCulture).ToString("dd'.'MM'.'yyyy");
+            var formattedDate = DateTime.ParseExact(statData.date, "dd'/'MM'/'yyyy", System.Globalization.CultureInfo.InvariantCulture).ToString("dd'.'MM'.'yyyy");
             var detailInfo = new StringBuilder();
             detailInfo.Append(TextData.Get(136) + ": " + formattedDate + " ");
             detailInfo.Append(statData.startTime + " | ");
