@@ -223,7 +223,7 @@ public class StreamingAudioPlayer
         for (int i = 0; i < sampleCount; i++)
         {
             // PCM 16-bit: два байта = один sample (little-endian)
-            short sample = (short)(pcmData[i * 2] | (pcmData[i * 2 + 1] << 8));
+            short sample = (short)(pcmData[i * BYTES_PER_SAMPLE] | (pcmData[i * BYTES_PER_SAMPLE + 1] << 8));
             // Нормализуем от [-32768, 32767] к [-1.0, 1.0]
             floatArray[i] = sample / 32768.0f;
         }
