@@ -253,11 +253,11 @@ public static class ComplexActionModelConverter {
             return "[ComplexActionModelConverter] Could not find parameter for SEArrhythmia.Type";
         }
 
-        if (ParseEnumValue<eHeartRhythm>(type).IsErr(out Exception? err, out eHeartRhythm hearRhythm)) {
+        if (ParseEnumValue<eHeartRhythm>(type).IsErr(out Exception? err, out eHeartRhythm heartRhythm)) {
             return err;
         }
 
-        seAction.SetRhythm(hearRhythm);
+        seAction.SetRhythm(heartRhythm);
         return seAction;
     }
 
