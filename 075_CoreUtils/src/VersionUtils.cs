@@ -15,10 +15,10 @@ namespace Core.Utils
         /// <returns>System.Version object</returns>
         public static Version ConvertVersion(string version)
         {
-            char[] unityVersionIdenitifiers = { 'a', 'b', 'f' };
+            char[] unityVersionIdentifiers = { 'a', 'b', 'f' };
             // The last marker is taken, so only the text after it is read as the phase number and
             // must be digits.
-            int identifierLoc = version.LastIndexOfAny(unityVersionIdenitifiers);
+            int identifierLoc = version.LastIndexOfAny(unityVersionIdentifiers);
             
             if (identifierLoc != -1)
             {
