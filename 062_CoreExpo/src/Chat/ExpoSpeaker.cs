@@ -41,7 +41,7 @@ namespace Core.Expo.Chat
             this.AudioSource.Stop();
 
             var synthesisResult = await this.Synthesize(text, this._cts.Token);
-            if (synthesisResult.IsErr(out var synthesInferDuration)) return synthesInferDuration;
+            if (synthesisResult.IsErr(out var synthesisError)) return synthesisError;
             var readAudioResult = await this.ReadAudioClip(this._cts.Token);
             if (readAudioResult.IsErr(out var e, out var audioClip)) return e;
             
