@@ -235,8 +235,7 @@ namespace Core.Manipulation
                     break;
                 }
 
-                int tempAmount2 = surgeryToolsTemp.Count;
-                var randomButton = surgeryToolsTemp[UnityEngine.Random.Range(0, tempAmount2)];
+                var randomButton = surgeryToolsTemp[UnityEngine.Random.Range(0, surgeryToolsTemp.Count)];
                 surgeryToolsTemp.Remove(randomButton);
                 buttonsAdded++;
 
