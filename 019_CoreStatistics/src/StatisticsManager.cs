@@ -145,8 +145,7 @@ namespace Core.Statistics
                     return deCipherError;
                 }
 
-                var statData = JsonConvert.DeserializeObject<StatisticsData>(deciphered);
-                return statData;
+                return JsonConvert.DeserializeObject<StatisticsData>(deciphered);
             }
             catch (Exception e)
             {
