@@ -88,8 +88,7 @@ namespace Core.Communication
             IsLoading = true;
             try
             {
-                var result = await LaunchInternal(selectorData, launchingMode, args);
-                return result;
+                return await LaunchInternal(selectorData, launchingMode, args);
             }
             finally
             {
