@@ -761,9 +761,9 @@ namespace Core.Diagnostic
             var actionID = "";
             var actionIDs = new List<(string actionID, int index)>();
 
-            // acc counts triggers, not actions, across all tracked actions, while acc2 below
-            // counts actions; the distances compared later mix these two scales.
-            var acc = 0;
+            // triggerPosition counts triggers, not actions, across all tracked actions, while
+            // actionPosition below counts actions; the distances compared later mix these two scales.
+            var triggerPosition = 0;
             foreach (var action in CurrentScenarioModel.AllTrackedActions)
             {
                 foreach (var trigger in action.Triggers)
@@ -776,29 +776,29 @@ namespace Core.Diagnostic
                         action.IsDoneInOrder = false;
                         if (action.Triggers.All(x => x.IsDone))
                         {
-                            actionIDs.Add((action.ID, acc));
+                            actionIDs.Add((action.ID, triggerPosition));
                         }
                     }
 
-                    acc++;
+                    triggerPosition++;
                 }
             }
 
             if (actionIDs.Count > 0)
             {
-                var index = CurrentScenarioModel.ActionsBySection[CurrentScenarioModel.SectionIndex]
+                var currentRuntimeId = CurrentScenarioModel.ActionsBySection[CurrentScenarioModel.SectionIndex]
                     [CurrentScenarioModel.ActionIndex].RuntimeId;
-                var acc2 = 0;
+                var actionPosition = 0;
                 var nearActionIndex = 0;
                 foreach (var action in CurrentScenarioModel.ActionsBySection.SelectMany(section => section.Value))
                 {
-                    if (action.RuntimeId == index)
+                    if (action.RuntimeId == currentRuntimeId)
                     {
-                        nearActionIndex = acc2;
+                        nearActionIndex = actionPosition;
                         break;
                     }
 
-                    acc2++;
+                    actionPosition++;
                 }
 
                 var oldOffset = Math.Abs(actionIDs[0].index - nearActionIndex);
