@@ -379,13 +379,13 @@ namespace Core.Diagnostic.Actions
                 var container = pair.Value.Item2;
                 if (container.Any(t => t.IsMarked))
                 {
-                    var names1 = container
+                    var markedNames = container
                         .Where(x => x.IsMarked)
                         .Where(x => x.Value is not ExtendedTreatmentModel)
                         .Select(x => x.GetText());
 
                     string result = pair.Key + ": ";
-                    result += string.Join(", ", names1);
+                    result += string.Join(", ", markedNames);
 
                     // With true, an extended entry is shown only if the selector has a passed
                     // answer with the same ID; otherwise it is skipped silently.
