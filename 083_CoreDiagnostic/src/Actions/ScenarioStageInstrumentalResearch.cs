@@ -137,14 +137,14 @@ namespace Core.Diagnostic.Actions
         }
         public List<CheckUpRef> GetCheckBoxValues_leftWindow()
         {
-            var checkUps1 = new List<CheckUpRef>();
+            var checkUps = new List<CheckUpRef>();
             foreach (var elementsUIConfirmedCheckBox in _elementsUIConfirmedCheckBoxes)
             {
                 var (checkUp, _) = ((CheckUpRef, CheckUpRef))elementsUIConfirmedCheckBox.Value;
-                checkUps1.Add(checkUp);
+                checkUps.Add(checkUp);
             }
 
-            return checkUps1;
+            return checkUps;
         }
 
         void PressedCheckBox(CheckBoxBigButton checkBoxButton)
