@@ -293,8 +293,7 @@ namespace Core.Diagnostic
             // warmed before the user is asked what to do.
             if (mediaWarmupServiceOpt.IsSome(out IMediaWarmupService mediaWarmupService))
             {
-                UniTask mediaWarmupTask = mediaWarmupService.Warm(mediaFileRefs.Values.ToHashSet(), token);
-                await mediaWarmupTask;
+                await mediaWarmupService.Warm(mediaFileRefs.Values.ToHashSet(), token);
             }
             
             
