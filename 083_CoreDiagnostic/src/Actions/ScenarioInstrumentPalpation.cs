@@ -884,8 +884,7 @@ namespace Core.Diagnostic.Actions
         
         private void GenerateCheckButton_rightWindow(CheckUpRef fullCheckUp, string diseaseId, string diseaseName, int checkBoxGroupId)
         {
-            var prefix = diseaseName;
-            var checkBox = _dataWindowUniversalRight.GenerateCheckBox(prefix, checkBoxGroupId);
+            var checkBox = _dataWindowUniversalRight.GenerateCheckBox(diseaseName, checkBoxGroupId);
             _elementsUILeftWindow.Add(checkBox.gameObject);
             checkBox.gameObject.name = $"CheckBoxButton: {diseaseId} | {diseaseName}";
             checkBox.Value = (fullCheckUp, diseaseId);
