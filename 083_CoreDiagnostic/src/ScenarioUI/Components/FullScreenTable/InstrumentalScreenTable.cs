@@ -173,8 +173,7 @@ namespace Core.Diagnostic.ScenarioUI.Components.FullScreenTable
 			// Half the screen in units scaled by the stored zoom: a 1920 screen at zoom 1.5 gives
 			// 1920 / 1.5 / 2 = 640.
 			var currentAuditScale = PlayerPrefs.GetFloat("ZOOM", 1);
-			var imageWidth = Screen.width / currentAuditScale / 2f;
-			return imageWidth;
+			return Screen.width / currentAuditScale / 2f;
 		}
 
 		public void GenerateTitleText(string text, string id)
