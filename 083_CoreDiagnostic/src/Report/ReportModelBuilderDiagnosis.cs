@@ -29,7 +29,7 @@ namespace Core.Diagnostic.Report
             switch (p.DiagnosisType)
             {
                 case DiagnosisStatusType.DiseaseCodes:
-                    actionEvaluation.AddAttribute("diagnose_disease");
+                    actionEvaluation.AddAttribute(ReportModelBuilder.DiseaseDiagnoseAttribute);
                     CheckDiagnosisDisease(actionEvaluation, p);
                     break;
                 case DiagnosisStatusType.Syndromes:
