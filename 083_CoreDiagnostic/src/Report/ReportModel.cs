@@ -62,8 +62,7 @@ namespace Core.Diagnostic.Report
             Username = username;
             ModeText = TextData.GetFullLocalizedTitle(p.CaseMode);
             var patient = p.RuntimeData.Patient;
-            var bMI = patient.BMI;
-            PatientVitalInfo = $"{patient.GetInfo()} | {TextData.Get(TextId.BMI)}: {bMI}";
+            PatientVitalInfo = $"{patient.GetInfo()} | {TextData.Get(TextId.BMI)}: {patient.BMI}";
 
             ScenarioName = p.ScenarioName;
             ScenarioId = p.ScenarioId;
