@@ -41,7 +41,7 @@ namespace Core.Selector
 
         protected async UniTask<Res> PrefetchAddressableWithKey(string key, CancellationToken cancellationToken)
         {
-            Opt<AsyncOperationHandle> size = Opt<AsyncOperationHandle>.None();
+            Opt<AsyncOperationHandle> downloadHandleOpt = Opt<AsyncOperationHandle>.None();
             try
             {
                 // Throws OperationCanceledException on cancel, which is caught below and rethrown.
@@ -71,7 +71,7 @@ namespace Core.Selector
                     // The handle is stored before awaiting so the cancel path can release it if
                     // the await is cancelled.
                     var handle = Addressables.DownloadDependenciesAsync(key, autoReleaseHandle: false);
-                    size = handle;
+                    downloadHandleOpt = handle;
 
                     await handle.ToUniTask(PlayerLoopTiming.Update, cancellationToken);
                     // A failed download can complete without throwing, so the exception is read
@@ -83,14 +83,14 @@ namespace Core.Selector
             }
             catch (OperationCanceledException)
             {
-                if (size.IsSome(out var s)) Addressables.ReleaseInstance(s);
+                if (downloadHandleOpt.IsSome(out var s)) Addressables.ReleaseInstance(s);
                 // Cancellation is rethrown rather than turned into an error, so callers see it as
                 // cancellation.
                 throw;
             }
             finally
             {
-                if (size.IsSome(out var heldHandle) && heldHandle.IsValid()) Addressables.Release(heldHandle);
+                if (downloadHandleOpt.IsSome(out var heldHandle) && heldHandle.IsValid()) Addressables.Release(heldHandle);
             }
         }
 
