@@ -46,8 +46,8 @@ namespace CoreNonVr.PlayerManager.PlayerControllerOrbit
 
                     // Dividing by screen size makes the same share of the screen rotate equally at
                     // any resolution, e.g. 108 px on a 1080 px wide screen gives 0.1.
-                    var pos = (float)touch.deltaPosition.x / Screen.width;
-                    var posY = (float)touch.deltaPosition.y / Screen.height;
+                    var pos = touch.deltaPosition.x / Screen.width;
+                    var posY = touch.deltaPosition.y / Screen.height;
 
                     // Limit.Rotation blocks only the horizontal orbit. The vertical delta is
                     // negated before it is added to CurrentY.
