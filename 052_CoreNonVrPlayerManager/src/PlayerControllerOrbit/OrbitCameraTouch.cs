@@ -90,10 +90,10 @@ namespace CoreNonVr.PlayerManager.PlayerControllerOrbit
             var prePosTouch0 = touchA.position - touchA.deltaPosition;
             var prePosTouch1 = touchB.position - touchB.deltaPosition;
 
-            var deltaDistance = Vector2.Distance(prePosTouch0, prePosTouch1);
+            var previousDistance = Vector2.Distance(prePosTouch0, prePosTouch1);
             // Positive when the fingers spread. For example, 100 px of spread at Sensitivity 1
             // lowers the target distance by 0.5.
-            var delta = Vector2.Distance(touchA.position, touchB.position) - deltaDistance;
+            var delta = Vector2.Distance(touchA.position, touchB.position) - previousDistance;
 
             SetTargetDistance(TargetDistance - delta * 0.005f * Sensitivity);
 
