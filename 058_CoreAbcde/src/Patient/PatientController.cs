@@ -157,7 +157,6 @@ namespace Core.Abcde.Patient
 			}
 
 			// animation with enable fade and mush be a loop from 1 to 0
-			float iconLength = longStateInfo.length;
 			// normalizedTime counts completed loops in its integer part, so only the fraction is
 			// kept. For example, 2.25 gives 0.25.
 			float currentTime = longStateInfo.normalizedTime % 1;
