@@ -105,7 +105,7 @@ namespace Core.Abcde
         /// <summary>
         /// Runs when preparation completes. It sizes a new render texture to the current image rect
         /// width at the video aspect ratio. For example, with a 913 width and 1920x1080 video, the
-        /// height is about 513. A new texture is created on every prepare.
+        /// height is about 513. A new texture is created on every prepare; the old one is released.
         /// </summary>
         private void ResizeVideoPlayer(VideoPlayer vp)
         {
