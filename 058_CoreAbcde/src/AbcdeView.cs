@@ -316,11 +316,11 @@ namespace Core.Abcde
 
 			var groupCheckUpsMatching = new List<(ToggleButton button, int groupCheckUpId)>
 			{
-				(aButton, 9943),
-				(bButton, 9944),
-				(cButton, 9945),
-				(dButton, 9946),
-				(eButton, 9947),
+				(aButton, Status.GroupARootCheckUpId),
+				(bButton, Status.GroupBRootCheckUpId),
+				(cButton, Status.GroupCRootCheckUpId),
+				(dButton, Status.GroupDRootCheckUpId),
+				(eButton, Status.GroupERootCheckUpId),
 			};
 
 			foreach (var (button, groupCheckUpId) in groupCheckUpsMatching)
@@ -467,7 +467,7 @@ namespace Core.Abcde
 					{
 						switch (firstChild.IdInt)
 						{
-							case 10034:
+							case Status.CheckUpNameToId.ShowMonitorSaturation:
 							{
 								UnlockVsmDataFields(
 									"OxygenSaturation", "HeartRate(1/min)", "RespirationRate(1/min)", "ArterialPressure(mmHg)"
@@ -493,7 +493,7 @@ namespace Core.Abcde
 								break;
 							}
 
-							case 10038:
+							case Status.CheckUpNameToId.ShowMonitorBp:
 							{
 								UnlockVsmDataFields(
 									"SystolicArterialPressure(mmHg)", "DiastolicArterialPressure(mmHg)", "RespirationRate(1/min)"
@@ -514,7 +514,7 @@ namespace Core.Abcde
 								break;
 							}
 
-							case 10039:
+							case Status.CheckUpNameToId.ShowMonitorEcg:
 							{
 								UnlockVsmDataFields(
 									"ECG-Lead3ElectricPotential(mV)", "HeartRate(1/min)", "RespirationRate(1/min)"
@@ -533,7 +533,7 @@ namespace Core.Abcde
 								break;
 							}
 
-							case 10041:
+							case Status.CheckUpNameToId.DisplayMonitorTemp:
 							{
 								const string skinTemperatureDataFieldName = "SkinTemperature(degC)";
 
@@ -559,7 +559,7 @@ namespace Core.Abcde
 								break;
 							}
 
-							case 10048:
+							case Status.CheckUpNameToId.ShowMonitorRr:
 							{
 								const string dataFieldName = "RespirationRate(1/min)";
 
@@ -576,7 +576,7 @@ namespace Core.Abcde
 								break;
 							}
 
-							case 10100:
+							case Status.CheckUpNameToId.ShowImageOnce:
 								UniversalPanelBuilderForCheckUp.BuildCheckUpForShowImageOnce(_universalPanelViewController, checkUp, reopenGroupMenu, deactivateGroupMenu, ScenarioState.CaseMode).Forget();
 								break;
 							default:
