@@ -24,15 +24,15 @@ namespace Core.Abcde.Grading
         /// </summary>
         public static Opt<Type> TriggerCheckUpType(CheckUpRef checkUp, DbRef dbRef, Status status)
         {
-            if (checkUp.Id == "10158")
+            if (checkUp.Id == Status.PupillaryPhotoreactionRootId)
             {
                 return Type.PupillaryPhotoreaction;
             }
-            if (checkUp.IsDescendantOf("10032", dbRef))
+            if (checkUp.IsDescendantOf(Status.ComplaintRootCheckUpId, dbRef))
             {
                 return Type.Complaint;
             }
-            if (checkUp.Id == "10276")
+            if (checkUp.Id == Status.VenousAccessProvisionCheckUpRootID)
             {
                 return Type.Simple;
             }
@@ -58,13 +58,13 @@ namespace Core.Abcde.Grading
                 }
                 switch(childCheckUp.IdInt)
                 {
-                    case 10100:
+                    case Status.CheckUpNameToId.ShowImageOnce:
                         return Type.ShowImageOnce;
-                    case 10034:
-                    case 10038:
-                    case 10039:
-                    case 10041:
-                    case 10048:
+                    case Status.CheckUpNameToId.ShowMonitorSaturation:
+                    case Status.CheckUpNameToId.ShowMonitorBp:
+                    case Status.CheckUpNameToId.ShowMonitorEcg:
+                    case Status.CheckUpNameToId.DisplayMonitorTemp:
+                    case Status.CheckUpNameToId.ShowMonitorRr:
                         return Type.Simple;
                 }
             }
@@ -76,7 +76,7 @@ namespace Core.Abcde.Grading
         /// </summary>
         public static Opt<Type> SelectedCheckUpType(CheckUpRef checkUp, DbRef dbRef, Status status)
         {
-            if (checkUp.IsDescendantOf("10032", dbRef))
+            if (checkUp.IsDescendantOf(Status.ComplaintRootCheckUpId, dbRef))
             {
                 return Type.Complaint;
             }
@@ -92,11 +92,11 @@ namespace Core.Abcde.Grading
             // for a root that reaches this point.
             var parentCheckUp = dbRef.CheckUpsRef.CheckUpsById[checkUp.ParentId.Unwrap()];
 
-            if (parentCheckUp.Id == "10158")
+            if (parentCheckUp.Id == Status.PupillaryPhotoreactionRootId)
             {
                 return Type.PupillaryPhotoreaction;
             }
-            if (parentCheckUp.IdInt == 10100)
+            if (parentCheckUp.IdInt == Status.CheckUpNameToId.ShowImageOnce)
             {
                 return Type.ShowImageOnce;
             }
@@ -104,11 +104,11 @@ namespace Core.Abcde.Grading
             {
                 return Type.Research;
             }
-            if (checkUp.Id == "10019")
+            if (checkUp.Id == Status.TermometryResearchRootId)
             {
                 return Type.Research;
             }
-            if (checkUp.Id == "10276")
+            if (checkUp.Id == Status.VenousAccessProvisionCheckUpRootID)
             {
                 return Type.Simple;
             }
@@ -124,11 +124,11 @@ namespace Core.Abcde.Grading
             {
                 switch (childCheckUp.IdInt)
                 {
-                    case 10034:
-                    case 10038:
-                    case 10039:
-                    case 10041:
-                    case 10048:
+                    case Status.CheckUpNameToId.ShowMonitorSaturation:
+                    case Status.CheckUpNameToId.ShowMonitorBp:
+                    case Status.CheckUpNameToId.ShowMonitorEcg:
+                    case Status.CheckUpNameToId.DisplayMonitorTemp:
+                    case Status.CheckUpNameToId.ShowMonitorRr:
                         return Type.Simple;
                 }
             }
