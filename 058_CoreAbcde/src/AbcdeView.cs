@@ -423,7 +423,7 @@ namespace Core.Abcde
 				case "10011":
 					Signals.Get<AbcdeSignals.SetPatientChildToggleSignal>().Dispatch("otvedenie", _blackout);
 					goto default;
-				case "10276":
+				case Status.VenousAccessProvisionCheckUpRootID:
 					Signals.Get<AbcdeSignals.SetPatientChildToggleSignal>().Dispatch("mtl_obj_catheter", _blackout);
 					Signals.Get<AbcdeSignals.SetPatientChildToggleSignal>().Dispatch("mtl_obj_catheterLeft", _blackout);
 					// The catheter item does not fall through. It records the selection and
@@ -436,19 +436,19 @@ namespace Core.Abcde
 
 					// Any check-up below 10032 opens as a dialog, whatever it is itself, so this
 					// test comes before the id and first-child checks.
-					if (CheckUpRefTools.IsDescendantOf(checkUp, "10032", _dbRef))
+					if (CheckUpRefTools.IsDescendantOf(checkUp, Status.ComplaintRootCheckUpId, _dbRef))
 					{
 						UniversalPanelBuilderForDialog.BuildDialog(_universalPanelViewController, checkUp, reopenGroupMenu, deactivateGroupMenu);
 						break;
 					}
 
-					if (checkUp.Id == "10158")
+					if (checkUp.Id == Status.PupillaryPhotoreactionRootId)
 					{
 						// The first child describes the first eye shown, the second child the
 						// second. 10159 marks both eyes as narrow; 10161 marks only the first and
 						// 10160 only the second.
-						bool eyeOneIsNarrow = checkUp.Children.First().Id is "10159" or "10161";
-						bool eyeTwoIsNarrow = checkUp.Children.Last().Id is "10159" or "10160";
+						bool eyeOneIsNarrow = checkUp.Children.First().Id is Status.PupillaryPhotoreactionBothNarrow or Status.PupillaryPhotoreactionLeftNarrow;
+						bool eyeTwoIsNarrow = checkUp.Children.Last().Id is Status.PupillaryPhotoreactionBothNarrow or Status.PupillaryPhotoreactionRightNarrow;
 						ShowPupillaryPhotoreaction(checkUp, reopenGroupMenu, deactivateGroupMenu, leftEyeIsNarrow: eyeOneIsNarrow, rightEyeIsNarrow: eyeTwoIsNarrow).Forget();
 						break;
 					}
@@ -583,7 +583,7 @@ namespace Core.Abcde
 							{
 								if (CheckUpRefTools.IsDescendantOf(firstChild, ScenarioState.DiagnosticData.Status.ResearchRootCheckUpIds, _dbRef))
 								{
-									if (checkUp.Id == "10018")
+									if (checkUp.Id == Status.GlucoseResearchRootId)
 									{
 										// For 10018 the first child is selected and its name is
 										// shown as plain text instead of opening the research
@@ -807,7 +807,7 @@ namespace Core.Abcde
 			// Research is available when check-up 10163 exists and has children, or when the
 			// scenario defines data requests.
 			var researchAllowed =
-				ScenarioState.DiagnosticData.ScenarioRuntimeData.CheckUpsById.TryGetValue("10163", out var researchRootCheckUp) &&
+				ScenarioState.DiagnosticData.ScenarioRuntimeData.CheckUpsById.TryGetValue(Status.GroupResearchesRootCheckUpId, out var researchRootCheckUp) &&
 				researchRootCheckUp.Children.Any();
 
 			var researchButtonEnabled =
