@@ -185,8 +185,8 @@ namespace Core.Abcde.ContactPoints
                     {
                         // These two exams need the patient lying on the left side; every other
                         // exam resets the pose.
-                        case "10107":
-                        case "10109":
+                        case Status.LegVisualExamCheckUpRootId:
+                        case Status.BackVisualExamCheckUpRootId:
                             Supy.Get<AbcdeSignals.SetPatientPoseSignal>().Dispatch(Core.Abcde.Patient.PatientController.LieLeftSidePose);
                             break;
                         default:
