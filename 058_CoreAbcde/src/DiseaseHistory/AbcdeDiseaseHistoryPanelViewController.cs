@@ -113,9 +113,9 @@ namespace Core.Abcde.DiseaseHistory
             {
                 // These two ids appear as text lines; 10018 shows the name of its first child,
                 // which throws when it has none, and 10019 shows its details.
-                case "10018":
-                case "10019":
-                    var name = checkUp.Id == "10018"
+                case Status.GlucoseResearchRootId:
+                case Status.TermometryResearchRootId:
+                    var name = checkUp.Id == Status.GlucoseResearchRootId
                         ? checkUp.Children.First().Name
                         : checkUp.Details.OrElse(string.Empty);
                     movingGroup.SetTextItem(checkUp.Id, checkUp.Name, name);
