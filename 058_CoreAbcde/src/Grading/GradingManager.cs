@@ -90,7 +90,7 @@ namespace Core.Abcde.Grading
 					{
 						// The walk stops at check-up "10163" before it is ever used as a title
 						// source, so that node and anything above it are never climbed past.
-						if (researchCheckUp.Id == "10163")
+						if (researchCheckUp.Id == Status.GroupResearchesRootCheckUpId)
 						{
 							break;
 						}
