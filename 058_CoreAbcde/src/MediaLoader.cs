@@ -142,7 +142,7 @@ namespace Core.Abcde
             // The complaints dialog tree starts at this check-up id. If it is missing, no dialog
             // speech is preloaded.
             if (_diagnosticData.ScenarioRuntimeData.CheckUpsById
-                .TryGetValue("10032", out var complaintsRoot))
+                .TryGetValue(Status.ComplaintRootCheckUpId, out var complaintsRoot))
             {
                 result.AddRange(GetComplaintsSpeechLoadRequests(complaintsRoot));
             }
