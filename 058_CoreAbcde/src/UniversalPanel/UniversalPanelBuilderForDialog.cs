@@ -130,7 +130,7 @@ namespace Core.Abcde.UniversalPanel
 		{
 			// Counting starts from the fixed root id "10032", the same root used in the group list
 			// to spot dialog items.
-			var notQuestion = vc.ScenarioState.DiagnosticData.ScenarioRuntimeData.CheckUpsById["10032"];
+			var notQuestion = vc.ScenarioState.DiagnosticData.ScenarioRuntimeData.CheckUpsById[Status.ComplaintRootCheckUpId];
 			return notQuestion.Children.Sum(q => vc.GetTotalUnansweredQuestionsCountRecursive(q));
 		}
 		private static int GetTotalUnansweredQuestionsCountRecursive(this UniversalPanelViewController vc,
