@@ -67,7 +67,7 @@ namespace Core.Abcde.UniversalPanel
 			TextButton button = vc.InstantiateInContent(vc.textButtonPrefab);
 			// Dialog items under "10032" are disabled only once no unanswered question remains,
 			// not by the locked list.
-			if (targetCheckUp.IsDescendantOf("10032", vc.DbRef))
+			if (targetCheckUp.IsDescendantOf(Status.ComplaintRootCheckUpId, vc.DbRef))
 			{
 				if (UniversalPanelBuilderForDialog.GetUnansweredQuestions(vc, targetCheckUp).IsEmpty())
 				{
