@@ -32,7 +32,7 @@ namespace Core.Abcde.UniversalPanel
 
             // These root ids always take the palpation/percussion path, whatever the status
             // checkup holds; statusCheckUp may be null there.
-            if (rootCheckUp.Id is "10062" or "9956" or "10106" or "10086")
+            if (rootCheckUp.Id is Status.LungPercussionCheckUpRootId or Status.PulsePalpationCheckUpRootId or Status.MusclePalpationCheckUpRootId or Status.BellyPalpationCheckUpRootId)
             {
                 BuildPalpationPercussionContent(vc, fullCheckUp, statusCheckUp);
                 return;
