@@ -163,7 +163,7 @@ namespace Core.Abcde.Grading
             foreach (var sentence in question.Children)
             {
                 var indices = new List<int>(prevIndices) { indexCounter++};
-                var hint = question.Id == "10032" ? action.Name : string.Empty;
+                var hint = question.Id == Status.ComplaintRootCheckUpId ? action.Name : string.Empty;
                 children.Add(new ReportDiagnosticEndItem(sentence.Id, action.Grade.OrElse(0), sentence.Name, indices.ToArray(), sentence.Id, sentence.Id, hint));
 
                 if (!sentence.Children.Any()) continue;
