@@ -4,19 +4,11 @@ namespace CrazyMinnow.SALSA
 {
     public class ExpressionComponent
     {
-        // The program's files name the two kinds of control in several ways: a bone transform
-        // or a blend shape.
+        // The two kinds of control the program uses: a blend shape or a bone transform.
         public enum ControlType
         {
             Shape,
-            Blendshape = Shape,
-            blendshape = Shape,
-            ShapeKey = Shape,
-            ControlBlendshape = Shape,
-            Bone,
-            Tform = Bone,
-            transform = Bone,
-            ControlPoseTransform = Bone
+            Bone
         }
 
         public string name = "component 0";

@@ -130,7 +130,7 @@ namespace Core.Expo
             
             l.components[0].durationOn = 84f / 1000;
             l.components[0].durationOff = 105f / 1000;
-            l.components[0].controlType = ExpressionComponent.ControlType.transform;
+            l.components[0].controlType = ExpressionComponent.ControlType.Bone;
             // One jaw bone is shared by the L, O and AI visemes. Only the size of the rotation
             // differs between them.
             var bone = GetBone("JawRoot");
@@ -152,7 +152,7 @@ namespace Core.Expo
             l.components[1].durationOn = 84f / 1000;
             l.components[1].durationOff = 105f / 1000;
             l.components[1].easing = LerpEasings.EasingType.InOutSine;
-            l.components[1].controlType = ExpressionComponent.ControlType.blendshape;
+            l.components[1].controlType = ExpressionComponent.ControlType.Shape;
             tuple = GetSMRandBlendIndex("Tongue_Raise");
             l.controllerVars[1].smr = tuple.Item1;
             l.controllerVars[1].blendIndex = tuple.Item2;
@@ -164,7 +164,7 @@ namespace Core.Expo
             l.components[2].durationOn = 84f / 1000;
             l.components[2].durationOff = 105f / 1000;
             l.components[2].easing = LerpEasings.EasingType.InOutSine;
-            l.components[2].controlType = ExpressionComponent.ControlType.blendshape;
+            l.components[2].controlType = ExpressionComponent.ControlType.Shape;
             tuple = GetSMRandBlendIndex("Tongue_Out");
             l.controllerVars[2].smr = tuple.Item1;
             l.controllerVars[2].blendIndex = tuple.Item2;
@@ -188,7 +188,7 @@ namespace Core.Expo
             fv.components[1].durationOn = 84f / 1000;
             fv.components[1].durationOff = 105f / 1000;
             fv.components[1].easing = LerpEasings.EasingType.InOutSine;
-            fv.components[1].controlType = ExpressionComponent.ControlType.blendshape;
+            fv.components[1].controlType = ExpressionComponent.ControlType.Shape;
             tuple = GetSMRandBlendIndex("Mouth_Bottom_Lip_Bite");
             fv.controllerVars[1].smr = tuple.Item1;
             fv.controllerVars[1].blendIndex = tuple.Item2;
@@ -203,7 +203,7 @@ namespace Core.Expo
             
             o.components[0].durationOn = 84f / 1000;
             o.components[0].durationOff = 105f / 1000;
-            o.components[0].controlType = ExpressionComponent.ControlType.transform;
+            o.components[0].controlType = ExpressionComponent.ControlType.Bone;
             o.controllerVars[0].bone = bone;
             o.controllerVars[0].StoreStartTform();
             o.controllerVars[0].StoreEndTform();
@@ -217,7 +217,7 @@ namespace Core.Expo
             o.components[1].durationOn = 84f / 1000;
             o.components[1].durationOff = 105f / 1000;
             o.components[1].easing = LerpEasings.EasingType.InOutSine;
-            o.components[1].controlType = ExpressionComponent.ControlType.blendshape;
+            o.components[1].controlType = ExpressionComponent.ControlType.Shape;
             tuple = GetSMRandBlendIndex("Tight");
             o.controllerVars[1].smr = tuple.Item1;
             o.controllerVars[1].blendIndex = tuple.Item2;
@@ -234,7 +234,7 @@ namespace Core.Expo
 
             ai.components[0].durationOn = 84f / 1000;
             ai.components[0].durationOff = 105f / 1000;
-            ai.components[0].controlType = ExpressionComponent.ControlType.transform;
+            ai.components[0].controlType = ExpressionComponent.ControlType.Bone;
             ai.controllerVars[0].bone = bone;
             ai.controllerVars[0].StoreStartTform();
             ai.controllerVars[0].StoreEndTform();
@@ -248,7 +248,7 @@ namespace Core.Expo
             ai.components[1].durationOn = 84f / 1000;
             ai.components[1].durationOff = 105f / 1000;
             ai.components[1].easing = LerpEasings.EasingType.InOutSine;
-            ai.components[1].controlType = ExpressionComponent.ControlType.blendshape;
+            ai.components[1].controlType = ExpressionComponent.ControlType.Shape;
             tuple = GetSMRandBlendIndex("Open");
             ai.controllerVars[1].smr = tuple.Item1;
             ai.controllerVars[1].blendIndex = tuple.Item2;

@@ -314,7 +314,7 @@ namespace Core.Physiology.Internal
             var lComponents = lExpData.components;
             lComponents[0].durationOn = 0.084f;
             lComponents[0].durationOff = 0.105f;
-            lComponents[0].controlType = ExpressionComponent.ControlType.Tform;
+            lComponents[0].controlType = ExpressionComponent.ControlType.Bone;
             var lJawController = lExpData.controllerVars[0];
             lJawController.bone = jawTransform;
             // Capturing start and end transforms before editing the end rotation means only the Z
@@ -331,7 +331,7 @@ namespace Core.Physiology.Internal
             lExpData.components[1].durationOn = 0.084f;
             lExpData.components[1].durationOff = 0.105f;
             lExpData.components[1].easing = LerpEasings.EasingType.Cubic;
-            lExpData.components[1].controlType = ExpressionComponent.ControlType.Blendshape;
+            lExpData.components[1].controlType = ExpressionComponent.ControlType.Shape;
             blendShapeInfo = GetSMRandBlendIndex("Tongue_Raise", skinMeshOnSkel);
             var lTongueRaiseController = lExpData.controllerVars[1];
             lTongueRaiseController.smr = blendShapeInfo.Item1;
@@ -342,7 +342,7 @@ namespace Core.Physiology.Internal
             lExpData.components[2].durationOn = 0.084f;
             lExpData.components[2].durationOff = 0.105f;
             lExpData.components[2].easing = LerpEasings.EasingType.Cubic;
-            lExpData.components[2].controlType = ExpressionComponent.ControlType.Blendshape;
+            lExpData.components[2].controlType = ExpressionComponent.ControlType.Shape;
             blendShapeInfo = GetSMRandBlendIndex("Tongue_Out", skinMeshOnSkel);
             var lTongueOutController = lExpData.controllerVars[2];
             lTongueOutController.smr = blendShapeInfo.Item1;
@@ -359,7 +359,7 @@ namespace Core.Physiology.Internal
             fvExpData.components[1].durationOn = 0.084f;
             fvExpData.components[1].durationOff = 0.105f;
             fvExpData.components[1].easing = LerpEasings.EasingType.Cubic;
-            fvExpData.components[1].controlType = ExpressionComponent.ControlType.Blendshape;
+            fvExpData.components[1].controlType = ExpressionComponent.ControlType.Shape;
             blendShapeInfo = GetSMRandBlendIndex("Mouth_Bottom_Lip_Bite", skinMeshOnSkel);
             var fvLipBiteController = fvExpData.controllerVars[1];
             fvLipBiteController.smr = blendShapeInfo.Item1;
@@ -369,7 +369,7 @@ namespace Core.Physiology.Internal
             var oComponents = oExpData.components;
             oComponents[0].durationOn = 0.084f;
             oComponents[0].durationOff = 0.105f;
-            oComponents[0].controlType = ExpressionComponent.ControlType.Tform;
+            oComponents[0].controlType = ExpressionComponent.ControlType.Bone;
             var oJawController = oExpData.controllerVars[0];
             oJawController.bone = jawTransform;
             oJawController.StoreStartTform();
@@ -382,7 +382,7 @@ namespace Core.Physiology.Internal
             oExpData.components[1].durationOn = 0.084f;
             oExpData.components[1].durationOff = 0.105f;
             oExpData.components[1].easing = LerpEasings.EasingType.Cubic;
-            oExpData.components[1].controlType = ExpressionComponent.ControlType.Blendshape;
+            oExpData.components[1].controlType = ExpressionComponent.ControlType.Shape;
             blendShapeInfo = GetSMRandBlendIndex("Tight", skinMeshOnSkel);
             var oTightController = oExpData.controllerVars[1];
             oTightController.smr = blendShapeInfo.Item1;
@@ -394,7 +394,7 @@ namespace Core.Physiology.Internal
             var aiComponents = aiExpData.components;
             aiComponents[0].durationOn = 0.084f;
             aiComponents[0].durationOff = 0.105f;
-            aiComponents[0].controlType = ExpressionComponent.ControlType.Tform;
+            aiComponents[0].controlType = ExpressionComponent.ControlType.Bone;
             var aiJawController = aiExpData.controllerVars[0];
             aiJawController.bone = jawTransform;
             aiJawController.StoreStartTform();
@@ -407,7 +407,7 @@ namespace Core.Physiology.Internal
             aiExpData.components[1].durationOn = 0.084f;
             aiExpData.components[1].durationOff = 0.105f;
             aiExpData.components[1].easing = LerpEasings.EasingType.Cubic;
-            aiExpData.components[1].controlType = ExpressionComponent.ControlType.Blendshape;
+            aiExpData.components[1].controlType = ExpressionComponent.ControlType.Shape;
             blendShapeInfo = GetSMRandBlendIndex("Open", skinMeshOnSkel);
             var aiOpenController = aiExpData.controllerVars[1];
             aiOpenController.smr = blendShapeInfo.Item1;

@@ -106,7 +106,7 @@ namespace Modules.Type3.Speakers
             var l = salsa.visemes[1].expData;
             l.components[0].durationOn = 0.0840000063f;
             l.components[0].durationOff = 0.104999988f;
-            l.components[0].controlType = ExpressionComponent.ControlType.ControlPoseTransform;
+            l.components[0].controlType = ExpressionComponent.ControlType.Bone;
             var jawBone = GetBone("JawRoot");
             l.controllerVars[0].bone = jawBone;
             l.controllerVars[0].StoreStartTform();
@@ -121,7 +121,7 @@ namespace Modules.Type3.Speakers
             l.components[1].durationOn = 0.0840000063f;
             l.components[1].durationOff = 0.104999988f;
             l.components[1].easing = LerpEasings.EasingType.EaseLinear;
-            l.components[1].controlType = ExpressionComponent.ControlType.ControlBlendshape;
+            l.components[1].controlType = ExpressionComponent.ControlType.Shape;
 
             var tongueSmrAndBlendIndex = GetSmrAndBlendIndex("Tongue_Raise");
             l.controllerVars[1].smr = tongueSmrAndBlendIndex.smr;
@@ -133,7 +133,7 @@ namespace Modules.Type3.Speakers
             l.components[2].durationOn = 0.0840000063f;
             l.components[2].durationOff = 0.104999988f;
             l.components[2].easing = LerpEasings.EasingType.EaseLinear;
-            l.components[2].controlType = ExpressionComponent.ControlType.ControlBlendshape;
+            l.components[2].controlType = ExpressionComponent.ControlType.Shape;
             var tongueOutSmrAndBlendIndex = GetSmrAndBlendIndex("Tongue_Out");
             l.controllerVars[2].smr = tongueOutSmrAndBlendIndex.smr;
             l.controllerVars[2].blendIndex = tongueOutSmrAndBlendIndex.index;
@@ -149,7 +149,7 @@ namespace Modules.Type3.Speakers
             fv.components[1].durationOn = 0.0840000063f;
             fv.components[1].durationOff = 0.104999988f;
             fv.components[1].easing = LerpEasings.EasingType.EaseLinear;
-            fv.components[1].controlType = ExpressionComponent.ControlType.ControlBlendshape;
+            fv.components[1].controlType = ExpressionComponent.ControlType.Shape;
             var mouthBottomLipBiteSmrAndBlendIndex = GetSmrAndBlendIndex("Mouth_Bottom_Lip_Bite");
             fv.controllerVars[1].smr = mouthBottomLipBiteSmrAndBlendIndex.smr;
             fv.controllerVars[1].blendIndex = mouthBottomLipBiteSmrAndBlendIndex.index;
@@ -158,7 +158,7 @@ namespace Modules.Type3.Speakers
             var o = salsa.visemes[3].expData;
             o.components[0].durationOn = 0.0840000063f;
             o.components[0].durationOff = 0.104999988f;
-            o.components[0].controlType = ExpressionComponent.ControlType.ControlPoseTransform;
+            o.components[0].controlType = ExpressionComponent.ControlType.Bone;
             o.controllerVars[0].bone = jawBone;
             o.controllerVars[0].StoreStartTform();
             o.controllerVars[0].StoreEndTform();
@@ -170,7 +170,7 @@ namespace Modules.Type3.Speakers
             o.components[1].durationOn = 0.0840000063f;
             o.components[1].durationOff = 0.104999988f;
             o.components[1].easing = LerpEasings.EasingType.EaseLinear;
-            o.components[1].controlType = ExpressionComponent.ControlType.ControlBlendshape;
+            o.components[1].controlType = ExpressionComponent.ControlType.Shape;
             var tightSmrAndBlendIndex = GetSmrAndBlendIndex("Tight");
             o.controllerVars[1].smr = tightSmrAndBlendIndex.smr;
             o.controllerVars[1].blendIndex = tightSmrAndBlendIndex.index;
@@ -181,7 +181,7 @@ namespace Modules.Type3.Speakers
             var ai = salsa.visemes[4].expData;
             ai.components[0].durationOn = 0.0840000063f;
             ai.components[0].durationOff = 0.104999988f;
-            ai.components[0].controlType = ExpressionComponent.ControlType.ControlPoseTransform;
+            ai.components[0].controlType = ExpressionComponent.ControlType.Bone;
             ai.controllerVars[0].bone = jawBone;
             ai.controllerVars[0].StoreStartTform();
             ai.controllerVars[0].StoreEndTform();
@@ -193,7 +193,7 @@ namespace Modules.Type3.Speakers
             ai.components[1].durationOn = 0.0840000063f;
             ai.components[1].durationOff = 0.104999988f;
             ai.components[1].easing = LerpEasings.EasingType.EaseLinear;
-            ai.components[1].controlType = ExpressionComponent.ControlType.ControlBlendshape;
+            ai.components[1].controlType = ExpressionComponent.ControlType.Shape;
             var openSmrAndBlendIndex = GetSmrAndBlendIndex("Open");
             ai.controllerVars[1].smr = openSmrAndBlendIndex.smr;
             ai.controllerVars[1].blendIndex = openSmrAndBlendIndex.index;

@@ -494,7 +494,7 @@ namespace Core.Diagnostic.Characters.Parent
             expData.components[1].durationOn = 0.084f;
             expData.components[1].durationOff = 0.105f;
             expData.components[1].easing = LerpEasings.EasingType.Quartic;
-            expData.components[1].controlType = ExpressionComponent.ControlType.ShapeKey;
+            expData.components[1].controlType = ExpressionComponent.ControlType.Shape;
             smrData = GetSMRandBlendIndex("Tongue_Raise", smrs);
             expData.controllerVars[1].smr = smrData.Item1;
             expData.controllerVars[1].blendIndex = smrData.Item2;
@@ -504,7 +504,7 @@ namespace Core.Diagnostic.Characters.Parent
             expData.components[2].durationOn = 0.084f;
             expData.components[2].durationOff = 0.105f;
             expData.components[2].easing = LerpEasings.EasingType.Quartic;
-            expData.components[2].controlType = ExpressionComponent.ControlType.ShapeKey;
+            expData.components[2].controlType = ExpressionComponent.ControlType.Shape;
             smrData = GetSMRandBlendIndex("Tongue_Out", smrs);
             expData.controllerVars[2].smr = smrData.Item1;
             expData.controllerVars[2].blendIndex = smrData.Item2;
@@ -521,7 +521,7 @@ namespace Core.Diagnostic.Characters.Parent
             expData.components[1].durationOn = 0.084f;
             expData.components[1].durationOff = 0.105f;
             expData.components[1].easing = LerpEasings.EasingType.Quartic;
-            expData.components[1].controlType = ExpressionComponent.ControlType.ShapeKey;
+            expData.components[1].controlType = ExpressionComponent.ControlType.Shape;
             smrData = GetSMRandBlendIndex("Mouth_Bottom_Lip_Bite", smrs);
             expData.controllerVars[1].smr = smrData.Item1;
             expData.controllerVars[1].blendIndex = smrData.Item2;
@@ -544,7 +544,7 @@ namespace Core.Diagnostic.Characters.Parent
             expData.components[1].durationOn = 0.084f;
             expData.components[1].durationOff = 0.105f;
             expData.components[1].easing = LerpEasings.EasingType.Quartic;
-            expData.components[1].controlType = ExpressionComponent.ControlType.ShapeKey;
+            expData.components[1].controlType = ExpressionComponent.ControlType.Shape;
             smrData = GetSMRandBlendIndex("Tight", smrs);
             expData.controllerVars[1].smr = smrData.Item1;
             expData.controllerVars[1].blendIndex = smrData.Item2;
@@ -569,7 +569,7 @@ namespace Core.Diagnostic.Characters.Parent
             expData.components[1].durationOn = 0.084f;
             expData.components[1].durationOff = 0.105f;
             expData.components[1].easing = LerpEasings.EasingType.Quartic;
-            expData.components[1].controlType = ExpressionComponent.ControlType.ShapeKey;
+            expData.components[1].controlType = ExpressionComponent.ControlType.Shape;
             smrData = GetSMRandBlendIndex("Open", smrs);
             expData.controllerVars[1].smr = smrData.Item1;
             expData.controllerVars[1].blendIndex = smrData.Item2;
