@@ -7,7 +7,6 @@ namespace CrazyMinnow.SALSA
         {
             None,
             Linear,
-            EaseLinear,
             EaseIn,
             Sine,
             SineIn,

@@ -120,7 +120,7 @@ namespace Modules.Type3.Speakers
             l.components[1].name = "component 1";
             l.components[1].durationOn = 0.0840000063f;
             l.components[1].durationOff = 0.104999988f;
-            l.components[1].easing = LerpEasings.EasingType.EaseLinear;
+            l.components[1].easing = LerpEasings.EasingType.Linear;
             l.components[1].controlType = ExpressionComponent.ControlType.Shape;
 
             var tongueSmrAndBlendIndex = GetSmrAndBlendIndex("Tongue_Raise");
@@ -132,7 +132,7 @@ namespace Modules.Type3.Speakers
             l.components[2].name = "component 2";
             l.components[2].durationOn = 0.0840000063f;
             l.components[2].durationOff = 0.104999988f;
-            l.components[2].easing = LerpEasings.EasingType.EaseLinear;
+            l.components[2].easing = LerpEasings.EasingType.Linear;
             l.components[2].controlType = ExpressionComponent.ControlType.Shape;
             var tongueOutSmrAndBlendIndex = GetSmrAndBlendIndex("Tongue_Out");
             l.controllerVars[2].smr = tongueOutSmrAndBlendIndex.smr;
@@ -148,7 +148,7 @@ namespace Modules.Type3.Speakers
             fv.components[1].name = "component 1";
             fv.components[1].durationOn = 0.0840000063f;
             fv.components[1].durationOff = 0.104999988f;
-            fv.components[1].easing = LerpEasings.EasingType.EaseLinear;
+            fv.components[1].easing = LerpEasings.EasingType.Linear;
             fv.components[1].controlType = ExpressionComponent.ControlType.Shape;
             var mouthBottomLipBiteSmrAndBlendIndex = GetSmrAndBlendIndex("Mouth_Bottom_Lip_Bite");
             fv.controllerVars[1].smr = mouthBottomLipBiteSmrAndBlendIndex.smr;
@@ -169,7 +169,7 @@ namespace Modules.Type3.Speakers
             o.components[1].name = "component 1";
             o.components[1].durationOn = 0.0840000063f;
             o.components[1].durationOff = 0.104999988f;
-            o.components[1].easing = LerpEasings.EasingType.EaseLinear;
+            o.components[1].easing = LerpEasings.EasingType.Linear;
             o.components[1].controlType = ExpressionComponent.ControlType.Shape;
             var tightSmrAndBlendIndex = GetSmrAndBlendIndex("Tight");
             o.controllerVars[1].smr = tightSmrAndBlendIndex.smr;
@@ -192,7 +192,7 @@ namespace Modules.Type3.Speakers
             ai.components[1].name = "component 1";
             ai.components[1].durationOn = 0.0840000063f;
             ai.components[1].durationOff = 0.104999988f;
-            ai.components[1].easing = LerpEasings.EasingType.EaseLinear;
+            ai.components[1].easing = LerpEasings.EasingType.Linear;
             ai.components[1].controlType = ExpressionComponent.ControlType.Shape;
             var openSmrAndBlendIndex = GetSmrAndBlendIndex("Open");
             ai.controllerVars[1].smr = openSmrAndBlendIndex.smr;
