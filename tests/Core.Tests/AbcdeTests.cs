@@ -179,6 +179,32 @@ namespace Core.Tests
             Assert.False(controller.IsRunning());
         }
 
+        // In learning mode the case's next hint is spoken a second after the launch; a dialog then plays
+        // and ends. Oxygen given afterwards asks for the same hint again, and it is spoken again.
+        [Fact]
+        public void AHintSpokenBeforeADialogIsSpokenAgainAfterIt()
+        {
+            using var start = new DesktopStart(withBackend: true, prepare: Prepare, scene: () => new GameObject("LayDownPoint"));
+            var controller = start.Container.Resolve<AbcdeController>();
+            var speaker = start.Container.Resolve<Core.SpeechKit.Speaker>();
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            selector.SelectedScenario = Case();
+            selector.PrepareAndLaunchCase(CaseMode.Learning);
+            Assert.True(PlayerLoop.RunUntil(() => controller.IsRunning() && !controller.IsLoading));
+            Assert.True(PlayerLoop.RunUntil(() => speaker.IsSpeaking));
+            Assert.True(PlayerLoop.RunUntil(() => !speaker.IsSpeaking));
+            Assert.Equal("Give adrenaline", Content.Field<Core.UI.ScrollHintController>(controller, "topScrollHint").LastHint);
+
+            var finished = false;
+            Supyrb.Signals.Get<AbcdeSignals.AudioManagerPlayDialogSignal>().Dispatch(
+                new List<Phrase> { new Phrase("Where does it hurt?", Core.SpeechKit.CharacterType.student) }, () => finished = true);
+            Assert.True(PlayerLoop.RunUntil(() => finished && !speaker.IsSpeaking));
+
+            PlayerLoop.Click(ViewButton(controller, "oxygenButton", toggle: true));
+            Option("Cannula");
+            Assert.True(PlayerLoop.RunUntil(() => speaker.IsSpeaking));
+        }
+
         // The right drug at the wrong dose fills the slot as an error: the nested weight is lost,
         // not merely withheld (1/4 time + 2/4 drug - 1/4 dose).
         [Fact]

@@ -192,18 +192,18 @@ namespace Core.Abcde
         }
 
         /// <summary>
-        /// Set as soon as a hint is requested and cleared when the hint ends or is cancelled. A
-        /// hint that is deferred or empty leaves it set.
+        /// Set as soon as a non-empty hint is requested and cleared when the hint ends or is
+        /// cancelled. A hint that is deferred leaves it set.
         /// </summary>
         private bool _isBusy;
         
         private async UniTaskVoid PlayHint(string hint, bool skipBriefing = true)
         {
-            _isBusy = true;
             if (hint.IsNullOrEmpty())
             {
                 return;
             }
+            _isBusy = true;
             //Defer the hint while a dialog or clip is in progress, or a briefing unless it may be skipped
             bool shouldSkipBriefing = _state is InternalState.DialogInProgress or InternalState.ClipInProgress;
             if (!skipBriefing)
