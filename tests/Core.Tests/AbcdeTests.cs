@@ -9,6 +9,7 @@ using Core.Abcde.Models.Grades;
 using Core.Books.V2;
 using Core.Books.V2.Source;
 using Core.Common;
+using Core.UI;
 using Core.Debriefing;
 using Core.ScenarioSelector;
 using Core.Warning;
@@ -203,6 +204,37 @@ namespace Core.Tests
             PlayerLoop.Click(ViewButton(controller, "oxygenButton", toggle: true));
             Option("Cannula");
             Assert.True(PlayerLoop.RunUntil(() => speaker.IsSpeaking));
+        }
+
+        // Group A holds a chest X-ray whose result is viewed once (10100) and shows two findings; the
+        // books hold a third. Opened in an exam, the panel offers the three findings to choose from.
+        [Fact]
+        public void AnImageViewedOnceOffersItsFindingsAndTheirDistractors()
+        {
+            using var start = new DesktopStart(withBackend: true, scene: () => new GameObject("LayDownPoint"), prepare: data =>
+            {
+                Prepare(data);
+                Content.AddBook(data, "CheckupsV2", "Test/CheckUps.json", @"{""Items"":[{""id"":9943,""name"":""Airway""},
+                    {""id"":501,""parent_id"":9943,""name"":""Chest X-ray""},{""id"":10100,""parent_id"":501,""name"":""Result available""},
+                    {""id"":502,""parent_id"":10100,""name"":""Clear lungs""},{""id"":503,""parent_id"":10100,""name"":""Rib fracture""},
+                    {""id"":504,""parent_id"":10100,""name"":""Effusion""}]}");
+                Content.Store(data, "Test/Runtime/000000000081.json",
+                    @"{""checkups"":[{""id"":9943},{""id"":501},{""id"":10100},{""id"":502},{""id"":503}]}");
+            });
+            var controller = start.Container.Resolve<AbcdeController>();
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            selector.SelectedScenario = Case();
+            selector.PrepareAndLaunchCase(CaseMode.Exam);
+            Assert.True(PlayerLoop.RunUntil(() => controller.IsRunning() && !controller.IsLoading));
+
+            PlayerLoop.Click(ViewButton(controller, "aButton", toggle: true));
+            TextButton xRay() => Object.FindObjectsOfType<TextButton>().SingleOrDefault(b => b.tmp.text == "Chest X-ray");
+            Assert.True(PlayerLoop.RunUntil(() => xRay() != null));
+            PlayerLoop.Click(xRay().btn);
+            string[] Findings() => Object.FindObjectsOfType<ToggleTextButton>()
+                .Select(t => Content.Field<TMPro.TextMeshProUGUI>(t, "titleTmp").text).OrderBy(t => t).ToArray();
+            Assert.True(PlayerLoop.RunUntil(() => Findings().Length > 0));
+            Assert.Equal(new[] { "Clear lungs", "Effusion", "Rib fracture" }, Findings());
         }
 
         // The right drug at the wrong dose fills the slot as an error: the nested weight is lost,

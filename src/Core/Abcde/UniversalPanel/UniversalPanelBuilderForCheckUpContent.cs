@@ -42,12 +42,13 @@ namespace Core.Abcde.UniversalPanel
 		// This builder also supports distraction answers
 		private static async UniTask BuildMultipleAnswerContent(this UniversalPanelViewController vc, CheckUpRef checkUp, CaseMode caseMode)
 		{
-			// Outside deterministic mode the children come from the database entry rather than the
-			// passed ref, so the distractor answers stored there are shown too.
+			// Outside deterministic mode the children come from the database entry of their own
+			// parent rather than the passed ref (which may be a flattened copy holding another
+			// entry's children), so the distractor answers stored there are shown too.
 			var includeDistractions = caseMode is not CaseMode.Deterministic;
 
 			var children = includeDistractions ?
-				vc.DbRef.CheckUpsRef.CheckUpsById[checkUp.Id].Children.ToList() :
+				GetAllSiblings(vc.DbRef, checkUp.Children.First().Id).ToList() :
 				checkUp.Children;
 
 			var toggleButtons = new List<ToggleTextButton>();
