@@ -237,6 +237,37 @@ namespace Core.Tests
             Assert.Equal(new[] { "Clear lungs", "Effusion", "Rib fracture" }, Findings());
         }
 
+        // Adrenaline at 1 mg completes the bolus, whose charts the finished case's report captures, each
+        // into a render texture of its own: once the report is saved, none of them is left.
+        [Fact]
+        public void TheReportsChartCapturesLeaveNoRenderTexture()
+        {
+            using var log = new LogRecorder();
+            using var start = new DesktopStart(withBackend: true, prepare: Prepare, scene: () => new GameObject("LayDownPoint"));
+            var controller = start.Container.Resolve<AbcdeController>();
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            selector.SelectedScenario = Case();
+            selector.PrepareAndLaunchCase(CaseMode.Exam);
+            Assert.True(PlayerLoop.RunUntil(() => controller.IsRunning() && !controller.IsLoading));
+            Assert.True(PlayerLoop.RunUntil(() => controller.GetComponent<AbcdeView>().timerTmp.text == "00:02"));
+            PlayerLoop.Click(ViewButton(controller, "substanceButton", toggle: true));
+            Option("Adrenaline");
+            Option("1 mg");
+
+            var camera = Content.Field<Camera>(Object.FindObjectsByType<Core.Abcde.Report.ReportGenerator.AbcdeReportGenerator>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single(), "captureCamera");
+            var captures = new HashSet<RenderTexture>();
+            PlayerLoop.Click(ViewButton(controller, "finishScenarioButton"));
+            PlayerLoop.Click(Object.FindObjectOfType<WarningView>().warningButton1.btn);
+            Assert.True(PlayerLoop.RunUntil(() =>
+            {
+                if (camera.targetTexture is { } texture) captures.Add(texture);
+                return !controller.IsRunning();
+            }));
+            PlayerLoopRunner.RunFrames(2);
+            Assert.True(2 == captures.Count, log.ToString());
+            Assert.All(captures, texture => Assert.True(texture == null));
+        }
+
         // The right drug at the wrong dose fills the slot as an error: the nested weight is lost,
         // not merely withheld (1/4 time + 2/4 drug - 1/4 dose).
         [Fact]

@@ -473,8 +473,11 @@ namespace Core.Abcde.Report.ReportGenerator
 
                 var bytes = texture.EncodeToJPG();
                 // The camera is detached from the target texture so later frames do not draw into
-                // it.
+                // it; both textures are then released.
                 captureCamera.targetTexture = null;
+                renderTexture.Release();
+                Destroy(renderTexture);
+                Destroy(texture);
                 return bytes;
             }
             catch (Exception e)
