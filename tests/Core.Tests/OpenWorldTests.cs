@@ -51,9 +51,11 @@ namespace Core.Tests
             {""manipulationId"":""12"",""heading"":""Which hand is washed first?"",""timeEnd"":0,""buttons"":[""Left"",""Right""],""Buttons_Snap"":""<1,Table,a>\n<0,Table,b>""}]}";
 
         // The book's course file named in the title data, and the case's model in the content catalog.
-        private static void Prepare(string data)
+        private static void Prepare(string data) => Prepare(data, Course);
+
+        private static void Prepare(string data, string course)
         {
-            Content.AddBook(data, "CoursesCallarix5", "CallarixBase/Courses/Courses_LangTag.json", Course);
+            Content.AddBook(data, "CoursesCallarix5", "CallarixBase/Courses/Courses_LangTag.json", course);
             Content.Store(data, "2025/Bundles/StandaloneLinux/catalog_bundles.json",
                 @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""DM12"",""Type"":""Prefab""}]}");
         }
@@ -73,6 +75,31 @@ namespace Core.Tests
             Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<InteractableObjectPeripheral>() != null));
             PlayerLoop.ClickAt(GameObject.Find("Table").transform.position);
             Assert.True(PlayerLoop.RunUntil(() => Answer(answer)?.IsActive() == true));
+        }
+
+        // A case whose one question has four answers at the table, launched and answered right: its
+        // debriefing opens with the answer scored.
+        [Fact]
+        public void AQuestionWithFourAnswersIsLaunchedAndAnswered()
+        {
+            const string course = @"{""ManipulationScenarios2"":[{""manipulationId"":""12"",""heading"":""Where is the pulse taken?"",""timeEnd"":0,
+                ""buttons"":[""Wrist"",""Knee"",""Elbow"",""Heel""],""Buttons_Snap"":""<1,Table,a>\n<0,Table,b>\n<0,Table,c>\n<0,Table,d>""}]}";
+            using var start = new DesktopStart(withBackend: true, prepare: data => Prepare(data, course), scene: Location);
+            var controller = start.Container.Resolve<OpenWorldControllerPeripheral>();
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            controller.view.colors = new[] { Color.white, Color.green, Color.red };
+            selector.SelectedScenario = Case();
+            selector.PrepareAndLaunchCase(CaseMode.Study);
+            Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("DM12") != null));
+            var model = GameObject.Find("DM12");
+            model.AddComponent<PlayableDirector>();
+            new GameObject("Camera").AddComponent<Camera>().transform.SetParent(model.transform);
+
+            OpenAnswers("Heel");
+            PlayerLoop.Click(Answer("Wrist"));
+            Assert.True(PlayerLoop.RunUntil(() => start.Container.Resolve<DebriefingController>().IsVisible));
+            var report = File.ReadAllText(start.Container.Resolve<ReportController>().LastFilePath + ".html");
+            Assert.Contains(">100%</text>", report);
         }
 
         // Launched from the scenario selector, the first step is answered wrong, then right, and the

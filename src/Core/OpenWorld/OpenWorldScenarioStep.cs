@@ -39,10 +39,10 @@ namespace Core.OpenWorld
                     // One line per answer button: line i belongs to Buttons[i].
                     var snapPointData = ButtonsSnap.Split("\n");
                     // When Buttons is null the count check and the loop are skipped, so SnapPoints
-                    // holds only default entries.
+                    // is empty.
                     if (Buttons != null && Buttons.Length != snapPointData.Length) { throw new ArgumentException(ManipulationId + ", " + Heading + ": Найдено несовпадение в кол-ве элементов! Исправление должны быть внесены в JSON!"); }
 
-                    SnapPoints = new (bool Correct, string Path, string Description, int ActionIndex)[3];
+                    SnapPoints = new (bool Correct, string Path, string Description, int ActionIndex)[Buttons?.Length ?? 0];
 
                     if (Buttons != null)
                         for (int i = 0; i < Buttons.Length; i++)
