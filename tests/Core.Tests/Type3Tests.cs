@@ -56,29 +56,76 @@ namespace Core.Tests
         // A case of scenario type 3 (30) whose status process (the pulse, 7774) goes from "start" to "sick"
         // at once and to "ok", which ends the case, once adrenaline is given; its steps are the hands
         // washed at the sink, then the drug chosen at the tray.
-        private static void PrepareCase(string data)
+        private static void PrepareCase(string data) => PrepareCase(data, SickToOk, "select,drug,adrenaline");
+
+        private const string SickToOk =
+            @"{""id_scenario"":""30"",""id_values"":[""7774""],""from"":""sick"",""to"":""ok"",""type"":""stop"",""conditions"":[""<drug,adrenaline>""]}";
+
+        // The same case with other transitions after "start" to "sick" (a status "better" also
+        // stands), washing the hands setting the state "hands" to "washed", and other critical
+        // conditions of the drug's step.
+        private static void PrepareCase(string data, string transitions, string critical)
         {
             Content.AddBook(data, "Type3Data", "Test/Type3Data.json", @"{
-                ""initial"":[{""id_scenario"":""30"",""states"":[""<patient,sick>""],""statuses"":[""<start,1>"",""<sick,2>"",""<ok,3>""],
+                ""initial"":[{""id_scenario"":""30"",""states"":[""<patient,sick>""],""statuses"":[""<start,1>"",""<sick,2>"",""<ok,3>"",""<better,4>""],
                     ""messages"":[],""speakers"":[],""functions"":[]}],
                 ""statusTransitions"":[{""id_scenario"":""30"",""id_values"":[""7774""],""from"":""start"",""to"":""sick"",""type"":""stop""},
-                    {""id_scenario"":""30"",""id_values"":[""7774""],""from"":""sick"",""to"":""ok"",""type"":""stop"",""conditions"":[""<drug,adrenaline>""]}],
+                    " + transitions + @"],
                 ""texts"":[{""id_scenario"":""30"",""id"":""q"",""value"":""Which drug?""},{""id_scenario"":""30"",""id"":""adrenaline"",""value"":""Adrenaline""},
                     {""id_scenario"":""30"",""id"":""atropine"",""value"":""Atropine""}],
-                ""freeActions"":[{""id_scenario"":""30"",""id_action"":""1"",""name_action"":""Wash hands"",""point_menu"":""Sink"",""condition_states"":[]},
+                ""freeActions"":[{""id_scenario"":""30"",""id_action"":""1"",""name_action"":""Wash hands"",""point_menu"":""Sink"",""condition_states"":[],
+                     ""states_immediate_effect"":[""<hands,washed>""]},
                     {""id_scenario"":""30"",""id_action"":""2"",""name_action"":""Choose drug"",""point_menu"":""Tray"",""condition_states"":[],
                      ""functions"":[""select,1,,,2,q,drug,adrenaline,atropine""]}],
                 ""checkTable"":[{""id_scenario"":""30"",""name"":""Treatment"",""order_rules"":[""treat""]},
                     {""id_scenario"":""30"",""name"":""Wash hands"",""triggers"":[""1""],""grade"":""1"",""order_rules"":[""0""],""associated_free_actions_ids"":[""1""]},
                     {""id_scenario"":""30"",""name"":""Give adrenaline"",""triggers"":[""<drug,>""],""grade"":""1"",""order_rules"":[""1""],
-                     ""associated_free_actions_ids"":[""2""],""critical_conditions"":""select,drug,adrenaline""}]}");
+                     ""associated_free_actions_ids"":[""2""],""critical_conditions"":""" + critical + @"""}]}");
             Content.AddBook(data, "CheckupsV2", "Test/Checkups.json",
-                @"{""Items"":[{""id"":7774,""name"":""Pulse""},{""id"":90001,""name"":""120""},{""id"":90002,""name"":""140""},{""id"":90003,""name"":""80""}]}");
-            for (var status = 1; status <= 3; status++)
+                @"{""Items"":[{""id"":7774,""name"":""Pulse""},{""id"":90001,""name"":""120""},{""id"":90002,""name"":""140""},{""id"":90003,""name"":""80""},{""id"":90004,""name"":""100""}]}");
+            for (var status = 1; status <= 4; status++)
                 Content.Store(data, $"CallarixBooks/statuses/00000000000{status}.json",
                     $@"{{""case"":{{""checkUps"":[{{""id"":""7774"",""children"":[{{""id"":""9000{status}"",""children"":[]}}]}}]}}}}");
             Content.Store(data, "2025/Bundles/StandaloneLinux/catalog_bundles.json",
                 @"{""Entries"":[{""Key"":""vl66"",""Type"":""Scene""},{""Key"":""Ward"",""Type"":""Scene""},{""Key"":""DM1"",""Type"":""Prefab""}]}");
+        }
+
+        // The location holds the player's animator, and the sink and the tray in front of the player.
+        private static void Ward()
+        {
+            new GameObject("PlayerAnimator");
+            new GameObject("Sink").transform.position = new Vector3(0, 0, 2);
+            new GameObject("Tray").transform.position = new Vector3(0.5f, 0, 2);
+        }
+
+        // The case launched from the selector in self-check mode, its hands washed at the sink and
+        // adrenaline chosen at the tray; true once the finished case opens its debriefing.
+        private static bool WashAndGiveAdrenaline(DesktopStart start, LogRecorder log)
+        {
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            selector.SelectedScenario = Content.Case(
+                @"{""id"":30,""name"":""Shock"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""dm_patient_id"":""DM1"",""sources"":[]}", "Ward", 3);
+            selector.PrepareAndLaunchCase(CaseMode.Selfcheck);
+            var controller = Object.FindObjectOfType<Type3ControllerPeripheral>();
+            Assert.True(PlayerLoop.RunUntil(() => controller.IsRunning() && !controller.IsLoading), log.ToString());
+            Click("Sink");
+            Assert.True(PlayerLoop.RunUntil(() => controller.Estimator.ActionsHistory.Any()), log.ToString());
+            Click("Tray");
+            Choose(controller.GetComponent<Type3View>(), "Adrenaline");
+            return PlayerLoop.RunUntil(() => start.Container.Resolve<DebriefingController>().IsVisible);
+        }
+
+        // The pulse goes from "sick" to "better" once the hands are washed, and from "better" to "ok"
+        // once adrenaline is given: each transition leaves its own status, so the case finishes.
+        [Fact]
+        public void EachStatusTransitionLeavesItsOwnStatus()
+        {
+            using var log = new LogRecorder();
+            using var start = new DesktopStart(withBackend: true, scene: Ward, prepare: data => PrepareCase(data,
+                @"{""id_scenario"":""30"",""id_values"":[""7774""],""from"":""sick"",""to"":""better"",""type"":""stop"",""conditions"":[""<hands,washed>""]},
+                  {""id_scenario"":""30"",""id_values"":[""7774""],""from"":""better"",""to"":""ok"",""type"":""stop"",""conditions"":[""<drug,adrenaline>""]}",
+                "select,drug,adrenaline"));
+            Assert.True(WashAndGiveAdrenaline(start, log), log.ToString());
         }
 
         // Clicks a scene object with the mouse: its one action runs at once.
@@ -100,13 +147,6 @@ namespace Core.Tests
         public void ACaseLaunchedTakesItsStepsAndItsStatusFinishesItWithAReport()
         {
             using var log = new LogRecorder();
-            // The location holds the player's animator, and the sink and the tray in front of the player.
-            void Ward()
-            {
-                new GameObject("PlayerAnimator");
-                new GameObject("Sink").transform.position = new Vector3(0, 0, 2);
-                new GameObject("Tray").transform.position = new Vector3(0.5f, 0, 2);
-            }
             using var start = new DesktopStart(withBackend: true, prepare: PrepareCase, scene: Ward);
             PlayerLoopRunner.FrameDuration = 1f / 240;
             DiagnosticTests.AddScoreBars(start);

@@ -115,8 +115,9 @@ namespace Modules.Type3.Statuses
 
         public void OnStatesUpdate( IReadOnlyDictionary<string, string> globalStates )
         {
-            // Takes the first conditional transition, in list order, whose conditions all hold.
-            var transition = _transitions.Where( transition => transition.Conditions != null ).FirstOrDefault( transition => transition.Conditions.All( c => ConditionMeet(c, globalStates) ) );
+            // Takes the first conditional transition out of the current status ("start" until the
+            // first transition ends), in list order, whose conditions all hold.
+            var transition = _transitions.Where( transition => transition.Conditions != null && transition.FromStatus == ( CurrentStatus ?? "start" ) ).FirstOrDefault( transition => transition.Conditions.All( c => ConditionMeet(c, globalStates) ) );
             if ( transition == null )
             {
                 return;
