@@ -128,6 +128,17 @@ namespace Core.Tests
             Assert.True(WashAndGiveAdrenaline(start, log), log.ToString());
         }
 
+        // Giving the drug is a critical mistake only while the patient is allergic ("allergy" is
+        // "yes"); with no allergy state adrenaline is taken, and the case finishes with full marks.
+        [Fact]
+        public void AStepWhoseCriticalStatesAreAbsentIsNoMistake()
+        {
+            using var log = new LogRecorder();
+            using var start = new DesktopStart(withBackend: true, scene: Ward, prepare: data => PrepareCase(data, SickToOk, "state,allergy,yes"));
+            Assert.True(WashAndGiveAdrenaline(start, log), log.ToString());
+            Assert.Equal(100, start.Container.Resolve<DebriefingController>().Score);
+        }
+
         // Clicks a scene object with the mouse: its one action runs at once.
         private static void Click(string point) => PlayerLoop.ClickAt(GameObject.Find(point).transform.position);
 

@@ -17,15 +17,14 @@ namespace Modules.Type3.Estimate.CriticalMistakeHandlers
 
         /// <summary>
         /// A mistake is reported when every critical key that is present in the states has its
-        /// critical value. Keys that are absent are skipped, so if none are present, All is true on
-        /// an empty set and a mistake is reported.
+        /// critical value. Keys that are absent are skipped; if none are present, it is no mistake.
         /// </summary>
         public override bool CheckMistake(IReadOnlyDictionary<string, string> globalStates)
         {
             MistakeMadeLastTime = false;
             if (globalStates == null || _criticalConditionStates == null)
                 return false;
-            if (!_criticalConditionStates
+            if (!_criticalConditionStates.Keys.Any(globalStates.ContainsKey) || !_criticalConditionStates
                 .Where(state => globalStates.ContainsKey(state.Key))
                 .All(state => globalStates[state.Key] == state.Value))
                 return false;
