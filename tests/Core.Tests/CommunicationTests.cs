@@ -83,6 +83,69 @@ namespace Core.Tests
             Assert.Equal(100, debriefing.Score);
         }
 
+        // The trainee at the fourth step asks a question that both the second step and the fifth wait
+        // for: the step nearest to the current one, the fifth, is taken, however many triggers the
+        // steps before it have. The third step's three questions, asked at the first step, moved the
+        // trainee on to the fourth.
+        [Fact]
+        public void AQuestionSharedByTwoStepsMovesToTheStepNearestTheCurrentOne()
+        {
+            using var log = new LogRecorder();
+            void Ward()
+            {
+                var sitPoint = new GameObject("SitPoint") { tag = "ContactPoint" };
+                sitPoint.transform.SetParent(new GameObject("VA304").transform);
+            }
+            using var start = new DesktopStart(withBackend: true, scene: Ward, prepare: data =>
+            {
+                DiagnosticTests.PrepareCase(data, @"[{""name"":""Talk"",""level"":0},
+                    {""name"":""Greet"",""level"":1,""grade"":20,""action_triggers"":[""SelectConversation101""]},
+                    {""name"":""Smoking"",""level"":1,""grade"":20,""action_triggers"":[""SelectConversation103""]},
+                    {""name"":""History"",""level"":1,""grade"":20,""action_triggers"":[""SelectConversation105"",""SelectConversation107"",""SelectConversation109""]},
+                    {""name"":""Family"",""level"":1,""grade"":20,""action_triggers"":[""SelectConversation111""]},
+                    {""name"":""Smoking again"",""level"":1,""grade"":20,""action_triggers"":[""SelectConversation103""]}]");
+                var items = new List<string> { @"{""id"":11180,""name"":""Conversation""}" };
+                foreach (var id in new[] { 103, 105, 107, 109 })
+                {
+                    items.Add($@"{{""id"":{id},""parent_id"":11180,""name"":""Q{id}"",""details"":""Question {id}?""}}");
+                    items.Add($@"{{""id"":{id + 1000},""parent_id"":{id},""name"":""A{id}"",""details"":""Answer {id}.""}}");
+                }
+                Content.AddBook(data, "CheckupsV2", "Test/Conversation.json", @"{""Items"":[" + string.Join(",", items) + "]}");
+                Content.AddBook(data, "PatientStateCase", "Test/PatientStates.json", @"{""Items"":[{""id"":1,""state"":""PatientSit""}]}");
+                Content.Store(data, "Test/Runtime/000000000007.json", @"{""patient_state_id"":1,""checkups"":[{""id"":11180},"
+                    + string.Join(",", new[] { 103, 105, 107, 109 }.SelectMany(id => new[] { id, id + 1000 }).Select(id => $@"{{""id"":{id}}}")) + "]}");
+            });
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            selector.SelectedScenario = DiagnosticTests.Case(9);
+            selector.PrepareAndLaunchCase(CaseMode.Exam);
+            var controller = Object.FindObjectOfType<CommunicationController>();
+            var warning = Object.FindObjectOfType<Core.Warning.WarningView>();
+            // No language pack: the trainee goes on without speech recognition.
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+            PlayerLoop.Click(warning.warningButton2.btn);
+            Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
+            var tracker = start.Container.Resolve<CommunicationModulesProvider>().CommunicationModules.Unwrap().Data.CheckTableTracker;
+
+            var panel = Object.FindObjectOfType<CommunicationUniversalPanelViewController>();
+            Assert.True(PlayerLoop.RunUntil(() => panel.GetComponentsInChildren<TextButton>().Length == 1), log.ToString());
+            PlayerLoop.Click(panel.GetComponentsInChildren<TextButton>().Single().btn);
+            void Ask(params int[] ids)
+            {
+                foreach (var question in panel.GetComponentsInChildren<ToggleTextButton>()
+                             .Where(q => ids.Any(id => Content.Field<TMPro.TextMeshProUGUI>(q, "titleTmp").text == $"Question {id}?")))
+                    PlayerLoop.Click(question.GetComponentsInChildren<Button>().Single());
+                PlayerLoop.Click(Content.Field<TextButton>(panel, "footerLeftButton").btn);
+            }
+            Ask(105, 107, 109);
+            Assert.True(PlayerLoop.RunUntil(() => tracker.GetCurrentAction().Name == "Family"), log.ToString());
+            Assert.True(PlayerLoop.RunUntil(() => panel.GetComponentsInChildren<ToggleTextButton>().Length == 1), log.ToString());
+
+            Ask(103);
+            // The last step reached, the case offers to finish.
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+            Assert.Equal("Smoking again", tracker.GetCurrentAction().Name);
+        }
+
         private static CheckUpRef Node(int id, string name, params CheckUpRef[] children)
         {
             var node = Content.CheckUp(id, name);

@@ -253,7 +253,6 @@ namespace Core.Communication
 			
 			// Если не сбросить IsDone для другого альтернативного действия, то остальные триггеры будут считаться выполненными
 			var allPossibleActions = new List<(string runtimeId, int actionRank)>();
-			var rank = 0;
 			foreach (var action in AllTrackedActions)
 			{
 				foreach (var trigger in action.Triggers)
@@ -269,13 +268,11 @@ namespace Core.Communication
 						{
 							// Only actions whose triggers are now all done become candidates; if
 							// none qualify, actionRuntimeId stays empty and the method returns
-							// without moving the step.
-							allPossibleActions.Add((action.ID, rank));
+							// without moving the step. The rank is the tracker's, so it is compared
+							// with the current step's rank below.
+							allPossibleActions.Add((action.ID, _modules.Data.CheckTableTracker.GetActionRank(action.ID)));
 						}
 					}
-					// Rank counts triggers, not actions, so it grows by each action's trigger
-					// count and is compared against the tracker's action rank as stored.
-					rank++;
 				}
 			}
 
