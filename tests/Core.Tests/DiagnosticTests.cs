@@ -134,6 +134,45 @@ namespace Core.Tests
             Assert.True(PlayerLoop.RunUntil(() => contactPoints == null), log.ToString());
         }
 
+        // A case whose abdomen palpation holds two findings: the case launches, and the palpation
+        // window lists both of them as answers of one group, none chosen yet.
+        [Fact]
+        public void ThePalpationWindowListsEachFindingOfTheCase()
+        {
+            using var log = new LogRecorder();
+            void Ward()
+            {
+                new GameObject("VA304");
+                new GameObject("408").AddComponent<Core.Assets.Asset>();
+            }
+            using var start = new DesktopStart(withBackend: true, scene: Ward, prepare: data =>
+            {
+                PrepareCase(data, @"[{""name"":""Asepsis"",""level"":0},{""name"":""Wash hands"",""level"":1,""grade"":100,""action_triggers"":[""HandsWashing""]}]");
+                Content.AddBook(data, "CheckupsV2", "Test/Palpation.json", @"{""Items"":[{""id"":5787,""name"":""Palpation""},{""id"":6067,""name"":""Percussion""},
+                    {""id"":7765,""name"":""Defaults""},{""id"":11497,""parent_id"":5787,""name"":""Abdomen""},
+                    {""id"":20001,""parent_id"":11497,""name"":""Soft""},{""id"":20002,""parent_id"":11497,""name"":""Tender""}]}");
+                Content.Store(data, "Test/Runtime/000000000007.json", @"{""checkups"":[{""id"":5787},{""id"":11497},{""id"":20001},{""id"":20002}]}");
+            });
+            var view = LayOutInstruments();
+            var hands = Object.FindObjectOfType<Platform.PlayerManager.Peripheral.Controller.PlayerControllerViewPeripheral>();
+            Content.Field<List<Material>>(hands, "glovesMaterials").AddRange(new[] { new Material(), new Material() });
+            var livePalp = start.Container.Resolve<Core.Livepalp.LivePalpController>();
+            livePalp.SetVisualizer(livePalp.gameObject.AddComponent<Core.Livepalp.LivePalpDecalVisualizer>());
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            selector.SelectedScenario = Case(0);
+            selector.PrepareAndLaunchCase(CaseMode.Exam);
+            var controller = Object.FindObjectOfType<DiagnosticController>();
+            var warning = Object.FindObjectOfType<Core.Warning.WarningView>();
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+            PlayerLoop.Click(warning.warningButton2.btn);
+            Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
+
+            var root = Content.Field<GameObject>(view.dataWindowUniversal_Right, "_root").transform;
+            var answers = root.GetComponentsInChildren<Core.Diagnostic.ScenarioUI.Components.General.CheckBoxBigButton>(true);
+            Assert.Equal(new[] { "Soft", "Tender" }, answers.Select(b => b.GetText()).OrderBy(t => t));
+            Assert.DoesNotContain(answers, b => b.IsMarked);
+        }
+
         // Cancelling the loading while it asks about the missing speech model ends the launch.
         [Fact]
         public void CancellingTheLoadAtTheLanguagePackPromptEndsTheLaunch()

@@ -276,10 +276,11 @@ namespace Core.Diagnostic.ScenarioUI.Components.DataWindowUniversal
         }
 
         /// <summary>
-        /// With OnlyOneInGroup the box starts checked and is recorded as its group's last pressed
-        /// box; Dictionary.Add throws if that group already has one recorded.
+        /// By default the box starts unchecked. With OnlyOneInGroup the box starts checked and is
+        /// recorded as its group's last pressed box, so a group takes one such box; Dictionary.Add
+        /// throws for a second.
         /// </summary>
-        public CheckBoxBigButton GenerateCheckBox(string text, int groupId, bool isCanBeUnchecked = false, CheckBoxState marked = CheckBoxState.OnlyOneInGroup, bool isOnlyOneCanBeActive = true, string id = null)
+        public CheckBoxBigButton GenerateCheckBox(string text, int groupId, bool isCanBeUnchecked = false, CheckBoxState marked = CheckBoxState.None, bool isOnlyOneCanBeActive = true, string id = null)
         {
             var checkBoxObj = Instantiate(_checkboxBigButton_prefab, new Vector3(0, 0, 0), Quaternion.identity);
             var checkBoxBigButton = checkBoxObj.GetComponent<CheckBoxBigButton>();
