@@ -71,5 +71,38 @@ namespace Core.Tests
             Assert.True(playfab.AuthData.IsAnonymous);
             Assert.True(form.loginRoot.activeSelf);
         }
+
+        // The anonymous account that the start registers signs in with a secret kept on the device, not with
+        // its ID, which other players may learn: the ID as the password is refused, and signing out of a
+        // registered account still returns to the anonymous one.
+        [Fact]
+        public void AnonymousAccountDoesNotTakeItsIdAsPassword()
+        {
+            using var start = new DesktopStart(withBackend: true);
+            var playfab = start.Container.Resolve<PlayfabService>();
+            var profile = start.Container.Resolve<ProfileController>();
+            var panel = profile.GetComponent<ProfileView>();
+            var form = profile.GetComponent<AccountView>();
+            var warning = Object.FindObjectOfType<WarningView>();
+            var anonymous = playfab.AuthData.PlayFabId;
+
+            PlayerLoop.Click(panel.loginButton);
+            form.emailLoginInput.text = anonymous;
+            form.passwordLoginInput.text = anonymous;
+            PlayerLoop.Click(form.loginSubmit);
+            Confirm(warning);
+
+            PlayerLoop.Click(panel.registerButton);
+            form.usernameRegisterInput.text = "trainee";
+            form.emailRegisterInput.text = "trainee@example.org";
+            form.passwordRegisterInput.text = "secret1";
+            form.repeatPasswordRegisterInput.text = "secret1";
+            PlayerLoop.Click(form.registerSubmit);
+            Assert.True(PlayerLoop.RunUntil(() => playfab.AuthData is { IsAnonymous: false }));
+            PlayerLoop.Click(panel.logoutButton);
+            Confirm(warning);
+            Assert.True(PlayerLoop.RunUntil(() => playfab.AuthData is { IsAnonymous: true }));
+            Assert.Equal(anonymous, playfab.AuthData.PlayFabId);
+        }
     }
 }

@@ -121,7 +121,8 @@ namespace Core.PF
                     }
 
                     loginResult = await PlayfabAdapter.A<LoginWithPlayFabRequest, LoginResult>(
-                        PlayfabServiceHelper.GetInitLoginWithPlayFabRequest(PlayerPrefs.GetString("ANON_USER_PLAYFAB_ID")),
+                        PlayfabServiceHelper.GetInitLoginWithPlayFabRequest(PlayerPrefs.GetString("ANON_USER_PLAYFAB_ID"),
+                            PlayerPrefs.GetString("ANON_USER_PLAYFAB_PASSWORD", PlayerPrefs.GetString("ANON_USER_PLAYFAB_ID"))),
                         PlayFabClientAPI.LoginWithPlayFab, _aliveCts.Token);
                     if (loginResult.IsErr(out var playFabError))
                     {
@@ -148,11 +149,15 @@ namespace Core.PF
                 if (string.IsNullOrEmpty(inResult.InfoResultPayload.AccountInfo.Username))
                 {
                     var playfabId = inResult.PlayFabId;
+                    // A random secret kept beside the id, as others may learn the id; an account registered
+                    // before it has its id as the password, which the sign-ins by the stored id fall back to.
+                    var password = Guid.NewGuid().ToString("N");
                     PlayerPrefs.SetString("ANON_USER_PLAYFAB_ID", playfabId);
+                    PlayerPrefs.SetString("ANON_USER_PLAYFAB_PASSWORD", password);
                     PlayerPrefs.Save();
 
                     var usernameRes = await PlayfabAdapter.A<AddUsernamePasswordRequest, AddUsernamePasswordResult>(
-                        PlayfabServiceHelper.GetAfterInitLoginSuccessAddUserNamePasswordRequest(playfabId),
+                        PlayfabServiceHelper.GetAfterInitLoginSuccessAddUserNamePasswordRequest(playfabId, password),
                         PlayFabClientAPI.AddUsernamePassword, _aliveCts.Token);
                     if (usernameRes.IsErr(out var usernameError, out var addUsernamePasswordResult))
                     {
@@ -384,7 +389,8 @@ namespace Core.PF
                 else
                 {
                     return await (await PlayfabAdapter.A<LoginWithPlayFabRequest, LoginResult>(
-                            PlayfabServiceHelper.GetLogoutLoginWithPlayFabRequest(playfabId),
+                            PlayfabServiceHelper.GetLogoutLoginWithPlayFabRequest(playfabId,
+                                PlayerPrefs.GetString("ANON_USER_PLAYFAB_PASSWORD", playfabId)),
                             PlayFabClientAPI.LoginWithPlayFab,
                             _aliveCts.Token))
                         .MatchAsync(

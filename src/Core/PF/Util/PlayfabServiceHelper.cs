@@ -31,7 +31,7 @@ namespace Core.PF.Util
         }
 
         [Pure]
-        public static LoginWithPlayFabRequest GetInitLoginWithPlayFabRequest(string anonPlayFabId)
+        public static LoginWithPlayFabRequest GetInitLoginWithPlayFabRequest(string anonPlayFabId, string password)
         {
             return new LoginWithPlayFabRequest()
             {
@@ -45,19 +45,19 @@ namespace Core.PF.Util
                     }
                 },
                 Username = anonPlayFabId,
-                Password = anonPlayFabId,
+                Password = password,
                 TitleId = TitleId
             };
         }
 
         [Pure]
-        public static AddUsernamePasswordRequest GetAfterInitLoginSuccessAddUserNamePasswordRequest(string playFabId)
+        public static AddUsernamePasswordRequest GetAfterInitLoginSuccessAddUserNamePasswordRequest(string playFabId, string password)
         {
             return new AddUsernamePasswordRequest()
             {
                 Username = playFabId,
                 Email = playFabId + "@PLAYERS.EXAMPLE",
-                Password = playFabId
+                Password = password
             };
         }
 
@@ -119,7 +119,7 @@ namespace Core.PF.Util
         }
 
         [Pure]
-        public static LoginWithPlayFabRequest GetLogoutLoginWithPlayFabRequest(string playfabId)
+        public static LoginWithPlayFabRequest GetLogoutLoginWithPlayFabRequest(string playfabId, string password)
         {
             return new LoginWithPlayFabRequest()
             {
@@ -133,7 +133,7 @@ namespace Core.PF.Util
                     }
                 },
                 Username = playfabId,
-                Password = playfabId,
+                Password = password,
                 TitleId = TitleId
             };
         }
