@@ -142,5 +142,34 @@ namespace Core.Tests
             Assert.Equal("new@example.org", changed.ParticipantEmail);
             Assert.True(changed.ScenariosInfo["s1"].Completed);
         }
+
+        // The record that a sync stores in the cloud holds the participant's email: its owner reads it
+        // back, another player reading the participant's user data gets nothing.
+        [Fact]
+        public void SyncedRecordIsNotReadableByOtherPlayers()
+        {
+            var bootstrap = _playfab.BootstrapAsync();
+            Assert.True(PlayerLoop.RunUntil(() => bootstrap.Status != UniTaskStatus.Pending));
+            var olympiad = Assert.Single(_titleData.Olympiads);
+            OlympiadDataSyncService.SetLocalData(OlympiadSystem.UserInfoKey,
+                OlympiadUserInfo.GenerateNew("participant@example.org", olympiad.Id, olympiad.Organization, olympiad.Cases));
+            var events = new OlympiadEvents();
+            new OlympiadDataSyncService(_playfab, events);
+            OlympiadUserInfo synced = null;
+            events.UserInfoChanged += info => synced = info;
+
+            Supyrb.Signals.Get<OlympiadStateChangedSignal>().Dispatch(OlympiadStateChangedSignal.Status.Started);
+            Assert.True(PlayerLoop.RunUntil(() => synced != null));
+            Assert.Equal("participant@example.org",
+                PlayerLoop.Await(OlympiadDataSyncService.GetCloudData(OlympiadSystem.UserInfoKey)).ParticipantEmail);
+
+            var participant = _playfab.AuthData.PlayFabId;
+            Assert.True(PlayerLoop.Await(PlayfabAdapter.A<LoginWithCustomIDRequest, LoginResult>(
+                new LoginWithCustomIDRequest { CustomId = "another-player", CreateAccount = true }, PlayFabClientAPI.LoginWithCustomID)).IsOk());
+            Assert.True(PlayerLoop.Await(PlayfabAdapter.A<GetUserDataRequest, GetUserDataResult>(
+                new GetUserDataRequest { PlayFabId = participant, Keys = new List<string> { OlympiadSystem.UserInfoKey } },
+                PlayFabClientAPI.GetUserData)).IsOk(out var read));
+            Assert.Empty(read.Data);
+        }
     }
 }

@@ -439,8 +439,8 @@ namespace Core.Olympiad
         }
 
         /// <summary>
-        /// Retries forever on failure, every 5 seconds, until cancelled. The record is stored with
-        /// public permission.
+        /// Retries forever on failure, every 5 seconds, until cancelled. The record, with the
+        /// participant's email, is stored with private permission: only its owner reads it.
         /// </summary>
         private static async UniTask SetCloudData(string key, OlympiadUserInfo data,
             CancellationToken token = default)
@@ -453,7 +453,7 @@ namespace Core.Olympiad
                     {
                         [key] = JsonConvert.SerializeObject(data)
                     },
-                    Permission = UserDataPermission.Public
+                    Permission = UserDataPermission.Private
                 }, PlayFabClientAPI.UpdateUserData, token);
 
                 // Unwrap
