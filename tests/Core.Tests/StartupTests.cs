@@ -4,6 +4,8 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Core.Common;
+using Core.PF.TitleData;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -60,6 +62,22 @@ namespace Core.Tests
             PlayerLoopRunner.RunFrames(2);
             Assert.True(menu.Visible);
             Assert.EndsWith("q", field.text);
+        }
+
+        // A restart whose title data names addressables for another engine version only goes on with the
+        // title data that the first start cached.
+        [Fact]
+        public void RestartWithoutAddressablesForItsEngineUsesTheCachedTitleData()
+        {
+            string root;
+            using (var start = new DesktopStart(withBackend: true)) root = start.Root;
+
+            using var restarted = new DesktopStart(withBackend: true, root: root, prepare: data => Content.SetTitleData(data, "S3Config_V2",
+                @"{""Books"":{""Files"":{},""DefaultSource"":""prod"",""Sources"":{""prod"":""""}},""Addressables"":{""Catalogs"":[],
+                ""Versions"":[{""Name"":""6.1"",""Match"":""6000\\.1\\.0f1"",""DefaultSource"":""prod"",""Sources"":{""prod"":""2025""}}]}}"));
+            var titleData = restarted.Container.Resolve<PlayfabTitleData>();
+            Assert.Equal(LoadSource.Cache, titleData.Source);
+            Assert.Equal("6", titleData.S3Config.AddressablesConfig.CurrentVersion.Name);
         }
     }
 }

@@ -38,13 +38,12 @@ namespace Core.PF.TitleData
             try
             {
                 config = JsonConvert.DeserializeObject<S3Config>(data);
+                config.Init();
             }
             catch (Exception e)
             {
                 return e;
             }
-                
-            config.Init();
                 
             return Res<S3Config>.Ok(config);
         }
