@@ -122,6 +122,17 @@ namespace Core.Tests
             PlayerLoop.Click(Shown().Single().btn);
         }
 
+        // The case launched from the scenario selector in the given mode, once it runs.
+        private static AbcdeController Launch(DesktopStart start, CaseMode mode)
+        {
+            var controller = start.Container.Resolve<AbcdeController>();
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            selector.SelectedScenario = Case();
+            selector.PrepareAndLaunchCase(mode);
+            Assert.True(PlayerLoop.RunUntil(() => controller.IsRunning() && !controller.IsLoading));
+            return controller;
+        }
+
         // Launched from the scenario selector, the case's clock runs; atropine, then adrenaline at
         // 1 mg are given from the substance panel, then oxygen; the finished case's saved report holds
         // the rows that 058's template builders write for them.
@@ -130,11 +141,7 @@ namespace Core.Tests
         {
             // The patient's place in the location, as its scene holds it.
             using var start = new DesktopStart(withBackend: true, prepare: Prepare, scene: () => new GameObject("LayDownPoint"));
-            var controller = start.Container.Resolve<AbcdeController>();
-            var selector = start.Container.Resolve<IScenarioSelectorController>();
-            selector.SelectedScenario = Case();
-            selector.PrepareAndLaunchCase(CaseMode.Exam);
-            Assert.True(PlayerLoop.RunUntil(() => controller.IsRunning() && !controller.IsLoading));
+            var controller = Launch(start, CaseMode.Exam);
             var view = controller.GetComponent<AbcdeView>();
             Assert.True(PlayerLoop.RunUntil(() => view.timerTmp.text == "00:02"));
 
@@ -186,12 +193,8 @@ namespace Core.Tests
         public void AHintSpokenBeforeADialogIsSpokenAgainAfterIt()
         {
             using var start = new DesktopStart(withBackend: true, prepare: Prepare, scene: () => new GameObject("LayDownPoint"));
-            var controller = start.Container.Resolve<AbcdeController>();
             var speaker = start.Container.Resolve<Core.SpeechKit.Speaker>();
-            var selector = start.Container.Resolve<IScenarioSelectorController>();
-            selector.SelectedScenario = Case();
-            selector.PrepareAndLaunchCase(CaseMode.Learning);
-            Assert.True(PlayerLoop.RunUntil(() => controller.IsRunning() && !controller.IsLoading));
+            var controller = Launch(start, CaseMode.Learning);
             Assert.True(PlayerLoop.RunUntil(() => speaker.IsSpeaking));
             Assert.True(PlayerLoop.RunUntil(() => !speaker.IsSpeaking));
             Assert.Equal("Give adrenaline", Content.Field<Core.UI.ScrollHintController>(controller, "topScrollHint").LastHint);
@@ -221,11 +224,7 @@ namespace Core.Tests
                 Content.Store(data, "Test/Runtime/000000000081.json",
                     @"{""checkups"":[{""id"":9943},{""id"":501},{""id"":10100},{""id"":502},{""id"":503}]}");
             });
-            var controller = start.Container.Resolve<AbcdeController>();
-            var selector = start.Container.Resolve<IScenarioSelectorController>();
-            selector.SelectedScenario = Case();
-            selector.PrepareAndLaunchCase(CaseMode.Exam);
-            Assert.True(PlayerLoop.RunUntil(() => controller.IsRunning() && !controller.IsLoading));
+            var controller = Launch(start, CaseMode.Exam);
 
             PlayerLoop.Click(ViewButton(controller, "aButton", toggle: true));
             TextButton xRay() => Object.FindObjectsOfType<TextButton>().SingleOrDefault(b => b.tmp.text == "Chest X-ray");
@@ -244,11 +243,7 @@ namespace Core.Tests
         {
             using var log = new LogRecorder();
             using var start = new DesktopStart(withBackend: true, prepare: Prepare, scene: () => new GameObject("LayDownPoint"));
-            var controller = start.Container.Resolve<AbcdeController>();
-            var selector = start.Container.Resolve<IScenarioSelectorController>();
-            selector.SelectedScenario = Case();
-            selector.PrepareAndLaunchCase(CaseMode.Exam);
-            Assert.True(PlayerLoop.RunUntil(() => controller.IsRunning() && !controller.IsLoading));
+            var controller = Launch(start, CaseMode.Exam);
             Assert.True(PlayerLoop.RunUntil(() => controller.GetComponent<AbcdeView>().timerTmp.text == "00:02"));
             PlayerLoop.Click(ViewButton(controller, "substanceButton", toggle: true));
             Option("Adrenaline");

@@ -32,13 +32,7 @@ namespace Core.Tests
             var warning = Object.FindObjectOfType<WarningView>();
             Assert.True(playfab.AuthData.IsAnonymous);
 
-            PlayerLoop.Click(panel.registerButton);
-            Assert.True(form.registerRoot.activeSelf);
-            form.usernameRegisterInput.text = "trainee";
-            form.emailRegisterInput.text = "trainee@example.org";
-            form.passwordRegisterInput.text = "secret1";
-            form.repeatPasswordRegisterInput.text = "secret1";
-            PlayerLoop.Click(form.registerSubmit);
+            Register(panel, form);
             Assert.True(PlayerLoop.RunUntil(() => playfab.AuthData is { IsAnonymous: false }));
             var account = playfab.AuthData.PlayFabId;
             Assert.Equal("trainee", playfab.UserName);
@@ -72,6 +66,18 @@ namespace Core.Tests
             Assert.True(form.loginRoot.activeSelf);
         }
 
+        // The user opens the register form from the profile panel, fills it in and sends it.
+        private static void Register(ProfileView panel, AccountView form)
+        {
+            PlayerLoop.Click(panel.registerButton);
+            Assert.True(form.registerRoot.activeSelf);
+            form.usernameRegisterInput.text = "trainee";
+            form.emailRegisterInput.text = "trainee@example.org";
+            form.passwordRegisterInput.text = "secret1";
+            form.repeatPasswordRegisterInput.text = "secret1";
+            PlayerLoop.Click(form.registerSubmit);
+        }
+
         // The anonymous account that the start registers signs in with a secret kept on the device, not with
         // its ID, which other players may learn: the ID as the password is refused, and signing out of a
         // registered account still returns to the anonymous one.
@@ -92,12 +98,7 @@ namespace Core.Tests
             PlayerLoop.Click(form.loginSubmit);
             Confirm(warning);
 
-            PlayerLoop.Click(panel.registerButton);
-            form.usernameRegisterInput.text = "trainee";
-            form.emailRegisterInput.text = "trainee@example.org";
-            form.passwordRegisterInput.text = "secret1";
-            form.repeatPasswordRegisterInput.text = "secret1";
-            PlayerLoop.Click(form.registerSubmit);
+            Register(panel, form);
             Assert.True(PlayerLoop.RunUntil(() => playfab.AuthData is { IsAnonymous: false }));
             PlayerLoop.Click(panel.logoutButton);
             Confirm(warning);

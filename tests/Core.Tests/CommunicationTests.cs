@@ -20,18 +20,19 @@ namespace Core.Tests
     [Collection(PlayerLoop.Name)]
     public class CommunicationTests
     {
+        // The location scene holds the patient's place with the point it sits at.
+        private static void Ward()
+        {
+            var sitPoint = new GameObject("SitPoint") { tag = "ContactPoint" };
+            sitPoint.transform.SetParent(new GameObject("VA304").transform);
+        }
+
         // A conversation case (scenario type 9): one question of the conversation tree (11180) with the
         // patient's answer, and the check table's one action waiting for that question.
         [Fact]
         public void ACaseLaunchesAQuestionGetsThePatientsAnswerAndTheGradeReachesTheReport()
         {
             using var log = new LogRecorder();
-            // The location scene holds the patient's place with the point it sits at.
-            void Ward()
-            {
-                var sitPoint = new GameObject("SitPoint") { tag = "ContactPoint" };
-                sitPoint.transform.SetParent(new GameObject("VA304").transform);
-            }
             using var start = new DesktopStart(withBackend: true, scene: Ward, prepare: data =>
             {
                 DiagnosticTests.PrepareCase(data, @"[{""name"":""Talk"",""level"":0},
@@ -91,11 +92,6 @@ namespace Core.Tests
         public void AQuestionSharedByTwoStepsMovesToTheStepNearestTheCurrentOne()
         {
             using var log = new LogRecorder();
-            void Ward()
-            {
-                var sitPoint = new GameObject("SitPoint") { tag = "ContactPoint" };
-                sitPoint.transform.SetParent(new GameObject("VA304").transform);
-            }
             using var start = new DesktopStart(withBackend: true, scene: Ward, prepare: data =>
             {
                 DiagnosticTests.PrepareCase(data, @"[{""name"":""Talk"",""level"":0},

@@ -81,38 +81,45 @@ namespace Core.Tests
         // A user's click on a button of the scenario's panels (its Button).
         private static void Press(Component button) => PlayerLoop.Click(Content.Field<UnityEngine.UI.Button>(button, "_button"));
 
+        // The location scene holds the patient's place and the box of gloves (asset 408).
+        private static void Ward()
+        {
+            new GameObject("VA304");
+            new GameObject("408").AddComponent<Core.Assets.Asset>();
+        }
+
+        // Case 0 launched from the scenario selector in exam mode, the player's hands with their gloves'
+        // two materials and the Livepalp prefab with its visualizer; no speech recognition model is
+        // served, and the trainee goes on without it.
+        private static (DiagnosticController controller, Core.Warning.WarningView warning) LaunchInWard(DesktopStart start, LogRecorder log)
+        {
+            var hands = Object.FindObjectOfType<Platform.PlayerManager.Peripheral.Controller.PlayerControllerViewPeripheral>();
+            Content.Field<List<Material>>(hands, "glovesMaterials").AddRange(new[] { new Material(), new Material() });
+            var livePalp = start.Container.Resolve<Core.Livepalp.LivePalpController>();
+            livePalp.SetVisualizer(livePalp.gameObject.AddComponent<Core.Livepalp.LivePalpDecalVisualizer>());
+            var selector = start.Container.Resolve<IScenarioSelectorController>();
+            selector.SelectedScenario = Case(0);
+            selector.PrepareAndLaunchCase(CaseMode.Exam);
+            var controller = Object.FindObjectOfType<DiagnosticController>();
+            var warning = Object.FindObjectOfType<Core.Warning.WarningView>();
+            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
+            PlayerLoop.Click(warning.warningButton2.btn);
+            Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
+            return (controller, warning);
+        }
+
         // A case of the asepsis section (wash hands, then gloves): the gloves put on first are out of
         // order (wrong), the hands washed then are right; the finished case's report scores both.
         [Fact]
         public void ACaseLaunchesFromItsCheckTableAndItsReportScoresARightAndAWrongAction()
         {
             using var log = new LogRecorder();
-            // The location scene holds the patient's place and the box of gloves (asset 408).
-            void Ward()
-            {
-                new GameObject("VA304");
-                new GameObject("408").AddComponent<Core.Assets.Asset>();
-            }
             using var start = new DesktopStart(withBackend: true, scene: Ward, prepare: data => PrepareCase(data,
                 @"[{""name"":""Asepsis"",""level"":0},{""name"":""Wash hands"",""level"":1,""grade"":100,""action_triggers"":[""HandsWashing""]},
                    {""name"":""Gloves"",""level"":1,""grade"":100,""action_triggers"":[""PutOnGloves""]}]"));
             var view = LayOutInstruments();
-            // The player's hands have their gloves' two materials.
-            var hands = Object.FindObjectOfType<Platform.PlayerManager.Peripheral.Controller.PlayerControllerViewPeripheral>();
-            Content.Field<List<Material>>(hands, "glovesMaterials").AddRange(new[] { new Material(), new Material() });
-            // The Livepalp prefab carries its visualizer.
-            var livePalp = start.Container.Resolve<Core.Livepalp.LivePalpController>();
-            livePalp.SetVisualizer(livePalp.gameObject.AddComponent<Core.Livepalp.LivePalpDecalVisualizer>());
             AddScoreBars(start);
-            var selector = start.Container.Resolve<IScenarioSelectorController>();
-            selector.SelectedScenario = Case(0);
-            selector.PrepareAndLaunchCase(CaseMode.Exam);
-            var controller = Object.FindObjectOfType<DiagnosticController>();
-            var warning = Object.FindObjectOfType<Core.Warning.WarningView>();
-            // No speech recognition model is served: the trainee goes on without it.
-            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
-            PlayerLoop.Click(warning.warningButton2.btn);
-            Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
+            var (controller, warning) = LaunchInWard(start, log);
             var contactPoints = controller.contactPointManager.gameObject;
 
             var asepsis = view.ScenarioStepButtons.First(b => b.GetStageType() == ScenarioStep.Asepsis);
@@ -140,11 +147,6 @@ namespace Core.Tests
         public void ThePalpationWindowListsEachFindingOfTheCase()
         {
             using var log = new LogRecorder();
-            void Ward()
-            {
-                new GameObject("VA304");
-                new GameObject("408").AddComponent<Core.Assets.Asset>();
-            }
             using var start = new DesktopStart(withBackend: true, scene: Ward, prepare: data =>
             {
                 PrepareCase(data, @"[{""name"":""Asepsis"",""level"":0},{""name"":""Wash hands"",""level"":1,""grade"":100,""action_triggers"":[""HandsWashing""]}]");
@@ -154,18 +156,7 @@ namespace Core.Tests
                 Content.Store(data, "Test/Runtime/000000000007.json", @"{""checkups"":[{""id"":5787},{""id"":11497},{""id"":20001},{""id"":20002}]}");
             });
             var view = LayOutInstruments();
-            var hands = Object.FindObjectOfType<Platform.PlayerManager.Peripheral.Controller.PlayerControllerViewPeripheral>();
-            Content.Field<List<Material>>(hands, "glovesMaterials").AddRange(new[] { new Material(), new Material() });
-            var livePalp = start.Container.Resolve<Core.Livepalp.LivePalpController>();
-            livePalp.SetVisualizer(livePalp.gameObject.AddComponent<Core.Livepalp.LivePalpDecalVisualizer>());
-            var selector = start.Container.Resolve<IScenarioSelectorController>();
-            selector.SelectedScenario = Case(0);
-            selector.PrepareAndLaunchCase(CaseMode.Exam);
-            var controller = Object.FindObjectOfType<DiagnosticController>();
-            var warning = Object.FindObjectOfType<Core.Warning.WarningView>();
-            Assert.True(PlayerLoop.RunUntil(() => warning.canvas.activeSelf), log.ToString());
-            PlayerLoop.Click(warning.warningButton2.btn);
-            Assert.True(PlayerLoop.RunUntil(() => controller.IsLaunched), log.ToString());
+            LaunchInWard(start, log);
 
             var root = Content.Field<GameObject>(view.dataWindowUniversal_Right, "_root").transform;
             var answers = root.GetComponentsInChildren<Core.Diagnostic.ScenarioUI.Components.General.CheckBoxBigButton>(true);

@@ -77,14 +77,10 @@ namespace Core.Tests
             Assert.True(PlayerLoop.RunUntil(() => Answer(answer)?.IsActive() == true));
         }
 
-        // A case whose one question has four answers at the table, launched and answered right: its
-        // debriefing opens with the answer scored.
-        [Fact]
-        public void AQuestionWithFourAnswersIsLaunchedAndAnswered()
+        // The case launched from the scenario selector in study mode, with the view's answer colours
+        // (plain, right, wrong) and the model's timeline and camera, as their prefabs hold them.
+        private static OpenWorldControllerPeripheral Launch(DesktopStart start)
         {
-            const string course = @"{""ManipulationScenarios2"":[{""manipulationId"":""12"",""heading"":""Where is the pulse taken?"",""timeEnd"":0,
-                ""buttons"":[""Wrist"",""Knee"",""Elbow"",""Heel""],""Buttons_Snap"":""<1,Table,a>\n<0,Table,b>\n<0,Table,c>\n<0,Table,d>""}]}";
-            using var start = new DesktopStart(withBackend: true, prepare: data => Prepare(data, course), scene: Location);
             var controller = start.Container.Resolve<OpenWorldControllerPeripheral>();
             var selector = start.Container.Resolve<IScenarioSelectorController>();
             controller.view.colors = new[] { Color.white, Color.green, Color.red };
@@ -94,6 +90,18 @@ namespace Core.Tests
             var model = GameObject.Find("DM12");
             model.AddComponent<PlayableDirector>();
             new GameObject("Camera").AddComponent<Camera>().transform.SetParent(model.transform);
+            return controller;
+        }
+
+        // A case whose one question has four answers at the table, launched and answered right: its
+        // debriefing opens with the answer scored.
+        [Fact]
+        public void AQuestionWithFourAnswersIsLaunchedAndAnswered()
+        {
+            const string course = @"{""ManipulationScenarios2"":[{""manipulationId"":""12"",""heading"":""Where is the pulse taken?"",""timeEnd"":0,
+                ""buttons"":[""Wrist"",""Knee"",""Elbow"",""Heel""],""Buttons_Snap"":""<1,Table,a>\n<0,Table,b>\n<0,Table,c>\n<0,Table,d>""}]}";
+            using var start = new DesktopStart(withBackend: true, prepare: data => Prepare(data, course), scene: Location);
+            var controller = Launch(start);
 
             OpenAnswers("Heel");
             PlayerLoop.Click(Answer("Wrist"));
@@ -108,17 +116,7 @@ namespace Core.Tests
         public void AStepAnsweredWrongThenRightIsAMistakeInTheReport()
         {
             using var start = new DesktopStart(withBackend: true, prepare: Prepare, scene: Location);
-            var controller = start.Container.Resolve<OpenWorldControllerPeripheral>();
-            var selector = start.Container.Resolve<IScenarioSelectorController>();
-            // The view's answer colours (plain, right, wrong) as its prefab holds them.
-            controller.view.colors = new[] { Color.white, Color.green, Color.red };
-            selector.SelectedScenario = Case();
-            selector.PrepareAndLaunchCase(CaseMode.Study);
-            // The model's timeline and camera, as the case's prefab holds them.
-            Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("DM12") != null));
-            var model = GameObject.Find("DM12");
-            model.AddComponent<PlayableDirector>();
-            new GameObject("Camera").AddComponent<Camera>().transform.SetParent(model.transform);
+            var controller = Launch(start);
 
             OpenAnswers("Knee");
             PlayerLoop.Click(Answer("Knee"));

@@ -98,9 +98,8 @@ namespace Core.Tests
             new GameObject("Tray").transform.position = new Vector3(0.5f, 0, 2);
         }
 
-        // The case launched from the selector in self-check mode, its hands washed at the sink and
-        // adrenaline chosen at the tray; true once the finished case opens its debriefing.
-        private static bool WashAndGiveAdrenaline(DesktopStart start, LogRecorder log)
+        // The case launched from the selector in self-check mode, once it runs.
+        private static Type3ControllerPeripheral Launch(DesktopStart start, LogRecorder log)
         {
             var selector = start.Container.Resolve<IScenarioSelectorController>();
             selector.SelectedScenario = Content.Case(
@@ -108,6 +107,14 @@ namespace Core.Tests
             selector.PrepareAndLaunchCase(CaseMode.Selfcheck);
             var controller = Object.FindObjectOfType<Type3ControllerPeripheral>();
             Assert.True(PlayerLoop.RunUntil(() => controller.IsRunning() && !controller.IsLoading), log.ToString());
+            return controller;
+        }
+
+        // The case launched from the selector in self-check mode, its hands washed at the sink and
+        // adrenaline chosen at the tray; true once the finished case opens its debriefing.
+        private static bool WashAndGiveAdrenaline(DesktopStart start, LogRecorder log)
+        {
+            var controller = Launch(start, log);
             Click("Sink");
             Assert.True(PlayerLoop.RunUntil(() => controller.Estimator.ActionsHistory.Any()), log.ToString());
             Click("Tray");
@@ -163,12 +170,7 @@ namespace Core.Tests
             DiagnosticTests.AddScoreBars(start);
             try
             {
-                var selector = start.Container.Resolve<IScenarioSelectorController>();
-                selector.SelectedScenario = Content.Case(
-                    @"{""id"":30,""name"":""Shock"",""location_id"":1,""development_status_id"":1,""scenario_type_id"":1,""dm_patient_id"":""DM1"",""sources"":[]}", "Ward", 3);
-                selector.PrepareAndLaunchCase(CaseMode.Selfcheck);
-                var controller = Object.FindObjectOfType<Type3ControllerPeripheral>();
-                Assert.True(PlayerLoop.RunUntil(() => controller.IsRunning() && !controller.IsLoading), log.ToString());
+                var controller = Launch(start, log);
                 var view = controller.GetComponent<Type3View>();
                 Click("Sink");
                 Assert.True(PlayerLoop.RunUntil(() => controller.Estimator.ActionsHistory.Any()), log.ToString());
